@@ -1,0 +1,8 @@
+namespace EaseTalkClientServerShare.Entity.Api
+{
+    public class DownRootIdUploadEntity
+    {
+        public string DbAccount;
+        public RootTypeEnum RootType;
+    }
+}

@@ -1,0 +1,9 @@
+using EaseTalkClientServerShare.Entity.Core;
+
+namespace EaseTalkClientServerShare.Entity
+{
+    public  class RobotRuleCatalogEntity:EaseTalkTreeCatalog
+    {
+
+    }
+}

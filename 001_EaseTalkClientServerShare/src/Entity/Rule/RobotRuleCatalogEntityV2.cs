@@ -1,0 +1,9 @@
+using EaseTalkClientServerShare.Entity.Core;
+
+namespace EaseTalkClientServerShare.Entity.Rule
+{
+    public  class RobotRuleCatalogEntityV2:EaseTalkTreeCatalog
+    {
+
+    }
+}

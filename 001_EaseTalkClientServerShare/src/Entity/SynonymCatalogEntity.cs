@@ -1,0 +1,12 @@
+using EaseTalkClientServerShare.Entity.Core;
+
+namespace EaseTalkClientServerShare.Entity
+{
+    public  class SynonymCatalogEntity:EaseTalkTreeCatalog
+    {
+        public SynonymCatalogEntity()
+        {
+        }
+       
+    }
+}

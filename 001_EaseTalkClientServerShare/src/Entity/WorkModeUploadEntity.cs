@@ -1,0 +1,14 @@
+using System;
+
+namespace EaseTalkClientServerShare.Entity
+{
+    public class WorkModeUploadEntity
+    {
+        public string Nick;
+        public WorkModeEnum WorkMode;
+        public WorkModeUploadActionEnum Action;
+    }
+
+    public enum WorkModeUploadActionEnum { UnDefined, Modify, AskEaseTalk, AskShopConfig }
+   
+}

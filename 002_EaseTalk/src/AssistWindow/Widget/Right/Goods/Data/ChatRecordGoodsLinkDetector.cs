@@ -1,0 +1,82 @@
+using EaseTalk.HistoryChatRecord;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Top.Api.Domain;
+using ErenLib.Collection;
+using ErenLib.Extensions;
+
+namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
+{
+    /// <summary>
+    /// Remembers, per buyer–seller conversation, the last statement already scanned, so repeated
+    /// calls report only links found in newer messages.
+    /// </summary>
+    class ChatRecordGoodsLinkDetector
+    {
+        private class Item
+        {
+            public DateTime Time; // mustbe unique for each chatrecord
+            public string Text; // mustbe unique for each chatrecord
+        }
+        private static Cache<string, Item> _cache = new Cache<string, Item>(500);
+
+        /// <summary>
+        /// Never returns null. Returns an empty set when there is no dialog or nothing new
+        /// qualifies.
+        /// </summary>
+        internal static HashSet<long> GetLinkGoods(FenraTro.ChatDeskNs.ChatDesk history, bool onlyBuyerLinks = false)
+        {
+            HashSet<long> rlt = null;
+
+            if (history != null && history.ChatRecord != null && history.ChatRecord.Dialog != null && history.ChatRecord.Dialog.Statements != null && history.ChatRecord.Dialog.Statements.Count > 0)
+            {
+                var key = GoodsLinkKey(history.Buyer, history.Seller);
+                Item lastGoodsLink = null;
+                if (_cache.ContainsKey(key))
+                {
+                    lastGoodsLink = _cache[key];
+                }
+                rlt = ParseGoodsLink(history, lastGoodsLink, onlyBuyerLinks);
+
+                // 赋值，为了下次识别新数据用
+                Statement last = history.ChatRecord.Dialog.Statements.Last();
+                // Stored after parsing, so the next call starts after this statement.
+                _cache[key] = new Item()
+                {
+                    Text = last.Message,
+                    Time = last.Time,
+                };
+            }
+            return rlt ?? new HashSet<long>();
+        }
+
+        private static HashSet<long> ParseGoodsLink(FenraTro.ChatDeskNs.ChatDesk history, Item last, bool onlyBuyer)
+        {
+            var rlt = new HashSet<long>();
+
+            // 找到上次记录的位置
+            // 使用时间进行判断，而没有使用文本，是为了方便在任意地方加上GoodsLink
+            int start = last == null ? 0 : history.ChatRecord.Dialog.Statements.FindIndex(x => x.Time == last.Time);
+            // No stored position, a time no longer found, or a match at index 0 all rescan from
+            // the first statement.
+            if (start <= 0) start = -1;
+            for (int i = start + 1; i < history.ChatRecord.Dialog.Statements.Count; i++)
+            {
+                Statement state = history.ChatRecord.Dialog.Statements[i];
+                // Statements older than four hours never contribute, even if they have not been
+                // scanned yet.
+                if ((onlyBuyer == false || state.SpeakerRole == Statement.Role.Buyer) && (BatTime.Now - state.Time).TotalHours < 4 && state.ContextNumiids.xIsNullOrEmpty() == false)
+                {
+                    rlt.xAddRange(state.ContextNumiids);
+                }
+            }
+            return rlt;
+        }
+
+        private static string GoodsLinkKey(string seller, string buyer)
+        {
+            return string.Format("{0}-{1}", seller, buyer);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using EaseTalkClientServerShare.Entity;
+namespace EaseTalk.Common.TreeviewHelper
+{
+    partial class TreeDbAccessor
+    {
+    }
+}

@@ -1,0 +1,177 @@
+using System;
+using System.Windows.Controls;
+using System.Windows;
+using ErenLib.Wpf.Converters;
+using ErenLib.Wpf;
+using ErenLib.Wpf.Extensions;
+using ErenLib;
+using System.Collections.Generic;
+using EaseTalk.Common;
+using EaseTalk.Common.Manager;
+using EaseTalk.Common.Account;
+using EaseTalk.Common.Xml;
+using Newtonsoft.Json;
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using EaseTalkClientServerShare.Constant;
+using EaseTalkClientServerShare.Entity;
+using EaseTalk.Common.HttpReq;
+using EaseTalkClientServerShare.HttpReq;
+using EaseTalk.Group.Managers;
+using EaseTalk.Group.System;
+using EaseTalk.Group;
+using EaseTalk.Keywords;
+using EaseTalk.Common.WpfUtilities.RichText;
+using EaseTalk.Keywords.AnalysisKeyWords;
+using EaseTalk.Common.Extensions;
+using EaseTalk.ChatManager;
+using EaseTalk.Common.Windows;
+using EaseTalk.Common.Helpers;
+using EaseTalk.Common.Models;
+using EaseTalk.Common.CRDB;
+using EaseTalk.Common.Cache;
+using EaseTalk.Customers.Group;
+using EaseTalk.Customers;
+using EaseTalk.Common.Extensions.StringExtensions;
+using EaseTalk.HistoryChatRecord.HistoryRecordViewer;
+
+namespace EaseTalk.HistoryChatRecord
+{
+    /// <summary>
+    /// WndHistoryRecordViewer.xaml 的交互逻辑
+    /// </summary>
+    public partial class WndHistoryRecordViewer : EtWindow
+    {
+        AnalysisTabHelper _analysisTabHelper;
+        LookTabHelper _lookTabHelper;
+        ImportTabHelper _importTabHelper;
+        /// <summary>
+        /// Set once the records tab has run its first automatic query.
+        /// </summary>
+        bool _hadInitRecordViewer = false;
+
+        public WndHistoryRecordViewer()
+        {
+            InitializeComponent();
+            // Helpers are created after InitializeComponent so that the named controls exist when
+            // each helper receives this window.
+            this._analysisTabHelper = new AnalysisTabHelper(this);
+            this._lookTabHelper = new LookTabHelper(this);
+            this._importTabHelper = new ImportTabHelper(this);
+        }
+
+        void EtWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        #region 分析对话记录
+        //重置分析条件
+        void AnalysisReset_Click(object sender, RoutedEventArgs e)
+        {
+            _analysisTabHelper.Reset();
+        }
+
+        void AnalysisKeyType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // A selection change raised while the XAML is still loading would arrive before the
+            // helper exists; the null check skips that call.
+            _analysisTabHelper?.KeyType_SelectionChanged(sender, e);
+        }
+
+        void AnalysisSearch_Click(object sender, RoutedEventArgs e)
+        {
+            _analysisTabHelper.Button_Search_Click(sender, e);
+        }
+
+        void AnalysisSearchMenuItem1_Click(object sender, RoutedEventArgs e)
+        {
+            _analysisTabHelper.SearchMenuItem1_Click(sender, e);
+        }
+
+        void AnalysisSearchMenuItem2_Click(object sender, RoutedEventArgs e)
+        {
+            _analysisTabHelper.SearchMenuItem2_Click(sender, e);
+        }
+        #endregion
+
+        #region　查询对话记录
+        public static void Test(string nick)
+        {
+            string sNick = AccountHelper.ToAccountIDFormat(nick);
+            // Failures while opening the dialog are logged and not rethrown to the caller.
+            try
+            {
+                WndHistoryRecordViewer w = new WndHistoryRecordViewer();
+                w.ShowDialogEx(null, nick, false);
+            }
+            catch (Exception ex) { Log.Exception(ex, "咨询内容", "WndHistoryRecordViewer"); }
+        }
+
+        //重置查询条件
+        void LookReset_Click(object sender, RoutedEventArgs e)
+        {
+            _lookTabHelper.Reset();
+        }
+        //查询按钮执行操作
+        void LookSearch_Click(object sender, RoutedEventArgs e)
+        {
+            _lookTabHelper.Search_Click(sender, e);
+
+        }
+
+        #endregion
+
+        #region 导出到 普通
+        // 导出到高级部分
+        void ExportAdvanced_Click(object sender, RoutedEventArgs e)
+        {
+            _importTabHelper.ExportAdvanced_Click(sender, e);
+        }
+
+        void Export_Click(object sender, RoutedEventArgs e)
+        {
+            _importTabHelper.Export_Click(sender, e);
+        }
+        #endregion
+
+
+        /// <summary>
+        /// Lets other windows push conversation contexts into the records tab.
+        /// </summary>
+        public void ImportHistoryContexts(List<HistorySentenceContext> list)
+        {
+            _lookTabHelper.Import_History_Contexts(list);
+        }
+
+
+        void ImportSystemRecord_Click(object sender, RoutedEventArgs e)
+        {
+            // Importing pulls in every human and bot reply in the system, so the user must confirm
+            // first.
+            if (!MsgBox.ShowYesNo("将会导入系统中所有的人工和机器人回复的历史记录，确定要导入吗？")) return;
+            ChatRecordManager.ImportSystemChatRecord();
+            // Reruns the analysis query so its results include the records just imported.
+            btnSearch.xPerformClick();
+            MsgBox.Show("导入成功！");
+        }
+
+        void TabLook_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded can fire more than once. The flag makes the automatic first query run only
+            // once, and only while the records tab is the one shown.
+            if (this.tabiLook.IsSelected && !_hadInitRecordViewer)
+            {
+                _hadInitRecordViewer = true;
+                this.lbtnSearch.xPerformClick();
+            }
+        }
+
+        void Help_Click(object sender, RoutedEventArgs e)
+        {
+            EaseTalk.Help.HelpManager.OpenHelpHistoryRecordViewer();
+        }
+
+    }
+
+
+}
