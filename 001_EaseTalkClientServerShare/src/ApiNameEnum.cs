@@ -19,6 +19,14 @@ namespace EaseTalkClientServerShare {
         DownRootId,
         DownLoginAccount,
         DownCommand,
-        ClientStart
+        ClientStart,
+        // names the client sends (Net/Api)
+        CMD,
+        DownRoot,
+        DownSSk,
+        LoginAccount,
+        RobotProxy,
+        TellevanGetServerHistory,
+        CreateAnon
     }
 }

@@ -7,7 +7,7 @@ using ErenLib.Extensions;
 
 namespace EaseTalkClientServerShare
 {
-    public class ShortcutLockShare
+    namespace ShortcutLockShare
     {
         public class ServerLockState
         {

@@ -19,8 +19,8 @@ public partial class App : Application
     {
         if (e.ExceptionObject is Exception ex)
         {
-            SollalioLib.Log.Error("GlobalUnhandledException", "GlobalUnhandledException");
-            SollalioLib.Log.Exception(ex, "GlobalUnhandledException");
+            ErenLib.Log.Error("GlobalUnhandledException", "GlobalUnhandledException");
+            ErenLib.Log.Exception(ex, "GlobalUnhandledException");
         }
     }
 
@@ -34,8 +34,8 @@ public partial class App : Application
     {
         if (e.Exception != null)
         {
-            SollalioLib.Log.Error("DispatcherUnhandledException");
-            SollalioLib.Log.Exception(e.Exception);
+            ErenLib.Log.Error("DispatcherUnhandledException");
+            ErenLib.Log.Exception(e.Exception);
         }
         // Marking it handled keeps the app running after any UI-thread exception, whether or not
         // it was logged.

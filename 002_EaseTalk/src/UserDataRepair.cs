@@ -1,6 +1,6 @@
 using System.Linq;
-using SollalioLib;
-using SollalioLib.ViewModel;
+using ErenLib;
+using ErenLib.ViewModel;
 using EaseTalkClientServerShare.Entity;
 using EaseTalkClientServerShare.Entity.BuyerNote;
 using EaseTalk.Common;

@@ -1,4 +1,3 @@
-using ServiceStack.DesignPatterns.Model;
 
 namespace EaseTalkClientServerShare.Entity
 {

@@ -25,6 +25,10 @@ namespace EaseTalkClientServerShare.Entity {
         /// <summary>
         ///     删除
         /// </summary>
-        Delete
+        Delete,
+        // the operations the client sends (Net/FileTransfer)
+        UploadGenerallyOverWrite,
+        ShortCutLock,
+        AskToDeleteJustLeaveOne
     }
 }

@@ -1,4 +1,3 @@
-using ServiceStack.ServiceHost;
 
 namespace EaseTalkClientServerShare.Entity
 {

@@ -10,6 +10,11 @@ namespace EaseTalkClientServerShare.Entity {
         GoodsKnowledgeImage,
         ShortcutImage,
         RuleAnswerImage,
-        ShortcutLock
+        ShortcutLock,
+        // the folders the client names (Net/FileTransfer, image helpers)
+        ImageFile70,
+        LockOrWatchPart,
+        Knowledge,
+        SendingImageForBrunchNotGoodsRule
     }
 }

@@ -9,6 +9,12 @@ namespace EaseTalkClientServerShare.Entity {
         /// </summary>
         Unknown,
         AskForPermit,
-        ReportOnly
+        ReportOnly,
+        // the actions WorkModeUploadEntity.cs declared beside it, and the one WorkModeApi sends
+        UnDefined = Unknown,
+        Modify,
+        AskEaseTalk,
+        AskShopConfig,
+        Watch
     }
 }

@@ -9,6 +9,5 @@ namespace EaseTalkClientServerShare.Entity
         public WorkModeUploadActionEnum Action;
     }
 
-    public enum WorkModeUploadActionEnum { UnDefined, Modify, AskEaseTalk, AskShopConfig }
    
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using SollalioLib;
-using SollalioLib.Extensions;
+using ErenLib;
+using ErenLib.Extensions;
 using EaseTalk.Common;
 using System.Runtime.CompilerServices;
 namespace EaseTalk.Help

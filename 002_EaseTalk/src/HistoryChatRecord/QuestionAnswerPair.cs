@@ -1,5 +1,5 @@
-using SollalioLib;
-using SollalioLib.Extensions;
+using ErenLib;
+using ErenLib.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

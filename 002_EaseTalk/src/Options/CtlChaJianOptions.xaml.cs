@@ -51,7 +51,7 @@ namespace EaseTalk.Options
         public void InitUI(string seller)
         {
             // A non-empty seller is required because every setting is kept per seller.
-            SollalioLib.Util.Assert(!string.IsNullOrEmpty(seller));
+            ErenLib.Util.Assert(!string.IsNullOrEmpty(seller));
 
             _seller = seller;
             if (Params.ChaJian.IsSendMode(_seller))

@@ -1,6 +1,6 @@
 using EaseTalk.Help;
-using SollalioLib;
-using SollalioLib.Wpf.Extensions;
+using ErenLib;
+using ErenLib.Wpf.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using AssistWindowTool;
-using VelsaVo.Wpf.Extensions;
+using ErenLib.Wpf.Extensions;
 using EaseTalk.AssistWindow.Widget.Right.Logis.Data;
 using EaseTalk.Help;
 using EaseTalk.Options.Logis;

@@ -1,6 +1,6 @@
 using EaseTalk.Common;
 using EaseTalk.Common.Windows;
-using SollalioLib.MessageBox;
+using ErenLib.MessageBox;
 using System;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare.Entity;
@@ -45,7 +45,7 @@ namespace EaseTalk.RobotV2
             WndInput.MyShow("编辑", "请输入分组名称", callback, old, null, name =>
             {
                 string res = null;
-                if (SollalioLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
+                if (ErenLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
                 {
                     res = "分组名称不可为空。";
                 }
@@ -70,7 +70,7 @@ namespace EaseTalk.RobotV2
                 RobotRuleCatalogEntityV2 cat = nodeEntity as RobotRuleCatalogEntityV2;
                 TryEditNodeCatalog(nodeEntity.ParentId, owner, cat.Name, name =>
                 {
-                    if (!SollalioLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
+                    if (!ErenLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
                     {
                         cat.Name = name;
                     }
@@ -96,7 +96,7 @@ namespace EaseTalk.RobotV2
                 // The new group is checked for duplicates under the same parent it is attached to.
                 TryEditNodeCatalog(parentEntity.EntityId, owner, null, name =>
                 {
-                    if (!SollalioLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
+                    if (!ErenLib.Extensions.StringEx.xIsNullOrEmptyOrSpace(name))
                     {
                         // The entity is created only for a non-blank name, so a blank result
                         // passes null.

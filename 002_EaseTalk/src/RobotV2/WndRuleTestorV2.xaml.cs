@@ -1,7 +1,7 @@
-using SollalioLib;
-using SollalioLib.Extensions;
-using SollalioLib.Wpf;
-using SollalioLib.Wpf.Extensions;
+using ErenLib;
+using ErenLib.Extensions;
+using ErenLib.Wpf;
+using ErenLib.Wpf.Extensions;
 using EaseTalk.Common.Account;
 using EaseTalk.Common.Windows;
 using EaseTalk.Robot.Rule.QaCiteTableV2;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Security.Cryptography;
-using SollalioLib;
+using ErenLib;
 using System.Runtime.Serialization.Json;
 using System.IO;
 using System.Web;

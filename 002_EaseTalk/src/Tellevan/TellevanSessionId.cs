@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using SollalioLib;
+using ErenLib;
 
 namespace EaseTalk.Tellevan
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using SollalioLib;
+using ErenLib;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 

@@ -9,5 +9,6 @@ namespace EaseTalkClientServerShare.Entity.Api {
         RobotRulePubRoot, ///机器人的公共库的根节点
         ShortCutPubRoot, ///快捷短语的公共库的根节点
         SynonymPubRoot ///同义词的公共库的根节点
+        , RuleCatalog, Shortcut, Synonym, RuleCatalogV2 // the catalog types the client asks a root for (DownRootApi)
     }
 }

@@ -10,5 +10,6 @@ namespace EaseTalkClientServerShare.Entity.Syn {
         AppStart,
         Period,
         Manual //手动
+        , Init, DoInterval, DbAccountChanged // the occasions SynStateChecker sends
     }
 }

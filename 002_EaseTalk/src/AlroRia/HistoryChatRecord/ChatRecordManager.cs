@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using AlroRia.Common;
-using AlroRia.Common.Account;
-using AlroRia.HistoryChatRecord.Tools;
-using AlroRia.Robot.Rule.QaCiteTableV2;
+using EaseTalk.Common;
+using EaseTalk.Common.Account;
+using EaseTalk.HistoryChatRecord.Tools;
+using EaseTalk.Robot.Rule.QaCiteTableV2;
 using ErenLib;
 using ErenLib.Crypt;
 using ErenLib.Extensions;
@@ -14,7 +14,7 @@ using ErenLib.FileSerializer;
 using ErenLib.XObjects;
 using Newtonsoft.Json;
 
-namespace AlroRia.HistoryChatRecord
+namespace EaseTalk.HistoryChatRecord
 {
     class ChatRecordManager
     {

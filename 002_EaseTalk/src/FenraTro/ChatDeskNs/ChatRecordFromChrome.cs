@@ -1,5 +1,5 @@
-using VelsaVo;
-using VelsaVo.Extensions;
+using ErenLib;
+using ErenLib.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using VelsaVo.Extensions;
+using ErenLib.Extensions;
 
 namespace EaseTalk.HistoryChatRecord.FileParser
 {
@@ -21,7 +21,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
 
         public override bool IsChatRecordFile(string filename)
         {
-            using (var sr = new StreamReader(filename, VelsaVo.Util.EncodingGb2312))
+            using (var sr = new StreamReader(filename, ErenLib.Util.EncodingGb2312))
             {
                 try
                 {
@@ -54,7 +54,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                 }
                 catch (Exception ex)
                 {
-                    VelsaVo.Log.Exception(ex, "版本五。。");
+                    ErenLib.Log.Exception(ex, "版本五。。");
                     return false;
                 }
             }
@@ -97,11 +97,11 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                     string name = m.ToString();
                     string timeformat = @"^[0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2}";
                     m = System.Text.RegularExpressions.Regex.Match(text, timeformat);
-                    VelsaVo.Util.Assert(m.Success);
+                    ErenLib.Util.Assert(m.Success);
                     DateTime time = Convert.ToDateTime(m.ToString());
                     string pattern = @"(?<=" + timeformat + " ).+$";
                     m = System.Text.RegularExpressions.Regex.Match(text, pattern);
-                    VelsaVo.Util.Assert(m.Success);
+                    ErenLib.Util.Assert(m.Success);
                     string content = m.ToString();
                     s = Statement.Create(name, content, time, GetRole(name, sellername));
                 }
@@ -148,7 +148,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
             }
             catch
             {
-                VelsaVo.Log.Error("记录格式不正确：" + text);
+                ErenLib.Log.Error("记录格式不正确：" + text);
             }
 
             // Returns null on any parse failure, after logging the offending line.
@@ -166,7 +166,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
             start = FindStart(msg, start + 1);
             // FindStart returns the index just past the time/blank/time header; that line must be
             // the bare timestamp opening the first dialog, and start++ skips it.
-            VelsaVo.Util.Assert(IsBp(msg[start]));
+            ErenLib.Util.Assert(IsBp(msg[start]));
             start++;
             while (start < msg.Count) //对话内容
             {
@@ -194,8 +194,8 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                     result[result.Count - 1] += " " + s;
                 else
                 { 
-                    VelsaVo.Util.Assert(false);
-                    VelsaVo.Log.Error("格式不正确：" + s);
+                    ErenLib.Util.Assert(false);
+                    ErenLib.Log.Error("格式不正确：" + s);
                 }
             }
             return result;
@@ -273,7 +273,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
         List<string> LoadLines(string filename)
         {
             List<string> result = new List<string>();
-            using (var sr = new StreamReader(filename, VelsaVo.Util.EncodingGb2312))
+            using (var sr = new StreamReader(filename, ErenLib.Util.EncodingGb2312))
             {
                 while (!sr.EndOfStream)
                 {
@@ -286,7 +286,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
         {
             sellerName = null;
             List<List<string>> result = new List<List<string>>();
-            using (var sr = new StreamReader(filename, VelsaVo.Util.EncodingGb2312))
+            using (var sr = new StreamReader(filename, ErenLib.Util.EncodingGb2312))
             {
                 //卖家昵称
                 do
@@ -327,7 +327,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                         string flag = @"^[0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2}$";
                         if (!System.Text.RegularExpressions.Regex.IsMatch(l, flag))
                         {
-                            VelsaVo.Log.Info("以下内容被略过：" + l);
+                            ErenLib.Log.Info("以下内容被略过：" + l);
                         }
                     }
                 }
@@ -359,7 +359,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                 return System.Text.RegularExpressions.Regex.IsMatch(l, @"^[0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}");
             }catch(Exception ex)
             {
-                VelsaVo.Log.Exception(ex);
+                ErenLib.Log.Exception(ex);
             }
             return false;
         }

@@ -7,9 +7,9 @@ using System.Text;
 using System.Web;
 using System.Windows;
 using EaseTalk.Ui.Client.OcrClient.Properties;
-using SollalioLib;
-using SollalioLib.Extensions;
-using SollalioLib.WpfExtensions;
+using ErenLib;
+using ErenLib.Extensions;
+using ErenLib.WpfExtensions;
 using OcrClientLib;
 
 namespace EaseTalk.QnOcr.Chat

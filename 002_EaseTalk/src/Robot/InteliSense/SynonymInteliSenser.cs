@@ -15,11 +15,11 @@ namespace EaseTalk.Robot.InteliSense
         /// </summary>
         private static class SynonymUseRecorder
         {
-            private static VelsaVo.FileSerializer.SeriableObject<System.Collections.Generic.Dictionary<string, long>> _s = null;
+            private static ErenLib.FileSerializer.SeriableObject<System.Collections.Generic.Dictionary<string, long>> _s = null;
 
             static SynonymUseRecorder()
             {
-                _s = new VelsaVo.FileSerializer.SeriableObject<System.Collections.Generic.Dictionary<string, long>>(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(0x779E2), () => new System.Collections.Generic.Dictionary<string, long>(), true, true, true);
+                _s = new ErenLib.FileSerializer.SeriableObject<System.Collections.Generic.Dictionary<string, long>>(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(0x779E2), () => new System.Collections.Generic.Dictionary<string, long>(), true, true, true);
             }
 
             //记录一次同义词的使用
@@ -87,7 +87,7 @@ namespace EaseTalk.Robot.InteliSense
         }
         //反向同义词智能感知
         //参数extraText是要查找同义词词条的原始文字
-        public static System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> GetReverseInteliSense(string input, string extraText, string dbAccount)
+        public static System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> GetReverseInteliSense(string input, string extraText, string dbAccount)
         {
             EnsureProviders(dbAccount);
             return _reverseSynonymInteliSenseProviderDict[dbAccount].GetInteliSenseDatas(input, extraText);
@@ -111,7 +111,7 @@ namespace EaseTalk.Robot.InteliSense
                 }
             }
         }
-        public static System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> GetInteliSense(string text, string dbAccount)
+        public static System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> GetInteliSense(string text, string dbAccount)
         {
             // The transformed text is what reaches the provider, so the cache key is built from
             // it, not from the raw input.
@@ -127,7 +127,7 @@ namespace EaseTalk.Robot.InteliSense
         /// </summary>
         private abstract class InteliSenseProvider
         {
-            private VelsaVo.Collection.Cache<string, System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData>> _cache = new VelsaVo.Collection.Cache<string, System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData>>(20, 0, null);
+            private ErenLib.Collection.Cache<string, System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData>> _cache = new ErenLib.Collection.Cache<string, System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData>>(20, 0, null);
 
             public InteliSenseProvider()
             {
@@ -149,7 +149,7 @@ namespace EaseTalk.Robot.InteliSense
                 DbAccount = dbAccount;
             }
 
-            public System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> GetInteliSenseDatas(string input, string extraText)
+            public System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> GetInteliSenseDatas(string input, string extraText)
             {
                 // The key combines input and extraText, so the same input with a different
                 // extraText gets its own cache entry.
@@ -162,7 +162,7 @@ namespace EaseTalk.Robot.InteliSense
                 return _cache[textKey];
             }
 
-            protected abstract System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText);
+            protected abstract System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText);
 
             public void RemoveCachedSynonym(EaseTalkClientServerShare.Entity.SynonymEntity entity)
             {
@@ -192,7 +192,7 @@ namespace EaseTalk.Robot.InteliSense
             {
             }
 
-            protected override System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText)
+            protected override System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText)
             {
                 // GetInteliSense passes an empty extraText, so this is the typed text. If it is
                 // blank, no lookup runs and the result is empty.
@@ -222,14 +222,14 @@ namespace EaseTalk.Robot.InteliSense
                     }
                 });
 
-                var inteliSenseDatas = new System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData>();
+                var inteliSenseDatas = new System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData>();
                 foreach (var v in synonymEntities)
                 {
                     // An exception while building one entry is handed to MsgBox and that entity is
                     // skipped; the remaining entries are still returned.
                     try
                     {
-                        inteliSenseDatas.Add(new VelsaVo.Wpf.InteliSense.InteliSenseData()
+                        inteliSenseDatas.Add(new ErenLib.Wpf.InteliSense.InteliSenseData()
                         {
                             Tag = v,
                             Text = v.Meaning,
@@ -250,7 +250,7 @@ namespace EaseTalk.Robot.InteliSense
 
                 // The RemoveAll below acts on the list returned by xClone rather than on the one
                 // returned by SynonymFinder.
-                synonymEntities = VelsaVo.Extensions.ListEx.xClone(synonymEntities);
+                synonymEntities = ErenLib.Extensions.ListEx.xClone(synonymEntities);
 
                 // Only entities for which PFIPKOFHBLMBFDFALELBNKHAJIALEEBHOJCF returns true are
                 // offered.
@@ -266,14 +266,14 @@ namespace EaseTalk.Robot.InteliSense
             {
             }
             //input是已经输了哪些字符, extraText是还专门用于提取智能感知的文本
-            protected override System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText)
+            protected override System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> CreateInteliSenseDatas(string input, string extraText)
             {
-                System.Collections.Generic.List<VelsaVo.Wpf.InteliSense.InteliSenseData> inteliSenseDatas = null;
+                System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> inteliSenseDatas = null;
 
                 // From here on extraText.Length and input.Substring are used, so both strings must
                 // be non-null.
-                input = VelsaVo.Extensions.StringEx.xTrimEvenIfNull(input);
-                extraText = VelsaVo.Extensions.StringEx.xTrimEvenIfNull(extraText);
+                input = ErenLib.Extensions.StringEx.xTrimEvenIfNull(input);
+                extraText = ErenLib.Extensions.StringEx.xTrimEvenIfNull(extraText);
 
                 var datas = new System.Collections.Generic.List<Data>();
                 // Every suffix of input is joined with every prefix of extraText, including the
@@ -300,7 +300,7 @@ namespace EaseTalk.Robot.InteliSense
                 inteliSenseDatas = datas.ConvertAll(x =>
                 {
                     var entity = x.Entity;
-                    return new VelsaVo.Wpf.InteliSense.InteliSenseData()
+                    return new ErenLib.Wpf.InteliSense.InteliSenseData()
                     {
                         Tag = entity,
                         Text = entity.Meaning,

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SollalioLib.Extensions;
-using SollalioLib.Wpf.Controls;
+using ErenLib.Extensions;
+using ErenLib.Wpf.Controls;
 using EaseTalk.Robot;
 using EaseTalk.Robot.Rule;
 using EaseTalk.Robot.Rule.Vocabulary;

@@ -1,6 +1,6 @@
-namespace AlroRia.Robot.Rule {
-  using AlroRia.Common.Account;
-  using AlroRia.Common.Windows;
+namespace EaseTalk.Robot.Rule {
+  using EaseTalk.Common.Account;
+  using EaseTalk.Common.Windows;
   using ErenLib.Extensions;
   using ErenLib.Wpf.Extensions;
   using System;

@@ -5,14 +5,14 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using ErenLib.Extensions;
-using AlroRia.Common;
-using AlroRia.Common.Account;
-using AlroRia.Common.Windows;
-using AlroRia.Robot.Rule;
-using AlroRia.Robot.Rule.Parser;
-using AlroRiaClientServerShare.Entity;
+using EaseTalk.Common;
+using EaseTalk.Common.Account;
+using EaseTalk.Common.Windows;
+using EaseTalk.Robot.Rule;
+using EaseTalk.Robot.Rule.Parser;
+using EaseTalkClientServerShare.Entity;
 
-namespace AlroRia.Robot.Synonym
+namespace EaseTalk.Robot.Synonym
 {
     public static class SynonymEntityEx
     {
@@ -236,10 +236,10 @@ namespace AlroRia.Robot.Synonym
             // True for Meaning, QuestionSynonym, NomalSynonym and Wildcards; every other type
             // gives false.
             return !(
-                   a.SynonymType != AlroRiaClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.Meaning
-                && a.SynonymType != AlroRiaClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.QuestionSynonym
-                && a.SynonymType != AlroRiaClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.NomalSynonym
-                   ) || a.SynonymType == AlroRiaClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.Wildcards;
+                   a.SynonymType != EaseTalkClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.Meaning
+                && a.SynonymType != EaseTalkClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.QuestionSynonym
+                && a.SynonymType != EaseTalkClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.NomalSynonym
+                   ) || a.SynonymType == EaseTalkClientServerShare.Entity.SynonymEntity.SynonymTypeEnum.Wildcards;
 
         }
 
@@ -298,7 +298,7 @@ namespace AlroRia.Robot.Synonym
                 s.Content = s.Content.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
                 s.Meaning = s.Meaning.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
             }
-            AlroRiaEntityBase[] es = sets.ToArray();
+            EaseTalkEntityBase[] es = sets.ToArray();
             DbHelper.FFAAJGFNIGKCCMOJEOHLHLPONOIHJHBIJLBH(es);
         }
         #endregion

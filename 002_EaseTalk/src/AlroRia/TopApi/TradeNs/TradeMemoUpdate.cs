@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AlroRiaClientServerShare;
+using EaseTalkClientServerShare;
 using ErenLib.Extensions;
 using Top.Api.Domain;
 using Top.Api.Request;
 using Top.Api.Response;
 
-namespace AlroRia.TopApi.TradeNs
+namespace EaseTalk.TopApi.TradeNs
 {
     class TradeMemoUpdate
     {
@@ -80,7 +80,7 @@ namespace AlroRia.TopApi.TradeNs
                     // one seller's orders only.
                     string sellerMain = melist[0].SellerMain;
                     var tids = HashSetEx.Create(melist.Select(x => x.Tid));
-                    AlroRia.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMain, tids);
+                    EaseTalk.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMain, tids);
                 }
                 catch (Exception ex) { ErenLib.Log.Exception(ex); }
             }

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AlroRiaClientServerShare;
+using EaseTalkClientServerShare;
 using Top.Api.Response;
 using Top.Api.Request;
 using Top.Api.Domain;
 
-namespace AlroRia.TopApi.TradeNs
+namespace EaseTalk.TopApi.TradeNs
 {
     class TradePostageUpdate
     {
@@ -27,7 +27,7 @@ namespace AlroRia.TopApi.TradeNs
                 payment = response.Trade.Payment;
             }
             // Reported even when the call failed or returned no response.
-            AlroRia.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMain, tid);
+            EaseTalk.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMain, tid);
             return response != null && !response.IsError;
         }
 

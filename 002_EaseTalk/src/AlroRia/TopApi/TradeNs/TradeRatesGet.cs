@@ -3,7 +3,7 @@ using Top.Api.Request;
 using Top.Api.Response;
 using ErenLib.Extensions;
 
-namespace AlroRia.TopApi.TradeNs
+namespace EaseTalk.TopApi.TradeNs
 {
     class TraderatesGet
     {
@@ -30,7 +30,7 @@ namespace AlroRia.TopApi.TradeNs
                     }
                 }
             }
-            AlroRia.Tellevan.TellevanOrder.ReportDownloadOrderTime(sellerMainNick, tid);
+            EaseTalk.Tellevan.TellevanOrder.ReportDownloadOrderTime(sellerMainNick, tid);
             // Null means failure. On success the list may still be null or empty when the order
             // has no ratings.
             return response?.IsError == false ? response.TradeRates : null;

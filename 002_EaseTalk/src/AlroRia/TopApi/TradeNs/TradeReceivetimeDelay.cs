@@ -4,7 +4,7 @@ using Top.Api.Response;
 using Top.Api.Request;
 using Top.Api.Domain;
 
-namespace AlroRia.TopApi.TradeNs
+namespace EaseTalk.TopApi.TradeNs
 {
     class TradeReceivetimeDelay
     {
@@ -35,7 +35,7 @@ namespace AlroRia.TopApi.TradeNs
             request.Days = days;
             var response = TopApiHelper.CallIfHasSsk<TradeReceivetimeDelayResponse>(sellerMainName, request);
             //上传订单改价时间
-            AlroRia.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMainName, tid);
+            EaseTalk.Tellevan.TellevanOrder.ReportChangeOrderTime(sellerMainName, tid);
             // False for a null response as well as for a server error.
             return response?.IsError == false;
         }

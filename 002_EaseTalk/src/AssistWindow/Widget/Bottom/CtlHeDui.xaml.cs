@@ -1,4 +1,4 @@
-using VelsaVo.Extensions;
+using ErenLib.Extensions;
 using EaseTalk.AssistWindow.Widget.Left;
 using EaseTalk.AssistWindow.Widget.Right.Order.Data;
 using EaseTalk.AssistWindow.Widget.Right.Order.Data.TradeDetail;
@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Threading.Tasks;
 
-using VelsaVo.Wpf.Extensions;
+using ErenLib.Wpf.Extensions;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom
 {

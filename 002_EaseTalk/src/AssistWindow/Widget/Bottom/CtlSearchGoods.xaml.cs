@@ -4,12 +4,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using SollalioLib.Extensions;
+using ErenLib.Extensions;
 using EaseTalk.TopApi;
 using EaseTalk.Help;
 using EaseTalk.Common;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
-using SollalioLib.Wpf.Extensions;
+using ErenLib.Wpf.Extensions;
 using EaseTalk.EventHandle;
 using EaseTalk.HistoryChatRecord;
 
@@ -206,8 +206,8 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             }
             catch (Exception exp)
             {
-                SollalioLib.Log.Error("搜索宝贝出错:" + exp.Message, "CtlSearchGoodsInWordingArea", "BtnSearchGoods_Click", 246);
-                SollalioLib.Log.Exception(exp, "CtlSearchGoodsInWordingArea", "BtnSearchGoods_Click", 247);
+                ErenLib.Log.Error("搜索宝贝出错:" + exp.Message, "CtlSearchGoodsInWordingArea", "BtnSearchGoods_Click", 246);
+                ErenLib.Log.Exception(exp, "CtlSearchGoodsInWordingArea", "BtnSearchGoods_Click", 247);
             }
             finally
             {
@@ -310,7 +310,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
 
         private void ShowSearchedGoods(List<GoodsInfoBasic> goodsList, String keyword)
         {
-            SollalioLib.Log.Info("获取买家搜索的宝贝开始");
+            ErenLib.Log.Info("获取买家搜索的宝贝开始");
             // Only the first 100 goods are kept, e.g. 150 become 100. The passed list itself is
             // shortened.
             if (goodsList.Count > 100)
@@ -321,11 +321,11 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             this.CtlAnswer.ShowGoods(goodsList);
             if (Params.Goods.ShowGoodsAtRightPanelAfterSearchLink)
             {
-                SollalioLib.Log.Info("右边开始刷新");
+                ErenLib.Log.Info("右边开始刷新");
                 this.Wnd.ctlRightPanel.SearchGoods(keyword);
-                SollalioLib.Log.Info("右边刷新完毕");
+                ErenLib.Log.Info("右边刷新完毕");
             }
-            SollalioLib.Log.Info("获取买家搜索的宝贝结束");
+            ErenLib.Log.Info("获取买家搜索的宝贝结束");
         }
 
         #endregion Goods

@@ -9,9 +9,9 @@ using EaseTalk.Robot.Rule.ChatRecorder;
 using EaseTalk.Robot.Rule.Testor;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity;
-using SollalioLib;
-using SollalioLib.Collection;
-using SollalioLib.Extensions;
+using ErenLib;
+using ErenLib.Collection;
+using ErenLib.Extensions;
 using Microsoft.Threading.Tasks;
 using System;
 using System.Collections.Generic;
@@ -23,9 +23,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SollalioLib.Extensions;
+using ErenLib.Extensions;
 using EaseTalkClientServerShare.Entity;
-using SollalioLib;
+using ErenLib;
 using EaseTalk.Robot.Rule.Parser;
 using EaseTalk.Common.Charset;
 using System.Threading.Tasks;
@@ -81,7 +81,7 @@ namespace EaseTalk.Robot.Rule.Finder
 
 
 
-        private static SollalioLib.Collection.Cache<CacheKey, List<RuleMatchResult>> _cache = new Cache<CacheKey, List<RuleMatchResult>>(100, 2000);
+        private static ErenLib.Collection.Cache<CacheKey, List<RuleMatchResult>> _cache = new Cache<CacheKey, List<RuleMatchResult>>(100, 2000);
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]

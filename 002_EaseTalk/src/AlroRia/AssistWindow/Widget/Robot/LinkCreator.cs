@@ -1,28 +1,28 @@
-using AlroRia.BLL;
-using AlroRia.Common.Entity;
-using AlroRia.DAL;
-using AlroRia.Robot;
+using EaseTalk.BLL;
+using EaseTalk.Common.Entity;
+using EaseTalk.DAL;
+using EaseTalk.Robot;
 using ErenLib.Wpf.Extensions;
 using System.Data;
 using System.Net.NetworkInformation;
 using System.Security.Policy;
 using System.Windows;
 using System.Windows.Documents;
-using AlroRia.Robot.Rule;
+using EaseTalk.Robot.Rule;
 using ErenLib.Wpf;
-using AlroRia.AssistWindow.Widget;
-using AlroRiaClientServerShare.Entity;
-using AlroRia.Setting;
-using AlroRia.RobotV2;
+using EaseTalk.AssistWindow.Widget;
+using EaseTalkClientServerShare.Entity;
+using EaseTalk.Setting;
+using EaseTalk.RobotV2;
 using Newtonsoft.Json;
-using AlroRia.Common.Account;
-using AlroRia.FenraTro.ChatDeskNs;
+using EaseTalk.Common.Account;
+using EaseTalk.FenraTro.ChatDeskNs;
 using System.Windows.Controls;
-using AlroRia.Common;
-using AlroRia.DynamicEvent;
-using AlroRia.SmartGreeting;
+using EaseTalk.Common;
+using EaseTalk.DynamicEvent;
+using EaseTalk.SmartGreeting;
 
-namespace AlroRia.AssistWindow.Widget.Robot
+namespace EaseTalk.AssistWindow.Widget.Robot
 {
     /// <summary>
     /// Each link keeps its state in its Tag, so the static click handlers can be shared by every

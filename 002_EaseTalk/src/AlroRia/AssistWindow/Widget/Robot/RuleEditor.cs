@@ -1,12 +1,12 @@
-using AlroRia.RobotV2.RuleEditor;
-using AlroRiaClientServerShare.Entity;
+using EaseTalk.RobotV2.RuleEditor;
+using EaseTalkClientServerShare.Entity;
 using System;
 using System.Windows;
-using AlroRia.Common;
-using AlroRia.Common.Account;
-using AlroRia.RobotV2;
+using EaseTalk.Common;
+using EaseTalk.Common.Account;
+using EaseTalk.RobotV2;
 
-namespace AlroRia.AssistWindow.Widget.Robot
+namespace EaseTalk.AssistWindow.Widget.Robot
 {
     /// <summary>
     /// 编辑器，在此处打开对应的输入窗口

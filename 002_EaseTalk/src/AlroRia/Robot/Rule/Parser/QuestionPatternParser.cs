@@ -1,11 +1,11 @@
 using ErenLib.Extensions;
 using ErenLib.Wpf.Controls;
-using AlroRia.Robot.Synonym;
+using EaseTalk.Robot.Synonym;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AlroRia.Robot.Rule.Parser
+namespace EaseTalk.Robot.Rule.Parser
 {
     class QuestionPatternParser
     {
@@ -122,7 +122,7 @@ namespace AlroRia.Robot.Rule.Parser
                 {
                     throw new CtlRichTextBox.SyntaxErrorException(pattern, "出现了未注册的参数: " + sub, fromidx, sub.Length);
                 }
-                return new SynonymSymbol(sub, fromidx, pre, new List<AlroRiaClientServerShare.Entity.SynonymEntity>() { entity });
+                return new SynonymSymbol(sub, fromidx, pre, new List<EaseTalkClientServerShare.Entity.SynonymEntity>() { entity });
             }
         }
 

@@ -2,7 +2,7 @@ using ErenLib.Extensions;
 using ErenLib.Wpf.Controls;
 using System.Collections.Generic;
 
-namespace AlroRia.Robot.Rule.Parser
+namespace EaseTalk.Robot.Rule.Parser
 {
     class QuestionPatternSelectorParser
     {

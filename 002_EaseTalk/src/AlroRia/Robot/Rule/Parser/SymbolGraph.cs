@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-namespace AlroRia.Robot.Rule.Parser
+namespace EaseTalk.Robot.Rule.Parser
 {
     /// <summary>
     /// 除Root外，保证图中各节点Symbol为非空

@@ -1,13 +1,13 @@
-using AlroRia.HistoryChatRecord;
-using AlroRia.HistoryChatRecord.HistoryRecordViewer;
-using AlroRiaClientServerShare.Entity;
-using AlroRia.Robot.Rule.Finder;
-using AlroRia.Robot.Rule.Parser;
+using EaseTalk.HistoryChatRecord;
+using EaseTalk.HistoryChatRecord.HistoryRecordViewer;
+using EaseTalkClientServerShare.Entity;
+using EaseTalk.Robot.Rule.Finder;
+using EaseTalk.Robot.Rule.Parser;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AlroRia.Robot.Rule.Testor {
+namespace EaseTalk.Robot.Rule.Testor {
   /// <summary>
   /// Collects every history occurrence of one question text; Score is the best single match score.
   /// </summary>

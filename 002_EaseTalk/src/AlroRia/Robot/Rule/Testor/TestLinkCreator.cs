@@ -1,6 +1,6 @@
-namespace AlroRia.Robot.Rule.Testor {
-  using AlroRiaClientServerShare.Entity;
-  using AlroRia.Common.Windows;
+namespace EaseTalk.Robot.Rule.Testor {
+  using EaseTalkClientServerShare.Entity;
+  using EaseTalk.Common.Windows;
   using System.Windows.Documents;
   using System.Windows;
   using ErenLib;

@@ -3,7 +3,7 @@ using WinApi;
 using ErenLib.Extensions;
 using System.Collections.Generic;
 
-namespace AlroRia.FenraTro.ChatDeskNs.Automators.DeskAutomators
+namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
 	/// <summary>
 	/// 采用CEF浏览器技术

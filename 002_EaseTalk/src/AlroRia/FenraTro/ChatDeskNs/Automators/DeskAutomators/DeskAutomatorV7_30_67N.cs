@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using WinApi;
 
-namespace AlroRia.FenraTro.ChatDeskNs.Automators.DeskAutomators
+namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
 	/// <summary>
 	/// 7.30.67后只有一级窗口

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using WinApi;
 
-namespace AlroRia.FenraTro.ChatDeskNs.Automators.DeskAutomators
+namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
     /// <summary>
     /// 7.35.80+采用CEF浏览器技术

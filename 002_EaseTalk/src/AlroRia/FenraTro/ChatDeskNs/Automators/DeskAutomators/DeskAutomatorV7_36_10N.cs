@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using WinApi;
 
-namespace AlroRia.FenraTro.ChatDeskNs.Automators.DeskAutomators
+namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
 	/// <summary>
 	/// Changes only one window path and the buyer-name click point; everything else comes from

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using WinApi;
 
-namespace AlroRia.FenraTro.ChatDeskNs.Automators.DeskAutomators
+namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
 	class DeskAutomatorV7_37_50N : DeskAutomatorV7_36_13N
 	{

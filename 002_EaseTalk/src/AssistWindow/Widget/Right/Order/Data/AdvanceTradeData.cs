@@ -1,6 +1,6 @@
 using EaseTalk.AssistWindow.Widget.Right.Order.RightBoard;
 using EaseTalk.TopApi.TradeNs;
-using SollalioLib.Extensions;
+using ErenLib.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using SollalioLib.Extensions;
+using ErenLib.Extensions;
 using SuperSocket.ClientEngine;
 using System;
 using System.Collections.Concurrent;

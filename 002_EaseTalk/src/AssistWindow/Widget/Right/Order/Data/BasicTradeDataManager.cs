@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
-using VelsaVo.Extensions;
+using ErenLib.Extensions;
 using Top.Api.Domain;
 using EaseTalk.TopApi.TradeNs;
 using System.Threading.Tasks;

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using Top.Api.Domain;
 using EaseTalk.TopApi.ItemInfoDown;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
-using SollalioLib;
-using SollalioLib.Extensions;
+using ErenLib;
+using ErenLib.Extensions;
 using EaseTalk.KCommon;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
