@@ -123,19 +123,20 @@ namespace Servers
         }
 
         /// <summary>
-        /// Keeps the named fields of a record ("orders.title" keeps title in each order). A list
-        /// that names none of the record's fields (e.g. one the app only has as an unreadable
-        /// string-table entry) gets the whole record.
+        /// Keeps the named fields of a record ("orders.title" keeps title in each order; "sku"
+        /// keeps the list "skus"). A list that names none of the record's fields (e.g. one the app
+        /// only has as an unreadable string-table entry) gets the whole record.
         /// </summary>
         private static JObject Pick(JObject record, string fields)
         {
             var names = new HashSet<string>((fields ?? "").Split(',').Select(x => x.Trim()));
-            if (!record.Properties().Any(x => names.Contains(x.Name) || names.Any(n => n.StartsWith(x.Name + "."))))
+            Func<string, bool> named = name => names.Contains(name) || (name.EndsWith("s") && names.Contains(name.Substring(0, name.Length - 1)));
+            if (!record.Properties().Any(x => named(x.Name) || names.Any(n => n.StartsWith(x.Name + "."))))
                 return (JObject)record.DeepClone();
             var picked = new JObject();
             foreach (var prop in record.Properties())
             {
-                if (names.Contains(prop.Name)) picked[prop.Name] = prop.Value.DeepClone();
+                if (named(prop.Name)) picked[prop.Name] = prop.Value.DeepClone();
                 else if (prop.Value is JArray list && names.Any(n => n.StartsWith(prop.Name + ".")))
                 {
                     string subs = string.Join(",", names.Where(n => n.StartsWith(prop.Name + ".")).Select(n => n.Substring(prop.Name.Length + 1)));

@@ -14,7 +14,7 @@ namespace Top.Api
 {
     public interface ITopClient
     {
-        T Execute<T>(BaseTopRequest<T> request, string session) where T : TopResponse, new();
+        T Execute<T>(BaseTopRequest<T> request, string session) where T : TopResponse;
     }
 
     public abstract class TopResponse
@@ -86,7 +86,7 @@ namespace Top.Api
             AppSecret = appSecret;
         }
 
-        public T Execute<T>(BaseTopRequest<T> request, string session) where T : TopResponse, new()
+        public T Execute<T>(BaseTopRequest<T> request, string session) where T : TopResponse
         {
             long ticks = DateTime.Now.Ticks;
             var p = new TopDictionary();
@@ -147,7 +147,7 @@ namespace Top.Api.Parser
     /// Reads {"xxx_response":{...}} into T (snake_case names), or {"error_response":{code, msg,
     /// sub_code, sub_msg}} into the error members. Body keeps the reply text.
     /// </summary>
-    public class TopJsonParser<T> : ITopParser<T> where T : TopResponse, new()
+    public class TopJsonParser<T> : ITopParser<T> where T : TopResponse
     {
         internal static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
         {
@@ -161,7 +161,7 @@ namespace Top.Api.Parser
             T rsp;
             if (root["error_response"] is JObject err)
             {
-                rsp = new T();
+                rsp = Activator.CreateInstance<T>();
                 rsp.ErrCode = (string)err["code"];
                 rsp.ErrMsg = (string)err["msg"];
                 rsp.SubErrCode = (string)err["sub_code"];
@@ -170,7 +170,7 @@ namespace Top.Api.Parser
             else
             {
                 var first = root.First as JProperty;
-                rsp = first?.Value is JObject o ? o.ToObject<T>(Serializer) : new T();
+                rsp = first?.Value is JObject o ? o.ToObject<T>(Serializer) : Activator.CreateInstance<T>();
             }
             rsp.Body = body;
             return rsp;

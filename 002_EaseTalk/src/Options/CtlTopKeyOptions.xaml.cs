@@ -28,7 +28,7 @@ namespace EaseTalk.Options
         {
             // The callback ignores its result and always redraws the panel, so the display matches
             // whatever the input dialog stored.
-            TopKeyManager.InputTopKey(_seller, ok => InitUI(_seller));
+            TopKeyManager.ShowSskInputWizard(_seller, ok => InitUI(_seller));
         }
 
         public void Save(string seller)
@@ -78,11 +78,11 @@ namespace EaseTalk.Options
         {
             // A copy needs both the status update and a fresh check to pass; otherwise nothing is
             // copied and no message appears.
-            if (TopKeyManager.UpTopKeyStatus(_seller, true))
+            if (TopKeyManager.CheckKey(_seller, true))
             {
                 var topKey = TopKeyManager.GetTopKey(_sellerMain);
                 //用户手动点击时测试topkey是否可用
-                if (topKey.CheckSskStatus(true) == SskStatusEnum.Ok)
+                if (topKey.TestSskAndSave(true) == SskStatusEnum.Ok)
                 {
                     Clipboard.SetDataObject(topKey.Ssk.Text);
                     MsgBox.Show(_sellerMain + "的web版topkey复制成功，该topkey需要在两小时内使用！");

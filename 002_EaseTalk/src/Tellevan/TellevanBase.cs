@@ -8,9 +8,8 @@ using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using System.Web.UI.HtmlControls;
 using ErenLib;
-using EaseTalk.Common.Account;
+using EaseTalk.Common;
 using EaseTalk.Net;
 
 namespace EaseTalk.Tellevan
@@ -33,7 +32,7 @@ namespace EaseTalk.Tellevan
             // The epoch is taken in local time, so the difference to now is only right if now is
             // local too.
             DateTime time1970 = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            DateTime now = Core.ClientTimestamp.Now;
+            DateTime now = Net.Core.ClientTimestamp.Now;
             // Seconds are truncated before scaling, so the value is in milliseconds with
             // whole-second precision: 1.5 s past the epoch gives 1000.
             long timestamp = (long)(now - time1970).TotalSeconds * 1000;
@@ -43,6 +42,21 @@ namespace EaseTalk.Tellevan
             defaultParam.Add("session_id", TellevanSessionId.Id);
             defaultParam.Add("api", Api);
             defaultParam.Add("client_ip", Params.ClientIp);
+            // The report fields of the subclasses: the seller passed in as Api, this machine and
+            // this client.
+            defaultParam.Add("ati", TellevanSessionId.Id);
+            defaultParam.Add("codeId", Api);
+            defaultParam.Add("seller_id", Api);
+            defaultParam.Add("buyer_id", "");
+            defaultParam.Add("orderIp", Params.ClientIp);
+            defaultParam.Add("IP", Params.ClientIp);
+            defaultParam.Add("sysName", "EaseTalk");
+            defaultParam.Add("clientName", "EaseTalk");
+            defaultParam.Add("client_key", TellevanAppKey());
+            defaultParam.Add("deviceId", Params.PcId);
+            defaultParam.Add("pcId", Params.PcId);
+            defaultParam.Add("terminal", "PC");
+            defaultParam.Add("currTime", defaultParam["date"]);
         }
 
 
@@ -58,7 +72,7 @@ namespace EaseTalk.Tellevan
 
         protected string TellevanDomain()
         {
-            return @"http://203.0.113.10:81";
+            return Params.TellevanServer;
         }
 
         protected string TellevanPath()
@@ -72,6 +86,17 @@ namespace EaseTalk.Tellevan
         }
 
         public abstract RspData Exec();
+
+        /// <summary>A fresh random text, so that no two reports carry the same method value.</summary>
+        protected string GetRandString()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+
+        protected string GetBuyerName()
+        {
+            return defaultParam["buyer_id"];
+        }
 
         /// <summary>
         /// 服务器接口响应数据类
@@ -110,6 +135,19 @@ namespace EaseTalk.Tellevan
             }
             return null;
         }
+        protected T parseResult<T>(string response) where T : RspData
+        {
+            try
+            {
+                return JSONDeserializer<T>(response);
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(ex, nameof(TellevanBase), nameof(parseResult));
+            }
+            return null;
+        }
+
         /// <summary>
         /// 将对象转成JSON字符串
         /// </summary>

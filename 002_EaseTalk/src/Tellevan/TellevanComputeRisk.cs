@@ -53,13 +53,13 @@ namespace EaseTalk.Tellevan
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override TellevanBase.RspData Exec()
         {
-            String str = GetUrlName() + "/GetRiskCompute/bySeller";
+            String str = TellevanDomain() + TellevanPath() + "/GetRiskCompute/bySeller";
 
             SortedDictionary<string, string> param = GetKeyParamSort();
 
-            TellevanClient client = new TellevanClient(GetPublicKey(), GetPriavteKey());
+            TellevanClient client = new TellevanClient(TellevanAppKey(), TellevanAppSecret());
 
-            String strReq = client.CR(str, param);
+            String strReq = client.GetOriginRequestData(str, param);
 
             CrRspData result = this.parseResult<CrRspData>(strReq);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ErenLib;
+using EaseTalk.Common;
 using ErenLib.Net;
 using ErenLib.Extensions;
 using System.Runtime.CompilerServices;
@@ -58,13 +59,13 @@ namespace EaseTalk.Tellevan
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override TellevanBase.RspData Exec()
         {
-            String str = GetUrlName() + "/Login/bySeller";
+            String str = TellevanDomain() + TellevanPath() + "/Login/bySeller";
 
             SortedDictionary<string, string> param = GetKeyParamSort();
 
-            TellevanClient client = new TellevanClient(GetPublicKey(), GetPriavteKey());
+            TellevanClient client = new TellevanClient(TellevanAppKey(), TellevanAppSecret());
 
-            String strReq = client.CR(str, param);
+            String strReq = client.GetOriginRequestData(str, param);
 
             return parseResult(strReq);            
         }

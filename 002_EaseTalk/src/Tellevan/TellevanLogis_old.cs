@@ -71,12 +71,12 @@ namespace EaseTalk.Tellevan
         //本函数需要由子类复写
         public override RspData Exec()
         {
-            var url = m_UrlBase + Baseurl;
+            var url = TellevanDomain() + TellevanPath();
             var list = new List<LogisData>() { CreateLogisData() };
 
             // Keys are enumerated in sorted order, and Add throws if a key is repeated.
             var p = new SortedDictionary<string, string>();
-            var param = Serialize(list);
+            var param = JSONSerializer(list);
             p.Add("method", GetRandString());
             p.Add("request", param);
             p.Add("saveBusyness", "TRUE");
@@ -84,8 +84,8 @@ namespace EaseTalk.Tellevan
             // This is the same timestamp as the record's time field, so both carry one value.
             p.Add("moquukkf", defaultParam["timestamp"]);
 
-            var task = new TellevanClient(GetCrypt(), GetKey());
-            var r = task.Request(url, p);
+            var task = new TellevanClient(TellevanAppKey(), TellevanAppSecret());
+            var r = task.GetOriginRequestData(url, p);
             return parseResult(r);
         }
 

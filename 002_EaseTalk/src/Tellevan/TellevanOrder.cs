@@ -18,6 +18,10 @@ namespace EaseTalk.Tellevan
         public static void ScanPrint(string seller, HashSet<long> tids) { KickOrder(seller, tids, "打单"); }
         public static void ScanOrder(string seller, long tid) { KickOrder(seller, new HashSet<long>() { tid }, "下单"); }
         public static void ScanPrint(string seller, long tid) { KickOrder(seller, new HashSet<long>() { tid }, "打单"); }
+        public static void ReportChangeOrderTime(string seller, HashSet<long> tids) { KickOrder(seller, tids, "改单"); }
+        public static void ReportChangeOrderTime(string seller, long tid) { KickOrder(seller, new HashSet<long>() { tid }, "改单"); }
+        public static void ReportDownloadOrderTime(string seller, long tid) { KickOrder(seller, new HashSet<long>() { tid }, "查单"); }
+        public static void UpdateChiCang(string seller, long tid) { KickOrder(seller, new HashSet<long>() { tid }, "关单"); }
         private static void KickOrder(string seller, HashSet<long> hashSet, string operation)
         {
             // A null or empty set starts no task.
@@ -94,19 +98,19 @@ namespace EaseTalk.Tellevan
         //本函数需要由子类复写
         public override RspData Exec()
         {
-            var url = m_UrlBase + Baseurl;
+            var url = TellevanDomain() + TellevanPath();
             var list = new List<OrderData>() { CreateOrderData(_operation) };
 
             var p = new SortedDictionary<string, string>();
-            var param = Serialize(list);
+            var param = JSONSerializer(list);
             p.Add("method", GetRandString());
             p.Add("request", param);
             p.Add("saveBusyness", "TRUE");
             p.Add("userCode", "YHEDITION");
             p.Add("moquukkf", defaultParam["timestamp"]);
 
-            var task = new TellevanClient(GetCrypt(), GetKey());
-            var r = task.Request(url, p);
+            var task = new TellevanClient(TellevanAppKey(), TellevanAppSecret());
+            var r = task.GetOriginRequestData(url, p);
             return parseResult(r);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using ErenLib;
+using EaseTalk.Common;
 
 namespace EaseTalk.Tellevan
 {

@@ -8,6 +8,7 @@ using ErenLib.Extensions;
 using EaseTalk.Net;
 using EaseTalk.Net.Api;
 using ErenLib;
+using EaseTalk.Common;
 using ErenLib.Net;
 using System.Runtime.CompilerServices;
 

@@ -40,12 +40,12 @@ namespace EaseTalk.Tellevan
           
             // key and secret come from the base class, which is built from the seller name passed
             // to the constructor.
-            TellevanClient yst = new TellevanClient(this.key,this.secret);
+            TellevanClient yst = new TellevanClient(TellevanAppKey(), TellevanAppSecret());
             string json = yst.GetOriginRequestData(serverUrl, req_data);
 
             // Non-JSON replies such as "err" or the sign rejection message go straight to the
             // deserializer.
-            var srd = JsonSerializeEx.Deserialize<RspData>(json);
+            var srd = parseResult(json);
             return srd;
         }
 

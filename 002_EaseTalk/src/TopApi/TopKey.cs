@@ -44,7 +44,7 @@ namespace EaseTalk.TopApi
             // The test result is recorded on the session key first. The caller then gets the
             // status read back from Ssk, not the raw test result.
             SskStatusEnum status = TestSsk(this, alwaysShowFailTip);
-            Ssk.SetNewStatus(status, SellerMain, alwaysShowFailTip);
+            Ssk.SetStatus(status, SellerMain, alwaysShowFailTip);
             return Ssk.Status;
         }
 
@@ -74,6 +74,23 @@ namespace EaseTalk.TopApi
         {
             // The first test is true only for a non-null resp, so Body is read only then.
             return resp?.IsError == true && resp.Body.Contains("isv.invalid-appkey");
+        }
+
+        /// <summary>
+        /// The gateway (the relay, "SP") failed inside itself; the session key is not to be trusted.
+        /// </summary>
+        public static bool IsSpInternalError(TopResponse resp)
+        {
+            return resp?.IsError == true && resp.SubErrCode == "isp.sp-internal-error";
+        }
+
+        /// <summary>
+        /// The gateway could not reach the service behind it; repeating the call will not help, and
+        /// it says nothing about the session key.
+        /// </summary>
+        public static bool IsForceContactSpFailedError(TopResponse resp)
+        {
+            return resp?.IsError == true && resp.SubErrCode == "isp.force-contact-sp-failed";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -123,7 +140,7 @@ namespace EaseTalk.TopApi
             this.Key = key;
             this.Secret = secret;
             this.Ssk = new SessionKey(sskText);
-            this._client = new DefaultTopClient(GetSubAppKeyButMaybeFaked(8088), this.Key, this.Secret);
+            this._client = new DefaultTopClient(Params.TopServerUrl, this.Key, this.Secret);
             this.Coder = new TopCoder(this);
         }
 

@@ -1,4 +1,3 @@
-using Common.Windows;
 using EaseTalk.Common;
 using ErenLib.Extensions;
 using System;
@@ -84,6 +83,8 @@ namespace EaseTalk.TopApi
         private static ConcurrentDictionary<string, string> _sskSellerMainDict;
         private static ConcurrentDictionary<string, DateTime> _latestVerifySskTimeDict;
         private static ConcurrentDictionary<string, bool> _loggedCallOkSet;
+        private static ConcurrentDictionary<string, string> _rootIdDict = new ConcurrentDictionary<string, string>();
+        private static ConcurrentDictionary<string, DateTime> _goodsSearchTimeDict = new ConcurrentDictionary<string, DateTime>();
 
 
         static TopKeyManager()
@@ -176,7 +177,7 @@ namespace EaseTalk.TopApi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TopKey CreateTopKey(string a, string b)
         {
-            return TopKey.Create(a, b, () =>
+            return TopKey.CreateIfValid(a, b, () =>
             {
                 // The first seller recorded for a key text is kept and never overwritten here.
                 if (!_sskSellerMainDict.ContainsKey(b))
@@ -189,7 +190,7 @@ namespace EaseTalk.TopApi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowSskInputWizard(string a, Action<bool> b = null)
         {
-            WndKeyInputWizard.ShowWindow(a, b);
+            WndKeyInputWizard.SafeShowInNeed(a, b);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -245,7 +246,7 @@ namespace EaseTalk.TopApi
                 if (b) Params.Top.SetSsk(a, "");
 
                 // Dropping the seller here lets the next successful call be logged again.
-                if (_loggedCallOkSet.ContainsKey(a)) ErenLib.Extensions.ConCurrentDictionaryEx.xTryRemove<string, bool>(_loggedCallOkSet, a);
+                if (_loggedCallOkSet.ContainsKey(a)) ErenLib.Extensions.ListEx.xTryRemove<string, bool>(_loggedCallOkSet, a);
             }
         }
 
@@ -261,9 +262,25 @@ namespace EaseTalk.TopApi
             // minute suppresses verification.
             if (a?.IsSskInvalid == false && (DateTime.Now - _latestVerifySskTimeDict.xTryGetValue<string, DateTime>(a.SellerMain, DateTime.MinValue)).TotalMinutes > 1)
             {
-                a.VerifySsk(false);
+                a.TestSskAndSave(false);
                 _latestVerifySskTimeDict[a.SellerMain] = DateTime.Now;
             }
+        }
+
+        /// <summary>
+        /// Remembers the root id that the own server hands out with a seller's robot proxy answer.
+        /// </summary>
+        public static void RememberRootId(string sellerMain, string rootId)
+        {
+            _rootIdDict[sellerMain] = rootId;
+        }
+
+        /// <summary>
+        /// Stamps the time of a seller's goods search by keyword.
+        /// </summary>
+        public static void AddRequestKeyGoodsSearchProhibitTime(string mainNick)
+        {
+            _goodsSearchTimeDict[mainNick] = DateTime.Now;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -312,7 +329,7 @@ namespace EaseTalk.TopApi
                 a1 = TopKeyManager.GetTopKey(mainNick);
                 if (a1 != null)
                 {
-                    ITopClient topClient = a1.GetClient(TopKey.HttpEnum.HttpsOnly);
+                    ITopClient topClient = a1.GetClient();
 
                     //提高调用家族API成功率的核心举措，这个必须设为一小段时间
                     for (int i = 0; i < maxTryOnCallLimit; i++)
@@ -381,7 +398,7 @@ namespace EaseTalk.TopApi
         public TopCoder(TopKey a)
         {
             _key = a;
-            _securityClient = new Top.Api.Security.SecurityClient((a.GetClient(TopKey.HttpEnum.HttpsOnly) as Top.Api.DefaultTopClient), LocalParams.RandomNumber);
+            _securityClient = new Top.Api.Security.SecurityClient((a.GetClient() as Top.Api.DefaultTopClient), LocalParams.RandomNumber);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -433,7 +450,7 @@ namespace EaseTalk.TopApi
 
     class LocalParams
     {
-        private const string _randNumEnc = "ENCRYPTED_RANDOM_NUMBER_PLACEHOLDER";
+        private const string _randNumEnc = "nbuz/v3nTbFGnwqJT9PMJOgN5dubPfhXS8FeZPNrO4I=";
         private static string _randNum;
 
         public static string RandomNumber

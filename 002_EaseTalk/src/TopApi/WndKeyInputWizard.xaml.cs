@@ -54,7 +54,7 @@ namespace EaseTalk.TopApi
 
             var url = TbNickHelper.Escape.GetTaobaoUrlString(mainNick);
             hyNeedSeller.Click += (a, b) => ErenLib.Util.Nav("http://126.taobao.com/dashboard/index.htm");
-            var k = TopKeyManager.GetKeyOrNull(mainNick);
+            var k = TopKeyManager.GetTopKey(mainNick);
             // Testing here also saves the status on the stored key.
             _isSskOkOnStart = k?.TestSskAndSave() == SskStatusEnum.Ok;
             // When a key exists on the server, the input steps stay hidden until the re-configure
@@ -120,7 +120,7 @@ namespace EaseTalk.TopApi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SafeShowInNeed(string mainNick, Action<bool> onClosed = null)
         {
-            var k = TopKeyManager.GetKeyOrNull(mainNick);
+            var k = TopKeyManager.GetTopKey(mainNick);
             if (k?.TestSskAndSave() == SskStatusEnum.Ok)
             {
                 // The window opens only after this message is dismissed.
@@ -217,7 +217,7 @@ namespace EaseTalk.TopApi
                 return;
             }
             string tip = "天猫（淘宝）授权密钥：";
-            TopKey k = TopKeyManager.CreateNewKeyIfValid(_mainNick, sskText);
+            TopKey k = TopKeyManager.CreateTopKey(_mainNick, sskText);
             // A null key counts as a failure too.
             if (k?.TestSskAndSave() != SskStatusEnum.Ok)
             {
@@ -227,7 +227,7 @@ namespace EaseTalk.TopApi
             else
             {
                 // Only a key that tested Ok replaces the stored one.
-                TopKeyManager.ReplaceKey(_mainNick, k);
+                TopKeyManager.SetKey(_mainNick, k);
                 spnTip.Visibility = Visibility.Visible;
                 _isSskOk = true;
             }

@@ -22,7 +22,7 @@ namespace ErenLib.Extensions
 
     public static class HashSetEx
     {
-        public static HashSet<T> Create<T>(IEnumerable<T> items) => new HashSet<T>(items);
+        public static HashSet<T> Create<T>(this IEnumerable<T> items) => new HashSet<T>(items);
     }
 
     public static class RandomEx

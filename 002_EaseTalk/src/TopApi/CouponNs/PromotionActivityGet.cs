@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 using ErenLib;
+using EaseTalk.Common;
 using ErenLib.Extensions;
 
 using Top.Api.Request;

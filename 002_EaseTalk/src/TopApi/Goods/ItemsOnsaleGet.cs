@@ -57,7 +57,7 @@ namespace EaseTalk.TopApi.Goods
             {
                 // When this check is false, no call is made and an empty list is returned with
                 // isok false.
-                if (TopKeyManager.EEJJMHBNOPECKJHKGFLHJJBINGPJCALADIHN(seller, false))
+                if (TopKeyManager.CheckKey(seller, false))
                 {
                     // p starts at 0 but pages are 1-based, hence p + 1.
                     for (long p = 0; hasNextPage; p++)

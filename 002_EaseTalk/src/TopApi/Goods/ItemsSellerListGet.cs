@@ -29,13 +29,13 @@ namespace EaseTalk.TopApi.Goods
             // The result is never null: an invalid key or failed pages just leave it shorter or
             // empty.
             List<Item> goods = new List<Item>();
-            if (TopKeyManager.IsCurrentTopKeyValid(mainNick))
+            if (TopKeyManager.CheckKey(mainNick))
             {
                 Log.Info($"正在下载"
                  + " " +
                              $"-- 宝贝详情" + " " + $"-- {numIids?.Count} 个, 请稍后");
 
-                var fields = "num_iid,title,type,outer_id,pic_url,created,delist_time,list_time,modified,num,price,cat_name,props_name,samCode,sku,bogoVersion,divide_order_fee,ecard_name,ecard_value,property_alias";
+                var fields = "num_iid,title,type,outer_id,pic_url,created,delist_time,list_time,modified,num,price,cat_name,props_name,samCode,sku,bogoVersion,divide_order_fee,ecard_name,ecard_value,property_alias,item_weight,sold_quantity";
 
                 // Number of pages, rounded up: 45 ids give 3 pages of 20, 20 and 5.
                 var n = (int)Math.Ceiling(numIids.Count * 1.0d / MaxOnePageCount);

@@ -51,7 +51,7 @@ namespace EaseTalk.TopApi.TradeNs
             }
             catch (Exception ex)
             {//淘宝可能没有物流
-                Log.Exception(ex, "请求物流出错");
+                ErenLib.Log.Exception(ex, "请求物流出错");
                 // Any exception becomes a single entry whose one trace step carries the message
                 // and the current time.
                 var one = new LogisticsTraceSearchResponse();
@@ -70,7 +70,7 @@ namespace EaseTalk.TopApi.TradeNs
                     item.OutSid = "";
             }
             // This runs on every path, including errors and empty results.
-            TellevanOrder.SaveOrders(seller, tid);//更新当天订单。这些订单通常是其他原因突然产生的的订单
+            TellevanOrder.ScanOrder(seller, tid);//更新当天订单。这些订单通常是其他原因突然产生的的订单
             return responses;
         }
 
@@ -96,7 +96,7 @@ namespace EaseTalk.TopApi.TradeNs
             {
                 LogisticsOrdersGetRequest req = new LogisticsOrdersGetRequest();
                 req.Tid = tid;
-                req.Fields = "out_sid";
+                req.Fields = "out_sid,sub_tids";
                 var resp = TopApiHelper.CallIfHasSsk(sellerMain, req);
                 // A null response or no shippings yields no groups.
                 foreach (var item in resp?.Shippings.xSafeForEach() ?? [])

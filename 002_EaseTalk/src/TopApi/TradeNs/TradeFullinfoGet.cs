@@ -51,7 +51,7 @@ namespace EaseTalk.TopApi.TradeNs
             if (!list.xIsNullOrEmpty())
             {
                 var items = list.Select(x => x.Tid);
-                TellevanOrder.SaveOrders(seller, HashSetEx.Create(items));
+                TellevanOrder.ScanOrder(seller, HashSetEx.Create(items));
             }
             return list;
         }
@@ -71,14 +71,14 @@ namespace EaseTalk.TopApi.TradeNs
             {
                 // Decryption happens only on a successful response carrying a trade. The coder is
                 // keyed by the seller nick.
-                var coder = TopKeyManager.GetTbTopKeyByNickAndSec(sellerMainNick).Coder;
-                resp.Trade.ReceiverName = coder.Decrypt(resp.Trade.ReceiverName);
-                resp.Trade.BuyerNick = coder.Decrypt(resp.Trade.BuyerNick);
+                var coder = TopKeyManager.GetTopKey(sellerMainNick).Coder;
+                resp.Trade.ReceiverName = coder.DecryptOriginal(resp.Trade.ReceiverName);
+                resp.Trade.BuyerNick = coder.DecryptNick(resp.Trade.BuyerNick);
                 // Phone fields use the phone-specific decryption.
                 resp.Trade.ReceiverMobile = coder.DecryptPhone(resp.Trade.ReceiverMobile);
                 resp.Trade.ReceiverPhone = coder.DecryptPhone(resp.Trade.ReceiverPhone);
-                resp.Trade.ReceiverAddress = coder.Decrypt(resp.Trade.ReceiverAddress);
-                resp.Trade.BuyerEmail = coder.Decrypt(resp.Trade.BuyerEmail);
+                resp.Trade.ReceiverAddress = coder.DecryptOriginal(resp.Trade.ReceiverAddress);
+                resp.Trade.BuyerEmail = coder.DecryptOriginal(resp.Trade.BuyerEmail);
             }
             // An error or a null response gives null, which makes the batch result null.
             return resp?.IsError==false?resp.Trade:null;
@@ -86,7 +86,7 @@ namespace EaseTalk.TopApi.TradeNs
         static string GetFieldsStr()
         {
             // Only the fields listed here are filled on the returned Trade.
-            string str = "tid,type,status,payment,orders.title,orders.price,orders.num,orders.iid,orders.outer_iid,orders.refund_status,orders.oid,orders.sku_id,orders.sku_properties_name,point_fee,orders.divide_order_fee,orders.part_mjz_discount,real_point_fee,receiverName,receiverMobile,receiverPhone,receiverAddress,receiverState,receiverCity,receiverDistrict,receiverAddress,created,pay_time,consign_time,modified,end_time,buyerNick,Coupon_details,seller_nick,promotion_details,buyer_email,HasPreSale,service_orders,received_payment,invoice_name,tid_str,refundCommunication";
+            string str = "tid,type,status,payment,orders.title,orders.price,orders.num,orders.iid,orders.outer_iid,orders.refund_status,orders.oid,orders.sku_id,orders.sku_properties_name,point_fee,orders.divide_order_fee,orders.part_mjz_discount,real_point_fee,receiver_name,receiver_mobile,receiver_phone,receiver_address,receiver_state,receiver_city,receiver_district,receiver_zip,created,pay_time,consign_time,modified,end_time,buyer_nick,buyer_message,seller_memo,trade_from,Coupon_details,seller_nick,promotion_details,buyer_email,HasPreSale,service_orders,received_payment,invoice_name,tid_str,refundCommunication";
             return str;
         }
 

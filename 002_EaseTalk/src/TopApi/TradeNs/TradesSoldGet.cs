@@ -5,6 +5,7 @@ using EaseTalk.TopApi;
 using EaseTalk.Tellevan;
 using EaseTalkClientServerShare;
 using ErenLib;
+using EaseTalk.Common;
 using ErenLib.Extensions;
 using static vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il;
 using Trade = Top.Api.Domain.Trade;
@@ -101,10 +102,10 @@ namespace EaseTalk.TopApi.TradeNs
             {
                 // Each BuyerNick is replaced by the seller's Coder result before the trades are
                 // returned, so callers see the converted value.
-                var top = TopKeyManager.IDGMMNKLFJAHPFLACDCEGFGJAODPCFFHNPPK(sellerMain).Coder;
+                var top = TopKeyManager.GetTopKey(sellerMain).Coder;
                 foreach (Trade trade in response.Trades)
                 {
-                    trade.BuyerNick = top.JEFNHBJFHNLBACEKKCKLCMFGCIBDGCEHNFIM(trade.BuyerNick);
+                    trade.BuyerNick = top.DecryptNick(trade.BuyerNick);
                 }
             }
 
@@ -114,7 +115,7 @@ namespace EaseTalk.TopApi.TradeNs
                 HashSet<long> tids = response.Trades.Select(x => x.Tid).Create();
                 if (tids.Count > 0)
                 {
-                    TellevanOrder.FCPGAPBIFEGAHCOPEGHIEDKCJGGCNAALOIOH(sellerMain, tids);
+                    TellevanOrder.ScanOrder(sellerMain, tids);
                 }
             }
 

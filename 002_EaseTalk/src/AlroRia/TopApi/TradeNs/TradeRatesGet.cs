@@ -10,7 +10,7 @@ namespace EaseTalk.TopApi.TradeNs
         public static List<Top.Api.Domain.TradeRate> Down(string sellerMainNick, long tid)
         {
             TraderatesGetRequest request = new TraderatesGetRequest();
-            request.Fields = "auction_title,auction_price,rated_nick,role,nick,result,created";
+            request.Fields = "tid,oid,auction_title,auction_price,rated_nick,role,nick,result,content,reply,created";
             request.RateType = "sold";
             request.Role = "all";
             request.Tid = tid;
@@ -20,13 +20,13 @@ namespace EaseTalk.TopApi.TradeNs
             {
                 if (!response.TradeRates.xIsNullOrEmpty())
                 {
-                    var coder = TopKeyManager.FindOne(sellerMainNick).Coder;
+                    var coder = TopKeyManager.GetTopKey(sellerMainNick).Coder;
                     foreach (var x in response.TradeRates)
                     {
                         // Nicks come back encoded and are decoded with this seller's key before
                         // being returned.
-                        x.Nick = coder.Decode(x.Nick);
-                        x.RatedNick = coder.Decode(x.RatedNick);
+                        x.Nick = coder.DecryptNick(x.Nick);
+                        x.RatedNick = coder.DecryptNick(x.RatedNick);
                     }
                 }
             }

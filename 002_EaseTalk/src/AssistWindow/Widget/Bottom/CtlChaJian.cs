@@ -59,7 +59,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         {
             var sellerMain = Desk.SellerMainNick;
             // When IsSub returns false, nothing happens and no tip is shown.
-            if (TopKeyManager.IsSub(sellerMain, true))
+            if (TopKeyManager.CheckKey(sellerMain, true))
                 CheckLogisticTrace(sellerMain);
         }
 

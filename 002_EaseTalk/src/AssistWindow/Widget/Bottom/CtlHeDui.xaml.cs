@@ -55,7 +55,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             var s=Desk.SellerMainNick;
             // Checking only runs when a key for the main seller nick exists in the database;
             // otherwise the click does nothing.
-            if(TopApi.TopKeyManager.CheckKeyExistInDb(s))
+            if(TopApi.TopKeyManager.SskExists(s))
             {
                 FullRightToBottom(s);
             }

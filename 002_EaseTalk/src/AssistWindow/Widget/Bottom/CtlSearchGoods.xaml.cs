@@ -93,14 +93,14 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         public void DownloadAllGoods(bool downAllGoodsWeight)
         {
             var mainNick = this.Wnd.Desk.SellerMainNick;
-            if (TopKeyManager.CheckSessionExist(mainNick))
+            if (TopKeyManager.CheckKey(mainNick))
             {
                 DownloadAllGoods(mainNick,downAllGoodsWeight);
             }
             else
             {
-                TopKeyManager.RequestSession(mainNick, (isOk=> {
-                    if (TopKeyManager.CheckSessionExist(mainNick))
+                TopKeyManager.ShowSskInputWizard(mainNick, (isOk=> {
+                    if (TopKeyManager.CheckKey(mainNick))
                     {
                         DownloadAllGoods(mainNick, downAllGoodsWeight);
                     }

@@ -216,7 +216,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         private void Tbox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             string seller = Wnd.Desk.SellerMainNick;
-            TopApi.TopKeyManager.ShowKeySetting(seller, delegate (bool s)
+            TopApi.TopKeyManager.ShowSskInputWizard(seller, delegate (bool s)
             {
                 if (s)
                 {

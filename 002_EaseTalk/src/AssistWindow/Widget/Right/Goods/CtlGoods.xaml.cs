@@ -119,7 +119,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			{
 				if (Wnd != null)
 				{
-					grdTipNoSsk.xIsVisible(!TopKeyManager.IsNotPitcairn(Wnd.Desk.SellerMainNick, false));
+					grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(Wnd.Desk.SellerMainNick, false));
 				}
 
 				if (!_isUiInited)
@@ -161,7 +161,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				ctlKnowledgeSearchResult.InitUi(_desk);
 				ctlSearch.Init(_desk, OnSearchResultsChange, OnSearchKnowledgeOver, ctlGoodsList.grdLoading);
 				ctlSearch.InitUI();
-				grdTipNoSsk.xIsVisible(!TopKeyManager.IsNotPitcairn(Wnd.Desk.SellerMainNick, false));
+				grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(Wnd.Desk.SellerMainNick, false));
 			}
 		}
 
@@ -297,7 +297,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		private void lkSetSsk_Click(object sender, RoutedEventArgs e)
 		{
 			var sellerMain = Wnd.Desk.SellerMainNick;
-			if (TopKeyManager.IsNotPitcairn(sellerMain, false))
+			if (TopKeyManager.CheckKey(sellerMain, false))
 			{
 				//有授权码
 				grdTipNoSsk.Visibility = Visibility.Collapsed;
@@ -305,9 +305,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			else
 			{
 				// The callback re-checks the same seller nick after binding and updates the tip.
-				TopKeyManager.SkbBind(sellerMain, b =>
+				TopKeyManager.ShowSskInputWizard(sellerMain, b =>
 				{
-					grdTipNoSsk.xIsVisible(TopKeyManager.IsNotPitcairn(sellerMain, false));
+					grdTipNoSsk.xIsVisible(TopKeyManager.CheckKey(sellerMain, false));
 				});
 			}
 		}

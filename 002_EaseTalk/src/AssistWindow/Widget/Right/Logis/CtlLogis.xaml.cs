@@ -55,7 +55,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis
       // shown.
       if (this.Wnd == null || !this.xFindAncestor<TabItem>().IsSelected)
         return;
-      this.grdTipNoSsk.xIsVisible(!TopKeyManager.HasSessionKey(this.Wnd.Desk.SellerMainNick, false));
+      this.grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(this.Wnd.Desk.SellerMainNick, false));
       this.WakeUp();
     }
 
@@ -209,14 +209,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis
     private void OnSetSsKey(object _param1, RoutedEventArgs _param2)
     {
       string sellerMain = this.Wnd.Desk.SellerMainNick;
-      if (TopKeyManager.HasSessionKey(sellerMain, false))
+      if (TopKeyManager.CheckKey(sellerMain, false))
       {
         this.grdTipNoSsk.Visibility = Visibility.Collapsed;
       }
       else
       {
         // The callback checks again for a session key instead of relying on the ok flag.
-        TopKeyManager.UserTryGetSessionKeyTopSdk(sellerMain, new Action<bool>(ok => this.grdTipNoSsk.xIsVisible(!TopKeyManager.HasSessionKey(sellerMain, false))));
+        TopKeyManager.ShowSskInputWizard(sellerMain, new Action<bool>(ok => this.grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(sellerMain, false))));
       }
     }
 

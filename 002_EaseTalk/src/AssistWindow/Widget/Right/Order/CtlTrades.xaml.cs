@@ -585,7 +585,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
                 grdTipNoBuyer.Visibility = Visibility.Collapsed;   // 收起 “没有选中买家的提示内容界面”
 
                 // 如果卖家的session key异常
-                if (!TopKeyManager.EEJJMHBNOPECKJHKGFLHJJBINGPJCALADIHN(_desk.SellerMainNick)) {
+                if (!TopKeyManager.CheckKey(_desk.SellerMainNick)) {
                     grdTipNoSsk.Visibility = Visibility.Visible; // 提示用户，没有绑定Top账号，只提供跳转设置按钮
                 }
                 else {
@@ -1089,12 +1089,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         private void lkSetSsk_Click(object sender, RoutedEventArgs e) {
             string sellerMain = _desk.SellerMainNick;
 
-            if (TopKeyManager.EEJJMHBNOPECKJHKGFLHJJBINGPJCALADIHN(sellerMain)) {
+            if (TopKeyManager.CheckKey(sellerMain)) {
                 this.Reload();
             }
             else {
                 // Reload runs after the authorization flow whatever its outcome.
-                TopKeyManager.JOCBIMPJKJGFGLADFIGPINPIDKOAHAHHIHIJ(sellerMain, ok => this.Reload());
+                TopKeyManager.ShowSskInputWizard(sellerMain, ok => this.Reload());
             }
         }
 
@@ -1110,7 +1110,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
                 if (!string.IsNullOrEmpty(buyer)) {
                     // Cached rows are deleted only after the session key checks out, so a bad key
                     // leaves the existing data in place.
-                    if (TopKeyManager.EEJJMHBNOPECKJHKGFLHJJBINGPJCALADIHN(_desk.SellerMainNick, true)) // 确认sessionkey合法后才再清除原先的数据从而触发以后的获取。。
+                    if (TopKeyManager.CheckKey(_desk.SellerMainNick, true)) // 确认sessionkey合法后才再清除原先的数据从而触发以后的获取。。
                     {
                         // 批量删除数据库中的数据
                         var tids = BasicTradeDataManager.AOPHJGALJONKMBJDEDLOKKJHHDEEKHGFNDPN(_desk.SellerMainNick, buyer);

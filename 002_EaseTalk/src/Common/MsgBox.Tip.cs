@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+
+namespace EaseTalk.Common
+{
+    public static partial class MsgBox
+    {
+        /// <summary>
+        /// A box with an okText button and a cancelText button; callback gets whether okText was
+        /// clicked, and whether the box was answered at all (always, as the box waits for the user).
+        /// </summary>
+        public static void Show(string msg, string title, string okText, Action<bool, bool> callback, Window owner, string cancelText)
+        {
+            bool ok = Show(msg, title, okText, cancelText);
+            callback?.Invoke(ok, true);
+        }
+
+        /// <summary>A box with an OK button and a cancelText button; callback gets whether OK was clicked.</summary>
+        public static void ShowOk(string msg, Action<bool> callback, string title, Window owner, string cancelText)
+        {
+            bool ok = Show(msg, title, null, cancelText);
+            callback?.Invoke(ok);
+        }
+    }
+}
