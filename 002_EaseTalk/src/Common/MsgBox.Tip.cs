@@ -15,11 +15,18 @@ namespace EaseTalk.Common
             callback?.Invoke(ok, true);
         }
 
-        /// <summary>A box with an OK button and a cancelText button; callback gets whether OK was clicked.</summary>
+        /// <summary>A box with an OK button and a cancelText button; callback gets whether OK was clicked. The box is not tied to owner.</summary>
         public static void ShowOk(string msg, Action<bool> callback, string title, Window owner, string cancelText)
         {
             bool ok = Show(msg, title, null, cancelText);
             callback?.Invoke(ok);
+        }
+
+        /// <summary>A warning box; callback gets true once it is closed. The box is not tied to app.</summary>
+        public static void ShowWarning(string msg, Action<bool> callback = null, Window app = null)
+        {
+            Show(msg, "警告", null, null);
+            callback?.Invoke(true);
         }
     }
 }

@@ -181,7 +181,7 @@ namespace EaseTalk.TopApi
 
         private void btnHelpAndUpdate_Click(object sender, RoutedEventArgs e)
         {
-            EaseTalk.Help.HelpManager.GoToHelpPage(HelpHtmlNames.settingKey_Key);
+            EaseTalk.Help.HelpManager.OpenHelp(HelpHtmlNames.settingKey_Key);
         }
         #endregion 方法
 
@@ -246,7 +246,7 @@ namespace EaseTalk.TopApi
 
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
-            EaseTalk.Help.HelpManager.GoToHelpPage(HelpHtmlNames.settingKey_GetSsk);
+            EaseTalk.Help.HelpManager.OpenHelp(HelpHtmlNames.settingKey_GetSsk);
         }
     }
 
