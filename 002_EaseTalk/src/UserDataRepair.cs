@@ -1,6 +1,5 @@
 using System.Linq;
 using ErenLib;
-using ErenLib.ViewModel;
 using EaseTalkClientServerShare.Entity;
 using EaseTalkClientServerShare.Entity.BuyerNote;
 using EaseTalk.Common;

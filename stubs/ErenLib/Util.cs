@@ -39,7 +39,7 @@ namespace ErenLib
             return obj == null ? default : (T)JsonConvert.DeserializeObject(SerializeWithTypeName(obj), typeof(object), WithTypeName);
         }
 
-        public static void Assert(bool condition, string msg = null)
+        public static void Assert(bool condition, string msg = null, string errorcode = null)
         {
             if (!condition)
             {
