@@ -165,12 +165,11 @@ namespace EaseTalk.Common
 
             try
             {
-                PropertyInfo[] info = ent.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);//获取当前Type公共属性  
+                PropertyInfo[] info = ent.GetType().GetProperties(BindingFlags.Public);//获取当前Type公共属性  
 
                 foreach (var pf in info)
                 {
-                    if (!pf.CanWrite) continue;
-                    var type = pf.PropertyType;
+                    var type = pf.GetType();
                     pf.SetValue(ent, type.xGetDefaultValue(), null);
                 }
             }

@@ -5,6 +5,7 @@ using System.Linq;
 using ErenLib;
 using ErenLib.Extensions;
 using System.Runtime.CompilerServices;
+using EaseTalk.Net.Api;
 namespace EaseTalk.Common.TreeviewHelper
 {
     using EaseTalkClientServerShare.Entity;
