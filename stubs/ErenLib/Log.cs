@@ -45,6 +45,8 @@ namespace ErenLib
 
         public static void Exception(Exception ex, params object[] tags) => Write("EXCEPTION", ex?.ToString(), tags);
 
+        public static void Exception(Exception ex, string message, params object[] tags) => Write("EXCEPTION", message + Environment.NewLine + ex, tags);
+
         public static void StackTrace() => Write("STACK", new StackTrace(1, true).ToString());
 
         public static void WriteEnvironmentString(string info) => Write("ENV", info);

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using EaseTalk.Common;
+using EaseTalk.Common.Db;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare.Entity;
 using EaseTalkClientServerShare.Entity.Core;
+using EaseTalkClientServerShare.Entity.Syn;
 using Xunit;
 
 namespace EaseTalk.Tests
@@ -36,9 +39,11 @@ namespace EaseTalk.Tests
                 var back = DbHelper.FindFirstById<OptionEntity>(opt.EntityId, acc);
                 Assert.Equal("14", back.Value);
                 Assert.Single(DbHelper.Query<OptionEntity>(acc, o => o.Name == "font"));
+                Assert.Equal(1, DbHelper.GetCurrentMaxRowId(acc));
 
                 DbHelper.DeleteRecords(new[] { back });
                 Assert.Null(DbHelper.FindFirstById<OptionEntity>(opt.EntityId, acc));
+                Assert.Equal(0, DbHelper.GetCurrentMaxRowId(acc));
                 var tomb = DbHelper.FindFirstById<OptionEntity>(opt.EntityId, acc, false);
                 Assert.True(tomb.IsDeleted);
                 Assert.True(tomb.ModifyTick > opt.ModifyTick);
@@ -179,6 +184,24 @@ namespace EaseTalk.Tests
 
             Assert.Equal("folder,gone,lost", Titles(tda, root.EntityId));
             Assert.Equal("deep", Titles(tda, "gone-folder"));
+        }
+
+        [Fact]
+        public void SyncStateComesFromServerPermitThenTimestampThenUndeletedCount()
+        {
+            var logic = typeof(SynStateChecker).GetMethod("SynCheckLogic", BindingFlags.NonPublic | BindingFlags.Static);
+            var up = new SynCheckUploadEntity { DbAccount = "a", MaxDbAccountServerSynTime = 100, ClientUnDeleteCount = 5 };
+            Func<bool, long, int, SynCheckEnum> check = (allowed, serverTick, serverCount) => (SynCheckEnum)logic.Invoke(null, new object[]
+            {
+                new SynCheckDownloadEntity { DbAccount = "a", IsServerAllowSynCheck = allowed, MaxDbAccountServerTimestamp = serverTick, UnDeleteRecordCount = serverCount },
+                up
+            });
+
+            Assert.Equal(SynCheckEnum.Ok, check(true, 100, 5));
+            Assert.Equal(SynCheckEnum.Ok, check(true, 90, 5));
+            Assert.Equal(SynCheckEnum.UnDeleteCountMismath, check(true, 100, 6));
+            Assert.Equal(SynCheckEnum.TimestampMismatch, check(true, 101, 5));
+            Assert.Equal(SynCheckEnum.ServerBanSynCheck, check(false, 101, 6));
         }
     }
 }

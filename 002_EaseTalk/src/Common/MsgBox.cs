@@ -9,7 +9,7 @@ namespace EaseTalk.Common
     /// The program's message boxes: a small topmost window with the text, an OK button with a
     /// caller-given label, an optional cancel button, and an optional time after which it closes.
     /// </summary>
-    public static class MsgBox
+    public static partial class MsgBox
     {
         /// <param name="secs">Closes by itself after this many seconds; 0 waits for the user.</param>
         public static void Show(string text, string title = null, int secs = 0)
