@@ -547,7 +547,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
                 if ( days > 0 )
                 {
-                    TradeReceivetimeDelay.Exec(_desk.SellerMainNick, _trade.Tid, days, (yes) =>
+                    TradeReceivetimeDelay.ExecAsync(_desk.SellerMainNick, _trade.Tid, days, (yes) =>
                     {
                         if ( yes )
                         {
@@ -587,7 +587,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             {
                 if ( !cancelled || confirmed )
                 {
-                    TradeClose.Exec(_desk.SellerMainNick, _trade.Tid, (yy) =>
+                    TradeClose.Close(_desk.SellerMainNick, _trade.Tid, (yy) =>
                     {
                         if ( yy )
                         {

@@ -320,7 +320,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             }
             // On success the cached advanced data for this trade is removed before the parent list
             // refreshes the trade, so the refresh does not reuse it.
-            TradeClose.CloseTrade(_sellerMainNick, _order.Oid, a =>
+            TradeClose.Close(_sellerMainNick, _order.Oid, a =>
             {
                 if (a)
                 {

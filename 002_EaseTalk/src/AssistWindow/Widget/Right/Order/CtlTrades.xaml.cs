@@ -977,7 +977,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
                 // If nothing qualifies, no update is sent and the list is not refreshed.
                 if (list.xCount() > 0) {
-                    await Task.Factory.StartNew(() => TradePostageUpdate.JEGMFFCHCAOIDMAHNJBKHKOONDIGJDOCILDL(this._desk.SellerMainNick, list));
+                    await Task.Factory.StartNew(() => TradePostageUpdate.ExecZeroPostageBatch(this._desk.SellerMainNick, list));
 
                     // Reuses Hyperlink_RefreshTrade_Click, which clears the cached trades and
                     // reloads them so the new postage shows.

@@ -38,7 +38,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 var numiids = ent.Where(x => tmpdict.ContainsKey(x.NumIid) && tmpdict[x.NumIid].OuterId.xIsNullOrEmpty()).Select(y => y.NumIid).Create();
                 if (numiids.xIsNotNullOrEmpty())
                 {
-                    List<Top.Api.Domain.Item> items = EaseTalk.TopApi.Goods.ItemsSellerListGet.Download(seller, numiids);
+                    List<Top.Api.Domain.Item> items = EaseTalk.TopApi.Goods.ItemsSellerListGet.DownGoodsDetail(seller, numiids);
 
                     GoodsWeightManager.HandleItemGetResponse(items, seller);
 
@@ -72,7 +72,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             var numiids = basicGoodsInfoList?.Where(x => x.OuterId.xIsNullOrEmpty()).Select(y => y.NumIid).Create();
             if (numiids.xIsNotNullOrEmpty())
             {
-                List<Top.Api.Domain.Item> items = EaseTalk.TopApi.Goods.ItemsSellerListGet.Download(seller, numiids);
+                List<Top.Api.Domain.Item> items = EaseTalk.TopApi.Goods.ItemsSellerListGet.DownGoodsDetail(seller, numiids);
 
                 GoodsWeightManager.HandleItemGetResponse(items, seller);
 

@@ -308,7 +308,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             AddToDownSet(iidSet);
             try
             {
-                var itemList = EaseTalk.TopApi.Goods.ItemsSellerListGet.DJNGNHLCBBIGDFNAEJHKAKILDLHGKEIKNFIB(mainNick, iidSet);
+                var itemList = EaseTalk.TopApi.Goods.ItemsSellerListGet.DownGoodsDetail(mainNick, iidSet);
                 r = itemList?.Count ?? 0;
                 if (r > 0)
                 {
