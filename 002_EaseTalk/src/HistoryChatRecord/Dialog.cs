@@ -101,7 +101,7 @@ namespace EaseTalk.HistoryChatRecord
 
             dlist.AddRange(slist);
 
-            dlist = Statement.PJEDEFGDALCPIKEKMAEJGNIINOGDBPGFOFNJ(dlist);
+            dlist = Statement.StableSortByTime(dlist);
 
             //清理重复或无用的片断。例如：有的聊天记录只有时间精度只有分钟，这样就导致多份聊天记录可能都会加载重复的片断。
             for (var i = 1; i < dlist.Count; i++)
@@ -179,8 +179,8 @@ namespace EaseTalk.HistoryChatRecord
         private List<Statement> CombineStatementList(List<Statement> slist1, List<Statement> slist2)
         {
             var result = new List<Statement>();
-            slist1 = Statement.PJEDEFGDALCPIKEKMAEJGNIINOGDBPGFOFNJ(slist1);
-            slist2 = Statement.PJEDEFGDALCPIKEKMAEJGNIINOGDBPGFOFNJ(slist2);
+            slist1 = Statement.StableSortByTime(slist1);
+            slist2 = Statement.StableSortByTime(slist2);
             int idx1 = 0, idx2 = 0;
             while (idx1 < slist1.Count && idx2 < slist2.Count)
             {
@@ -339,7 +339,7 @@ namespace EaseTalk.HistoryChatRecord
         private HashSet<Int64> GetCatalogIds(Int64 numiid)
         {
             HashSet<Int64> result = null;
-            var catalogDic = BasicGoodsInfoManager.BOCLBCBGAEDPKBFJGMODBAPEEGGEBEJLBMCG(numiid, SellerName);
+            var catalogDic = BasicGoodsInfoManager.UseCidsDicFromLocal(numiid, SellerName);
 
             if (!catalogDic.xIsNullOrEmpty<KeyValuePair<Int64, string>>())
             {
@@ -523,7 +523,7 @@ namespace EaseTalk.HistoryChatRecord
                     return null;
                 else
                 {
-                    if (QnHelper.HOLGBMMAOCIONAGLHIICEIOIBAPLLEGJNANG(hslist[0].Speaker, seller))
+                    if (TbNickHelper.IsSameShopAccount(hslist[0].Speaker, seller))
                         return null;
                     else
                         return hslist;
@@ -551,7 +551,7 @@ namespace EaseTalk.HistoryChatRecord
                     return null;
                 else
                 {
-                    if (QnHelper.HOLGBMMAOCIONAGLHIICEIOIBAPLLEGJNANG(hslist[0].Speaker, seller))
+                    if (TbNickHelper.IsSameShopAccount(hslist[0].Speaker, seller))
                         return hslist;
                     else
                         return null;

@@ -389,7 +389,7 @@ namespace EaseTalk.HistoryChatRecord
             return numiids;
         }
 
-        public static Statement Create(string speaker, string text, DateTime time, Role r, List<ContextGoods> glist, StmSourceEnum source, HashSet<long> numiids = null)
+        public static Statement Create(string speaker, string text, DateTime time, Role r, List<ContextGoods> glist = null, StmSourceEnum source = StmSourceEnum.Unknown, HashSet<long> numiids = null)
         {
             var stm = new Statement();
             stm.Message = text;

@@ -5,13 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
-using EaseTalk.HistoryChatRecord.Tools;
 using EaseTalk.Robot.Rule.QaCiteTableV2;
 using ErenLib;
-using ErenLib.Crypt;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
-using ErenLib.XObjects;
 using Newtonsoft.Json;
 
 namespace EaseTalk.HistoryChatRecord
@@ -243,7 +240,7 @@ namespace EaseTalk.HistoryChatRecord
                 {
                     // The stored dialog is replaced only when merging changes it. Otherwise
                     // nothing counts as added.
-                    var currentDialog = Dialog.Merge(previousDialog, previous.Statements, previous.SellerName);
+                    var currentDialog = Dialog.MergeStatements(previousDialog, previous.Statements, previous.SellerName);
                     if (!currentDialog.Equals(previousDialog))
                     {
                         ReplaceDialog(previousDialog, currentDialog);
@@ -328,7 +325,7 @@ namespace EaseTalk.HistoryChatRecord
                 // The limit on pairs to drop is the cite table total minus 1800, but never below
                 // 200. For example, a total of 2500 gives 700, and a total of 1000 gives -800, so
                 // 200 is used.
-                int ctimt = (int)(CiteTableManagerV2.TotalCiteCount() - 1800);
+                int ctimt = (int)(CiteTableManagerV2.GetCountInDictSum() - 1800);
                 int maxc = 200;
                 int maxCount = Math.Max(ctimt, maxc);
 

@@ -12,7 +12,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
     /// </summary>
     class HistoryChatRecordFileParserV5_0_0 : HistoryChatRecordFileParser
     {
-        public override List<Dialog> ParseHistoryChatRecordFile(string fileToParse)
+        public override List<Dialog> ParseFile(string fileToParse)
         {
             string sellerName;
             var paragraphs = ReadParagraphLines(fileToParse, out sellerName);
@@ -121,7 +121,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                         // first 257 characters, not at the first space.
                         string format = @".{1,256} ";
                         name = System.Text.RegularExpressions.Regex.Match(content, format).ToString();
-                        name = name.Substring(0, name.Length - 2);
+                        name = name.Substring(0, name.Length - 1);
                     }
                     // This skips the name plus one separator character.
                     content = content.Substring(name.Length + 1);
@@ -365,13 +365,13 @@ namespace EaseTalk.HistoryChatRecord.FileParser
         }
 
         /// <summary>
-        /// flag2 is a prefix of flag1, so any line starting with a date and time matches. flag3
+        /// flag2 is a "H:m:s speaker content" line, the statement form ParseStatement reads. flag3
         /// covers a "name date time" line with a name of up to 256 characters.
         /// </summary>
         bool IsStatement(string text)
         {
             string flag1 = @"^[0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2}$";
-            string flag2 = @"^[0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2}";
+            string flag2 = @"^[0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2} ";
             string flag3 = @"^.{1,256} [0-9]{1,4}/[0-9]{1,2}/[0-9]{1,2} [0-9]{1,2}:[0-9]{1,2}:[0-9]{1,2}$";
             return System.Text.RegularExpressions.Regex.IsMatch(text, flag1) || System.Text.RegularExpressions.Regex.IsMatch(text, flag2) || System.Text.RegularExpressions.Regex.IsMatch(text, flag3);
         }

@@ -264,9 +264,9 @@ namespace EaseTalk.HistoryChatRecord.FileParser
         //---------------------------------//
         private bool IsLineStart(string s)
         {
-            // Lines starting with whitespace also count as a new entry, so indented lines are
-            // never merged into the statement before them.
-            return Regex.IsMatch(s, "^((.+\\(\\d{4}-\\d{2}-\\d{2}\\s\\d{2}\\:\\d{2}\\:\\d{2}\\)\\:)|(\\s+))");
+            // Only a talker(time): line starts an entry; an indented line continues the
+            // statement before it.
+            return Regex.IsMatch(s, "^(.+\\(\\d{4}-\\d{2}-\\d{2}\\s\\d{2}\\:\\d{2}\\:\\d{2}\\)\\:)");
         }
         //---------------------------------//
 

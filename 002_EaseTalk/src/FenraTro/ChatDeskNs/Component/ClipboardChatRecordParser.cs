@@ -120,7 +120,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component
             txt = txt.TrimEnd();
             if (txt.EndsWith("[图片]") || txt.EndsWith("[商品链接]"))
             {
-                txt = txt.Substring(0, txt.Length - 3);
+                txt = txt.Substring(0, txt.LastIndexOf('['));
                 txt = txt.Trim();
             }
             else if(txt == "[商品链接]")

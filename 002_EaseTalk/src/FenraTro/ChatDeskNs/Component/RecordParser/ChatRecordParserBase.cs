@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using HtmlAgilityPack;
 using ErenLib;
-using ErenLib.Common;
 using ErenLib.Misc;
 
 using ErenLib.Extensions;
@@ -90,7 +89,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         {
                             uid = sdn.StartsWith("msg_kefu_") ? sdn.Substring(8) : "";
                         }
-                        HtmlNode timeNode = node.SelectSingleNode("//div[contains(@class,'msg-time')]");
+                        HtmlNode timeNode = node.SelectSingleNode(".//div[contains(@class,'msg-time')]");
                         // The role follows which time element is found: msg-time means buyer,
                         // sender-time means seller, and a system-msg block means system. With none
                         // of these the role is Unknown and the time stays MinValue.
@@ -98,12 +97,12 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         //1--是卖家说的
                         if (timeNode == null)
                         {
-                            timeNode = node.SelectSingleNode("//div[contains(@class,'sender-time')]");
+                            timeNode = node.SelectSingleNode(".//div[contains(@class,'sender-time')]");
                             if (timeNode != null)
                                 role = HistoryChatRecord.Statement.Role.Seller;
-                            else if (node.SelectSingleNode("//div[contains(@class,'system-msg')]") != null)
+                            else if (node.SelectSingleNode(".//div[contains(@class,'system-msg')]") != null)
                             {
-                                timeNode = node.SelectSingleNode("//i[contains(@class,'system-msg-time')]");
+                                timeNode = node.SelectSingleNode(".//i[contains(@class,'system-msg-time')]");
                                 role = HistoryChatRecord.Statement.Role.SysMsg; ;
                             }
                             else
@@ -138,14 +137,14 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         }
                         //解析内容--
                         string content = "";
-                        HtmlNode contentNode = node.SelectSingleNode("//div[contains(@class,'msg-content')]");
+                        HtmlNode contentNode = node.SelectSingleNode(".//div[contains(@class,'msg-content')]");
                         if (contentNode != null)
                         {
                             content = GetText(contentNode.ChildNodes);
                         }
                         else if (role == HistoryChatRecord.Statement.Role.SysMsg)
                         {
-                            contentNode = node.SelectSingleNode("//div[contains(@class,'system-msg-text')]");
+                            contentNode = node.SelectSingleNode(".//div[contains(@class,'system-msg-text')]");
                             if (contentNode != null)
                             {
                                 // System text turns <br> into newlines before the plain text is

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using HtmlAgilityPack;
 using ErenLib;
-using ErenLib.Common;
 using ErenLib.Misc;
 using ErenLib.Extensions;
 
@@ -49,7 +48,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
 
         private string GetContent(HtmlNode node)
         {
-            HtmlNodeCollection txtCns = node.SelectNodes("//div[contains(@class,'msg-body')]/div");
+            HtmlNodeCollection txtCns = node.SelectNodes(".//div[contains(@class,'msg-body')]/div");
             string txt=GetText(txtCns);
             // Timestamp tags are removed before the away suffix is trimmed, so the suffix check
             // sees the cleaned end of the text.
@@ -85,7 +84,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
         {
             // Stays MinValue when there is no time span or no parentheses.
             DateTime adtime = DateTime.MinValue;
-            HtmlNode timeNode = node.SelectSingleNode("//span[contains(@class,'msg-time')]");
+            HtmlNode timeNode = node.SelectSingleNode(".//span[contains(@class,'msg-time')]");
             if (timeNode != null)
             {
                 string ad = node.InnerText;
@@ -109,7 +108,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
         private string GetSenderName(HtmlNode node)
         {
             string sender = "";
-            HtmlNode rvhNameNode = node.SelectSingleNode("//span[contains(@class,'rvh-name')]");
+            HtmlNode rvhNameNode = node.SelectSingleNode(".//span[contains(@class,'rvh-name')]");
             if (rvhNameNode != null)
             {
                 sender = rvhNameNode.InnerText;

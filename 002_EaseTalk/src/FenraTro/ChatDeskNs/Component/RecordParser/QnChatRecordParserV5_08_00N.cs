@@ -31,7 +31,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         // catch and is logged and skipped. Later messages are still parsed.
                         DateTime dt = GetMessageShowTime(nc);
                         string id = nc.Attributes["data-msgid"].Value;
-                        bool isSeller = nc.Attributes["class"].Value.Contains("myself");
+                        bool isSeller = nc.Attributes["class"].Value.Contains("myself") && !nc.Attributes["class"].Value.Contains("not-myself");
                         bool isBuyer = nc.Attributes["class"].Value.Contains("not-myself");
                         Statement.Role speaker = Statement.Role.Unknown;
                         if (isSeller)
@@ -47,7 +47,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         string text = GetText(contentNode);
                         // Only id, time, speaker and text are known here, so the other two fields
                         // stay null.
-                        var st = new Statement(id, null, null, dt, speaker, text);
+                        var st = Statement.Create(id, text, dt, speaker);
                         results.Add(st);
                     }
                     catch (Exception ex)

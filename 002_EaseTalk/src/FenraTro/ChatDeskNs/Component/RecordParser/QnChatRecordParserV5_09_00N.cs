@@ -131,7 +131,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
             try
             {
                 var time = n.Attributes["data-tick"]?.Value;
-                dt = QnHelper.ConvertQianNiuMsTickToDataTime(time);
+                dt = ConvertQianNiuMsTickToDataTime(Convert.ToInt64(time));
             }
             catch (Exception ex)
             {
@@ -172,6 +172,15 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
             }
 
             return FormatText(text);
+        }
+
+        /// <summary>
+        /// Turns the HTML entities left in the collected text (&amp;amp;, &amp;nbsp;, ...) into their
+        /// characters and trims it.
+        /// </summary>
+        private string FormatText(string text)
+        {
+            return HtmlEntity.DeEntitize(text ?? "").Trim();
         }
 
         /// <summary>
@@ -398,9 +407,10 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsContextGoodsModel1(HtmlNode a)
         {
-            // Substring match on the class attribute. A missing class attribute gives false, not
-            // an exception.
-            return a.Name == "div" && a.Attributes["class"]?.Value?.Contains("ChatUIMessageContentDine") == true;
+            // Substring match on the class attribute, which also holds for the side-bar ad card
+            // (model 2), so that one is excluded. A missing class attribute gives false, not an
+            // exception.
+            return a.Name == "div" && a.Attributes["class"]?.Value?.Contains("ChatUIMessageContentDine") == true && !IsContextGoodsModel2(a);
         }
 
         /// <summary>
