@@ -24,7 +24,8 @@ namespace ErenLib.Collection
 
         public TValue this[TKey key]
         {
-            get { lock (_lock) return _dict[key]; }
+            // A key not held gives the type's default (null), as the callers test for.
+            get { lock (_lock) return _dict.TryGetValue(key, out var value) ? value : default; }
             set
             {
                 lock (_lock)

@@ -83,7 +83,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
             // time on today's local date.
             if (strDatetime.Length <= 8)
             {
-                strDatetime = DateTime.Now.ToString("yyyyMMdd") +" "+ strDatetime;
+                strDatetime = DateTime.Now.ToString("yyyy-MM-dd") +" "+ strDatetime;
             }
            
             return Convert.ToDateTime(strDatetime);
