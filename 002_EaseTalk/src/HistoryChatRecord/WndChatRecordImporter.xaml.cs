@@ -2,6 +2,7 @@ using EaseTalk.HistoryChatRecord;
 using EaseTalk.HistoryChatRecord.FileParser;
 using EaseTalk.Common.Windows;
 using ErenLib;
+using ErenLib.Extensions;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -55,7 +56,7 @@ namespace EaseTalk.HistoryChatRecord
             SetResultText(msg2);
             // Records are saved once after all files, on a background task rather than the UI
             // thread.
-            TaskEx.Run(() => { ChatRecordManager.SaveData(); });
+            TaskEx.Run(() => { ChatRecordManager.Save(); });
         }
         /// <summary>
         /// 设置状态消息
@@ -77,7 +78,7 @@ namespace EaseTalk.HistoryChatRecord
             {
                 List<Dialog> dialogs = HistoryChatRecordFileParser.Parse(fn);
                 // Only the returned count is used; the out value of ImportDialogs is discarded.
-                count = ChatRecordManager.ImportDialogs(dialogs, out _);
+                count = ChatRecordManager.ImportDialogs(dialogs, out int _);
             }
             catch (Exception ex)
             {
@@ -113,7 +114,7 @@ namespace EaseTalk.HistoryChatRecord
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            ChatRecordManager.SaveData();
+            ChatRecordManager.Save();
         }
     }
 }
