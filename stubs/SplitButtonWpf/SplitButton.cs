@@ -22,7 +22,7 @@ namespace Delay
         }
 
         /// <summary>The items of the drop-down menu.</summary>
-        public Collection<object> ButtonMenuItemsSource { get; private set; }
+        public Collection<object> ButtonMenuItemsSource { get; set; }
 
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EaseTalk.FenraTro.ChatDeskNs.Component;
@@ -28,15 +29,16 @@ namespace EaseTalk.Tests
             return ChatRecordManager.GetDialogs(seller, buyer).Single();
         }
 
+        const string Backup5_10_05 = "shop:ann\n\nshop:ann(2024-01-02 09:00:00):\n党考实体店\nshop:ann(2024-01-02 09:00:01):\n\n"
+            + "----------------------------buyer1----------------------------\n"
+            + "buyer1(2024-01-02 10:01:00):\n  有货吗\n\nshop:ann(2024-01-02 10:01:10):\n有的\n\n"
+            + "----------------------------buyer2----------------------------\n"
+            + "buyer2(2024-01-03 11:00:00):\n在吗\n\nshop:ann(2024-01-03 11:00:05):\n在的\n";
+
         [Fact]
         public void Backup5_10_05ImportsIntoTheStoreWithIndentedLinesJoined()
         {
-            var fn = WriteGb2312("shop:ann\n\nshop:ann(2024-01-02 09:00:00):\n党考实体店\nshop:ann(2024-01-02 09:00:01):\n\n"
-                + "----------------------------buyer1----------------------------\n"
-                + "buyer1(2024-01-02 10:01:00):\n  有货吗\n\nshop:ann(2024-01-02 10:01:10):\n有的\n\n"
-                + "----------------------------buyer2----------------------------\n"
-                + "buyer2(2024-01-03 11:00:00):\n在吗\n\nshop:ann(2024-01-03 11:00:05):\n在的\n");
-            var d = ImportAndReadBack(fn, "shop:ann", "buyer1");
+            var d = ImportAndReadBack(WriteGb2312(Backup5_10_05), "shop:ann", "buyer1");
             Assert.Equal(new[] { "有货吗", "有的" }, d.Statements.Select(x => x.Message.Trim()));
             Assert.Equal(new DateTime(2024, 1, 2, 10, 1, 10), d.Statements[1].Time);
             Assert.Equal(Statement.Role.Seller, d.Statements[1].SpeakerRole);
@@ -56,6 +58,21 @@ namespace EaseTalk.Tests
             Assert.Equal(new[] { "buyer2", "shop:ann" }, d.Statements.Select(x => x.Speaker));
             Assert.Equal(new[] { "在吗", "在的" }, d.Statements.Select(x => x.Message));
             Assert.Equal(DateTime.Today.AddHours(11).AddSeconds(5), d.Statements[1].Time);
+        }
+
+        [Fact]
+        public void StoreBrowsesBySellerAndBuyerAndIgnoresAReimport()
+        {
+            var fn = WriteGb2312(Backup5_10_05);
+            ImportAndReadBack(fn, "shop:ann", "buyer1");
+            Assert.Equal(2, ChatRecordManager.GetDialogs("shop:ann", null).Count);
+            Assert.Equal("buyer2", ChatRecordManager.GetDialogs(null, "buyer2").Single().BuyerName);
+            Assert.Null(ChatRecordManager.GetDialogs("shop:bob", null));
+            Assert.Equal(0, ChatRecordManager.ImportDialogs(HistoryChatRecordFileParser.Parse(fn), out int removed));
+            // the buyers' question lines are what the store hands to its searches
+            var questions = new List<string>();
+            ChatRecordManager.TraverseTalkStatements((line, stm, dialog) => questions.Add(line.Trim()));
+            Assert.Equal(new[] { "在吗", "有货吗" }, questions.OrderBy(x => x));
         }
 
         static void AssertBuyerThenSeller(Dialog d, string buyerText, string sellerText)

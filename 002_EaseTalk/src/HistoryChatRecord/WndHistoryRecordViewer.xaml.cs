@@ -1,38 +1,17 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using ErenLib.Wpf.Converters;
 using ErenLib.Wpf;
 using ErenLib.Wpf.Extensions;
 using ErenLib;
 using System.Collections.Generic;
 using EaseTalk.Common;
-using EaseTalk.Common.Manager;
 using EaseTalk.Common.Account;
-using EaseTalk.Common.Xml;
 using Newtonsoft.Json;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using EaseTalkClientServerShare.Constant;
 using EaseTalkClientServerShare.Entity;
-using EaseTalk.Common.HttpReq;
-using EaseTalkClientServerShare.HttpReq;
-using EaseTalk.Group.Managers;
-using EaseTalk.Group.System;
-using EaseTalk.Group;
-using EaseTalk.Keywords;
-using EaseTalk.Common.WpfUtilities.RichText;
-using EaseTalk.Keywords.AnalysisKeyWords;
-using EaseTalk.Common.Extensions;
-using EaseTalk.ChatManager;
 using EaseTalk.Common.Windows;
-using EaseTalk.Common.Helpers;
-using EaseTalk.Common.Models;
-using EaseTalk.Common.CRDB;
-using EaseTalk.Common.Cache;
-using EaseTalk.Customers.Group;
-using EaseTalk.Customers;
-using EaseTalk.Common.Extensions.StringExtensions;
 using EaseTalk.HistoryChatRecord.HistoryRecordViewer;
 
 namespace EaseTalk.HistoryChatRecord
@@ -68,14 +47,14 @@ namespace EaseTalk.HistoryChatRecord
         //重置分析条件
         void AnalysisReset_Click(object sender, RoutedEventArgs e)
         {
-            _analysisTabHelper.Reset();
+            _analysisTabHelper.InitAction();
         }
 
         void AnalysisKeyType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // A selection change raised while the XAML is still loading would arrive before the
             // helper exists; the null check skips that call.
-            _analysisTabHelper?.KeyType_SelectionChanged(sender, e);
+            _analysisTabHelper?.HistoryRecordAnalysis_sellEdit_TextChanged(sender, e);
         }
 
         void AnalysisSearch_Click(object sender, RoutedEventArgs e)
@@ -85,12 +64,12 @@ namespace EaseTalk.HistoryChatRecord
 
         void AnalysisSearchMenuItem1_Click(object sender, RoutedEventArgs e)
         {
-            _analysisTabHelper.SearchMenuItem1_Click(sender, e);
+            _analysisTabHelper.button_addRule_Click(sender, e);
         }
 
         void AnalysisSearchMenuItem2_Click(object sender, RoutedEventArgs e)
         {
-            _analysisTabHelper.SearchMenuItem2_Click(sender, e);
+            _analysisTabHelper.button_addRuleByLR_Click(sender, e);
         }
         #endregion
 
@@ -110,12 +89,12 @@ namespace EaseTalk.HistoryChatRecord
         //重置查询条件
         void LookReset_Click(object sender, RoutedEventArgs e)
         {
-            _lookTabHelper.Reset();
+            _lookTabHelper.InitAction();
         }
         //查询按钮执行操作
         void LookSearch_Click(object sender, RoutedEventArgs e)
         {
-            _lookTabHelper.Search_Click(sender, e);
+            _lookTabHelper.Look_Click(sender, e);
 
         }
 
@@ -140,9 +119,26 @@ namespace EaseTalk.HistoryChatRecord
         /// </summary>
         public void ImportHistoryContexts(List<HistorySentenceContext> list)
         {
-            _lookTabHelper.Import_History_Contexts(list);
+            _lookTabHelper.SetLook(list);
         }
 
+
+        void ImportChatData_Click(object sender, RoutedEventArgs e)
+        {
+            _importTabHelper.btnImportChatData_Click(sender, e);
+        }
+
+        void ImportHelp_Click(object sender, RoutedEventArgs e)
+        {
+            _importTabHelper.button2_Click(sender, e);
+        }
+
+        void OpenChatRecordImporter_Click(object sender, RoutedEventArgs e)
+        {
+            new WndChatRecordImporter { Owner = this }.ShowDialog();
+            // Reruns the analysis query so its results include the records just imported.
+            btnSearch.xPerformClick();
+        }
 
         void ImportSystemRecord_Click(object sender, RoutedEventArgs e)
         {
@@ -168,7 +164,7 @@ namespace EaseTalk.HistoryChatRecord
 
         void Help_Click(object sender, RoutedEventArgs e)
         {
-            EaseTalk.Help.HelpManager.OpenHelpHistoryRecordViewer();
+            EaseTalk.Help.HelpManager.OpenHelp("HistoryRecordViewer");
         }
 
     }

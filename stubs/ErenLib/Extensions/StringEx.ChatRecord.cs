@@ -1,6 +1,8 @@
 // Stand-in for the maker's ErenLib (not to be had): string splitting, matching and nick helpers
 // the chat-record parsers call.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
@@ -60,6 +62,32 @@ namespace ErenLib.Extensions
         public static string xGenGuidB64Str()
         {
             return Convert.ToBase64String(Guid.NewGuid().ToByteArray());
+        }
+
+        /// <summary>
+        /// Cuts text into pieces at every occurrence of a keyword (longer keywords first); each piece
+        /// comes with whether it is a keyword.
+        /// </summary>
+        public static List<Tuple<string, bool>> xSplitTextByKeywords(this string text, IEnumerable<string> keywords)
+        {
+            var result = new List<Tuple<string, bool>>();
+            var keys = keywords.Where(k => !string.IsNullOrEmpty(k)).OrderByDescending(k => k.Length).ToList();
+            int start = 0, i = 0;
+            while (i < text.Length)
+            {
+                var key = keys.FirstOrDefault(k => string.CompareOrdinal(text, i, k, 0, k.Length) == 0);
+                if (key == null)
+                {
+                    i++;
+                    continue;
+                }
+                if (i > start) result.Add(Tuple.Create(text.Substring(start, i - start), false));
+                result.Add(Tuple.Create(key, true));
+                i += key.Length;
+                start = i;
+            }
+            if (start < text.Length) result.Add(Tuple.Create(text.Substring(start), false));
+            return result;
         }
     }
 }

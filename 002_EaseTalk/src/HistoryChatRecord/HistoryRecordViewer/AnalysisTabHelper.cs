@@ -20,9 +20,9 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
 
         #region 初始化，清空状态
 
-        public override void Clear()
+        public override void InitAction()
         {
-            InitSellerCombox(_wnd.acomboSellers);
+            InitComboSeller(_wnd.acomboSellers);
             _wnd.atboxGuest.Text = "";
             // The default range covers every date from 2000 up to now.
             _wnd.adateFrom.SelectedDate = new DateTime(2000, 1, 1);

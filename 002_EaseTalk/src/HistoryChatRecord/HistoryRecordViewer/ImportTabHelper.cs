@@ -101,6 +101,29 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
         }
         #endregion
 
-        public override void Clear() { }
+        #region 导出聊天记录
+
+        /// <summary>
+        /// Writes every stored dialog, as questions and answers, to a text file and opens it.
+        /// </summary>
+        public void Export_Click(object sender, RoutedEventArgs e)
+        {
+            HistoryChatRecordFileParser.TestWriteFile(ChatRecordManager.GetDialogs(null, null));
+        }
+
+        /// <summary>
+        /// Writes the dialogs of the customer and seller chosen on the look tab to a text file and
+        /// opens it.
+        /// </summary>
+        public void ExportAdvanced_Click(object sender, RoutedEventArgs e)
+        {
+            string seller = _wnd.lcomboSellers.Text.Trim();
+            if (seller == StrAll) seller = null;
+            var dialogs = ChatRecordManager.GetDialogs(seller, _wnd.ltboxGuest.Text.Trim());
+            HistoryChatRecordFileParser.TestWriteFile(dialogs.FindAll(d => d != null));
+        }
+        #endregion
+
+        public override void InitAction() { }
     }
 }

@@ -12,15 +12,15 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
 {
     internal class KeywordSearcher : Searcher
     {
-        private HashSet<string> _keys;
+        // Set here, not in the constructor body: the base constructor already calls Prepare.
+        private HashSet<string> _keys = new HashSet<string>();
 
         public KeywordSearcher(KeySearchCondition cond, WndHistoryRecordViewer wnd)
             : base(cond, wnd)
         {
-            _keys = new HashSet<string>();
         }
 
-        protected override void InitCondition()
+        protected override void Prepare()
         {
             // Splits on single spaces, dropping empty entries, and the set removes duplicates. So
             // "a  b a" gives {a, b}. A blank key string gives no keys.
@@ -35,7 +35,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
         /// A sentence matches only if it contains every key as an ordinal, case-sensitive
         /// substring. With no keys, every sentence matches.
         /// </summary>
-        protected override bool IsMatch(string sentence, out object matchData)
+        protected override bool TryMatch(string sentence, out object matchData)
         {
             matchData = null;
             var goal = sentence;
@@ -45,7 +45,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             return true;
         }
 
-        protected override List<TreeViewItem> MakeTreeViewItems(MatchData res)
+        protected override List<TreeViewItem> DescribeData(MatchData res)
         {
             var item = new TreeViewItem();
 
@@ -63,13 +63,13 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
                 }
                 block.Inlines.Add(run);
             }
-            block.Inlines.Add(GetContextRun(res.Contexts));
+            block.Inlines.Add(NewHyperLink(res.Contexts));
             item.Header = block;
 
             return new List<TreeViewItem>() { item };
         }
 
-        protected override void FilterMatchedMessages(List<MatchData> lst)
+        protected override void SortList(List<MatchData> lst)
         {
         }
     }

@@ -304,7 +304,9 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
 
         private List<SearchResult> PerformSearch(LookSearchCondition cond)
         {
-            List<Dialog> result = ChatRecordManager.GetRecord(cond.SellerName, cond.BuyerName);
+            List<Dialog> result = ChatRecordManager.GetDialogs(cond.SellerName, cond.BuyerName);
+            // Only the dialogs that reach into the chosen dates are shown.
+            result = result?.FindAll(d => d != null && (cond.StartDate == null || d.EndTime >= cond.StartDate) && (cond.EndDate == null || d.StartTime < cond.EndDate.Value.AddDays(1)));
             return AccountSearchTalkRecords(result);
         }
 
@@ -334,7 +336,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             string guest = _wnd.ltboxGuest.Text.Trim();
             string seller = _wnd.lcomboSellers.Text.Trim();
             // The all-agents entry is passed on as a null seller.
-            if (seller == "全部在线客服") seller = null;
+            if (seller == StrAll) seller = null;
             var dateTimeBegin = _wnd.ldateFrom.SelectedDate;
             var dateTimeEnd = _wnd.ldateTo.SelectedDate;
             return new LookSearchCondition(guest, seller, dateTimeBegin, dateTimeEnd);

@@ -189,7 +189,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             TextBlock txt = new TextBlock();
             txt.Inlines.Add(string.Format("分值:{0} 最匹配的消息:{1}", (int)Math.Floor(score * 100), ctxs[0].Sentence));
 
-            txt.Inlines.Add(base.MakeInlineContexts(ctxs));
+            txt.Inlines.Add(base.NewHyperLink(ctxs));
 
             return txt;
         }

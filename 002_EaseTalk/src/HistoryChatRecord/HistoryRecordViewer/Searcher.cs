@@ -6,6 +6,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
     using System.Threading.Tasks;
     using System.Windows.Controls;
     using System.Windows.Documents;
+    using ErenLib.Extensions;
 
     /// <summary>
     /// Subclasses choose which sentences match and how a match is shown. This class gathers the
@@ -19,13 +20,13 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
         protected const int RecordPerPage = 10;
         private WndHistoryRecordViewer _wnd;
 
-        protected abstract void FindStrings();
+        protected abstract void Prepare();
 
-        protected abstract bool IsSentenceMatch(string sentence, out object data);
+        protected abstract bool TryMatch(string sentence, out object data);
 
-        protected abstract List<TreeViewItem> CreateTreeNodes(MatchData data);
+        protected abstract List<TreeViewItem> DescribeData(MatchData data);
 
-        protected abstract void OnMatched(List<MatchData> matchData);
+        protected abstract void SortList(List<MatchData> matchData);
 
         /// <summary>
         /// Dialogs are loaded before FindStrings runs. FindStrings is a virtual call from this
@@ -35,9 +36,11 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
         {
             this._cond = cond;
             this._wnd = wnd;
-            this._dialogs = ChatRecordManager.GetDialogsBetweenTwoPeople(cond.SellerName, cond.BuyerName);
+            this._dialogs = ChatRecordManager.GetDialogs(cond.SellerName, cond.BuyerName);
+            // Only the dialogs that reach into the chosen dates are searched.
+            this._dialogs = this._dialogs?.FindAll(d => d != null && (cond.StartDate == null || d.EndTime >= cond.StartDate) && (cond.EndDate == null || d.StartTime < cond.EndDate.Value.AddDays(1))) ?? new List<Dialog>();
             wnd.apager.Reset();
-            this.FindStrings();
+            this.Prepare();
             // Init is async void, so the constructor returns before the search finishes. The
             // window stays disabled until then.
             this.Init();
@@ -105,7 +108,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             List<MatchData> page = this.GetThePage(pageNo);
             foreach (MatchData data in page)
             {
-                foreach (TreeViewItem item in this.CreateTreeNodes(data))
+                foreach (TreeViewItem item in this.DescribeData(data))
                 {
                     this._wnd.atvAnalysis.Items.Add(item);
                 }
@@ -140,7 +143,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             // A link without a context list does nothing when clicked.
             if (tag != null)
             {
-                this._wnd.ActiveItem(tag);
+                this._wnd.ImportHistoryContexts(tag);
             }
         }
 
@@ -189,7 +192,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
                 else
                 {
                     object data;
-                    if (this.IsSentenceMatch(sentenceText, out data))
+                    if (this.TryMatch(sentenceText, out data))
                     {
                         HistorySentenceContext context2 = new HistorySentenceContext(statement, dialog, sentenceIndex);
                         dict[sentenceText] = new MatchData(sentenceText, context2, data);
@@ -197,7 +200,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
                 }
             });
             this._allMatchData = dict.Values.ToList<MatchData>();
-            this.OnMatched(this._allMatchData);
+            this.SortList(this._allMatchData);
         }
 
         /// <summary>

@@ -25,13 +25,13 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             _wnd.Loaded += new RoutedEventHandler(wnd_Loaded);
         }
         //-------------------------//
-        private void wnd_Loaded(object sender, RoutedEventArgs e) => Initialize();
+        private void wnd_Loaded(object sender, RoutedEventArgs e) => InitAction();
         //-------------------------//
-        public abstract void Initialize();
+        public abstract void InitAction();
         //-------------------------//
-        protected void Initialize(ComboBox cb)
+        protected void InitComboSeller(ComboBox cb)
         {
-            HashSet<string> names = ChatRecordManager.GetCustomerName();
+            HashSet<string> names = ChatRecordManager.GetSellers();
             cb.Items.Clear();
             // Index 0 is always the "all" entry and index 1 a separator, so customer names start
             // at index 2; selecting index 0 makes "all" the default filter.
