@@ -7,7 +7,8 @@ namespace Delay
 {
     public class SplitButton : Button
     {
-        public Collection<object> ButtonMenuItemsSource { get; } = new Collection<object>();
+        // The setter lets XAML fill the items as a property element.
+        public Collection<object> ButtonMenuItemsSource { get; set; } = new Collection<object>();
 
         public SplitButton()
         {
