@@ -1,4 +1,4 @@
-using ErenLib.Extensions;
+using EaseTalkClientServerShare;
 
 namespace EaseTalk.Common
 {

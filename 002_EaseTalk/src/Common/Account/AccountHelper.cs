@@ -1,3 +1,5 @@
+using EaseTalkClientServerShare;
+
 namespace EaseTalk.Common.Account
 {
     /// <summary>

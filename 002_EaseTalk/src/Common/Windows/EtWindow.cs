@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
+using EaseTalkClientServerShare;
 using ErenLib;
 
 namespace EaseTalk.Common.Windows
