@@ -30,6 +30,7 @@ namespace EaseTalk.Tests
             l.Stop();
             _host = Servers.ServerHost.Start(port, Path.Combine(Path.GetTempPath(), "toptests-" + Guid.NewGuid().ToString("N")));
             Params.TopServerUrl = "http://127.0.0.1:" + port + "/router/rest";
+            Params.TellevanServer = "http://127.0.0.1:" + port + "/tellevan";
             TopKeyManager.SetKey(Seller, SessionKey);
         }
 

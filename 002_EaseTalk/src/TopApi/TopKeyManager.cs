@@ -450,7 +450,7 @@ namespace EaseTalk.TopApi
 
     class LocalParams
     {
-        private const string _randNumEnc = "nbuz/v3nTbFGnwqJT9PMJOgN5dubPfhXS8FeZPNrO4I=";
+        private const string _randNumEnc = "ENCRYPTED_RANDOM_NUMBER_PLACEHOLDER";
         private static string _randNum;
 
         public static string RandomNumber
