@@ -4,7 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
 using EaseTalk.Common;
+using EaseTalk.Tellevan;
 using EaseTalk.TopApi;
 using EaseTalk.TopApi.CouponNs;
 using EaseTalk.TopApi.Goods;
@@ -186,6 +190,44 @@ namespace EaseTalk.Tests
             Assert.True(key.IsSskInvalid);
             Assert.Null(TopKeyManager.GetTopKey(seller));
             Assert.False(TopKeyManager.CheckKey(seller));
+        }
+    }
+
+    public class TellevanTests
+    {
+        [Fact]
+        public void ReportIsPostedWithItsParametersSignedBySecret()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            var received = Task.Run(() =>
+            {
+                var ctx = server.GetContext();
+                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                byte[] reply = Encoding.UTF8.GetBytes("{\"result\":\"0\"}");
+                ctx.Response.OutputStream.Write(reply, 0, reply.Length);
+                ctx.Response.Close();
+                return body;
+            });
+            var data = new SortedDictionary<string, string> { { "tid", "3001" }, { "memo", "a+b" } };
+            string rsp = new TellevanClient("key1", "sec").GetOriginRequestData("http://127.0.0.1:" + port + "/api/main", data);
+            server.Close();
+            Assert.Equal("{\"result\":\"0\"}", rsp);
+            string sign = string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("secappkeykey1memoa+btid3001sec")).Select(b => b.ToString("x2")));
+            Assert.Equal("appkey=key1&memo=a%2bb&tid=3001&sign=" + sign, received.Result);
+        }
+
+        [Fact]
+        public void ReportWithoutUrlOrWithASignValueIsNotSent()
+        {
+            var client = new TellevanClient("key1", "sec");
+            Assert.Equal("err", client.GetOriginRequestData("", new SortedDictionary<string, string> { { "tid", "1" } }));
+            Assert.Equal("tid参数不能为sign", client.GetOriginRequestData("http://127.0.0.1:1/", new SortedDictionary<string, string> { { "tid", "Sign" } }));
         }
     }
 }
