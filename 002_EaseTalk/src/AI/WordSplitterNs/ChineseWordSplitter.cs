@@ -58,10 +58,10 @@ namespace EaseTalk.AI.WordSplitterNs {
         /// </summary>
         static HashSet<string> _allWordSet;
 
-        private static FileSerializer.SeriableObject<HashSet<string>> _s;
+        private static ErenLib.FileSerializer.SeriableObject<HashSet<string>> _s;
         static ChineseWordSplitter() {
             try {
-                _s = new FileSerializer.SeriableObject<HashSet<string>>(UpErHh5z3sWTeAnu0WLq4Q(101926), () => new HashSet<string>(), true, false, true);
+                _s = new ErenLib.FileSerializer.SeriableObject<HashSet<string>>(UpErHh5z3sWTeAnu0WLq4Q(101926), () => new HashSet<string>(), true, false, true);
                 InitSplitEnv(_s.Data);
             }
             catch (Exception e) {

@@ -17,7 +17,7 @@ namespace EaseTalk.Robot.Rule.Parser {
     /// <summary>
     /// A parsed question pattern. GetMatchResult lists every way a text graph fits it.
     /// </summary>
-    public class PatternSymbolGraph : SymbolGraph {
+    public partial class PatternSymbolGraph : SymbolGraph {
         public readonly string DbAccount;
 
         public PatternSymbolGraph(string text, string dbAccount) : base(text) {
@@ -103,7 +103,7 @@ namespace EaseTalk.Robot.Rule.Parser {
             }
 
             private static PatternSymbolGraph CreateGraph(string patternText, string dbAccount) {
-                PatternSymbolGraph graph = QuestionPatternParser.Parse(patternText, dbAccount);
+                PatternSymbolGraph graph = QuestionPatternParser.CreateGraph(patternText, dbAccount);
                 // Graphs are optimized once before caching, so every later match uses the
                 // optimized form.
                 graph.Optimize();
@@ -469,7 +469,7 @@ namespace EaseTalk.Robot.Rule.Parser {
             return GetFirstSymbol(sg.Children[0]);
         }
 
-        public class PatternMatchTextResult {
+        public partial class PatternMatchTextResult {
             public string PatternText { get; private set; }
             public string TextContext { get; private set; }
             private List<PatternSymbolGraph.PatternMatchTextResult.MatchSection> Matches = new List<PatternSymbolGraph.PatternMatchTextResult.MatchSection>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ErenLib;
+using ErenLib.Extensions;
 
 namespace EaseTalk.Robot.Rule.Parser
 {

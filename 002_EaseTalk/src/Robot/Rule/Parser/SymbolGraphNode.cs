@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 
 using ErenLib;
+using ErenLib.Extensions;
 
 namespace EaseTalk.Robot.Rule.Parser
 {
@@ -47,7 +48,7 @@ namespace EaseTalk.Robot.Rule.Parser
     /// <summary>
     /// Tree node used to print how a rule pattern was parsed, one string per output line.
     /// </summary>
-    public class SymbolGraphNode
+    public partial class SymbolGraphNode
     {
         public SymbolGraphNode Parent;
         public List<SymbolGraphNode> Children;

@@ -1,4 +1,3 @@
-using CommonVariable;
 using EaseTalk.AI.WordSplitterNs;
 using EaseTalk.AI.WordSplitterNs.WordNs;
 using ErenLib;
@@ -10,7 +9,7 @@ using System.Linq;
 
 namespace EaseTalk.Robot.Rule.Parser
 {
-    class TextParser
+    partial class TextParser
     {
         /// <summary>
         /// Sorting by start, then by end, is required: GetWillSymbols scans the list in this order

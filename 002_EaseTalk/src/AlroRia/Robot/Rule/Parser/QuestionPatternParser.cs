@@ -82,11 +82,11 @@ namespace EaseTalk.Robot.Rule.Parser
 
         static Symbol ParseToSymbol(string pattern, int fromidx, string sub, Symbol pre, string dbAccount)
         {
-            if (sub == @"${any}")
+            if (sub == @"{*}")
             {
                 return new AnyLengthSymbol(sub, fromidx, pre);
             }
-            else if (sub.StartsWith(@"${num"))
+            else if (sub.StartsWith(@"{*:"))
             {
                 var tag = sub.Substring(3, sub.Length - 4);
                 if (tag == DDLLBBJCCMKBOEGBFOEBDMFNKJICFHCINNH.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(118316))
@@ -101,16 +101,16 @@ namespace EaseTalk.Robot.Rule.Parser
                 var dats = tag.Split(',');
                 return ParseLengthWildcard(dats, pattern, fromidx, sub, pre);
             }
-            else if (sub.StartsWith(@"${one{"))
+            else if (sub.StartsWith(@"{one:"))
             {
                 // The offset keeps the selector's symbol positions absolute in the pattern, so
                 // errors inside it point at the right place.
                 var symbols = QuestionPatternSelectorParser.Parse(pattern, dbAccount, fromidx + 5, sub.Substring(5, sub.Length - 6));
                 return new SelectOneOrZeroSymbol(sub, fromidx, pre, symbols);
             }
-            else if (sub.StartsWith(@"${one!{"))
+            else if (sub.StartsWith(@"{one!:"))
             {
-                var symbols = QuestionPatternSelectorParser.Parse(pattern, dbAccount, fromidx + 4, sub.Substring(4, sub.Length - 5));
+                var symbols = QuestionPatternSelectorParser.Parse(pattern, dbAccount, fromidx + 6, sub.Substring(6, sub.Length - 7));
                 return new SelectOneSymbol(sub, fromidx, pre, symbols);
             }
             else

@@ -12,7 +12,7 @@ namespace EaseTalk.Robot.Rule.Parser
     /// <summary>
     /// 除Root外，保证图中各节点Symbol为非空
     /// </summary>
-    public class SymbolGraph
+    public partial class SymbolGraph
     {
         private class SymbolGraphCache
         {

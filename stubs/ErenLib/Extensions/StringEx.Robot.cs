@@ -1,0 +1,82 @@
+// Stand-in for the maker's ErenLib (not to be had): string extensions of the robot's pattern
+// parser (escapes, braces) and of the word splitter.
+using System.Collections.Generic;
+
+namespace ErenLib.Extensions
+{
+    public static partial class StringEx
+    {
+        public static string xTrimIfEndWith(this string s, string end)
+        {
+            return s != null && end != null && s.EndsWith(end) ? s.Substring(0, s.Length - end.Length) : s;
+        }
+
+        public static string xRemoveLastChar(this string s)
+        {
+            return string.IsNullOrEmpty(s) ? s : s.Substring(0, s.Length - 1);
+        }
+
+        /// <summary>Whether the character at index is c and is not escaped by an odd run of escape characters before it.</summary>
+        public static bool xIsNotEscapedCharacter(this string s, int index, char c, char escape)
+        {
+            if (index < 0 || index >= s.Length || s[index] != c) return false;
+            int n = 0;
+            for (int i = index - 1; i >= 0 && s[i] == escape; i--) n++;
+            return n % 2 == 0;
+        }
+
+        /// <summary>Index of the first unescaped occurrence of value at or after start, or -1.</summary>
+        public static int xIndexOfConsiderEscape(this string s, string value, int start, char escape)
+        {
+            for (int i = s.IndexOf(value, start); i >= 0; i = s.IndexOf(value, i + 1))
+            {
+                if (s.xIsNotEscapedCharacter(i, value[0], escape)) return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Index of the unescaped '}' that closes a '{' just before start, counting nested braces,
+        /// or -1.
+        /// </summary>
+        public static int xIndexOfRightBrace(this string s, int start, char escape)
+        {
+            int depth = 0;
+            for (int i = start; i < s.Length; i++)
+            {
+                if (s.xIsNotEscapedCharacter(i, '{', escape)) depth++;
+                else if (s.xIsNotEscapedCharacter(i, '}', escape))
+                {
+                    if (depth == 0) return i;
+                    depth--;
+                }
+            }
+            return -1;
+        }
+
+        public static bool xEndsWithConsiderEscape(this string s, string value, char escape)
+        {
+            return s.EndsWith(value) && s.xIsNotEscapedCharacter(s.Length - value.Length, value[0], escape);
+        }
+
+        public static string xToCsvStringWithoutEscape(this IEnumerable<string> items)
+        {
+            return items == null ? "" : string.Join(",", items);
+        }
+
+        public static bool xIsChinese(this char c)
+        {
+            return c >= '\u4e00' && c <= '\u9fa5';
+        }
+
+        public static bool xIsChineseString(this string s)
+        {
+            if (string.IsNullOrEmpty(s)) return false;
+            foreach (var c in s)
+            {
+                if (!c.xIsChinese()) return false;
+            }
+            return true;
+        }
+    }
+}
