@@ -32,7 +32,7 @@ namespace ErenLib.Extensions
             using (var f = File.Create(path)) s.CopyTo(f);
         }
 
-        public static string TryReadFile(string path, Encoding enc = null)
+        public static string TryReadFile(this string path, Encoding enc = null)
         {
             return File.Exists(path) ? File.ReadAllText(path, enc ?? Encoding.UTF8) : null;
         }
