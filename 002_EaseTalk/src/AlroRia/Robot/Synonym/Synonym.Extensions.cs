@@ -14,7 +14,7 @@ using EaseTalkClientServerShare.Entity;
 
 namespace EaseTalk.Robot.Synonym
 {
-    public static class SynonymEntityEx
+    public static partial class SynonymEntityEx
     {
         private static object _initSynObj = new object();
 

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using EaseTalkClientServerShare.Entity;
+
+namespace EaseTalk.Robot.Synonym
+{
+    /// <summary>
+    /// The other names callers use for the synonym lookups and the synonym-changed event.
+    /// </summary>
+    public static partial class SynonymEntityEx
+    {
+        public static event EventHandler<SynonymChangedEventArgs> SynonymChanged
+        {
+            add { EvSynonymChanged += value; }
+            remove { EvSynonymChanged -= value; }
+        }
+
+        public static event EventHandler<SynonymChangedEventArgs> OnSynonymChanged
+        {
+            add { EvSynonymChanged += value; }
+            remove { EvSynonymChanged -= value; }
+        }
+
+        public static void SubscribeSynonymChanged(EventHandler<SynonymChangedEventArgs> handler) => EvSynonymChanged += handler;
+
+        public static void ODODIELBJJJPOEOFALNJGLPNHOIIINIFELDD(EventHandler<SynonymChangedEventArgs> handler) => EvSynonymChanged += handler;
+
+        /// <summary>
+        /// The synonyms indexed under a window of a text (with the synonyms whose except words
+        /// cover the window left out).
+        /// </summary>
+        public static List<SynonymEntity> GetReplaceableSynonyms2(string word, string text, int index, int length, string dbAccount) => GetMatchedSynonyms(word, text, index, length, dbAccount);
+
+        /// <summary>The synonym with this meaning, or null.</summary>
+        public static SynonymEntity GetSynonym(this string meaning, string dbAccount) => FindByMeaning(meaning, dbAccount);
+
+        public static SynonymEntity xGetSynonymEntity(this string meaning, string dbAccount) => FindByMeaning(meaning, dbAccount);
+
+        /// <summary>The phrasings of the synonym's content.</summary>
+        public static List<string> GetContents(this SynonymEntity a) => GetWords(a);
+
+        public static List<string> PKMCPPJELLHLBJAFOOPMILBNHHCMFEODINGE(SynonymEntity a) => GetWords(a);
+
+        public static bool PFIPKOFHBLMBFDFALELBNKHAJIALEEBHOJCF(SynonymEntity a) => CanAddToRule(a);
+
+        public static string NCHGNIHDMHKJLLLBJFKMEFIGDJPMCHOOLIIO(SynonymEntity a) => GetDisplayContent(a);
+
+        public static string AMLFMKCDJFEKAMDPIBPHPNAOOLMMIOAHGPNK(string meaning) => NormalizeMeaning(meaning);
+    }
+}
