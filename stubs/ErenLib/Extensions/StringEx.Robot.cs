@@ -1,6 +1,8 @@
 // Stand-in for the maker's ErenLib (not to be had): string extensions of the robot's pattern
 // parser (escapes, braces) and of the word splitter.
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 
 namespace ErenLib.Extensions
 {
@@ -77,6 +79,14 @@ namespace ErenLib.Extensions
                 if (!c.xIsChinese()) return false;
             }
             return true;
+        }
+
+        /// <summary>Writes the text to a temporary file and opens it in Notepad.</summary>
+        public static void xShowStringWithNotePad(this string s)
+        {
+            var fn = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
+            File.WriteAllText(fn, s ?? "");
+            Process.Start("notepad.exe", fn);
         }
     }
 }

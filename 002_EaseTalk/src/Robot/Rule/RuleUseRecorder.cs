@@ -13,6 +13,13 @@ namespace EaseTalk.Robot.Rule
             return -1;
         }
         /// <summary>
+        /// How often the rule was used; like the last use time above, no use is recorded yet.
+        /// </summary>
+        public static int GetUseCount(EaseTalkClientServerShare.Entity.RobotRuleEntity a)
+        {
+            return 0;
+        }
+        /// <summary>
         /// Returns the id with the greatest ticks; strict &gt; keeps the earliest on ties, and an
         /// empty list gives null.
         /// </summary>
