@@ -55,6 +55,14 @@ namespace EaseTalk.Common
         /// </summary>
         /// <param name="entity">实体对象。</param>
         /// <param name="preState">预修改状态对象。</param>
+        /// <summary>
+        /// The typed form of untyped change args; their entity and prior state must be T (or
+        /// null).
+        /// </summary>
+        public DbRecordChangedEventArgs(DbRecordChangedEventArgs a) : this((T)a.Entity, (T)a.PreState)
+        {
+        }
+
         [DebuggerStepThrough, DebuggerHidden]
             public DbRecordChangedEventArgs(T entity, T preState)
             {
