@@ -32,7 +32,7 @@ namespace EaseTalkClientServerShare.Entity
             set { SetValue(ref _content, value); }
         }
 
-         public enum SynonymTypeEnum {UserDefine,SoftDefine,WildCard,Selector,Var,Function}
+         public enum SynonymTypeEnum {UserDefine,SoftDefine,WildCard,Selector,Var,Function,Meaning,QuestionSynonym,NomalSynonym,Wildcards,ExcludedWord,Pronunciation,Regex_Separator,Regex,NormalMapping}
 
          private SynonymTypeEnum _synonymType;
 
