@@ -15,14 +15,6 @@ namespace ErenLib.Extensions
             return string.Join(sep, skipNullOrEmpty ? texts.Where(s => !string.IsNullOrEmpty(s)) : texts);
         }
 
-        /// <summary>Takes the matching items out of the list and returns them.</summary>
-        public static List<T> xRemove<T>(this List<T> list, Predicate<T> pred)
-        {
-            var removed = list.FindAll(pred);
-            list.RemoveAll(pred);
-            return removed;
-        }
-
         public static void xAddOrUpdateMany<TKey, TValue>(this IDictionary<TKey, TValue> dict, IDictionary<TKey, TValue> other)
         {
             foreach (var kv in other.xSafeForEach()) dict[kv.Key] = kv.Value;
