@@ -193,10 +193,10 @@ namespace EaseTalk.Tests
         }
     }
 
-    public class TellevanTests
+    /// <summary>A one-request loopback server: hands back the request (query and body) and answers reply.</summary>
+    internal static class OneShotServer
     {
-        [Fact]
-        public void ReportIsPostedWithItsParametersSignedBySecret()
+        public static IDisposable Start(string reply, out string url, out Task<string> received)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -205,21 +205,33 @@ namespace EaseTalk.Tests
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();
-            var received = Task.Run(() =>
+            received = Task.Run(() =>
             {
                 var ctx = server.GetContext();
-                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                byte[] reply = Encoding.UTF8.GetBytes("{\"result\":\"0\"}");
-                ctx.Response.OutputStream.Write(reply, 0, reply.Length);
+                string request = ctx.Request.Url.Query + "|" + new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                ctx.Response.ContentLength64 = bytes.Length;
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
-                return body;
+                return request;
             });
+            url = "http://127.0.0.1:" + port + "/";
+            return server;
+        }
+    }
+
+    public class TellevanTests
+    {
+        [Fact]
+        public void ReportIsPostedWithItsParametersSignedBySecret()
+        {
             var data = new SortedDictionary<string, string> { { "tid", "3001" }, { "memo", "a+b" } };
-            string rsp = new TellevanClient("key1", "sec").GetOriginRequestData("http://127.0.0.1:" + port + "/api/main", data);
-            server.Close();
-            Assert.Equal("{\"result\":\"0\"}", rsp);
-            string sign = string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("secappkeykey1memoa+btid3001sec")).Select(b => b.ToString("x2")));
-            Assert.Equal("appkey=key1&memo=a%2bb&tid=3001&sign=" + sign, received.Result);
+            using (OneShotServer.Start("{\"result\":\"0\"}", out string url, out var received))
+            {
+                Assert.Equal("{\"result\":\"0\"}", new TellevanClient("key1", "sec").GetOriginRequestData(url + "api/main", data));
+                string sign = string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("secappkeykey1memoa+btid3001sec")).Select(b => b.ToString("x2")));
+                Assert.Equal("|appkey=key1&memo=a%2bb&tid=3001&sign=" + sign, received.Result);
+            }
         }
 
         [Fact]
@@ -228,6 +240,27 @@ namespace EaseTalk.Tests
             var client = new TellevanClient("key1", "sec");
             Assert.Equal("err", client.GetOriginRequestData("", new SortedDictionary<string, string> { { "tid", "1" } }));
             Assert.Equal("tid参数不能为sign", client.GetOriginRequestData("http://127.0.0.1:1/", new SortedDictionary<string, string> { { "tid", "Sign" } }));
+        }
+    }
+
+    public class QimenTests
+    {
+        private class DeliveryOrderQuery : Qimen.Api.QimenRequest<Qimen.Api.QimenResponse>
+        {
+            public override string GetApiName() => "taobao.qimen.deliveryorder.query";
+        }
+
+        [Fact]
+        public void RequestBodyIsPostedAndAFailureReplyIsReadAsAnError()
+        {
+            using (OneShotServer.Start("<response><flag>failure</flag><code>404</code><message>no order</message></response>", out string url, out var received))
+            {
+                var rsp = new Qimen.Api.DefaultQimenClient(url, "key1", "sec").Execute(new DeliveryOrderQuery { Body = "<request><orderCode>3001</orderCode></request>" });
+                Assert.True(rsp.IsError);
+                Assert.Equal("no order", rsp.Message);
+                Assert.Contains("taobao.qimen.deliveryorder.query", received.Result);
+                Assert.EndsWith("|<request><orderCode>3001</orderCode></request>", received.Result);
+            }
         }
     }
 }
