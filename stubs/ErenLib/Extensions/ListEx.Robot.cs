@@ -1,0 +1,62 @@
+// Stand-in for the maker's ErenLib (not to be had): collection extensions of the robot.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ErenLib.Extensions
+{
+    public static partial class ListEx
+    {
+        /// <summary>The items joined by the separator; with skipEmpty, empty items are left out.</summary>
+        public static string xToString(this IEnumerable<string> items, string separator, bool skipEmpty)
+        {
+            return string.Join(separator, skipEmpty ? items.Where(x => !string.IsNullOrEmpty(x)) : items);
+        }
+
+        /// <summary>Removes the items that match and returns them.</summary>
+        public static List<T> xRemove<T>(this List<T> list, Predicate<T> match)
+        {
+            var removed = list.FindAll(match);
+            list.RemoveAll(match);
+            return removed;
+        }
+
+        /// <summary>Removes every item from the index on.</summary>
+        public static void xRemoveFromIndex<T>(this List<T> list, int index)
+        {
+            if (index < list.Count) list.RemoveRange(index, list.Count - index);
+        }
+
+        /// <summary>Adds to the list the items of other that it does not hold yet.</summary>
+        public static void xUnion<T>(this List<T> list, IEnumerable<T> other)
+        {
+            if (list == null || other == null) return;
+            foreach (var item in other)
+            {
+                if (!list.Contains(item)) list.Add(item);
+            }
+        }
+
+        /// <summary>A new bag without the items that match.</summary>
+        public static ConcurrentBag<T> xRemoveAll<T>(this ConcurrentBag<T> bag, Func<T, bool> match)
+        {
+            return new ConcurrentBag<T>(bag.Where(x => !match(x)));
+        }
+
+        public static TValue xTryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default)
+        {
+            return dict.TryGetValue(key, out var value) ? value : defaultValue;
+        }
+
+        public static TValue xTryGetValueAndCreateIfNotExist<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key, Func<TValue> create)
+        {
+            if (!dict.TryGetValue(key, out var value))
+            {
+                value = create();
+                dict[key] = value;
+            }
+            return value;
+        }
+    }
+}
