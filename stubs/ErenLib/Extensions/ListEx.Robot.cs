@@ -38,10 +38,16 @@ namespace ErenLib.Extensions
             }
         }
 
-        /// <summary>A new bag without the items that match.</summary>
+        /// <summary>Takes the items that match out of the bag, and returns the same bag.</summary>
         public static ConcurrentBag<T> xRemoveAll<T>(this ConcurrentBag<T> bag, Func<T, bool> match)
         {
-            return new ConcurrentBag<T>(bag.Where(x => !match(x)));
+            var kept = new List<T>();
+            while (bag.TryTake(out var item))
+            {
+                if (!match(item)) kept.Add(item);
+            }
+            foreach (var item in kept) bag.Add(item);
+            return bag;
         }
 
         public static TValue xTryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default)
