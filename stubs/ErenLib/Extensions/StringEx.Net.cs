@@ -21,6 +21,12 @@ namespace ErenLib.Extensions
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).Replace('+', '-').Replace('/', '_');
         }
 
+        /// <summary>A new GUID as 22 characters of URL-safe base64.</summary>
+        public static string xGenGuidB64Str()
+        {
+            return Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
+
         /// <summary>"a=1&amp;b=x%20y" (a leading '?' allowed) as name/value pairs, unescaped.</summary>
         public static NameValueCollection ParseQuery(this string query)
         {
