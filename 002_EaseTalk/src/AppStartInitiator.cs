@@ -37,6 +37,7 @@ namespace EaseTalk
             InstalledVersionManager.SaveWhenStartUp(90503);//不过这样不记录安装时间，而是记录启动时的时间
             RestoreQnUpdateOnce();//解除qn相同版本暂停
             UploadImagesOnce();//比如上传图片
+            HttpSvr.MyHttpServer.Start();
             // OCR is started only when chats are not read from window text.
             if (Params.Robot.ChatRecordFetchMethod!=ChatRecordFetchMethod.ToWndText)
             {

@@ -1,5 +1,4 @@
 using ErenLib;
-using ErenLib.InfoCenter;
 using EaseTalk.Common;
 using EaseTalk.Net.Core;
 using System;

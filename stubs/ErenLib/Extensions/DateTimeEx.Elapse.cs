@@ -1,0 +1,19 @@
+// Stand-in for the maker's ErenLib (not to be had): time elapsed since a local time.
+using System;
+
+namespace ErenLib.Extensions
+{
+    public static partial class DateTimeEx
+    {
+        public static TimeSpan xElapse(this DateTime t)
+        {
+            return DateTime.Now - t;
+        }
+
+        /// <summary>True when more than the given minutes have passed since t.</summary>
+        public static bool xIsTimeElapseMoreThanMinute(this DateTime t, double minutes)
+        {
+            return t.xElapse().TotalMinutes > minutes;
+        }
+    }
+}
