@@ -4,7 +4,6 @@ using ErenLib;
 using ErenLib.Extensions;
 using EaseTalk.Common;
 using EaseTalk.TopApi;
-using EaseTalk.Model;
 using EaseTalkClientServerShare.Entity;
 using EaseTalkClientServerShare.Entity.Api;
 using EaseTalk.Net.Core;
@@ -436,6 +435,148 @@ namespace EaseTalk.Net.Api
                 error = resp.Error ?? "error";
             }
             return error;
+        }
+
+        #endregion
+
+        #region ShortcutLock
+
+        /// <summary>
+        /// Prefix of the command text that tells the clients of a shop to download a locked
+        /// shortcut pack: prefix + seller + PartFnHelper.CSTSEP + part file name.
+        /// </summary>
+        public const string CST_CMD_NAME_DownShortcutForLock = "DownShortcutForLock:";
+
+        /*
+         *  returns null on success, otherwise the error string
+         *  needBackup: the server held a locked pack (partFn) that the client should restore
+         */
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string TurnUnLock(string seller, out bool? needBackup, out string partFn, string sellerPubMain)
+        {
+            string error = null;
+            needBackup = null;
+            partFn = null;
+            var ds = TransferData(new string[]
+            {
+                ApiNameEnum.CMD.ToString(),
+                CmdNameEnum.XTurnUnLock.ToString(),
+                seller,
+                sellerPubMain
+            });
+            if (ds.IsOk())
+            {
+                needBackup = Convert.ToBoolean(ds.Data[0].Value);
+                partFn = ds.Data[0].Tag as string;
+            }
+            else
+            {
+                error = ds.Error ?? "error";
+            }
+            return error;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string[] GetAllShortcutBackups(string sellerPubMain, out string error)
+        {
+            error = null;
+            string[] s = null;
+            var resp = TransferData(new string[]
+            {
+                ApiNameEnum.CMD.ToString(),
+                CmdNameEnum.XGetAllShortcutBackups.ToString(),
+                sellerPubMain
+            });
+            if (resp.IsOk())
+            {
+                s = resp.Data[0].Tag as string[];
+            }
+            else
+            {
+                error = resp.Error ?? "error";
+            }
+            return s;
+        }
+
+        /// <summary>
+        /// Hands a command text to the server for the other clients of the shop; failures are only
+        /// logged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SendToClientSafe(string sellerPubMain, string text)
+        {
+            try
+            {
+                var resp = TransferData(new string[]
+                {
+                    ApiNameEnum.CMD.ToString(),
+                    CmdNameEnum.XSendToClient.ToString(),
+                    sellerPubMain,
+                    text
+                });
+                if (!resp.IsOk())
+                {
+                    Log.Error("SendToClientSafe: " + resp.Error);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(ex);
+            }
+        }
+
+        /// <summary>
+        /// The shop's lock/unlock history as text; null on failure.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetShortcutLockLog(string sellerPubMain)
+        {
+            string ret = null;
+            try
+            {
+                var resp = TransferData(new string[]
+                {
+                    ApiNameEnum.CMD.ToString(),
+                    CmdNameEnum.XGetShortcutLockLog.ToString(),
+                    sellerPubMain
+                });
+                if (resp.IsOk())
+                {
+                    ret = resp.Data[0].Value;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(ex);
+            }
+            return ret;
+        }
+
+        /*
+         *  true if the server holds the shop's ssk, null for error
+         */
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool? GET_SSK_Exists(string mainNick)
+        {
+            bool? ret = null;
+            try
+            {
+                var resp = TransferData(new string[]
+                {
+                    ApiNameEnum.CMD.ToString(),
+                    CmdNameEnum.XSskExists.ToString(),
+                    mainNick
+                });
+                if (resp.IsOk())
+                {
+                    ret = Convert.ToBoolean(resp.Data[0].Value);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(ex);
+            }
+            return ret;
         }
 
         #endregion

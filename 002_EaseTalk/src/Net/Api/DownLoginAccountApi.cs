@@ -10,7 +10,7 @@ namespace EaseTalk.Net.Api
     class DownLoginAccountApi
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static DownloadEntity<Dictionary<string, Dictionary<string, DateTime>>> GetLoginAccountsAndLastOutTimeByClientId(string[] loginAccounts)
+        public static DownloadEntity<Dictionary<string, Dictionary<string, DateTime>>> GetLoginAccounts(string[] loginAccounts)
         {
             return NetApiCaller.TransferData<string[], Dictionary<string, Dictionary<string, DateTime>>>
                 (ApiNameEnum.LoginAccount,

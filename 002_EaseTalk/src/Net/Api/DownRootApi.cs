@@ -13,7 +13,7 @@ namespace EaseTalk.Net.Api
     {
         #region 1.主要接口
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetDownRootId(Type catalogType, string dbAccount, int maxTry)
+        public static string DownRoot(Type catalogType, string dbAccount, int maxTry = 3)
         {
             string id = null;
 

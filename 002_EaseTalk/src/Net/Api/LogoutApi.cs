@@ -1,5 +1,4 @@
 using ErenLib;
-using ErenLib.InfoCenter;
 using EaseTalk.Common;
 using EaseTalk.Net.Core;
 using EaseTalkClientServerShare;
@@ -13,7 +12,7 @@ namespace EaseTalk.Net.Api
     /// </summary>
     class LogoutApi
     { 
-        internal static bool Logout(string[] _nicks)
+        internal static bool Do(string[] _nicks)
         {
             // 过滤非法账号
             _nicks = _nicks.Where(y => !string.IsNullOrWhiteSpace(y)).ToArray();

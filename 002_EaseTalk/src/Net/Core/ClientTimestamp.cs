@@ -43,6 +43,13 @@ namespace EaseTalk.Net.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void DealAppClose()
+        {
+            SetRunningTimestamp();
+            _timer?.Dispose();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetRunningTimestamp()
         {
             ParamsCt.LastRunMaxSyncTimestamp = RecordTimestampGmt;

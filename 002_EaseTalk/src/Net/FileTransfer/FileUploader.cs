@@ -5,6 +5,7 @@ using System.Text;
 using EaseTalkClientServerShare.Entity;
 
 using ErenLib;
+using EaseTalk.Common;
 using ErenLib.Extensions;
 using EaseTalkClientServerShare.ShortcutLockShare;
 using EaseTalk.Net.Core;
@@ -68,7 +69,7 @@ namespace EaseTalk.Net.FileTransfer
                     // This is the same handler URL the downloader uses, and OpType in the
                     // parameter record tells the server which operation is meant. UploadFile sends
                     // the file as a multipart POST.
-                    byte[] resp = client.UploadFile(Params.Server + "tf/uploadfile2.ashx", fnLocalFull);
+                    byte[] resp = client.UploadFile(string.Format("http://{0}/tf/uploadfile2.ashx", Params.Server), fnLocalFull);
                     string respString = Encoding.UTF8.GetString(resp);
                     // The server answers with an empty body on success. Any text it returns is
                     // treated as its error report.

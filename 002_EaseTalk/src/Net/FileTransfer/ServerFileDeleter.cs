@@ -1,5 +1,6 @@
 using ErenLib.Extensions;
 using ErenLib;
+using EaseTalk.Common;
 using EaseTalkClientServerShare;
 using System.IO;
 using EaseTalkClientServerShare.Entity;
@@ -53,7 +54,7 @@ namespace EaseTalk.Net.FileTransfer
                 using (WebClient webc = new WebClient())
                 {
                     webc.QueryString.Add("json", Util.SerializeWithTypeName(param).xToHtmlBase64String());
-                    var resultbytes = webc.DownloadData(Params.Server + "?api=DownloadKnowledge");
+                    var resultbytes = webc.DownloadData(string.Format("http://{0}/?api=DownloadKnowledge", Params.Server));
                     var rt = Encoding.UTF8.GetString(resultbytes);
                     if (string.IsNullOrEmpty(rt))
                     {
