@@ -17,7 +17,7 @@ namespace Servers
     {
         private static TransferFileParamsEntity ReadParam(string base64)
         {
-            var json = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+            var json = Encoding.UTF8.GetString(Convert.FromBase64String(base64.Replace('-', '+').Replace('_', '/')));
             return Util.DeserializeWithTypeName<TransferFileParamsEntity>(json);
         }
 

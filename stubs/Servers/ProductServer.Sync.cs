@@ -1,5 +1,5 @@
 // The data sync of the product server stand-in. Each DB account keeps its records (the entity
-// JSON as sent, newest ModifyTick wins) with the server tick at which they were stored; a client
+// JSON as sent; a record is replaced only by a newer ModifyTick) with the server tick at which they were stored; a client
 // sends its changes and the server tick it had reached, and gets back what is newer.
 using System;
 using System.Collections.Generic;
@@ -80,7 +80,7 @@ namespace Servers
                     var id = (string)ent["EntityId"];
                     var modifyTick = (long)ent["ModifyTick"];
                     SynRecord old;
-                    if (records.TryGetValue(id, out old) && old.ModifyTick > modifyTick) continue;
+                    if (records.TryGetValue(id, out old) && old.ModifyTick >= modifyTick) continue;
                     records[id] = new SynRecord
                     {
                         EntityId = id,

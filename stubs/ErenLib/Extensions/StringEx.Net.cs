@@ -14,16 +14,11 @@ namespace ErenLib.Extensions
             return s.Substring(head, s.Length - head - tail);
         }
 
-        /// <summary>UTF-8 bytes of the text as base64, for a query-string value.</summary>
+        /// <summary>UTF-8 bytes of the text as URL-safe base64 ('-' and '_' for '+' and '/'), for a
+        /// query-string value that is sent unescaped.</summary>
         public static string xToHtmlBase64String(this string s)
         {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
-        }
-
-        /// <summary>A new GUID as 22 characters of URL-safe base64.</summary>
-        public static string xGenGuidB64Str()
-        {
-            return Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).Replace('+', '-').Replace('/', '_');
         }
 
         /// <summary>"a=1&amp;b=x%20y" (a leading '?' allowed) as name/value pairs, unescaped.</summary>

@@ -54,7 +54,10 @@ namespace EaseTalk.Net.FileTransfer
                 using (WebClient webc = new WebClient())
                 {
                     webc.QueryString.Add("json", Util.SerializeWithTypeName(param).xToHtmlBase64String());
-                    var resultbytes = webc.DownloadData(string.Format("http://{0}/?api=DownloadKnowledge", Params.Server));
+                    // The api name rides in QueryString too: Mono's WebClient drops QueryString when
+                    // the address already has a query.
+                    webc.QueryString.Add("api", "DownloadKnowledge");
+                    var resultbytes = webc.DownloadData(string.Format("http://{0}/", Params.Server));
                     var rt = Encoding.UTF8.GetString(resultbytes);
                     if (string.IsNullOrEmpty(rt))
                     {
