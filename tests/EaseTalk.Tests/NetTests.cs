@@ -7,7 +7,10 @@ using Xunit;
 
 namespace EaseTalk.Tests
 {
-    public class NetTests
+    /// <summary>
+    /// The local HTTP endpoint here; the link to the product server in NetTests.Server.cs.
+    /// </summary>
+    public partial class NetTests
     {
         private static int FreePort()
         {

@@ -1,3 +1,4 @@
+using ErenLib.Extensions;
 using EaseTalk.Net.Core;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity;
