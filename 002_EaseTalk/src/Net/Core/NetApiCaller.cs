@@ -53,7 +53,7 @@ namespace EaseTalk.Net.Core
                     return new DownloadEntity<DownT> { Error = ex.Message };
                 }
                 System.Threading.Thread.Sleep(500);
-                return TransferData<UpT, DownT>(api, updata, timeoutms, maxtry);
+                return TransferData<UpT, DownT>(api, updata, timeoutms, maxtry, needWaitTimestamp);
             }
         }
 
