@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace ErenLib.Collection
 {
-    public class Cache<TKey, TValue>
+    public partial class Cache<TKey, TValue>
     {
         private readonly int _capacity;
         private readonly Dictionary<TKey, TValue> _dict = new Dictionary<TKey, TValue>();

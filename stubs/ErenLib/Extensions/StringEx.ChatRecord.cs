@@ -58,12 +58,6 @@ namespace ErenLib.Extensions
             return s == null ? null : ChineseConverter.ToSimplified(s);
         }
 
-        /// <summary>A new GUID as base-64 text.</summary>
-        public static string xGenGuidB64Str()
-        {
-            return Convert.ToBase64String(Guid.NewGuid().ToByteArray());
-        }
-
         /// <summary>
         /// Cuts text into pieces at every occurrence of a keyword (longer keywords first); each piece
         /// comes with whether it is a keyword.
