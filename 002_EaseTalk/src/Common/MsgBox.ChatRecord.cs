@@ -2,27 +2,24 @@ using System.Windows;
 
 namespace EaseTalk.Common
 {
-    /// <summary>
-    /// The message boxes the chat records call.
-    /// </summary>
     public static partial class MsgBox
     {
-        /// <summary>An error message; vcs is the box's title.</summary>
+        /// <summary>An error box; vcs is its caption.</summary>
         public static void Error(string msg, string vcs = null)
         {
-            Show(msg, vcs ?? "错误");
+            MessageBox.Show(msg, vcs ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
-        /// <summary>True when the user answers 是.</summary>
         public static bool ShowYesNo(string msg)
         {
-            return Show(msg, "", "是", "否");
+            return MessageBox.Show(msg, "", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
 
-        /// <summary>A message with a title, over owner's screen (the box is always topmost).</summary>
-        public static void genView(string msg, string title, Window owner)
+        /// <summary>An information box with an optional caption and owner.</summary>
+        public static void genView(string msg, string caption, Window owner)
         {
-            Show(msg, title);
+            if (owner == null) MessageBox.Show(msg, caption ?? "");
+            else MessageBox.Show(owner, msg, caption ?? "");
         }
     }
 }
