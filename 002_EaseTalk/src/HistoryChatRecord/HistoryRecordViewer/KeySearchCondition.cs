@@ -40,19 +40,19 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             switch (type)
             {
                 case KeySearchTypeEnum.PatternPrvAccount:
-                    this.DbAccount = AccountHelper.GetDBAccountNameFromPrvAccount(this.Seller);
+                    this.DbAccount = AccountHelper.GetPrivateDbAccount(this.Seller);
                     break;
 
                 case KeySearchTypeEnum.PatternPubAccount:
-                    this.DbAccount = AccountHelper.GetDBAccountNameFromPubAccount(this.Seller);
+                    this.DbAccount = AccountHelper.GetPublicDbAccount(this.Seller);
                     break;
 
                 case KeySearchTypeEnum.RulePrvAccount:
-                    this.DbAccount = AccountHelper.GetDBAccountNameFromPrvAccount(this.Seller);
+                    this.DbAccount = AccountHelper.GetPrivateDbAccount(this.Seller);
                     break;
 
                 case KeySearchTypeEnum.RulePubAccount:
-                    this.DbAccount = AccountHelper.GetDBAccountNameFromPubAccount(this.Seller);
+                    this.DbAccount = AccountHelper.GetPublicDbAccount(this.Seller);
                     break;
             }
         }
