@@ -141,7 +141,7 @@ namespace EaseTalk.TopApi
                 onClosed?.Invoke(false);
                 return;
             }
-            var wnd = EtWindow.Show(() => new WndKeyInputWizard(mainNick), mainNick);
+            var wnd = EtWindow.ShowSameShopOneInstance(mainNick, () => new WndKeyInputWizard(mainNick), null);
             wnd.Closed += (a, b) =>
             {
                 // The callback learns whether a valid key was entered before panels are refreshed.
