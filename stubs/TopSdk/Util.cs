@@ -14,7 +14,7 @@ namespace Top.Api.Util
     {
         public int Timeout { get; set; } = 20000;
         public int ReadWriteTimeout { get; set; } = 60000;
-        public bool IgnoreSSLCheck { get; set; } = true;
+        public bool IgnoreSSLCheck { get; set; }
 
         public string DoPost(string url, byte[] body, string contentType, IDictionary<string, string> headers)
         {
