@@ -8,7 +8,9 @@ using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
+using System.Web.UI.HtmlControls;
 using ErenLib;
+using EaseTalk.Common.Account;
 using EaseTalk.Common;
 using EaseTalk.Net;
 
