@@ -69,6 +69,7 @@ namespace Servers
                     SaveState();
                     return Reply(null);
                 case CmdNameEnum.RemoveSensitiveWord:
+                    Words("").Remove(Arg(p, 1));
                     Words(Arg(p, 0)).Remove(Arg(p, 1));
                     SaveState();
                     return Reply(null);

@@ -224,9 +224,24 @@ namespace Servers
                     SynonymCatalogRootId = GetRoot(m, RootTypeEnum.Synonym),
                 }).ToArray(),
                 SynJsons = new string[0],
-                ScCommands = new ServerToClientCommandEntity[0],
+                ScCommands = TakeMessages(nicks.Select(MainPart).Distinct()),
                 UpdateEntity = new UpdateDownloadEntity(),
             };
+        }
+
+        /// <summary>Command texts sent to the shops' clients (CMD XSendToClient), handed over once.</summary>
+        private ServerToClientCommandEntity[] TakeMessages(IEnumerable<string> shops)
+        {
+            var list = new List<ServerToClientCommandEntity>();
+            foreach (var shop in shops)
+            {
+                List<string> texts;
+                if (!_state.MessagesToClient.TryGetValue(shop, out texts)) continue;
+                list.AddRange(texts.Select(t => new ServerToClientCommandEntity { Name = CmdNameEnum.XSendToClient.ToString(), Value = t, Tag = shop }));
+                _state.MessagesToClient.Remove(shop);
+            }
+            SaveState();
+            return list.ToArray();
         }
 
         private string Logout(string[] nicks)

@@ -145,8 +145,10 @@ namespace EaseTalk.Tests
         {
             Assert.NotNull(Server);
             var nicks = new List<string> { "netshop", "netshop:cs1" };
+            DownCommandApi.SendToClientSafe("netshop", "hello");
             LoginDownloadEntity login;
             Assert.True(LoginApi.Login(nicks, out login));
+            Assert.Equal("hello", login.ScCommands.Single().Value);
             Assert.Equal(nicks, login.NickDatas.Select(n => n.Nick).ToList());
             Assert.All(login.NickDatas, n => Assert.False(n.License.IsUseable || n.License.HasOnlineLicense));
             Assert.False(string.IsNullOrEmpty(login.ShopDatas.Single().ShortCutCatalogRootId));
