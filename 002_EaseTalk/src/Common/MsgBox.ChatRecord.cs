@@ -1,7 +1,6 @@
-// Stand-in for the maker's ErenLib (not to be had): message boxes over the WPF MessageBox.
 using System.Windows;
 
-namespace ErenLib
+namespace EaseTalk.Common
 {
     public static partial class MsgBox
     {
@@ -9,11 +8,6 @@ namespace ErenLib
         public static void Error(string msg, string vcs = null)
         {
             MessageBox.Show(msg, vcs ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
-        }
-
-        public static void Show(string msg)
-        {
-            MessageBox.Show(msg);
         }
 
         public static bool ShowYesNo(string msg)
