@@ -13,7 +13,12 @@ namespace EaseTalkClientServerShare.Entity
     /// </summary>
     public class RobotRuleEntity : EaseTalkTreeNode
     {
-        public enum ApplyToGoodsEnum { UnDefined, Gids, GoodsCatalogs, GoodsTitleKeywords }
+        public enum ApplyToGoodsEnum { UnDefined, Gids, GoodsCatalogs, GoodsTitleKeywords,
+            // The other names the robot code uses for the same four settings.
+            Empty = UnDefined, NO = UnDefined,
+            Id = Gids, IncludeId = Gids, GoodsID = Gids,
+            Catalog = GoodsCatalogs, IncludeCatalog = GoodsCatalogs, GoodsCatalog = GoodsCatalogs,
+            Key = GoodsTitleKeywords, IncludeTitle = GoodsTitleKeywords, GoodsKeyWords = GoodsTitleKeywords }
 
 
         /// <summary>

@@ -19,5 +19,10 @@ namespace EaseTalk.Common
                 onOk();
             }
         }
+
+        public static void ShowError(string msg, string title = null, System.Windows.Window owner = null)
+        {
+            Show(msg, title ?? "错误");
+        }
     }
 }

@@ -50,5 +50,29 @@ namespace ErenLib.Extensions
             }
             return value;
         }
+
+        public static bool xNotEmpty<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
+
+        public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+        {
+            if (items != null) set.UnionWith(items);
+        }
+
+        /// <summary>A set of the items.</summary>
+        public static HashSet<T> Create<T>(this IEnumerable<T> items)
+        {
+            return new HashSet<T>(items);
+        }
+
+        /// <summary>Puts item in place of the first item that matches, or adds it when none does.</summary>
+        public static void xReplaceFirstMatch<T>(this List<T> list, T item, Predicate<T> match)
+        {
+            int i = list.FindIndex(match);
+            if (i >= 0) list[i] = item;
+            else list.Add(item);
+        }
     }
 }

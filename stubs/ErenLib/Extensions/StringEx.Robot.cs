@@ -88,5 +88,17 @@ namespace ErenLib.Extensions
             File.WriteAllText(fn, s ?? "");
             Process.Start("notepad.exe", fn);
         }
+
+        /// <summary>Half-width, without the control characters and spaces (below code 33), lower case.</summary>
+        public static string xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower(this string s)
+        {
+            if (s == null) return null;
+            var sb = new System.Text.StringBuilder(s.Length);
+            foreach (var c in s.xToBanJiao())
+            {
+                if (c >= 33) sb.Append(c);
+            }
+            return sb.ToString().ToLower();
+        }
     }
 }

@@ -8,13 +8,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Windows;
-using BaseUtility.Misc;
 using EaseTalk.Robot.Rule.Finder;
 using EaseTalk.Robot.Synonym;
 using EaseTalk.Robot.Rule.Parser;
-using static ErenLib.MessageHelper;
-using ErenLib.Utility;
-using ErenLib.Utility.Logger;
 
 namespace EaseTalk.Robot.Rule
 {
@@ -22,7 +18,7 @@ namespace EaseTalk.Robot.Rule
     /// Rule lookups for each account, with three caches (rule list, pattern lookups,
     /// length-wildcard patterns) that are dropped or patched whenever a rule record changes.
     /// </summary>
-    internal static class RobotRuleEntityEx
+    internal static partial class RobotRuleEntityEx
     {
         public static event EventHandler<RobotRuleChangedEventArgs> EvRuleChanged;
 
@@ -141,7 +137,7 @@ namespace EaseTalk.Robot.Rule
 
         public static RobotRuleEntity ReadRuleByMeaning(string meaning, string dbAccount = null)
         {
-            return DbHelper.GetEntity<RobotRuleEntity>(meaning, dbAccount);
+            return FindRuleByMeaning(meaning, dbAccount);
         }
 
         public static RobotRuleEntity Search(string catalogPath, string dbAccount)

@@ -55,7 +55,7 @@ namespace EaseTalk.Robot.Rule
 
                 //开始测试
                 string q = tboxQuestion.Text.Trim();
-                TestItemCreator.RunTest(q, Seller, tvAnswer, this, true, ()=> { btnTest.IsEnabled = true; });
+                TestItemCreator.TestAsync(q, Seller, tvAnswer, this, true, ()=> { btnTest.IsEnabled = true; });
             }
             catch (System.Exception ex)
             {

@@ -1,9 +1,6 @@
 using EaseTalk.Common.TreeviewHelper;
-using EaseTalkClientServerShare.ClientServerRequest;
 using EaseTalkClientServerShare.Entity;
 using Newtonsoft.Json;
-using ErenLib.Json;
-using ErenLib.DataArithmetic.PatternMatching;
 using ErenLib.Extensions;
 namespace EaseTalk.Robot.Synonym
 {

@@ -14,5 +14,23 @@ namespace ErenLib.Wpf.Extensions
             tb.Inlines.Add(run);
             return run;
         }
+
+        /// <summary>A text block starting with the formatted text in light gray.</summary>
+        public static TextBlock CreateLightGray(string format, params object[] args)
+        {
+            var tb = new TextBlock();
+            tb.xAppendText(args.Length == 0 ? format : string.Format(format, args), Brushes.LightGray);
+            return tb;
+        }
+
+        /// <summary>Appends the links, each after a space.</summary>
+        public static void xAppendLinksToTextBlock(this TextBlock tb, params Hyperlink[] links)
+        {
+            foreach (var link in links)
+            {
+                tb.Inlines.Add(new Run(" "));
+                tb.Inlines.Add(link);
+            }
+        }
     }
 }

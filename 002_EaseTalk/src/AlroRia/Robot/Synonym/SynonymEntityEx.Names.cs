@@ -46,5 +46,8 @@ namespace EaseTalk.Robot.Synonym
         public static string NCHGNIHDMHKJLLLBJFKMEFIGDJPMCHOOLIIO(SynonymEntity a) => GetDisplayContent(a);
 
         public static string AMLFMKCDJFEKAMDPIBPHPNAOOLMMIOAHGPNK(string meaning) => NormalizeMeaning(meaning);
+
+        /// <summary>Pattern → rule, for the patterns that use the synonym.</summary>
+        public static Dictionary<string, RobotRuleEntity> GetCitingPatternRules(this SynonymEntity a) => EaseTalk.Robot.Rule.RobotRuleEntityEx.GetRuleMatchSynonymCatalog(a);
     }
 }

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EaseTalk.Robot.Rule.Action;
-using EaseTalk.Robot.Rule.Condition;
-using EaseTalk.Robot.Rule.Finding;
-using EaseTalk.Unite;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.Protocol;
+using Entity = EaseTalkClientServerShare.Entity;
 using ErenLib;
 using System.Runtime.CompilerServices;
 using Xceed.Wpf.Toolkit;

@@ -1,18 +1,12 @@
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
-using EaseTalk.Common.Config;
-using EaseTalk.Common.Charset;
-using EaseTalk.Common.Message;
-using EaseTalk.Common.Message.ContentTemplate;
 using EaseTalk.Robot.Rule;
-using EaseTalk.Robot.Rule.ChatRecorder;
 using EaseTalk.Robot.Rule.Testor;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity;
 using ErenLib;
 using ErenLib.Collection;
 using ErenLib.Extensions;
-using Microsoft.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,14 +21,12 @@ using ErenLib.Extensions;
 using EaseTalkClientServerShare.Entity;
 using ErenLib;
 using EaseTalk.Robot.Rule.Parser;
-using EaseTalk.Common.Charset;
 using System.Threading.Tasks;
-using Microsoft.Threading.Tasks;
 using EaseTalk.Robot.Rule.PatternCiteTable;
 
 namespace EaseTalk.Robot.Rule.Finder
 {
-    class RobotRuleExactFinder
+    partial class RobotRuleExactFinder
     {
         /// <summary>
         /// Cache key for one question, seller and context. The hash is the sum of the three parts'

@@ -1,9 +1,4 @@
-using EaseTalk.Robot.Rule.Action;
-using EaseTalk.Robot.Rule.Condition;
-using EaseTalk.Robot.Rule.Finding;
-using EaseTalk.Unite;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.Protocol;
 using ErenLib;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,11 @@
 using EaseTalk.Robot.Rule.Parser;
+using ErenLib.Extensions;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace EaseTalk.Robot.Rule.PatternCiteTable
 {
-    class RulePatternCiteTableManager
+    partial class RulePatternCiteTableManager
     {
         /// <summary>
         /// Runs once, on first use of the class; change events are handled only from then on.

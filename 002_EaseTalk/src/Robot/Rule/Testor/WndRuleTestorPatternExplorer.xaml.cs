@@ -1,7 +1,6 @@
 using EaseTalk.Robot.Rule.Finder;
-using EaseTalk.Robot.Rule.Parser.PatternSymbolGraph;
+using static EaseTalk.Robot.Rule.Parser.PatternSymbolGraph;
 using EaseTalkClientServerShare.Entity;
-using ErenLib.Comparers;
 using ErenLib.Extensions;
 using ErenLib.Wpf.Extensions;
 using System;
@@ -141,7 +140,7 @@ namespace EaseTalk.Robot.Rule.Testor
             storeBlock.xAppendText(result.MatchInfo[0].Rule.Meaning);
             if (isShowEditLink)
             {
-                var l = TestLinkCreator.CreateEditRuleHyperlink(result.MatchInfo[0].Rule, _ruleTestor);
+                var l = TestLinkCreator.CreateLink(result.MatchInfo[0].Rule, _ruleTestor);
                 storeBlock.xAppendLinksToTextBlock(l);
             }
             var p = tv.xAppend(storeBlock);
@@ -157,7 +156,7 @@ namespace EaseTalk.Robot.Rule.Testor
                 p.xAppend(q);
             }
             // create all match items.
-            result.SortMatchInfo();
+            result.SortMatchInfoByScore();
             // Needs at least one MatchInfo entry with at least one match, or the indexing throws.
             var firstMatch=result.MatchInfo[0];
             // Sorting first makes Matches[0] the best-scoring match of this pattern.

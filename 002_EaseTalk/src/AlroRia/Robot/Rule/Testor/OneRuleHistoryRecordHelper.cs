@@ -56,7 +56,7 @@ namespace EaseTalk.Robot.Rule.Testor {
       var explist = PatternSymbolGraph.ParseManyFromPatternList(rule.GetQuestionExceptPatterns(), rule.DbAccount);
 
       Dictionary<string, HistoryQuestionTestResult> dict = new Dictionary<string, HistoryQuestionTestResult>();
-      ChatRecordManager.SearchQuestionStatement((qstm, stm, dlg) => {
+      ChatRecordManager.TraverseTalkStatements((qstm, stm, dlg) => {
         // Later occurrences of a matched question only add context and are not matched again.
         if (dict.ContainsKey(qstm)) {
           dict[qstm].QuestionContexts.Add(new HistorySentenceContext(stm, dlg,-1));
@@ -79,7 +79,7 @@ namespace EaseTalk.Robot.Rule.Testor {
       string dbcode,
       List<PatternSymbolGraph> rplist,List<PatternSymbolGraph> explist) {
       // One graph per question serves both the pattern list and the except list.
-      var qGraph = HistoryRecordViewer.RuleSearcher.QuestionGraphCache.GetQuestionGraphForHistory(quStm, dbcode);
+      var qGraph = HistoryRecordViewer.RuleSearcher.QuestionGraphCache.GetGraph(quStm, dbcode);
       var matched=RobotRuleExactFinder.SearchGraphMatchedRules(qGraph, quStm, rplist);
       if (matched == null || matched.Count==0)
         return null;
