@@ -14,10 +14,11 @@ namespace ErenLib.Extensions
             return s.Substring(head, s.Length - head - tail);
         }
 
-        /// <summary>UTF-8 bytes of the text as base64, for a query-string value.</summary>
+        /// <summary>UTF-8 bytes of the text as URL-safe base64 ('-' and '_' for '+' and '/'), for a
+        /// query-string value that is sent unescaped.</summary>
         public static string xToHtmlBase64String(this string s)
         {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).Replace('+', '-').Replace('/', '_');
         }
 
         /// <summary>A new GUID as 22 characters of URL-safe base64.</summary>
