@@ -8,6 +8,20 @@ namespace ErenLib.Extensions
 {
     public static partial class ListEx
     {
+        /// <summary>The items joined by the separator; with skipEmpty, empty items are left out.</summary>
+        public static string xToString(this IEnumerable<string> items, string separator, bool skipEmpty)
+        {
+            return string.Join(separator, skipEmpty ? items.Where(x => !string.IsNullOrEmpty(x)) : items);
+        }
+
+        /// <summary>Removes the items that match and returns them.</summary>
+        public static List<T> xRemove<T>(this List<T> list, Predicate<T> match)
+        {
+            var removed = list.FindAll(match);
+            list.RemoveAll(match);
+            return removed;
+        }
+
         /// <summary>Removes every item from the index on.</summary>
         public static void xRemoveFromIndex<T>(this List<T> list, int index)
         {
