@@ -134,7 +134,7 @@ namespace EaseTalk.Robot.Rule
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             if(_hitRule != null)
-            WndRuleEditor.Edit(_hitRule, _hitRule.DbAccount, "", this,x=>{ });
+            WndRuleEditor.Edit(_hitRule, Seller, _hitRule.DbAccount, this,x=>{ });
         }
 
         private void radGoodsMatchType_Checked(object sender, RoutedEventArgs e)
