@@ -24,5 +24,13 @@ namespace EaseTalk.Common
         {
             Show(msg, title ?? "错误");
         }
+
+        public static void HNPNIBJHCHPDNKDFMCOPHGGLIDMPKEMGJALK(string msg, string title = null, System.Windows.Window owner = null) => ShowError(msg, title, owner);
+
+        /// <summary>An error message over the window that holds owner.</summary>
+        public static void Error(string msg, System.Windows.DependencyObject owner)
+        {
+            Show(msg, "错误");
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the maker's ErenLib (not to be had): more of Cache, as the robot's rule finder
 // calls it.
 using System;
+using System.Collections.Generic;
 
 namespace ErenLib.Collection
 {
@@ -26,6 +27,23 @@ namespace ErenLib.Collection
             {
                 _dict.Clear();
                 _order.Clear();
+            }
+        }
+
+        public bool ContainsKey(TKey key)
+        {
+            lock (_lock) return _dict.ContainsKey(key);
+        }
+
+        /// <summary>Drops every entry whose value matches.</summary>
+        public void RemoveItems(Func<TValue, bool> match)
+        {
+            lock (_lock)
+            {
+                foreach (var key in new List<TKey>(_dict.Keys))
+                {
+                    if (match(_dict[key])) _dict.Remove(key);
+                }
             }
         }
     }

@@ -100,5 +100,11 @@ namespace ErenLib.Extensions
             }
             return sb.ToString().ToLower();
         }
+
+        /// <summary>The trimmed text; null gives "".</summary>
+        public static string xTrimEvenIfNull(string s)
+        {
+            return s == null ? "" : s.Trim();
+        }
     }
 }

@@ -552,7 +552,7 @@ public static SolidColorBrush EditorBackground = Brushes.AliceBlue;
                     // Take a new snapshot so the inserted suggestion is not taken as typed text on
                     // the next caret event.
                     _rtbHelper._selChangedAnalyser.Update();
-                    SynonymInteliSenser.ChooseCurrentSynonym(e.NewValue.Tag as SynonymEntity, _rtbHelper.DbAccount);
+                    SynonymInteliSenser.MarkUse(e.NewValue.Tag as SynonymEntity, _rtbHelper.DbAccount);
 
                 }
             }
@@ -663,7 +663,7 @@ public static SolidColorBrush EditorBackground = Brushes.AliceBlue;
             {
                 // Synonym mode always highlights the whole word around the caret.
                 word.HighlightWord = word.FullWord;
-                var senseList = SynonymInteliSenser.DisplayFigures2(word.FullWord, _rtbHelper.DbAccount).xClone();
+                var senseList = SynonymInteliSenser.GetInteliSense(word.FullWord, _rtbHelper.DbAccount).xClone();
 
                 _preWord = word;
                 if (highlight)
@@ -726,7 +726,7 @@ public static SolidColorBrush EditorBackground = Brushes.AliceBlue;
 
             private void ShowReverseInteliSense(WordForInteliSense word, bool showOldSense = false)
             {
-                var senseList = SynonymInteliSenser.DisplayFigures3(word.LeftPart, word.RightPart, _rtbHelper.DbAccount).xClone();
+                var senseList = SynonymInteliSenser.GetReverseInteliSense(word.LeftPart, word.RightPart, _rtbHelper.DbAccount).xClone();
 
                 // An empty result closes the popup and drops the current word.
                 if (senseList != null && senseList.Count > 0)

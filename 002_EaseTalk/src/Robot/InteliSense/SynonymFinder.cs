@@ -1,7 +1,6 @@
 using EaseTalk.Common;
 using EaseTalk.Robot.Synonym;
 using EaseTalkClientServerShare.Entity;
-using ErenLib.JsonString;
 using ErenLib.Misc;
 using System.Collections.Generic;
 using System.Linq;

@@ -246,7 +246,7 @@ namespace EaseTalk.Robot.InteliSense
 
             private System.Collections.Generic.List<EaseTalkClientServerShare.Entity.SynonymEntity> FindSynonyms(string text)
             {
-                var synonymEntities = SynonymFinder.HBPGPKAHLGINAGAPOFOJIAHPCBCGOKKPMDJM(text, DbAccount);
+                var synonymEntities = SynonymFinder.FindEntityByMeaningString(text, DbAccount);
 
                 // The RemoveAll below acts on the list returned by xClone rather than on the one
                 // returned by SynonymFinder.
@@ -285,7 +285,7 @@ namespace EaseTalk.Robot.InteliSense
                     for (int i = 0; i <= extraText.Length; i++)
                     {
                         var text = input + extraText.Substring(0, i);
-                        var synonymEntities = SynonymFinder.DCGFPNOBALEMDKJAJHNKFDJBOHKKNIIPEDDB(text, DbAccount);
+                        var synonymEntities = SynonymFinder.FindEntityByRepliedString(text, DbAccount);
                         var datasTmp = Data.Create(synonymEntities, text);
 
                         datas.AddRange(datasTmp);
