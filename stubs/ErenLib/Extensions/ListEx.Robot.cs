@@ -75,12 +75,6 @@ namespace ErenLib.Extensions
             if (items != null) set.UnionWith(items);
         }
 
-        /// <summary>A set of the items.</summary>
-        public static HashSet<T> Create<T>(this IEnumerable<T> items)
-        {
-            return new HashSet<T>(items);
-        }
-
         /// <summary>Puts item in place of the first item that matches, or adds it when none does.</summary>
         public static void xReplaceFirstMatch<T>(this List<T> list, T item, Predicate<T> match)
         {
