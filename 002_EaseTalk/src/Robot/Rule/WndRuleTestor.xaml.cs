@@ -55,7 +55,7 @@ namespace EaseTalk.Robot.Rule
 
                 //开始测试
                 string q = tboxQuestion.Text.Trim();
-                TestItemCreator.RunTest(q, Seller, tvAnswer, this, true, ()=> { btnTest.IsEnabled = true; });
+                TestItemCreator.TestAsync(q, Seller, tvAnswer, this, true, ()=> { btnTest.IsEnabled = true; });
             }
             catch (System.Exception ex)
             {
@@ -134,7 +134,7 @@ namespace EaseTalk.Robot.Rule
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             if(_hitRule != null)
-            WndRuleEditor.Edit(_hitRule, _hitRule.DbAccount, "", this,x=>{ });
+            WndRuleEditor.Edit(_hitRule, Seller, _hitRule.DbAccount, this,x=>{ });
         }
 
         private void radGoodsMatchType_Checked(object sender, RoutedEventArgs e)
