@@ -38,7 +38,7 @@ namespace EaseTalk
             RestoreQnUpdateOnce();//解除qn相同版本暂停
             UploadImagesOnce();//比如上传图片
             // OCR is started only when chats are not read from window text.
-            if (Params.Robot.ChatRecordFetchMethod!=ChatRecordFetchMethod.ToWndText)
+            if (Params.Robot.ChatRecordFetchMethod!=Params.ChatRecordFetchMethodEnum.ToWndText)
             {
                 QnChatOcrManager.Start();
             }

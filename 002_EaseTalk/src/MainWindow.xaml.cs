@@ -7,8 +7,6 @@ using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
 using ErenLib.Misc;
-using ErenLib.Win32Api;
-using ErenLib.Win32Api.Simulator;
 using EaseTalk.AssistWindow;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;

@@ -58,15 +58,22 @@ namespace ErenLib
             lock (_lock) if (_path != null) File.WriteAllText(_path, "");
         }
 
-        /// <summary>Copies the log to a file and gives that file's path.</summary>
+        /// <summary>Copies the log to a file; gives "" when done, else the error text.</summary>
         public static string CopyTo(string path)
         {
-            lock (_lock)
+            try
             {
-                if (_path != null && File.Exists(_path)) File.Copy(_path, path, true);
-                else File.WriteAllText(path, "");
+                lock (_lock)
+                {
+                    if (_path != null && File.Exists(_path)) File.Copy(_path, path, true);
+                    else File.WriteAllText(path, "");
+                }
+                return "";
             }
-            return path;
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
         }
 
         /// <summary>Opens the log file in the system's viewer.</summary>

@@ -5,7 +5,7 @@ using EaseTalk.Common;
 using System.Runtime.CompilerServices;
 namespace EaseTalk.Help
 {
-    class HelpManager
+    partial class HelpManager
     {
         public class SuperAccount
         {

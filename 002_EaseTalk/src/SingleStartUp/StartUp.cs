@@ -58,7 +58,7 @@ namespace EaseTalk.SingleStartUp
                         // Kills other "EaseTalk" processes that don't hold the mutex. Kill on one
                         // that has already exited throws into the outer catch and aborts startup.
                         CloseExistedProcess();
-                        AppLife.Init();
+                        AppLife.Current_Startup();
                         App app = new App();
                         app.InitializeComponent();
                         app.Run(AssistWindow.NotifyIcon.WndNotifyIcon.Inst);
