@@ -38,7 +38,7 @@ namespace EaseTalk.Common
                 return DeskScanner.GetSellersSeenWithin(OnlineSpan);
             }
 
-            public IEnumerable<string> GetUiAuthedTaobaoNick()
+            public List<string> GetUiAuthedTaobaoNick()
             {
                 return DeskScanner.GetSellersSeenWithin(OnlineSpan);
             }
