@@ -2,7 +2,6 @@ using System.Windows;
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.Misc;
-using EaseTalk.ControllerNs;
 using EaseTalk.Common.Db;
 using EaseTalk.Net;
 using EaseTalk.Net.Api;

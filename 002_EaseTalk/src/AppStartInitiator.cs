@@ -10,7 +10,6 @@ using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
-using EaseTalk.ControllerNs;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Net.Core;
 using EaseTalk.QnOcr;

@@ -10,7 +10,6 @@ using ErenLib.Misc;
 using EaseTalk.AssistWindow;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
-using EaseTalk.ControllerNs;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Net;
 using EaseTalk.Net.Core;

@@ -17,7 +17,6 @@ using EaseTalk.AssistWindow.Widget.Right;
 using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
-using EaseTalk.ControllerNs;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.Net;
 using EaseTalk.Net.Api;

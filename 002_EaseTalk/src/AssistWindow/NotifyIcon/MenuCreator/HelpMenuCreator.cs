@@ -95,10 +95,10 @@ namespace EaseTalk.AssistWindow.NotifyIcon.MenuCreator
         {
             bool isOk = false;
 
-            // The storage key is the text of nameof(arrysayTime), so this local and the parameter
-            // in SaveResynTimings must keep that exact name; renaming either one changes the key
-            // and loses or splits the stored history.
-            var arrysayTime= ErenLib.Db.Sqlite.PersistentParams.GetParam<DateTime[]>(nameof(arrysayTime));
+            // The storage key is "arrysayTime", the text of nameof(arrysayTime) in
+            // SaveResynTimings, so its parameter must keep that exact name; renaming it changes
+            // the key and loses or splits the stored history.
+            var arrysayTime= ErenLib.Db.Sqlite.PersistentParams.GetParam<DateTime[]>("arrysayTime");
             // The slot is recorded here, before the download starts, so a click counts against
             // today's limit even if the download that follows fails.
             if (IsTodayCanResyn(arrysayTime))
