@@ -10,7 +10,6 @@ using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
-using EaseTalk.ControllerNs;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Net.Core;
 using EaseTalk.QnOcr;
@@ -39,7 +38,7 @@ namespace EaseTalk
             UploadImagesOnce();//比如上传图片
             HttpSvr.MyHttpServer.Start();
             // OCR is started only when chats are not read from window text.
-            if (Params.Robot.ChatRecordFetchMethod!=ChatRecordFetchMethod.ToWndText)
+            if (Params.Robot.ChatRecordFetchMethod!=Params.ChatRecordFetchMethodEnum.ToWndText)
             {
                 QnChatOcrManager.Start();
             }
