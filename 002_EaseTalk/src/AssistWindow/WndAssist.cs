@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using EaseTalk.AssistWindow.Widget;
 using EaseTalk.FenraTro.ChatDeskNs;
 
 namespace EaseTalk.AssistWindow
@@ -10,6 +12,11 @@ namespace EaseTalk.AssistWindow
     public partial class WndAssist : Window
     {
         public ChatDesk Desk { get; }
+
+        internal RightPanel ctlRightPanel = new RightPanel();
+
+        /// <summary>The open assist windows.</summary>
+        public static IEnumerable<WndAssist> Assists => Application.Current?.Windows.OfType<WndAssist>() ?? Enumerable.Empty<WndAssist>();
 
         public WndAssist(ChatDesk desk)
         {

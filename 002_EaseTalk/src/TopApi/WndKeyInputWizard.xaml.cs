@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using EaseTalkClientServerShare;
 using EaseTalk.AssistWindow;
 using EaseTalk.AssistWindow.Widget;
-using EaseTalk.AssistWindow.ExtPanel;
 using EaseTalk.Help;
 using System.Runtime.CompilerServices;
 

@@ -1,4 +1,5 @@
 using ErenLib;
+using EaseTalkClientServerShare;
 
 namespace EaseTalk.FenraTro.ChatDeskNs
 {
@@ -9,6 +10,8 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     {
         /// <summary>The seller nick logged in to the window.</summary>
         public string Seller { get; }
+
+        public string SellerMainNick => TbNickHelper.GetMainPart(Seller);
 
         public ChatDesk(string seller)
         {
