@@ -16,6 +16,7 @@ namespace EaseTalk.RobotV2
     /// </summary>
     class RuleTreeViewControllerV2 : TreeViewController
     {
+        public RuleTreeViewControllerV2(string dbAccount, string seller) : base(typeof(RobotRuleCatalogEntityV2), typeof(RobotRuleEntityV2), dbAccount, seller) { }
         public override string GetNodeName(EaseTalkTreeNode node)
         {
             // Assumes a catalog node; any other node type makes the cast null and this throws.
@@ -52,7 +53,7 @@ namespace EaseTalk.RobotV2
                 else if (name != old)
                 {
                     // Names only need to be unique among siblings under the same parent.
-                    if (DbAccessor.HasCatalog(parentId, name))
+                    if (DbAccessor.CatalogDirectoryNameFresh(parentId, name))
                     {
                         res = "分组名称已存在。请更换其他名称后重试。";
                     }

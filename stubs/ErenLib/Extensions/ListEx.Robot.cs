@@ -14,6 +14,13 @@ namespace ErenLib.Extensions
             return string.Join(separator, skipEmpty ? items.Where(x => !string.IsNullOrEmpty(x)) : items);
         }
 
+        /// <summary>True when both lists hold equal items in the same order (or both are null).</summary>
+        public static bool xEquals<T>(this List<T> list, List<T> other)
+        {
+            if (list == null || other == null) return list == other;
+            return list.SequenceEqual(other);
+        }
+
         /// <summary>Removes the items that match and returns them.</summary>
         public static List<T> xRemove<T>(this List<T> list, Predicate<T> match)
         {

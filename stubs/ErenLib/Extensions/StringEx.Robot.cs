@@ -8,6 +8,18 @@ namespace ErenLib.Extensions
 {
     public static partial class StringEx
     {
+        /// <summary>True when the text is a whole number (an optional sign and digits only).</summary>
+        public static bool xIsInteger(this string s)
+        {
+            return long.TryParse(s?.Trim(), System.Globalization.NumberStyles.AllowLeadingSign, null, out _);
+        }
+
+        /// <summary>True when the regular expression matches somewhere in the text.</summary>
+        public static bool xIsMatch(this string s, string pattern)
+        {
+            return s != null && System.Text.RegularExpressions.Regex.IsMatch(s, pattern);
+        }
+
         public static string xTrimIfEndWith(this string s, string end)
         {
             return s != null && end != null && s.EndsWith(end) ? s.Substring(0, s.Length - end.Length) : s;

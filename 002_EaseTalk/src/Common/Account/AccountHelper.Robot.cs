@@ -22,5 +22,17 @@ namespace EaseTalk.Common.Account
 
         /// <summary>The database account of the team (shop) the account belongs to.</summary>
         public static string GetTeamDbAccount(string dbAccount) => dbAccount.GetQn().ToPubDbAccountThatReferTo();
+
+        /// <summary>
+        /// The database account the seller's own entries go under (for a sub-account, its alias
+        /// rather than the shop's).
+        /// </summary>
+        public static string AliasDbAccountBySeller(string seller) => GetDbAccount(seller);
+
+        /// <summary>The database account of the main account of the seller's shop.</summary>
+        public static string DbAccountByAlias(string seller) => GetDbAccount(GetMainAccount(seller));
+
+        /// <summary>Whether the signed-in user may work on the seller's data (QnHelper.Auth).</summary>
+        public static bool CanAccessSellerData(this string seller) => QnHelper.Auth.IfHasPermit(seller);
     }
 }

@@ -23,5 +23,48 @@ namespace EaseTalk.Common.Windows
             onClosed?.Invoke(result);
             return result;
         }
+
+        /// <summary>Shows the window for the seller over owner, modally or not; onClosed runs when it is closed.</summary>
+        public void ShowWnd(string seller, Window owner, Action onClosed, bool isModal)
+        {
+            Seller = seller;
+            if (owner != null && owner != this) Owner = owner;
+            if (onClosed != null) Closed += (s, e) => onClosed();
+            if (isModal) ShowDialog();
+            else Show();
+        }
+
+        /// <summary>Shows the window modally for the seller, centred over owner; onClosed runs when it is closed.</summary>
+        public void SetSellerAndModalPositionInit(string seller, Window owner, Action onClosed)
+        {
+            WindowStartupLocation = owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+            ShowWnd(seller, owner, onClosed, true);
+        }
+
+        /// <summary>Shows the window modally for the seller, at the mouse; onClosed runs when it is closed.</summary>
+        public void ShowDialogNearMouse(string seller, Window owner, Action onClosed)
+        {
+            var mouse = System.Windows.Forms.Control.MousePosition;
+            WindowStartupLocation = WindowStartupLocation.Manual;
+            Left = mouse.X;
+            Top = mouse.Y;
+            ShowWnd(seller, owner, onClosed, true);
+        }
+
+        /// <summary>Tells the user that the input has errors and cannot be saved.</summary>
+        protected void cannot_submit()
+        {
+            alert("输入有误，请改正标红的内容后再提交", null);
+        }
+
+        protected void alert(string msg, string title)
+        {
+            MsgBox.ShowError(msg, title, this);
+        }
+
+        protected void myShowError(string msg, string title)
+        {
+            MsgBox.ShowError(msg, title, this);
+        }
     }
 }

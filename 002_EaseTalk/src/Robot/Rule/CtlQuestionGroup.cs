@@ -4,7 +4,6 @@ using ErenLib.Extensions;
 using ErenLib.Wpf.Controls;
 using EaseTalk.Robot;
 using EaseTalk.Robot.Rule;
-using EaseTalk.Robot.Rule.Vocabulary;
 using EaseTalk.Robot.InteliSense;
 using System.Windows;
 using EaseTalk.Robot.Rule.Parser;
@@ -42,7 +41,7 @@ namespace EaseTalk.Robot.Rule
         {
             if (_dict.ContainsKey(rtb))
             {
-                _dict[rtb].ClsIntelisense();
+                _dict[rtb].ShowOrHideStandardQuestionInteliSense();
             }
         }
         void _editor_validate(object sender, CtlAddRemoveable.RoutedValidateEventArgs e)

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using EaseTalk.Robot.Data;
 using EaseTalkClientServerShare.Entity;
 
 namespace EaseTalk.Robot.Rule

@@ -1,9 +1,6 @@
-using ErenLib.Net.IRCnet;
-using ErenLib.Crypts;
 using ErenLib.Extensions;
 using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Windows;
 using EaseTalk.Common;
 using EaseTalkClientServerShare.Entity;
@@ -12,6 +9,7 @@ namespace EaseTalk.Robot.Rule
 {
     internal class RuleTreeViewController : Common.TreeviewHelper.TreeViewController
     {
+        public RuleTreeViewController(string dbAccount, string seller) : base(typeof(RobotRuleCatalogEntity), typeof(RobotRuleEntity), dbAccount, seller) { }
         public override string GetNodeName(EaseTalkTreeNode a)
         {
             // The node must be a RobotRuleCatalogEntity; any other type makes the cast null and
@@ -44,7 +42,7 @@ namespace EaseTalk.Robot.Rule
                 {
                     error = "分类名不能为空！";
                 }
-                else if (a != old && DbAccessor.CheckIfExist(parentId, a))
+                else if (a != old && DbAccessor.CatalogDirectoryNameFresh(parentId, a))
                 {
                     error = "同名分类已经存在，请用另外的名称";
                 }

@@ -11,11 +11,10 @@ using ErenLib.Extensions;
 using ErenLib.Wpf;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.Common;
-using EaseTalkClientServerShare.Consts;
 using EaseTalk.Help;
 using EaseTalk.Common.Windows;
-using EaseTalk.Common.QnHelper;
 using EaseTalk.Common.Account;
+using static EaseTalk.Common.QnHelper;
 
 namespace EaseTalk.Robot.Rule
 {
@@ -48,13 +47,13 @@ namespace EaseTalk.Robot.Rule
 				var catId = PersistentParams.GetParam2Key("324F6068-8C70-4602-B389-DB4924929F88" , seller, (string)null);
 				if (catId != null)
 				{
-					var ruleCat = RobotRuleCatalogEntityEx.GetEntityById(catId, null);
+					var ruleCat = RobotRuleCatalogEntityEx.ReadRuleCatalog(catId, null);
 					if (ruleCat == null || ruleCat.IsDeleted)
 						catId = null;
 				}
 				// A saved catalog that no longer exists or is marked deleted is dropped, and the
 				// first catalog of the seller's database is used instead.
-				catId = catId ?? RobotRuleCatalogEntityEx.GetFirst(AccountHelper.GetDbAccount(seller)).EntityId;
+				catId = catId ?? RobotRuleCatalogEntityEx.ReadCatalog(AccountHelper.GetDbAccount(seller)).EntityId;
 				return catId;
 			}
 
@@ -145,8 +144,8 @@ namespace EaseTalk.Robot.Rule
 			// may move the rule.
 			this.grdRuleCat.Visibility = Visibility.Visible;
 			var lastCatId = RuleEditorParams.GetLastCatalogId(seller);
-			this.tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.GetRuleCatalogsFullPath(lastCatId, seller , 100);
-			var cat = RobotRuleCatalogEntityEx.GetEntityById(lastCatId, null);
+			this.tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.AssemblyCatalogFullNameByTalker(lastCatId, seller , 100);
+			var cat = RobotRuleCatalogEntityEx.ReadRuleCatalog(lastCatId, null);
 			// The rule belongs to the catalog's database, so the rule and both question groups
 			// follow its DbAccount.
 			this.GoDbAccount(cat.DbAccount);
@@ -169,7 +168,7 @@ namespace EaseTalk.Robot.Rule
 			_ent = ent;
 			this.grdRuleCat.Visibility = Visibility.Visible;
 			var lastCatId = _ent.ParentId;
-			this.tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.GetRuleCatalogsFullPath(lastCatId, seller , 100);
+			this.tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.AssemblyCatalogFullNameByTalker(lastCatId, seller , 100);
 			this.groupQuestionExcepts.DbAccount = ent.DbAccount;
 			this.groupQuestions.DbAccount = ent.DbAccount;
 			FillByOld(ent);
@@ -360,7 +359,7 @@ namespace EaseTalk.Robot.Rule
 						// DbAccount and Creator set here are stored.
 						wnd.Result.DbAccount = dbAccount;
 						wnd.Result.Creator = seller;
-						EntityHelper.AddOrUpdate(wnd.Result);
+						DbHelper.SaveOneRecord(wnd.Result);
 					}
 					// Called on every close, with null when the user cancelled.
 					callback(wnd.Result);
@@ -480,7 +479,7 @@ namespace EaseTalk.Robot.Rule
 					// the edited values with the untouched original.
 					if (wnd.Result != null && !IsSame(copy, ent))
 					{
-						EntityHelper.AddOrUpdate(wnd.Result);
+						DbHelper.SaveOneRecord(wnd.Result);
 						callback(wnd.Result);
 					}
 					else
@@ -546,8 +545,8 @@ namespace EaseTalk.Robot.Rule
 					if (!string.IsNullOrEmpty(cid))
 					{
 						RuleEditorParams.SetLastCatalogId(this.Seller, cid);
-						tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.GetRuleCatalogsFullPath(cid, this.Seller , 100);
-						var lastCatDb = RobotRuleCatalogEntityEx.GetEntityById(cid, null);
+						tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.AssemblyCatalogFullNameByTalker(cid, this.Seller , 100);
+						var lastCatDb = RobotRuleCatalogEntityEx.ReadRuleCatalog(cid, null);
 						this._ent.ParentId = cid;
 						// Moving to a catalog in another database switches the rule and the
 						// question groups to that database.
@@ -559,7 +558,7 @@ namespace EaseTalk.Robot.Rule
 		#region 文字帮助
 		private void btnChatHelp01_Click(object sender, RoutedEventArgs e)
 		{
-			HelpManager.TryOpenTxtDoc(RobotHelpBook.RuleEditor_ChatHelp01);
+			HelpManager.OpenHelp(RobotHelpBook.RuleEditor_ChatHelp01);
 		}
 
 		private void btnChatHelpAll_Click(object sender, RoutedEventArgs e)
@@ -624,7 +623,7 @@ namespace EaseTalk.Robot.Rule
 			_ent.SetQuestionExceptPatterns(this.groupQuestionExcepts.Texts);
 			_ent.SetAnswerPatterns(this.groupAnswers.Texts);
 			_ent.SetPreAnswers(this.groupPreAnswer.Texts);
-			EntityHelper.AddOrUpdate(_ent);
+			DbHelper.SaveOneRecord(_ent);
 			return _ent;
 		}
 

@@ -14,7 +14,6 @@ using EaseTalk.Common;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.Parse;
 
 namespace EaseTalk.Robot.Synonym
 {

@@ -12,6 +12,7 @@ namespace EaseTalk.Robot.Synonym
 {
     internal class SynonymTreeViewController : TreeViewController
     {
+        public SynonymTreeViewController(string dbAccount, string seller) : base(new SynonymDbAccessor(dbAccount), seller) { }
         private void WndShowInput(string parentId, Window owner, string old, Action<string> callback)
         {
             // The validator returns null to accept the input, or a hint that blocks saving.
@@ -24,7 +25,7 @@ namespace EaseTalk.Robot.Synonym
                 else if (a != old)
                 {
                     //同一分类中有重名的不允许保存
-                    if (DbAccessor.IsNameExist(parentId, a))
+                    if (DbAccessor.CatalogDirectoryNameFresh(parentId, a))
                     {
                         hint = "与其他同义词库名称重复!";
                     }

@@ -3,16 +3,10 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using ErenLib.Json;
-using ErenLib.Wpf.Thumbs;
 using ErenLib;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.JsonObject;
-using EaseTalkClientServerShare.Constraint;
-using EaseTalkClientServerShare.ClientServerRequest;
 using EaseTalk.Common;
 using EaseTalk.Common.TreeviewHelper;
-using EaseTalk.Common.Dialog;
 using ErenLib.Extensions;
 namespace EaseTalk.Robot.Synonym
 {

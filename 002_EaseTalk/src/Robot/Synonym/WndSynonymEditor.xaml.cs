@@ -1,5 +1,4 @@
 using EaseTalk.Common;
-using EaseTalk.Common.Constant;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.Help;
 using ErenLib.Extensions;
@@ -12,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using EaseTalk.Common.Windows;
-using EaseTalk.Common.QnHelper;
+using static EaseTalk.Common.QnHelper;
 using EaseTalk.Robot.Rule.Parser;
 
 namespace EaseTalk.Robot.Synonym
@@ -62,6 +61,7 @@ namespace EaseTalk.Robot.Synonym
             ent.Content = ent.Content.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
 
             _data = new VdWndSynonymEditor(ent,this,_dbAccount);
+            DataContext = _data;
 
             ctlSynonymViewer.Init(Seller,account);
         }
@@ -83,7 +83,7 @@ namespace EaseTalk.Robot.Synonym
                     // The result is null when the dialog was not closed with OK, or when the
                     // edited copy equals the original.
                     var result = wnd._isClosedByOkButton && !ent.Equals(wnd.Result) ?wnd.Result:null;
-                    if(result != null) EntityHelper.SetSignCreateModify(result);
+                    if(result != null) EntityHelper.UpdateModifyTick(result);
                     callback(result);
                 });
             }
@@ -113,7 +113,7 @@ namespace EaseTalk.Robot.Synonym
             // This raises the event only while the preview is collapsed, because the handler
             // toggles and would hide a visible preview.
             if (gbViewer.Visibility == Visibility.Collapsed) btnExpand.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
-            ctlSynonymViewer.GotoContentAndSelectAll(txt);
+            ctlSynonymViewer.SetSearchKeyWord(txt);
         }
 
         private void CommandBinding_Executed_ShowMoreOrLess(object sender, ExecutedRoutedEventArgs e)
@@ -149,7 +149,7 @@ namespace EaseTalk.Robot.Synonym
                 _data.Data.Meaning = _data.Data.Meaning.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
                 _data.Data.Content = _data.Data.Content.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
 
-                EntityHelper.SetSignCreateModify(_data.Data);
+                EntityHelper.UpdateModifyTick(_data.Data);
                 if(this.xIsModal())this.DialogResult = true;
                 // This is set before Close, so the close callback already sees an OK close.
                 _isClosedByOkButton = true;
@@ -169,12 +169,12 @@ namespace EaseTalk.Robot.Synonym
         private void BtnParseTest_Click(object sender, RoutedEventArgs e)
         {
             var result = SynonymContentPatternParser.ParseContent(Result, true);
-            MsgBox.ShowOk(result.Count.ToString());
+            MsgBox.Show(result.Count.ToString());
         }
 
         private void BtnHelp_Click(object sender, RoutedEventArgs e)
         {
-            HelpManager.Goto(HelpId.Hd_Content_Edit_Help);
+            HelpManager.OpenHelp(HelpId.Hd_Content_Edit_Help);
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace EaseTalk.Robot.Synonym
                 {
                     string result = null;
 
-                    if (Content.IsNullOrEmpty()) result = ErrMsgs.空;
+                    if (Content.xIsNullOrEmpty()) result = ErrMsgs.空;
                     else
                     {
                         try{
@@ -239,8 +239,8 @@ namespace EaseTalk.Robot.Synonym
                 {
                     string result = null;
 
-                    if (Meaning.IsNullOrEmpty()) result = ErrMsgs.空;
-                    else if (Meaning != initMeaning && SynonymEntityEx.ExistSameMeaningOfTheSameGroup(Meaning,dbAccount))
+                    if (Meaning.xIsNullOrEmpty()) result = ErrMsgs.空;
+                    else if (Meaning != initMeaning && SynonymEntityEx.ExistsMeaning(Meaning,dbAccount))
                     {
                         result = string.Format("此含义的同义词已经存在：{0}",Meaning);
                         // Opens the preview and selects the existing synonym with this meaning, so

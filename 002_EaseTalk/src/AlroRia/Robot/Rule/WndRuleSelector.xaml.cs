@@ -1,4 +1,5 @@
 namespace EaseTalk.Robot.Rule {
+  using EaseTalk.Common;
   using EaseTalk.Common.Account;
   using EaseTalk.Common.Windows;
   using ErenLib.Extensions;
@@ -14,7 +15,7 @@ namespace EaseTalk.Robot.Rule {
     private WndRuleSelector() {
       InitializeComponent();
       // The list's append button reuses the select button, so both paths run btnSelect_Click.
-      this.ctlPub.AppendButtonClicked += CtlPub_AppendButtonClicked;
+      this.ctlPub.EvSelect += CtlPub_AppendButtonClicked;
     }
     private bool _showRulePattern;
 
@@ -40,7 +41,7 @@ namespace EaseTalk.Robot.Rule {
     private WndRuleSelector(string question) : this() {
       this.Title = "自动应答";
       _question = question;
-      this.tblkAppend.xAppendText("已选触发语：" + question, null, null);
+      this.tblkAppend.xAppendText("已选触发语：" + question, null);
       this.spnQuestion.Visibility = Visibility.Visible;
       this.spnAppendToRuleButtons.Visibility = Visibility.Visible;
       this.spnSelectButtons.Visibility = Visibility.Collapsed;
@@ -64,7 +65,7 @@ namespace EaseTalk.Robot.Rule {
       this.btnSelect.xPerformClick();
     }
     private void EtWindow_Loaded(object sender, RoutedEventArgs e) {
-      var account = AccountHelper.GetDbAccountFromAccount(this.Seller);
+      var account = AccountHelper.GetDbAccount(this.Seller);
       this.ctlPub.Init(this.Seller, account, _showRulePattern);
     }
 
@@ -105,14 +106,14 @@ namespace EaseTalk.Robot.Rule {
 
       // With no selection the window stays open so the user can pick again.
       if (_showRulePattern) {
-        this.Result = ctl.GetResultAccount(true);
+        this.Result = ctl.GetTvRuleSelectedItem(true);
         this.DbAccountOfResult = ctl.DbAccount;
         if (!String.IsNullOrEmpty(this.Result)) {
           this.Close();
         }
       }
       else {
-        this.Result = ctl.GetResultQuestion(true);
+        this.Result = ctl.GetSelectedRuleId(true);
         if (!String.IsNullOrEmpty(this.Result)) {
           this.Close();
         }
@@ -121,7 +122,7 @@ namespace EaseTalk.Robot.Rule {
 
     private string GetSelectedQuestion() {
       var ctl = this.ctlPub;
-      return ctl.GetResultQuestion(true);
+      return ctl.GetSelectedRuleId(true);
     }
 
     private void Mi_Click(object sender, RoutedEventArgs e) {
@@ -137,7 +138,7 @@ namespace EaseTalk.Robot.Rule {
         // added.
         this.Close();
         if(showAndEditRule) {
-          WndRuleEditor.ShowDialog(RobotRuleEntityEx.GetRule(question), this.Seller, this.Owner);
+          WndRuleEditor.OpenForView(RobotRuleEntityEx.GetRule(question), this.Seller, this.Owner, null);
         }
       }
     }
@@ -150,7 +151,7 @@ namespace EaseTalk.Robot.Rule {
       qpList.Remove(_question);
       qpList.Insert(0, _question);
       rule.SetQuestionPatterns(qpList);
-      rule.Update();
+      DbHelper.SaveOneRecord(rule);
     }
 
     private void Mi_Click1(object sender, RoutedEventArgs e) {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using EaseTalkClientServerShare.Entity;
+using EaseTalk.Common;
+using EaseTalk.Common.Account;
 
 namespace EaseTalk.Robot.Synonym
 {
@@ -49,5 +51,35 @@ namespace EaseTalk.Robot.Synonym
 
         /// <summary>Pattern → rule, for the patterns that use the synonym.</summary>
         public static Dictionary<string, RobotRuleEntity> GetCitingPatternRules(this SynonymEntity a) => EaseTalk.Robot.Rule.RobotRuleEntityEx.GetRuleMatchSynonymCatalog(a);
+
+        /// <summary>
+        /// "添加到同档": copies the synonym group into the seller's own synonym tree (under its
+        /// root), unless the seller has a group of that meaning already.
+        /// </summary>
+        public static void SaveToDbAsMasterSynonyms(string seller, SynonymEntity synonym)
+        {
+            AddToSellerSynonyms(seller, synonym.Meaning, synonym.Content);
+        }
+
+        /// <summary>
+        /// "停用缩略语": keeps the word as a synonym group of its own in the seller's synonym tree,
+        /// so the word is no longer taken for another group; nothing when it is one already.
+        /// </summary>
+        public static void xAddToBackupSynonymDb(string seller, string word)
+        {
+            if (string.IsNullOrWhiteSpace(word)) return;
+            AddToSellerSynonyms(seller, word, word);
+        }
+
+        private static void AddToSellerSynonyms(string seller, string meaning, string content)
+        {
+            var dbAccount = AccountHelper.GetDbAccount(seller);
+            if (ExistsMeaning(meaning, dbAccount)) return;
+            var synonym = EntityHelper.Create<SynonymEntity>(dbAccount);
+            synonym.Meaning = meaning;
+            synonym.Content = content;
+            var accessor = new SynonymDbAccessor(dbAccount);
+            accessor.HDKCHJALBBNPGPGPFGFBCABHPACNGCLBEFPJ(synonym, accessor.Root.EntityId);
+        }
     }
 }

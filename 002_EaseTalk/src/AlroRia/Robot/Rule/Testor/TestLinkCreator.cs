@@ -23,7 +23,7 @@ namespace EaseTalk.Robot.Rule.Testor {
       // Relies on CreateLink having set a RuleEditorTag; any other sender or tag throws here.
       var tag = link.Tag as RuleEditorTag;
 
-      WndRuleEditor.ShowDialog(tag.Rule, tag.RuleTestor.Seller, tag.RuleTestor);
+      WndRuleEditor.OpenForView(tag.Rule, tag.RuleTestor.Seller, tag.RuleTestor, null);
     }
     class RuleEditorTag {
       public readonly WndRuleTestor RuleTestor;
