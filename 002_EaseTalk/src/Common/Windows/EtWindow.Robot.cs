@@ -34,6 +34,12 @@ namespace EaseTalk.Common.Windows
             else Show();
         }
 
+        /// <summary>Shows the window for the seller over owner, without blocking it.</summary>
+        public void MyShow(string seller, Window owner)
+        {
+            ShowWnd(seller, owner, null, false);
+        }
+
         /// <summary>Shows the window modally for the seller, centred over owner; onClosed runs when it is closed.</summary>
         public void SetSellerAndModalPositionInit(string seller, Window owner, Action onClosed)
         {

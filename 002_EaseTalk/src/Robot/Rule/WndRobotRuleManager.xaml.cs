@@ -107,15 +107,9 @@ namespace EaseTalk.Robot.Rule
             if (ruleId == null) return;
             var rule = DbHelper.FindFirstById<RobotRuleEntity>(ruleId, DbAccount);
             if (rule == null) return;
-            TestOnHistory(rule);
+            var data = OneRuleHistoryRecordHelper.GetMatchedContent(rule, out int found);
+            WndOneRuleHistoryRecordTestor.MyShow(data, rule, found, Seller, this);
         }
-
-        /// <summary>
-        /// Shows which stored chat questions the rule hits. Written in WndRobotRuleManager.History.cs,
-        /// which waits with OneRuleHistoryRecordHelper for the chat history viewer's RuleSearcher;
-        /// until then the button does nothing.
-        /// </summary>
-        partial void TestOnHistory(RobotRuleEntity rule);
 
         /// <summary>
         /// Makes a new synonym with the given content, in the synonym tab of this manager.

@@ -79,7 +79,7 @@ namespace EaseTalk.Robot.Rule.Testor {
       string dbcode,
       List<PatternSymbolGraph> rplist,List<PatternSymbolGraph> explist) {
       // One graph per question serves both the pattern list and the except list.
-      var qGraph = HistoryRecordViewer.RuleSearcher.QuestionGraphCache.GetGraph(quStm, dbcode);
+      var qGraph = SymbolGraph.GetAndCache(quStm, dbcode);
       var matched=RobotRuleExactFinder.SearchGraphMatchedRules(qGraph, quStm, rplist);
       if (matched == null || matched.Count==0)
         return null;
