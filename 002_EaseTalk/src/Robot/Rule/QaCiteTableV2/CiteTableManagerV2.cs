@@ -147,8 +147,8 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         /// </summary>
         static CiteTableManagerV2()
         {
-            ChatRecordManager.QaChanged += ChatRecordManager_QaChanged;
-            ChatRecordManager.SessionChanged += ChatRecordManager_SessionChanged;
+            ChatRecordManager.EvAddedQAPair += ChatRecordManager_QaChanged;
+            ChatRecordManager.EvClearAll += ChatRecordManager_SessionChanged;
             QaSyner.Init();
         }
 
