@@ -7,6 +7,8 @@ using EaseTalk.AI.WordSplitterNs;
 using EaseTalk.AI.WordSplitterNs.WordNs;
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
+using EaseTalk.Common.TreeviewHelper;
+using EaseTalk.Robot.Rule;
 using EaseTalk.Robot.Rule.Finder;
 using EaseTalk.Robot.Rule.Parser;
 using EaseTalk.Robot.Synonym;
@@ -129,6 +131,43 @@ namespace EaseTalk.Tests
 
             Assert.Empty(RobotRuleExactFinder.FindBestRules("你好", seller, null, false));
             Assert.Null(RobotRuleExactFinder.FindBestRules("", seller));
+        }
+
+        [Fact]
+        public void EditedRuleIsPostedIntoItsCatalogAndMovesToAnother()
+        {
+            var acc = NewAccount("tree");
+            var tree = new TreeDbAccessor(typeof(RobotRuleCatalogEntity), typeof(RobotRuleEntity), acc);
+            var root = tree.CreateRootCatalog("root-" + acc);
+            var catalogs = new[] { "售前", "售后" }.Select(name =>
+            {
+                var c = EntityHelper.Create<RobotRuleCatalogEntity>(acc);
+                c.Name = name;
+                tree.HandleNodeAppendAddRm(c, root.EntityId);
+                return c.EntityId;
+            }).ToArray();
+            Func<string, string> meanings = id => string.Join(",", tree.ReadAllDescendantNodeFromDb(id).Select(n => ((RobotRuleEntity)n).Meaning));
+
+            // The editor saves a new rule under the catalog before it is posted there.
+            var first = AddRule(acc, "发货", new[] { "{*}发货{*}" });
+            var second = AddRule(acc, "退款", new[] { "{*}退款{*}" });
+            foreach (var rule in new[] { first, second })
+            {
+                rule.ParentId = catalogs[0];
+                DbHelper.SaveRecords(rule);
+                rule.UpdatePostToKingdeeOnly(catalogs[0]);
+            }
+            Assert.Equal("发货,退款", meanings(catalogs[0]));
+            var stored = DbHelper.FindFirstById<RobotRuleEntity>(first.EntityId, acc);
+            Assert.Equal((null, second.EntityId), (stored.PrevId, stored.NextId));
+
+            var moved = stored;
+            moved.ParentId = catalogs[1];
+            moved.MoveUnder(catalogs[0]);
+            moved.UpdatePostToKingdeeOnly(moved.ParentId);
+            Assert.Equal("退款", meanings(catalogs[0]));
+            Assert.Equal("发货", meanings(catalogs[1]));
+            Assert.Null(DbHelper.FindFirstById<RobotRuleEntity>(second.EntityId, acc).PrevId);
         }
 
         [Fact]

@@ -244,6 +244,9 @@ namespace EaseTalk.Common.TreeviewHelper
             Action<EaseTalkTreeNode> done = node =>
             {
                 if (node == null) return;
+                // A dialog may have saved the node under the catalog already (without links):
+                // it is taken out first, so that it is not its own last sibling.
+                _controller.DbAccessor.UpDate(node, null);
                 _controller.DbAccessor.HandleNodeAppendAddRm(node, parent.EntityId);
                 var item = CreateItem(node);
                 parentItem.Items.Add(item);

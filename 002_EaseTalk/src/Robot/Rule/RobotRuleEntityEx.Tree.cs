@@ -13,12 +13,19 @@ namespace EaseTalk.Robot.Rule
 
         /// <summary>
         /// Saves the rule. Given a catalog, the rule goes at the end of that catalog (a new rule
-        /// joins the tree there).
+        /// joins the tree there; the editor has saved it already, without links, so it is taken
+        /// out first and is not its own last sibling).
         /// </summary>
         public static void UpdatePostToKingdeeOnly(this RobotRuleEntity rule, string catalogId = null)
         {
-            if (catalogId == null) DbHelper.SaveOneRecord(rule);
-            else RuleTree(rule.DbAccount).HandleNodeAppendAddRm(rule, catalogId);
+            if (catalogId == null)
+            {
+                DbHelper.SaveOneRecord(rule);
+                return;
+            }
+            var tree = RuleTree(rule.DbAccount);
+            tree.UpDate(rule, null);
+            tree.HandleNodeAppendAddRm(rule, catalogId);
         }
 
         /// <summary>
