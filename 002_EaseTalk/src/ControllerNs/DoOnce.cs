@@ -3,10 +3,8 @@ using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using System.Windows;
 using ErenLib.Wpf.Controls;
-using ErenLib.Data;
 using Wpf = ErenLib.Wpf;
 using EaseTalk.RobotV2;
-using static EaseTalk.BLL.EntityConvertor;
 using ErenLib.Wpf.Extensions;
 
 namespace EaseTalk.ControllerNs
