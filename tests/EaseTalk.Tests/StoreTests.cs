@@ -79,6 +79,20 @@ namespace EaseTalk.Tests
         }
 
         [Fact]
+        public void HybridValuesUnderAMasterKeyAreReadBackWithoutNeighbouringMasters()
+        {
+            var acc = NewAccount("hybrid");
+            HybridHelper.SaveWithMasterKey(acc, "chat", "draft", 1);
+            HybridHelper.SaveWithMasterKey(acc, "chatx", "draft", 2);
+            HybridHelper.SaveWithMasterKey(acc, "chat", "draft", 3);
+
+            var all = HybridHelper.GetMultiWithMasterKey<int>(acc, "chat");
+            Assert.Equal(new Dictionary<string, int> { ["draft"] = 3 }, all);
+            Assert.Equal(2, HybridHelper.GetWithMasterKey(acc, "chatx", "draft", 0));
+            Assert.Equal(-1, HybridHelper.GetWithMasterKey(acc, "chat", "none", -1));
+        }
+
+        [Fact]
         public void OptionIsReadFromTheNewestOfTheRelatedAccounts()
         {
             var main = NewAccount("opt");
