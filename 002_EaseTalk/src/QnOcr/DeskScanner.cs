@@ -28,7 +28,9 @@ namespace EaseTalk.QnOcr
         {
             if (_timer == null)
             {
-                _timer = new Timer(OnTimer, null, 0, Timeout.Infinite);
+                // Started only once the field is set, as each scan sets the next through it.
+                _timer = new Timer(OnTimer, null, Timeout.Infinite, Timeout.Infinite);
+                _timer.Change(0, Timeout.Infinite);
             }
         }
 
