@@ -13,9 +13,6 @@ namespace EaseTalk.Version
     /// </summary>
     static class ClientUpdater
     {
-        /// <summary>The version of this client, as the server API sends it.</summary>
-        public const int CurrentVersion = 90503;
-
         /// <summary>From the tray menu: the user hears the outcome whatever it is.</summary>
         public static void CheckUpdate()
         {
@@ -48,14 +45,14 @@ namespace EaseTalk.Version
                 if (tellNoUpdate) MsgBox.Error("检查新版本失败：" + down.Error);
                 return;
             }
-            var tip = GetUpdateTip(down.Data, CurrentVersion);
+            var tip = GetUpdateTip(down.Data, InstalledVersionManager.CurrentVersion);
             if (tip != null)
             {
                 MsgBox.Show(tip, "发现新版本");
             }
             else if (tellNoUpdate)
             {
-                MsgBox.Info("已是最新版本：" + ShareUtil.ConvertVersionToString(CurrentVersion));
+                MsgBox.Info("已是最新版本：" + ShareUtil.ConvertVersionToString(InstalledVersionManager.CurrentVersion));
             }
         }
 

@@ -14,6 +14,9 @@ namespace EaseTalk.Version
     /// </summary>
     static class InstalledVersionManager
     {
+        /// <summary>The version of this client, as the server API sends it.</summary>
+        public const int CurrentVersion = 90503;
+
         private const string InstalledTimesKey = "InstalledVersionManager.InstalledTimes";
 
         /// <summary>Records the running version with the time its exe was written, which is when it was installed.</summary>
@@ -24,7 +27,7 @@ namespace EaseTalk.Version
                 var exe = Assembly.GetEntryAssembly()?.Location;
                 if (!string.IsNullOrEmpty(exe))
                 {
-                    Save(ClientUpdater.CurrentVersion, File.GetLastWriteTime(exe));
+                    Save(CurrentVersion, File.GetLastWriteTime(exe));
                 }
             }
             catch (Exception ex)

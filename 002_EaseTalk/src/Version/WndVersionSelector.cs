@@ -22,7 +22,7 @@ namespace EaseTalk.Version
             var list = new ListBox();
             foreach (var kv in InstalledVersionManager.GetInstalledTimes().OrderByDescending(kv => kv.Key))
             {
-                var mark = kv.Key == ClientUpdater.CurrentVersion ? "（当前）" : "";
+                var mark = kv.Key == InstalledVersionManager.CurrentVersion ? "（当前）" : "";
                 list.Items.Add(ShareUtil.ConvertVersionToString(kv.Key) + mark + "  安装于 " + kv.Value.ToString("yyyy-MM-dd HH:mm"));
             }
             Content = list;
