@@ -140,17 +140,6 @@ namespace EaseTalk.HistoryChatRecord
             btnSearch.xPerformClick();
         }
 
-        void ImportSystemRecord_Click(object sender, RoutedEventArgs e)
-        {
-            // Importing pulls in every human and bot reply in the system, so the user must confirm
-            // first.
-            if (!MsgBox.ShowYesNo("将会导入系统中所有的人工和机器人回复的历史记录，确定要导入吗？")) return;
-            ChatRecordManager.ImportSystemChatRecord();
-            // Reruns the analysis query so its results include the records just imported.
-            btnSearch.xPerformClick();
-            MsgBox.Show("导入成功！");
-        }
-
         void TabLook_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire more than once. The flag makes the automatic first query run only

@@ -163,7 +163,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
                 tvi.Expanded -= OnTvItemRawQuestionExpanded;
                 tvi.Items.Clear();
 
-                MsgBox.ShowMsg("加载会话中相关的原始消息！");
+                MsgBox.Show("加载会话中相关的原始消息！");
             }
         }
 
