@@ -6,6 +6,7 @@ using EaseTalk.FenraTro.ChatDeskNs.Component;
 using EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.HistoryChatRecord.FileParser;
+using EaseTalk.HistoryChatRecord.HistoryRecordViewer;
 using ErenLib;
 using Xunit;
 
@@ -73,6 +74,38 @@ namespace EaseTalk.Tests
             var questions = new List<string>();
             ChatRecordManager.TraverseTalkStatements((line, stm, dialog) => questions.Add(line.Trim()));
             Assert.Equal(new[] { "在吗", "有货吗" }, questions.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void KeywordSearchConditionScopesTheStoreAndPicksTheRuleAccounts()
+        {
+            ImportAndReadBack(WriteGb2312(Backup5_10_05), "shop:ann", "buyer1");
+            var cond = new KeySearchCondition("", "", null, null, true, false, "  有货 吗 ", KeySearchTypeEnum.Keyword, "shop:ann");
+            Assert.Equal("有货 吗", cond.KeyString);
+            Assert.Null(cond.DbAccount);
+            // blank names search every seller and buyer; with only questions, the buyers' lines are searched
+            var dialogs = ChatRecordManager.GetDialogs(cond.SellerName, cond.BuyerName);
+            Assert.Equal(new[] { "在吗", "有货吗" }, dialogs.SelectMany(d => d.Statements.Where(x => x.Speaker == d.BuyerName))
+                .SelectMany(x => x.MessageLines).Select(x => x.Trim()).OrderBy(x => x));
+            // rule and pattern searches of one account look rules up in the seller's public or own store
+            Assert.Equal("shop#pub", new KeySearchCondition(null, null, null, null, true, false, "k", KeySearchTypeEnum.RulePubAccount, "shop:ann").DbAccount);
+            Assert.Equal("shop:ann", new KeySearchCondition(null, null, null, null, true, false, "k", KeySearchTypeEnum.PatternPrvAccount, "shop:ann").DbAccount);
+        }
+
+        [Fact]
+        public void DateBrowseOpensTheDefaultEndsAndKeepsAChosenDay()
+        {
+            var d = ImportAndReadBack(WriteGb2312(Backup5_10_05), "shop:ann", "buyer2");
+            var all = new LookSearchCondition("", "", new DateTime(2000, 1, 1), DateTime.Now);
+            Assert.Null(all.BuyerName);
+            Assert.Null(all.StartDate);
+            Assert.Null(all.EndDate);
+            var day = new LookSearchCondition("buyer2", "shop:ann", new DateTime(2024, 1, 3), new DateTime(2024, 1, 3));
+            Assert.Equal(new DateTime(2024, 1, 3), day.StartDate);
+            Assert.Equal(new DateTime(2024, 1, 3), day.EndDate);
+            // the browse keeps the dialogs that reach into the chosen days
+            Assert.Equal(new DateTime(2024, 1, 3, 11, 0, 0), d.StartTime);
+            Assert.Equal(new DateTime(2024, 1, 3, 11, 0, 5), d.EndTime);
         }
 
         static void AssertBuyerThenSeller(Dialog d, string buyerText, string sellerText)
