@@ -147,7 +147,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
 
         public void button_addRule_Click(object sender, RoutedEventArgs e)
         {
-            WndRuleSelector.SelectSellRule(_wnd.Seller, _wnd, (ruleLeft) =>
+            WndRuleSelector.ShowDialog(_wnd.Seller, _wnd, (ruleLeft) =>
             {
                 if (!string.IsNullOrEmpty(ruleLeft))
                 {
@@ -163,7 +163,7 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
 
         public void button_addRuleByLR_Click(object sender, RoutedEventArgs e)
         {
-            WndRuleSelector.SelectSellRule(_wnd.Seller, _wnd, (left, right) =>
+            WndRuleSelector.ShowDialogWithDbAccount(_wnd.Seller, _wnd, (left, right) =>
             {
                 if (!string.IsNullOrEmpty(right))
                 {
