@@ -146,10 +146,10 @@ namespace EaseTalk.Common
             PersistentParams.TrySaveParam2Key("Params.LastRecordTickGmt", dbAccount, BatTime.NowUtcTicks);
         }
 
-        /// <summary>UTC ticks of the account's last sync with the server (recorded by the syncer).</summary>
+        /// <summary>The server tick (UTC) of the account's last sync, as the syncer keeps it.</summary>
         public static long GetLastSynTickGmt(string dbAccount)
         {
-            return PersistentParams.GetParam2Key("Params.LastSynTickGmt", dbAccount, 0L);
+            return Db.DbSyner.SynParams.GetLastSynTime(dbAccount);
         }
 
         public enum ChatRecordFetchMethodEnum
