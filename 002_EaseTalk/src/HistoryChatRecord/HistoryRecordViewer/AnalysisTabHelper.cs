@@ -151,8 +151,8 @@ namespace EaseTalk.HistoryChatRecord.HistoryRecordViewer
             {
                 if (!string.IsNullOrEmpty(ruleLeft))
                 {
-                    var ent = ruleLeft.ToRobotRuleEntryEntity(_wnd.Seller);
-                    _wnd.atboxSearch.Text = ent.GetPlainText();
+                    var ent = RobotRuleEntityEx.GetRule(ruleLeft);
+                    _wnd.atboxSearch.Text = ent.GetRuleCatalogPath();
                     // These indices pick items of acomboKeyType by position, so they depend on its
                     // item order. The rule's account chooses between them.
                     _wnd.acomboKeyType.SelectedIndex = AccountHelper.IsPub(ent.DbAccount, _wnd.Seller) ? 2 : 3;
