@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace ErenLib.Extensions
 {
-    public static class FileEx
+    public static partial class FileEx
     {
         public static void ReName(this string src, string dest)
         {

@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using EaseTalk.Common;
 using EaseTalkClientServerShare.Entity;
+using ErenLib;
 using ErenLib.Db.Sqlite;
 using ErenLib.Extensions;
 
@@ -24,6 +26,29 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 DbHelper.SaveRecords(list.ToArray<EaseTalkEntityBase>());
                 PersistentParams.TrySaveParam(UniformDoneKey, true);
             });
+        }
+
+        /// <summary>
+        /// Uploads the images of the stored shortcuts that the server does not have (as
+        /// GoodsKnowledgeManager does for the goods knowledge). One failing entry stops the
+        /// uploads that follow it; the error is logged, not rethrown.
+        /// </summary>
+        public static void UploadImageIfServerHaveNot()
+        {
+            try
+            {
+                foreach (ShortcutEntity item in DbHelper.Select<ShortcutEntity>(false))
+                {
+                    if (!string.IsNullOrEmpty(item.ImageName))
+                    {
+                        ShortcutImageHelper.UploadImageIfServerHaveNot(item.ImageName);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Exception(e);
+            }
         }
     }
 }

@@ -2,11 +2,8 @@ using System;
 using EaseTalkClientServerShare;
 using System.Windows.Media.Imaging;
 using EaseTalkClientServerShare.Entity;
-using EaseTalk.Dialoging.Window;
-using EaseTalk.Service;
 using EaseTalk.Common;
 using EaseTalk.AssistWindow.Widget.Right;
-using Erencoder;
 using EaseTalk.Common.Trivial;
 using System.Windows.Controls;
 
@@ -21,7 +18,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         /// Every method here forwards to this one instance, so all paths, uploads and downloads use
         /// the GoodsKnowledgeImage transfer type.
         /// </summary>
-        static SynableImageHelper _helper=new SynableImageHelper(Entity.TransferFileTypeEnum.GoodsKnowledgeImage);
+        static SynableImageHelper _helper=new SynableImageHelper(TransferFileTypeEnum.GoodsKnowledgeImage);
 
         #region 高层次-同名内容同步
         /// <summary>

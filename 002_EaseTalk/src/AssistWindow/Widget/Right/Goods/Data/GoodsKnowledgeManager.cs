@@ -6,7 +6,6 @@ using System.Linq;
 using EaseTalkClientServerShare;
 using ErenLib.Extensions;
 using ErenLib;
-using EaseTalk.Service;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {
@@ -39,7 +38,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                     int ret = 0;
                     if (orderByClick)
                     {
-                        ret = KnowledgeItemClickCountHelper.GetTimesByPair(b.EntityId, a.EntityId);
+                        ret = KnowledgeItemClickCountHelper.CompareKnowledgeClickCount(b.EntityId, a.EntityId);
                     }
 
                     if (ret == 0)
