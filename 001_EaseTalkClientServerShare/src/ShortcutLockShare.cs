@@ -36,6 +36,12 @@ namespace EaseTalkClientServerShare
             /// </summary>
             const string _v2Init = "v2-";
 
+            /// <summary>
+            /// Joins the seller and the part file name in the command that sends a locked pack to
+            /// the shop's clients; as the note above says, no part of a name may hold it.
+            /// </summary>
+            public const string CSTSEP = "<-";
+
             public static string CreatePartFn(string seller, 
                 DateTime time, int n, string md5)
             {

@@ -30,12 +30,12 @@ namespace ErenLib.Extensions
 
         public static string GetFilenameUnderAppDataDir(string name) => Path.Combine(DataDir, name);
 
-        public static string GetSubDirOfData(string sub) => EnsureDir(Path.Combine(DataDir, sub));
+        public static string GetSubDirOfData(this string sub) => EnsureDir(Path.Combine(DataDir, sub));
 
         public static string GetTmpFileName(string ext = null) => Path.Combine(TmpPath, Guid.NewGuid().ToString("N") + (ext ?? ".tmp"));
 
         /// <summary>The last n sections of a path, with or without its extension.</summary>
-        public static string GetRightSectionOfPath(this string path, bool withExtension, int n)
+        public static string GetRightSectionOfPath(this string path, bool withExtension, int n = 1)
         {
             var parts = path.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (!withExtension && parts.Length > 0) parts[parts.Length - 1] = Path.GetFileNameWithoutExtension(parts[parts.Length - 1]);

@@ -4,7 +4,7 @@ using ErenLib.Misc;
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
 using EaseTalkClientServerShare.Entity;
-using Params;
+using static EaseTalk.Common.Params;
 using System;
 using System.Collections.Generic;
 using System.IO;

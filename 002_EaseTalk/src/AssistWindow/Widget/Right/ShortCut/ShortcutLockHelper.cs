@@ -1,7 +1,6 @@
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.Wpf.Extensions;
-using EaseTalk.AssistWindow.Model;
 using EaseTalk.Common.Account;
 using EaseTalk.Common;
 using EaseTalk.Net.Api;

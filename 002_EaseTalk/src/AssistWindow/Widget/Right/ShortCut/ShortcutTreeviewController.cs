@@ -2,7 +2,6 @@ using System;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare.Entity;
 using System.Windows;
-using EaseTalkClientServerShare.Entity.DataSources.DbAccessor;
 using EaseTalkClientServerShare.Entity.Core;
 using EaseTalk.Common;
 using EaseTalk.Common.Windows;

@@ -1,0 +1,11 @@
+namespace EaseTalk
+{
+    /// <summary>
+    /// Chinese words the files the program writes are marked with.
+    /// </summary>
+    public static class CN
+    {
+        /// <summary>Marks a category row of a phrase file (read back by ZskfShortcutImporter).</summary>
+        public const string 短语类别 = "类别";
+    }
+}
