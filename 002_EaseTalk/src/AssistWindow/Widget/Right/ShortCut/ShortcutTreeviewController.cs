@@ -14,6 +14,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         private string _catalogHeaderCache;
         private string _catalogHeaderCacheOriText;
 
+        public ShortcutTreeviewController(string dbAccount, string seller) : base(typeof(ShortcutCatalogEntity), typeof(ShortcutEntity), dbAccount, seller) { }
+
         public override void CreateCatalog(EaseTalkTreeNode node,Window owner, Action<EaseTalkTreeNode?> callback, object hint=null)
         {
             // The node is the parent folder. The duplicate check and the new entry's ParentId both
@@ -43,7 +45,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 {
                     reason = UIText.EmptyInputNotAllowed;
                 }
-                else if(s!=old && DbAccessor.IsNameAlreadyIsUsed(parentId,s))
+                else if(s!=old && DbAccessor.CatalogDirectoryNameFresh(parentId,s))
                 {
                     reason = UIText.NameAlreadyExits;
                 }
