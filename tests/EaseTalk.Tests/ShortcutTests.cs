@@ -6,8 +6,11 @@ using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
 using EaseTalk.Common.TreeviewHelper;
+using EaseTalk.Net.Api;
+using EaseTalk.Net.FileTransfer;
 using EaseTalkClientServerShare.Entity;
 using EaseTalkClientServerShare.Entity.Core;
+using EaseTalkClientServerShare.ShortcutLockShare;
 using ErenLib.Extensions;
 using Xunit;
 
@@ -70,9 +73,14 @@ namespace EaseTalk.Tests
             foreach (var f in Directory.GetFiles(".", "443002*")) File.Delete(f);
         }
 
+        /// <summary>
+        /// The lock's round: the team set backed up, zipped up to the server as the locked pack,
+        /// fetched back and imported over another shop's team set (ShortcutLockHelper's steps).
+        /// </summary>
         [Fact]
-        public void TeamSetBackedUpForTheLockComesBackWhenImportedOverAnotherShop()
+        public void LockedTeamSetGoesUpAndComesBackOverAnotherShop()
         {
+            Assert.NotNull(NetTests.Server);
             var from = NewShop("exp");
             var team = TeamTree(from);
             var afterSales = AddCatalog(team, team.Root.EntityId, "售后");
@@ -88,7 +96,10 @@ namespace EaseTalk.Tests
             {
                 ShortcutBackuper.BackupNewPubCopy(from, out int count, out string fn, out string dir);
                 Assert.Equal(3, count);
-                Importer.ImportShortcut_Replace(fn, to);
+                var partFn = PartFnHelper.CreatePartFn(from, DateTime.Now, count, "md5ofteam");
+                Assert.Null(FileUploader.ZipAndUploadShortcutFile(from, fn, partFn, true, from));
+                Assert.Equal(partFn, DownCommandApi.GetServerLockState(from).PartFn);
+                Importer.ImportShortcut_Replace(FileDownloader.DownloadAndUnzipLockedShortcutFile(from, partFn), to);
             }
             finally
             {

@@ -40,14 +40,15 @@ namespace ErenLib.Misc
         }
 
         /// <summary>Zips one file into the temp folder under the given zip name; the entry takes the zip's
-        /// name with the file's extension ("x.ex" in "part1.zip" is "part1.ex"). Returns the zip's path.</summary>
+        /// name with the extension "ex", which the lock-pack download looks for ("x.img" in "part1.zip" is
+        /// "part1.ex"). Returns the zip's path.</summary>
         public static string ZipOneFile(string srcFile, string zipName)
         {
             var zipPath = Path.Combine(Extensions.PathEx.TmpPath, zipName);
             if (File.Exists(zipPath)) File.Delete(zipPath);
             using (var zip = new ZipFile(Encoding.UTF8))
             {
-                zip.AddEntry(Path.GetFileNameWithoutExtension(zipName) + Path.GetExtension(srcFile), File.ReadAllBytes(srcFile));
+                zip.AddEntry(Path.GetFileNameWithoutExtension(zipName) + ".ex", File.ReadAllBytes(srcFile));
                 zip.Save(zipPath);
             }
             return zipPath;
