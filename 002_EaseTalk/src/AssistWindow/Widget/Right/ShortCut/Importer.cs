@@ -31,6 +31,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         /// <summary>Tell the user nothing when the import is done.</summary>
         protected bool _isSilent;
 
+        /// <param name="hasAppIntellidata_">Whether the file carries the program's own data column (ids); the
+        /// import always makes new entries, so neither flag is read.</param>
         protected Importer(string filename, bool needInsert, string catalogId, bool hasAppIntellidata_, bool hasWindowsIntellidata_)
         {
             _filename = filename;

@@ -643,8 +643,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 {
                     PartFn = partFn;
                     Md5 = PartFnHelper.ParseMD5(partFn);
-                    // CreateTime is filled through ref and drives the newest-first ordering.
-                    ShowString = PartFnHelper.CreateShowString(partFn, sellerPubMain, ref CreateTime);
+                    // CreateTime is filled through out and drives the newest-first ordering.
+                    ShowString = PartFnHelper.CreateShowString(partFn, sellerPubMain, out CreateTime);
                 }
                 catch (Exception ex)
                 {
