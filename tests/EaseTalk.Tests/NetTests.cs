@@ -41,7 +41,7 @@ namespace EaseTalk.Tests
             return host;
         });
 
-        private static ServerHost Server => _server.Value;
+        internal static ServerHost Server => _server.Value;
 
         private static int FreePort()
         {
