@@ -12,8 +12,10 @@ namespace EaseTalk.Tests
 {
     /// <summary>
     /// Images kept here and on the product server (stubs/Servers on loopback, the one NetTests
-    /// starts): the start's upload pass and the fetching of images missing here.
+    /// starts): the start's upload pass and the fetching of images missing here. In NetTests'
+    /// collection, so its call-count test sees no calls of these.
     /// </summary>
+    [Collection("ProductServer")]
     public class ImageSyncTests
     {
         private static string ServerFile(TransferFileTypeEnum type, string name) =>

@@ -29,6 +29,7 @@ namespace EaseTalk.Tests
     /// loopback port (Params.Server points at it; the first use waits for the clock handshake),
     /// and the local HTTP endpoint.
     /// </summary>
+    [Collection("ProductServer")]
     public class NetTests
     {
         private static readonly Lazy<ServerHost> _server = new Lazy<ServerHost>(() =>
