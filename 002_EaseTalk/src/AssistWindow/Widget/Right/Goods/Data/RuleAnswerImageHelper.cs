@@ -116,7 +116,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 {
                     var cc = GetRealCachePath(cacheLatest);
                     var oldCache = GetRealCachePath(oldPicture);
-                    isEqual = cacheLatest.IsTwoFileEqual(oldPicture);
+                    isEqual = cc.IsTwoFileEqual(oldCache);
                 }
             }
             return isEqual;
