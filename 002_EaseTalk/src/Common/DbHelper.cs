@@ -434,7 +434,7 @@ namespace EaseTalk.Common
         public static void UpdateEntities(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void UpdateAllEntityContext(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void ModifyEntityLst(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
-        public static void ExQueryEntitiesNoTransaction(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
+        public static void ExQueryEntitiesNoTransaction(params EaseTalkEntityBase[] arr) => SaveRecordsNoModify(arr);
         public static void FFAAJGFNIGKCCMOJEOHLHLPONOIHJHBIJLBH(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void MDGPJHCLEEKNMIAFPGGBGAIBKAIIPJKGKDEM(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void ProcSynJsons(IEnumerable<string> recs) => SaveRecords(recs);

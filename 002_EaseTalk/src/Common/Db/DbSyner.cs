@@ -30,6 +30,12 @@ namespace EaseTalk.Common.Db
         /// <summary>While false no sync runs (set false while local data is being repaired).</summary>
         public static bool IsSynReady { get; set; }
 
+        /// <summary>Switches the sync on or off (IsSynReady), e.g. off while the program itself writes a user's data.</summary>
+        public static void SetUserEnabled(bool enabled)
+        {
+            IsSynReady = enabled;
+        }
+
         /// <summary>Raised after each sync, ok or not.</summary>
         public static event EventHandler<SynFinishedEventArgs> SynFinished;
 

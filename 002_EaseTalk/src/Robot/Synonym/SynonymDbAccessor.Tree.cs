@@ -10,6 +10,7 @@ namespace EaseTalk.Robot.Synonym
     {
         public SynonymDbAccessor(string dbAccount) : base(typeof(SynonymCatalogEntity), typeof(SynonymEntity), dbAccount)
         {
+            SystemSynonymCreater.CreateIfNeed(dbAccount, this);
         }
 
         /// <summary>Adds the new synonym as the last child of the parent and saves it.</summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.AccessInf;
 
 using EaseTalk.Common.Db;
 using EaseTalk.Common;
@@ -40,7 +39,7 @@ namespace EaseTalk.Robot.Synonym
                         // null here.
                         ErenLib.Util.Assert(previous.ParentId == root.EntityId);
                         //最后对最后一个节点
-                        var next = dbAccessor.GetAllChildren(root.EntityId).FirstOrDefault();
+                        var next = dbAccessor.ReadAllDescendantNodeFromDb(root.EntityId).FirstOrDefault();
                         if (next != null)
                         {
                             previous.NextId = next.EntityId;
@@ -56,6 +55,7 @@ namespace EaseTalk.Robot.Synonym
                         // rewrites NextId on the node before it.
                         DbHelper.ExQueryEntitiesNoTransaction(lstSave);
                     }
+                    DbSyner.SetUserEnabled(true);
 #endregion
                 }
             }

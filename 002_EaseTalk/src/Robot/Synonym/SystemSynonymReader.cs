@@ -1,16 +1,11 @@
-using ErenLib.Char;
 using EaseTalk.Asset;
 using ErenLib.Extensions;
-using EaseTalkInterface.Model;
 using ErenLib;
-using ErenLib.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Windows;
-using TCPCommon;
 using EaseTalkClientServerShare.Entity;
-using ErenLib.Logging;
 
 namespace EaseTalk.Robot.Synonym
 {
@@ -31,7 +26,7 @@ namespace EaseTalk.Robot.Synonym
         private static List<object> LoadSynonyms(string relativepath_catalog1)
         {
             var list = new List<object>();
-            var xml = AssetXmlHelper.ReadXml(relativepath_catalog1);
+            var xml = AssetXmlHelper.GetXmlContent(relativepath_catalog1);
             var doc = new XmlDocument();
             doc.LoadXml(xml);
             // The root element must be named Synonym_Catalog. Otherwise this yields null and
