@@ -10,6 +10,8 @@ namespace EaseTalk.Robot.Synonym
     {
         public SynonymDbAccessor(string dbAccount) : base(typeof(SynonymCatalogEntity), typeof(SynonymEntity), dbAccount)
         {
+            // The tree of an account holds the built-in synonyms from its first use on (the
+            // constructor's work that CreateInBackground runs).
             SystemSynonymCreater.CreateIfNeed(dbAccount, this);
         }
 
