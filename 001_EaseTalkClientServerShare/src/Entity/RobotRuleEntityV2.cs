@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using ErenLib.Db.Sqlite;
+using Newtonsoft.Json;
 
 namespace EaseTalkClientServerShare.Entity
 {
@@ -50,6 +52,41 @@ namespace EaseTalkClientServerShare.Entity
         {
             get { return _answersJsonV3; }
             set { SetValue(ref _answersJsonV3, value); }
+        }
+            /// <summary>The questions the rule was made from (V2 JSON: a list of strings); null when none.</summary>
+        public List<string> GetQuestions()
+        {
+            if (string.IsNullOrEmpty(QuestionsJson)) return null;
+            return JsonConvert.DeserializeObject<List<string>>(QuestionsJson);
+        }
+
+        public void SetQuestions(List<string> slist)
+        {
+            QuestionsJson = JsonConvert.SerializeObject(slist);
+        }
+
+        /// <summary>The V2 keyword patterns: each pattern is the keywords that must all be in a question; null when none.</summary>
+        public IEnumerable<RuleKeyword[]> GetPatterns()
+        {
+            if (string.IsNullOrEmpty(PatternsJson)) return null;
+            return JsonConvert.DeserializeObject<List<RuleKeyword[]>>(PatternsJson);
+        }
+
+        /// <summary>The V2 answers (plain texts); null when none.</summary>
+        public List<string> GetAnswers()
+        {
+            if (string.IsNullOrEmpty(AnswersJson)) return null;
+            return JsonConvert.DeserializeObject<List<string>>(AnswersJson);
+        }
+
+        public void SetPatternsV3(QuestionPattern[] patterns)
+        {
+            PatternsJsonV3 = JsonConvert.SerializeObject(patterns);
+        }
+
+        public void SetAnswersV3(List<AnswerWithImage> answers)
+        {
+            AnswersJsonV3 = JsonConvert.SerializeObject(answers);
         }
     }
 }

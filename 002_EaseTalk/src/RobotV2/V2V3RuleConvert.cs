@@ -1,4 +1,4 @@
-using DuiHuaYuanTools;
+using EaseTalk.Common;
 using EaseTalk.Common.Account;
 using EaseTalk.Common.Db;
 using EaseTalkClientServerShare.Entity;

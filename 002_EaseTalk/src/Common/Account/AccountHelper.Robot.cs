@@ -8,6 +8,8 @@ namespace EaseTalk.Common.Account
         /// <summary>The database account the seller's shop data is kept under.</summary>
         public static string GetDbAccount(string seller) => seller.ToPubDbAccountThatReferTo();
 
+        public static string GetDbAccountBySeller(string seller) => GetDbAccount(seller);
+
         public static string BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(this string seller) => seller.ToPubDbAccountThatReferTo();
 
         public static string GetAccountFromWangwangId(string seller) => seller.ToPubDbAccountThatReferTo();

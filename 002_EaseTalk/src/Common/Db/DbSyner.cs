@@ -62,6 +62,12 @@ namespace EaseTalk.Common.Db
             return Task.Factory.StartNew(() => Sync(), TaskCreationOptions.LongRunning);
         }
 
+        /// <summary>Fetches what the server holds (a sync: it downloads as it uploads).</summary>
+        public static bool DownloadInfo(bool needCheck) => Sync(needCheck);
+
+        /// <summary>Sends the local changes to the server (a sync).</summary>
+        public static bool UploadInfo() => Sync();
+
         /// <summary>
         /// One full sync of every DB account. With needCheck the sync state is checked against the
         /// server afterwards (once per run, see SynStateChecker); the checker itself syncs without.
