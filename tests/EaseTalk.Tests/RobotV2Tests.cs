@@ -11,8 +11,9 @@ using Xunit;
 namespace EaseTalk.Tests
 {
     /// <summary>
-    /// The V2 keyword rules: their one-time conversion to V3 over the local store. Every test works
-    /// under its own new shop.
+    /// The V2 keyword rules: their one-time conversion to V3 over the local store, and how the
+    /// editor's test matches a question. Every test works under its own new shop. (The tree
+    /// controller overrides methods that take WPF windows: Mono cannot load it.)
     /// </summary>
     public class RobotV2Tests
     {
@@ -69,6 +70,17 @@ namespace EaseTalk.Tests
             var v3 = Reload(rule);
             Assert.Equal("a.png", JsonConvert.DeserializeObject<List<AnswerWithImage>>(v3.AnswersJsonV3).Single().ImageName);
             Assert.Null(v3.PatternsJsonV3);
+        }
+            [Fact]
+        public void EditorTestMatchesAQuestionHoldingEveryKeywordOrASynonym()
+        {
+            var rule = EntityHelper.Create<RobotRuleEntityV2>(NewSeller("match"));
+            rule.SetQuestions(new List<string> { "能退货吗" });
+            rule.SetPatternsV3(new[] { new QuestionPattern { Keywords = new[] { new RuleKeyword { Keyword = "退货", SynonymCsv = "退款,退钱" }, new RuleKeyword { Keyword = "运费" } } } });
+
+            Assert.StartsWith("关键词匹配：退货 运费", rule.MatchString(RobotRuleEntityV2.NormalizeQuestionString("退钱要运费吗")));
+            Assert.Equal("关键词不匹配：退货 运费（缺少：运费）", rule.MatchString("退款吗"));
+            Assert.StartsWith("问题完全匹配", rule.MatchString(RobotRuleEntityV2.NormalizeQuestionString("能退货吗")));
         }
     }
 }

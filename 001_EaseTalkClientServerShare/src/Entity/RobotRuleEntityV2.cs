@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ErenLib.Db.Sqlite;
 using Newtonsoft.Json;
 
@@ -87,6 +88,56 @@ namespace EaseTalkClientServerShare.Entity
         public void SetAnswersV3(List<AnswerWithImage> answers)
         {
             AnswersJsonV3 = JsonConvert.SerializeObject(answers);
+        }
+            public List<AnswerWithImage> GetAnswersV3()
+        {
+            if (string.IsNullOrEmpty(AnswersJsonV3)) return null;
+            return JsonConvert.DeserializeObject<List<AnswerWithImage>>(AnswersJsonV3);
+        }
+
+        public QuestionPattern[] GetPatternsV3()
+        {
+            if (string.IsNullOrEmpty(PatternsJsonV3)) return null;
+            return JsonConvert.DeserializeObject<QuestionPattern[]>(PatternsJsonV3);
+        }
+
+        /// <summary>A buyer question in the form rules compare: the same as the V1 rules' texts.</summary>
+        public static string NormalizeQuestionString(string question)
+        {
+            return RobotRuleEntity.NormalizeString(question);
+        }
+
+        /// <summary>
+        /// How the (normalized) question matches the rule, one line a step: the same text as one of
+        /// its questions, or the V3 patterns whose every keyword (or one of its synonyms) is in it.
+        /// </summary>
+        public string MatchString(string question)
+        {
+            var lines = new List<string>();
+            var questions = GetQuestions() ?? new List<string>();
+            if (questions.Any(q => NormalizeQuestionString(q) == question))
+            {
+                lines.Add("问题完全匹配：" + question);
+            }
+            foreach (var pattern in GetPatternsV3() ?? new QuestionPattern[0])
+            {
+                var keywords = pattern.Keywords ?? new RuleKeyword[0];
+                var missing = keywords.Where(k => !KeywordOrSynonyms(k).Any(w => question.Contains(w))).Select(k => k.Keyword).ToList();
+                var text = string.Join(" ", keywords.Select(k => k.Keyword));
+                lines.Add(missing.Count == 0 && keywords.Length > 0 ? "关键词匹配：" + text : $"关键词不匹配：{text}（缺少：{string.Join(" ", missing)}）");
+            }
+            if (lines.Count == 0)
+            {
+                lines.Add("规则没有问题和关键词。");
+            }
+            return string.Join("\r\n", lines);
+        }
+
+        private static IEnumerable<string> KeywordOrSynonyms(RuleKeyword k)
+        {
+            var words = new List<string> { k.Keyword };
+            if (!string.IsNullOrEmpty(k.SynonymCsv)) words.AddRange(k.SynonymCsv.Split(','));
+            return words.Select(NormalizeQuestionString).Where(w => !string.IsNullOrEmpty(w));
         }
     }
 }

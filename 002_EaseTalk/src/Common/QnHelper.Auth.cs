@@ -16,6 +16,10 @@ namespace EaseTalk.Common
             public static bool DelRule(string seller) => IfHasPermit(seller);
 
             public static bool GotRightFromQnNumberWithMsgBoxNoticeHk(string seller) => IfHasPermit(seller);
+
+            public static bool CheckAuthOrShowLogin(string seller) => IfHasPermit(seller);
+
+            public static bool CheckAuthorizeRuleEdit(string seller) => IfHasPermit(seller);
         }
     }
 }

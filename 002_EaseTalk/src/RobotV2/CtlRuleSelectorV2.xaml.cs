@@ -2,22 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using EaseTalk.Common.HttpHelper;
 using ErenLib.Extensions;
 using EaseTalkClientServerShare;
-using EaseTalkClientServerShare.ApiData;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.Common.TreeviewHelper;
-using EaseTalk.Common.Treeview;
 using EaseTalk.Robot.Rule;
-using ErenLib.Dialog;
 using EaseTalk.Common;
-using EaseTalk.Robot.Rule.Rule_Base;
-using EaseTalk.Common.ListExEx;
-using ErenLib.Extensions.Wpf;
-using EaseTalk.Common.QnHelper;
-using EaseTalk.Common.RobotMonitor;
-using EaseTalk.Common.WPFHelper;
+using static EaseTalk.Common.QnHelper;
 using EaseTalk.Robot.Rule.QaCiteTableV2;
 
 namespace EaseTalk.RobotV2
@@ -67,6 +58,7 @@ namespace EaseTalk.RobotV2
         /// 双击左键选中
         /// </summary>
         public event EventHandler EvSelect;
+        public event EventHandler DoubleClicked { add { EvSelect += value; } remove { EvSelect -= value; } }
         public void SelectCheck()
         {
             // EvSelect is raised with null sender and args. Handlers must read the choice back
@@ -82,6 +74,8 @@ namespace EaseTalk.RobotV2
         {
             SelectCheck();
         }
+
+        public string GetSelectValue(bool ifShowError) => GetSelectedRuleId(ifShowError);
 
         public string GetSelectedRuleId(bool ifShowError)
         {

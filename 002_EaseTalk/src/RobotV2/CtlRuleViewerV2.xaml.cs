@@ -1,4 +1,4 @@
-using EaseTalk.Common.QnHelper;
+using static EaseTalk.Common.QnHelper;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalk.Robot.Rule.QaCiteTableV2;
 using EaseTalkClientServerShare.Entity;

@@ -5,7 +5,7 @@ using EaseTalkClientServerShare.Entity;
 namespace EaseTalk.RobotV2
 {
     /// <summary>
-    /// The V2 rules of a database account in the local store.
+    /// The V2 rules in the local store.
     /// </summary>
     static class RobotRuleEntityV2Ex
     {
@@ -13,6 +13,18 @@ namespace EaseTalk.RobotV2
         public static List<RobotRuleEntityV2> LoadEntity(string dbAccount)
         {
             return DbHelper.GetAllRecord<RobotRuleEntityV2>(dbAccount);
+        }
+
+        /// <summary>The rule of the id (the key a rule selector gives), from whichever account holds it; null when none.</summary>
+        public static RobotRuleEntityV2 LoadForQAFromKey(string key)
+        {
+            return DbHelper.FindFirstById<RobotRuleEntityV2>(key);
+        }
+
+        /// <summary>Saves the rule (its JSON columns with the rest).</summary>
+        public static void TryUpdateToDbJson(RobotRuleEntityV2 entity)
+        {
+            DbHelper.Save(entity);
         }
     }
 }

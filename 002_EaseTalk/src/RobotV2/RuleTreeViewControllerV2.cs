@@ -1,6 +1,5 @@
 using EaseTalk.Common;
 using EaseTalk.Common.Windows;
-using ErenLib.MessageBox;
 using System;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare.Entity;
@@ -123,7 +122,7 @@ namespace EaseTalk.RobotV2
 
         public override void OnSharewithrules(EaseTalkTreeNode nodeEntity, Window owner, Action<EaseTalkTreeNode> callback, object param = null)
         {
-            var wndAdd = new WndAddSharewithruleCategory(nodeEntity.Id,DbAccount, Seller);
+            var wndAdd = new WndAddSharewithruleCategory(nodeEntity.EntityId,DbAccount, Seller);
             wndAdd.Owner = owner;
             wndAdd.ShowDialog();
            

@@ -10,6 +10,8 @@ namespace EaseTalk.Common.Account
 
         public static string GetDbAccountBySeller(string seller) => GetDbAccount(seller);
 
+        public static string GetAccountOfSeller(string seller) => GetDbAccount(seller);
+
         public static string BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(this string seller) => seller.ToPubDbAccountThatReferTo();
 
         public static string GetAccountFromWangwangId(string seller) => seller.ToPubDbAccountThatReferTo();

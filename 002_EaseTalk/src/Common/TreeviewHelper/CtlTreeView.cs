@@ -56,6 +56,10 @@ namespace EaseTalk.Common.TreeviewHelper
             {
                 if (tvMain.SelectedItem is TreeViewItem tvi && IsLeafNode(tvi)) EvDoubleClickLeafNode?.Invoke(this, e);
             };
+            tvMain.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control) Paste();
+            };
         }
 
         /// <summary>
@@ -317,6 +321,59 @@ namespace EaseTalk.Common.TreeviewHelper
             (ItemsControl.ItemsControlFromItemContainer(item) ?? tvMain).Items.Remove(item);
             Forget(item);
             return node;
+        }
+
+        private EaseTalkTreeNode _clipNode;
+        private bool _clipIsCut;
+
+        /// <summary>Takes the selected node (not the root) to be moved by the next paste (Ctrl+V) into the selected catalog.</summary>
+        public void Cut()
+        {
+            var node = GetBoundDataCtx(SelectedItem) as EaseTalkTreeNode;
+            if (node == null || !CanEdit() || _controller.DbAccessor.NodeIsRoot(node)) return;
+            _clipNode = node;
+            _clipIsCut = true;
+        }
+
+        /// <summary>Takes the leaf of the item (null: the selected one) to be copied by the next paste (Ctrl+V) into the selected catalog.</summary>
+        public Task CopyRuleAsync(TreeViewItem item)
+        {
+            item = item ?? SelectedItem;
+            if (IsLeafNode(item) && CanEdit())
+            {
+                _clipNode = GetBoundDataCtx(item) as EaseTalkTreeNode;
+                _clipIsCut = false;
+            }
+            return Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// Puts the cut node (moved, and the cut is used up) or a copy of the copied leaf (a new
+        /// entity) at the end of the selected catalog. A catalog is not moved into itself or under it.
+        /// </summary>
+        private void Paste()
+        {
+            var target = SelectedCatalogItem();
+            var parent = GetBoundDataCtx(target) as EaseTalkTreeNode;
+            if (_clipNode == null || parent == null || !CanEdit()) return;
+            for (var up = target; up != null; up = ItemsControl.ItemsControlFromItemContainer(up) as TreeViewItem)
+            {
+                if ((GetBoundDataCtx(up) as EaseTalkTreeNode)?.EntityId == _clipNode.EntityId) return;
+            }
+            var node = _clipNode;
+            if (_clipIsCut)
+            {
+                _controller.DbAccessor.UpDate(node, null);
+                _clipNode = null;
+            }
+            else
+            {
+                node = node.Clone<EaseTalkTreeNode>(false);
+                node.EntityId = ErenLib.Extensions.StringEx.xGenGuidB64Str();
+                node.UpdateModifyTick();
+            }
+            _controller.DbAccessor.HandleNodeAppendAddRm(node, parent.EntityId);
+            LoadTree();
         }
         #endregion
     }

@@ -34,6 +34,10 @@ namespace EaseTalk.Common.Windows
             else Show();
         }
 
+        public void ShowV2(string seller, Window owner, Action onClosed, bool isModal) => ShowWnd(seller, owner, onClosed, isModal);
+
+        public bool? InitByDlgResult(string seller, Window owner, Action<bool?> onClosed, bool unknownFlag) => ShowDialogFor(seller, owner, onClosed, unknownFlag);
+
         /// <summary>Shows the window for the seller over owner, without blocking it.</summary>
         public void MyShow(string seller, Window owner)
         {
@@ -61,6 +65,12 @@ namespace EaseTalk.Common.Windows
         protected void cannot_submit()
         {
             alert("输入有误，请改正标红的内容后再提交", null);
+        }
+
+        /// <summary>Tells the user that a question is to be typed first.</summary>
+        protected void TipWarn()
+        {
+            alert("请输入问题", null);
         }
 
         protected void alert(string msg, string title)
