@@ -58,7 +58,6 @@ namespace EaseTalk.RobotV2
         /// 双击左键选中
         /// </summary>
         public event EventHandler EvSelect;
-        public event EventHandler DoubleClicked { add { EvSelect += value; } remove { EvSelect -= value; } }
         public void SelectCheck()
         {
             // EvSelect is raised with null sender and args. Handlers must read the choice back
@@ -74,8 +73,6 @@ namespace EaseTalk.RobotV2
         {
             SelectCheck();
         }
-
-        public string GetSelectValue(bool ifShowError) => GetSelectedRuleId(ifShowError);
 
         public string GetSelectedRuleId(bool ifShowError)
         {
