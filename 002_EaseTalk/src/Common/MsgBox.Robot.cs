@@ -25,6 +25,8 @@ namespace EaseTalk.Common
             Show(msg, title ?? "错误");
         }
 
+        public static void ShowInfo(string msg) => Info(msg);
+
         public static void HNPNIBJHCHPDNKDFMCOPHGGLIDMPKEMGJALK(string msg, string title = null, System.Windows.Window owner = null) => ShowError(msg, title, owner);
 
         /// <summary>An error message over the window that holds owner.</summary>

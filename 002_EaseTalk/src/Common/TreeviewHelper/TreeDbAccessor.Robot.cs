@@ -12,6 +12,9 @@ namespace EaseTalk.Common.TreeviewHelper
     {
         private const string CatalogPathSeparator = ">";
 
+        /// <summary>Puts a new catalog at the end of the parent (and saves it).</summary>
+        public void AddCatalog(EaseTalkTreeNode catalog, string parentId) => HandleNodeAppendAddRm(catalog, parentId);
+
         /// <summary>
         /// Moves the node to the end of the catalog named by the path from the root, e.g.
         /// "售后>退货". Nothing moves when a catalog of the path does not exist.

@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace ErenLib.Wpf.Extensions
 {
-    public static class WindowEx
+    public static partial class WindowEx
     {
         private static readonly FieldInfo ShowingAsDialog = typeof(Window).GetField("_showingAsDialog", BindingFlags.Instance | BindingFlags.NonPublic);
 
