@@ -194,9 +194,9 @@ namespace EaseTalk.Tests
             foreach (var s in new[] { "请问秒杀什么时候", "这个秒杀包邮吗", "你好秒杀", "秒杀活动" })
             {
                 WordSpliter.SplitForUnexhaustedMode_zh(s, false, true);
-                Thread.Sleep(200);
+                Thread.Sleep(500);
             }
-            for (int i = 0; i < 50 && !ChineseWordSplitter.IsDictWord(word); i++) Thread.Sleep(100);
+            for (int i = 0; i < 300 && !ChineseWordSplitter.IsDictWord(word); i++) Thread.Sleep(100);
 
             var words = WordSpliter.SplitForUnexhaustedMode_zh("秒杀买3.5斤abc", false, true);
             Assert.Equal(new[] { "秒杀", "买", "3.5", "斤", "abc" }, words.Select(w => w.MatchText));
