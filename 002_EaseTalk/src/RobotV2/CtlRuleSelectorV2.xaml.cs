@@ -2,22 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using EaseTalk.Common.HttpHelper;
 using ErenLib.Extensions;
 using EaseTalkClientServerShare;
-using EaseTalkClientServerShare.ApiData;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.Common.TreeviewHelper;
-using EaseTalk.Common.Treeview;
 using EaseTalk.Robot.Rule;
-using ErenLib.Dialog;
 using EaseTalk.Common;
-using EaseTalk.Robot.Rule.Rule_Base;
-using EaseTalk.Common.ListExEx;
-using ErenLib.Extensions.Wpf;
-using EaseTalk.Common.QnHelper;
-using EaseTalk.Common.RobotMonitor;
-using EaseTalk.Common.WPFHelper;
+using static EaseTalk.Common.QnHelper;
 using EaseTalk.Robot.Rule.QaCiteTableV2;
 
 namespace EaseTalk.RobotV2
