@@ -1,6 +1,5 @@
 // Stand-in for the maker's ErenLib (not to be had): calling back later on the UI thread.
 using System;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -18,19 +17,6 @@ namespace ErenLib.Misc
                 action();
             }, dispatcher);
             timer.Start();
-        }
-
-        /// <summary>Runs action once, ms milliseconds from now: on the UI thread, else on a pool thread.</summary>
-        public static void CallAfterDelay(Action action, int ms, bool inUIThread)
-        {
-            if (inUIThread)
-            {
-                CallAfterDelayInUIThread(action, ms);
-            }
-            else
-            {
-                Task.Delay(ms).ContinueWith(t => action());
-            }
         }
     }
 }
