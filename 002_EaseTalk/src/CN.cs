@@ -5,7 +5,7 @@ namespace EaseTalk
     /// </summary>
     public static class CN
     {
-        /// <summary>Marks a category row of a phrase file (read back by ZskfShortcutImporter).</summary>
+        /// <summary>Marks a category row of a phrase file (Zskf files, which ZskfShortcutImporter reads, use the same word).</summary>
         public const string 短语类别 = "类别";
     }
 }
