@@ -16,6 +16,8 @@ namespace EaseTalk.Common
             public static bool DelRule(string seller) => IfHasPermit(seller);
 
             public static bool GotRightFromQnNumberWithMsgBoxNoticeHk(string seller) => IfHasPermit(seller);
+
+            public static bool IsSellerAuthed(string seller) => IfHasPermit(seller);
         }
     }
 }

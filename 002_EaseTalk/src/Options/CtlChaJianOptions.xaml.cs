@@ -2,6 +2,7 @@ using EaseTalk.Help;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using EaseTalk.Common;
 
 namespace EaseTalk.Options
 {

@@ -4,6 +4,7 @@ using ErenLib.Wpf.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using EaseTalk.Common;
 
 namespace EaseTalk.Options
 {

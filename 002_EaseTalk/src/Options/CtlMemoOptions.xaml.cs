@@ -2,8 +2,8 @@ using System;
 using System.Windows.Controls;
 using EaseTalk.Help;
 using ErenLib;
-using static EaseTalk.Params.Memo;
-using EaseTalk.Params;
+using static EaseTalk.Common.Params.Memo;
+using EaseTalk.Common;
 
 namespace EaseTalk.Options
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using AssistCommon;
 using EaseTalk.Common;
 using EaseTalk.Help;
 using EaseTalk.TopApi;
