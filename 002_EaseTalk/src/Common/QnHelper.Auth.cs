@@ -9,6 +9,26 @@ namespace EaseTalk.Common
         /// </summary>
         public static class Auth
         {
+            public static bool IsSellerAuthed(string seller) => IfHasPermit(seller);
+
+            /// <summary>The seller (or database account) may be moved between shared data accounts.</summary>
+            public static bool IsURAuthedForOPPath(string nickOrAccount) => IfHasPermit(nickOrAccount);
+
+            /// <summary>The main nick has a record of its rights here.</summary>
+            public static bool HasAuthRecord(string mainNick) => IfHasPermit(mainNick);
+
+            /// <summary>Tells the user that the account may not do the operation.</summary>
+            public static void NotifyAccessOprtDenied(string nickOrAccount, string operation)
+            {
+                MsgBox.Warn(string.Format("【{0}】没有权限：{1}", nickOrAccount, operation));
+            }
+
+            /// <summary>Tells the user the step to take to give the main nick its rights (the rights are kept by the sign-in service).</summary>
+            public static void GoOperate(string mainNick, string tip)
+            {
+                MsgBox.Warn(string.Format("【{0}】{1}", mainNick, tip));
+            }
+
             public static bool IfHasPermit(string seller) => !string.IsNullOrEmpty(seller);
 
             public static bool CheckPermission(string seller) => IfHasPermit(seller);
@@ -16,8 +36,6 @@ namespace EaseTalk.Common
             public static bool DelRule(string seller) => IfHasPermit(seller);
 
             public static bool GotRightFromQnNumberWithMsgBoxNoticeHk(string seller) => IfHasPermit(seller);
-
-            public static bool IsSellerAuthed(string seller) => IfHasPermit(seller);
         }
     }
 }

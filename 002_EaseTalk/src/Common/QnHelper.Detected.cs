@@ -52,6 +52,24 @@ namespace EaseTalk.Common
             {
                 return GetValidRosterClient().ToArray();
             }
+
+            /// <summary>Every account seen since the program started.</summary>
+            public string[] AllDetectedAccounts()
+            {
+                return DeskScanner.GetSellersSeenWithin(TimeSpan.MaxValue).ToArray();
+            }
+
+            /// <summary>The main accounts of every account seen since the program started.</summary>
+            public HashSet<string> AllDetectedMainAccounts()
+            {
+                return EaseTalkClientServerShare.TbNickHelper.GetMainAccounts(AllDetectedAccounts());
+            }
+
+            /// <summary>Every nick (main or sub-account) seen since the program started, as a new set.</summary>
+            public HashSet<string> GetDetectedSubNicks()
+            {
+                return new HashSet<string>(AllDetectedAccounts());
+            }
         }
     }
 }

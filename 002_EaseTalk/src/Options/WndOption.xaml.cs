@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using EaseTalk.Common.Windows;
+using EaseTalk.Options.ShopDataShare;
 
 namespace EaseTalk.Options
 {
@@ -24,6 +25,7 @@ namespace EaseTalk.Options
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Memo, "备注", s => new CtlMemoOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.GoodsKnowledge, "商品知识", s => new CtlGoodsKnowledgeOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Coupon, "优惠券", s => new CtlCouponOptions(s)),
+            Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.ShopDataShare, "店铺数据共享", s => new CtlShopDataShareSetting(s)),
         };
 
         /// <summary>The pages opened so far, each made once.</summary>

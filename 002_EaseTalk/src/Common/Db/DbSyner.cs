@@ -151,6 +151,12 @@ namespace EaseTalk.Common.Db
             return Sync();
         }
 
+        /// <summary>Syncs again in the background, for the accounts now in use (after a shop's data account changed).</summary>
+        public static void SetupWatch(bool needCheck)
+        {
+            Start(needCheck);
+        }
+
         /// <summary>
         /// Asks the server clock and logs how far the client clock is from it.
         /// </summary>

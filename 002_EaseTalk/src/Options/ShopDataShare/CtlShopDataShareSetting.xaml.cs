@@ -122,7 +122,7 @@ namespace EaseTalk.Options.ShopDataShare
         {
             Hyperlink hyperlink = sender as Hyperlink;
             string masterNick = hyperlink.Tag as string;
-            WndAddShare.ShowAsync(masterNick, this.xFindParentWindow(), subordinateNicks =>
+            WndAddShare.Open(masterNick, this.xFindParentWindow(), subordinateNicks =>
             {
                 // An empty selection sends no request and shows no message.
                 if (subordinateNicks.Count == 0) return;
