@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace ErenLib.Extensions
 {
-    public static class ProcessEx
+    public static partial class ProcessEx
     {
         /// <summary>The process that started p (Windows: read from the process's basic information).</summary>
         public static Process Parent(this Process p)

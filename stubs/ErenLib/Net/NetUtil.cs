@@ -3,7 +3,7 @@ using System.Net;
 
 namespace ErenLib.Net
 {
-    public static class NetUtil
+    public static partial class NetUtil
     {
         /// <summary>Downloads the address to the file; expectedLength is the size the caller expects (not checked).</summary>
         public static void DownFile(string url, string path, int expectedLength)

@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+
+namespace EaseTalk.AssistWindow
+{
+    public partial class WndAssist
+    {
+        /// <summary>The alert shown over the robot tab (e.g. the OCR service is down); null when none is shown.</summary>
+        public string RobotTabAlert { get; private set; }
+
+        /// <summary>Shows the alert over the robot tab of every open assist window (on the UI thread; callers run on the OCR loop).</summary>
+        public static void ShowAlertForAllRobotTabC(string msg)
+        {
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                foreach (var wnd in Assists) wnd.RobotTabAlert = msg;
+            }));
+        }
+
+        /// <summary>Hides the robot tab alert of every open assist window.</summary>
+        public static void HideAlertForAllRobotTabC()
+        {
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                foreach (var wnd in Assists) wnd.RobotTabAlert = null;
+            }));
+        }
+    }
+}
