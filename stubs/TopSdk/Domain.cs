@@ -79,6 +79,8 @@ namespace Top.Api.Domain
     {
         public PartnerDetail Partner { get; set; }
         public CarriageDetail Carriage { get; set; }
+        public string CoverRemark { get; set; }
+        public string UncoverRemark { get; set; }
     }
 
     [Serializable]

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Windows;
-using Top.Api.Model;
 using Top.Api.Response;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom
@@ -21,7 +20,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             string ret = "";
             try
             {
-                BuyerBasicTradeData t = BasicTradeDataManager.GetBasicTradeData(sellerMain, buyerMain);
+                BuyerBasicTradeData t = BasicTradeDataManager.BuyerDataGet(sellerMain, buyerMain);
                 if (t == null)
                 {
                     ret = δ.ˌ(481018);

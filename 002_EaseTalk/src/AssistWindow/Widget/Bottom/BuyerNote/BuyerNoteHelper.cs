@@ -1,6 +1,5 @@
 using EaseTalk.Common;
 using EaseTalk.Common.Account;
-using EaseTalk.Common.Message;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity.BuyerNote;
 using ErenLib.Extensions;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static EaseTalk.Common.EntityHelper;
 using static EaseTalk.Common.DbHelper;
-using EaseTalk.Common.Tool;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom.BuyerNote {
     class BuyerNoteHelper {

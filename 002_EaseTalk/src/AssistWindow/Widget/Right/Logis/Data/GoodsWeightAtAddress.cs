@@ -33,7 +33,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             }
             else
             {
-                RecieveAddr = topReciever.GetAddress();
+                RecieveAddr = topReciever.GetFullAddress();
                 RecieveArea = new Area3Level(topReciever.State, topReciever.City, topReciever.District);
                 RecieveAreaId = AreaMgr.GetAreaCode(topReciever.State, topReciever.City, topReciever.District);
             }

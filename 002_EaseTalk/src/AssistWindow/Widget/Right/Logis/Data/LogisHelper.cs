@@ -1,3 +1,5 @@
+using EaseTalk.Common;
+using EaseTalkClientServerShare;
 using ErenLib;
 using ErenLib.Collection;
 using ErenLib.Extensions;

@@ -105,7 +105,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         public static void DownArea(string sellerMain)
         {
             string s = AreasGet.GetAreas(sellerMain);
-            Util.ShowStringWithNotePad(s);
+            s.xShowStringWithNotePad();
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
                 }
 
                 idx++;
-                Util.WritaTrace(string.Format("全国运费数据进度：{0}/{1}", idx, areas.Count));
+                Util.WriteTrace(string.Format("全国运费数据进度：{0}/{1}", idx, areas.Count));
             }
 
             // One record is expected per ordered pair, so 31 provinces give 31 × 31 = 961. A

@@ -1,7 +1,5 @@
 using ErenLib;
 using ErenLib.Net;
-using ErenLib.Xml;
-using ErenLib.Threading;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -9,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Top.Api.Domain;
 using System.Windows.Threading;
-using EaseTalk.AssistWindow.Message;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
 {

@@ -94,15 +94,15 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             // forceRefresh changes only the interval passed to both trade managers; the managers
             // decide what the interval means.
             int buyerDayInterval = forceRefresh ? 1 : -1;
-            BuyerBasicTradeData bbd = BasicTradeDataManager.GetBuyerBasicTrade(sellerMain, buyerMain, buyerDayInterval, false);
+            BuyerBasicTradeData bbd = BasicTradeDataManager.BuyerDataGet(sellerMain, buyerMain, buyerDayInterval, false);
             if (bbd != null)
             {
-                blist = bbd.GetBasicTrade();
+                blist = bbd.AllTrades;
                 List<long> tids = blist?.Select(x => x.Tid).ToList();
                 // atlist stays null when there are no basic trades, so no detailed lookup is made.
                 if (tids.xCount() > 0)
                 {
-                    atlist = AdvanceTradeDataManager.GetAdvanceTrade(sellerMain,seller,tids, buyerDayInterval, false);
+                    atlist = AdvanceTradeDataManager.GetAdvanceTradeDatas(sellerMain,seller,tids, buyerDayInterval, false);
                 }
             }
             return atlist;

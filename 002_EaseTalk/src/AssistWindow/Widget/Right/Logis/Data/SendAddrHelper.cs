@@ -39,7 +39,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         /// The address cache is file-backed and survives restarts. The failure log below is
         /// memory-only, so throttling resets on restart.
         /// </summary>
-        static SeriableObject<ConcurrentDictionary<string, Item>> _so = new SeriableObject<ConcurrentDictionary<string, Item>>(PathEx.GetFilenameUnderAppDataDir(""), () => new ConcurrentDictionary<string, Item>(), false, true, true);
+        static SeriableObject<ConcurrentDictionary<string, Item>> _so = new SeriableObject<ConcurrentDictionary<string, Item>>(PathEx.GetFilenameUnderAppDataDir("SendAddr.dat"), () => new ConcurrentDictionary<string, Item>(), false, true, true);
         static Dictionary<string, List<DateTime>> _downTimeDict = new Dictionary<string, List<DateTime>>();
         static List<Area3Level> GetSendAddrFromCache(string sellerMain)
         {

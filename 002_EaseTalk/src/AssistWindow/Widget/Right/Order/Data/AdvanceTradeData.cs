@@ -1,4 +1,3 @@
-using EaseTalk.AssistWindow.Widget.Right.Order.RightBoard;
 using EaseTalk.TopApi.TradeNs;
 using ErenLib.Extensions;
 using System;

@@ -1,10 +1,8 @@
 using ErenLib.Extensions;
-using SuperSocket.ClientEngine;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using EaseTalk.KCommon;
 using EaseTalk.TopApi.TradeNs;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
@@ -139,7 +137,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
             if (trades.xCount() > 0)
             {
                 // Basic data is updated before any OnNewData handler runs for these trades.
-                BasicTradeDataManager.Update(ss, trades);
+                BasicTradeDataManager.RefreshBuyerStatus(ss, trades);
                 foreach (Top.Api.Domain.Trade t in trades)
                 {
                     AdvanceTradeData d = new AdvanceTradeData(t);
@@ -166,7 +164,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
             Top.Api.Domain.Trade t = trades?.FirstOrDefault();
             if(t!= null)
             {
-                BasicTradeDataManager.Update(ss, new List<Top.Api.Domain.Trade>() {t});
+                BasicTradeDataManager.RefreshBuyerStatus(ss, new List<Top.Api.Domain.Trade>() {t});
                 ret = new AdvanceTradeData(t);
                 AddToCache(ret);
             }
@@ -229,6 +227,29 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
                 foreach (long dirtyTid in tidsDirty)
                 {
                     _cache.xTryRemove(dirtyTid);
+                }
+            }
+        }
+        /// <summary>
+        /// Goods picture per NumIid, learned from every order that came with one.
+        /// </summary>
+        private static ConcurrentDictionary<long, string> _picUrls = new ConcurrentDictionary<long, string>();
+
+        /// <summary>
+        /// 补图片: an order that came without a picture gets the one last seen for the same goods;
+        /// an order that came with one records it for the others.
+        /// </summary>
+        internal static void SetImagesDataSource(BasicTradeData d)
+        {
+            foreach (var o in d.Orders.xSafeForEach())
+            {
+                if (!string.IsNullOrEmpty(o.PicUrl))
+                {
+                    _picUrls[o.NumIid] = o.PicUrl;
+                }
+                else
+                {
+                    o.PicUrl = _picUrls.xTryGetValue(o.NumIid) ?? "";
                 }
             }
         }

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Top.Api;
 using Top.Api.Request;
 using Top.Api.Response;
 using Top.Api.Domain;
 using ErenLib;
 using ErenLib.Extensions;
 using EaseTalkClientServerShare.Lib.EtTopApi.WinApi.CommonApiInfo;
-using EaseTalk.DataService.ConfigService;
 using EaseTalk.FenraTro.ChatDeskNs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
