@@ -44,6 +44,7 @@ namespace EaseTalk.Tests
         }
     }
 
+    [Collection("TopGateway")]
     public class TopTests : IClassFixture<TopGatewayFixture>
     {
         private const string Seller = TopGatewayFixture.Seller;

@@ -86,7 +86,7 @@ namespace EaseTalk.TopApi.TradeNs
         static string GetFieldsStr()
         {
             // Only the fields listed here are filled on the returned Trade.
-            string str = "tid,type,status,payment,orders.title,orders.price,orders.num,orders.iid,orders.outer_iid,orders.refund_status,orders.oid,orders.sku_id,orders.sku_properties_name,point_fee,orders.divide_order_fee,orders.part_mjz_discount,real_point_fee,receiver_name,receiver_mobile,receiver_phone,receiver_address,receiver_state,receiver_city,receiver_district,receiver_zip,created,pay_time,consign_time,modified,end_time,buyer_nick,buyer_message,seller_memo,trade_from,Coupon_details,seller_nick,promotion_details,buyer_email,HasPreSale,service_orders,received_payment,invoice_name,tid_str,refundCommunication";
+            string str = "tid,type,status,payment,shipping_type,post_fee,seller_flag,buyer_rate,seller_rate,orders.status,orders.num_iid,orders.cid,orders.pic_path,orders.total_fee,orders.discount_fee,orders.adjust_fee,orders.title,orders.price,orders.num,orders.iid,orders.outer_iid,orders.refund_status,orders.oid,orders.sku_id,orders.sku_properties_name,point_fee,orders.divide_order_fee,orders.part_mjz_discount,real_point_fee,receiver_name,receiver_mobile,receiver_phone,receiver_address,receiver_state,receiver_city,receiver_district,receiver_zip,created,pay_time,consign_time,modified,end_time,buyer_nick,buyer_message,seller_memo,trade_from,Coupon_details,seller_nick,promotion_details,buyer_email,HasPreSale,service_orders,received_payment,invoice_name,tid_str,refundCommunication";
             return str;
         }
 

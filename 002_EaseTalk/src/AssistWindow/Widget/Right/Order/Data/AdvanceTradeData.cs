@@ -76,6 +76,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
         /// <summary>
         /// 是否聚划算
         /// </summary>
-        public bool IsJuHuaShuan => this.TradeFrom != null && this.TradeFrom.Contains("jhs");
+        public bool IsJuHuaShuan => this.TradeFrom != null && this.TradeFrom.Contains("JHS");
     }
 }
