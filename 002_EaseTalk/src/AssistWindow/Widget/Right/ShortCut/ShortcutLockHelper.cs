@@ -1,7 +1,6 @@
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.Wpf.Extensions;
-using EaseTalk.AssistWindow.Model;
 using EaseTalk.Common.Account;
 using EaseTalk.Common;
 using EaseTalk.Net.Api;
@@ -644,8 +643,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 {
                     PartFn = partFn;
                     Md5 = PartFnHelper.ParseMD5(partFn);
-                    // CreateTime is filled through ref and drives the newest-first ordering.
-                    ShowString = PartFnHelper.CreateShowString(partFn, sellerPubMain, ref CreateTime);
+                    // CreateTime is filled through out and drives the newest-first ordering.
+                    ShowString = PartFnHelper.CreateShowString(partFn, sellerPubMain, out CreateTime);
                 }
                 catch (Exception ex)
                 {

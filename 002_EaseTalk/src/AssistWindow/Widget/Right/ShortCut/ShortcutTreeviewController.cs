@@ -2,7 +2,6 @@ using System;
 using EaseTalk.Common.TreeviewHelper;
 using EaseTalkClientServerShare.Entity;
 using System.Windows;
-using EaseTalkClientServerShare.Entity.DataSources.DbAccessor;
 using EaseTalkClientServerShare.Entity.Core;
 using EaseTalk.Common;
 using EaseTalk.Common.Windows;
@@ -14,6 +13,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
     {
         private string _catalogHeaderCache;
         private string _catalogHeaderCacheOriText;
+
+        public ShortcutTreeviewController(string dbAccount, string seller) : base(typeof(ShortcutCatalogEntity), typeof(ShortcutEntity), dbAccount, seller) { }
 
         public override void CreateCatalog(EaseTalkTreeNode node,Window owner, Action<EaseTalkTreeNode?> callback, object hint=null)
         {
@@ -44,7 +45,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 {
                     reason = UIText.EmptyInputNotAllowed;
                 }
-                else if(s!=old && DbAccessor.IsNameAlreadyIsUsed(parentId,s))
+                else if(s!=old && DbAccessor.CatalogDirectoryNameFresh(parentId,s))
                 {
                     reason = UIText.NameAlreadyExits;
                 }
