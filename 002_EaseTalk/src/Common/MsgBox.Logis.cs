@@ -15,5 +15,18 @@ namespace EaseTalk.Common
             var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
             dispatcher.BeginInvoke(new Action(() => Show(text)));
         }
+
+        /// <summary>A box with one button labelled okText.</summary>
+        public static void Show(string msg, string title, string okText)
+        {
+            Show(msg, title, okText, null);
+        }
+
+        /// <summary>A box with one button; callback gets whether it was clicked (not closed).</summary>
+        public static void Show(string msg, Action<bool> callback)
+        {
+            bool ok = Show(msg, null, null, null);
+            callback?.Invoke(ok);
+        }
     }
 }

@@ -83,6 +83,24 @@ namespace EaseTalk.Common
             }
 
             /// <summary>
+            /// The parts of a memo: its text and the seller tags TradeMemoHelper joins to it with
+            /// '¦'. An empty memo has none (null).
+            /// </summary>
+            public static string[] SplitParts(string memo)
+            {
+                if (string.IsNullOrEmpty(memo)) return null;
+                return memo.Split('¦');
+            }
+
+            /// <summary>The memo with the non-empty parts joined after it by '¦'.</summary>
+            public static string ComposeMemo2(string memo, params string[] parts)
+            {
+                var all = new System.Collections.Generic.List<string> { memo };
+                all.AddRange(parts);
+                return string.Join("¦", all.FindAll(x => !string.IsNullOrEmpty(x)));
+            }
+
+            /// <summary>
             /// The name the seller goes by in the shop: the sub-account part of "shop:name", the
             /// nick itself for a main account.
             /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using EaseTalk.Common;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom
 {
@@ -33,13 +34,13 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         static public string GetMemoByBuyerNick(string seller, string buyerId, string tid)
         {
             string memo = null;
-            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.GetLastBasicTrade_Buyer(seller, tid, -1, false);
+            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.BuyerDataGet(seller, buyerId, -1, false);
             if (basOfBuyer != null)
             {
-                long? tidBase = basOfBuyer.GetBaseTrade(true);
+                long? tidBase = basOfBuyer.GetLastTradeTid(true);
                 if (tidBase != null)
                 {
-                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTrades(seller, buyerId, tidBase.Value, -1);
+                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTradeData(seller, buyerId, tidBase.Value, -1);
                     if (advBase != null)
                     {
                         memo = advBase.SellerMemo;
@@ -52,13 +53,13 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         static public string GetMemoByBuyerNick(string seller, string buyerId)
         {
             string memo = null;
-            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.GetLastBasicTrade_Buyer(seller, buyerId);
+            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.BuyerDataGet(seller, buyerId);
             if (basOfBuyer != null)
             {
-                long? tidBase = basOfBuyer.GetBaseTrade(true);
+                long? tidBase = basOfBuyer.GetLastTradeTid(true);
                 if (tidBase != null)
                 {
-                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTrade(tidBase.Value);
+                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetExist(tidBase.Value);
                     if (advBase != null)
                     {
                         memo = advBase.SellerMemo;
@@ -102,16 +103,16 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         {
             var res = new HashSet<long>();
             var seller_main = EaseTalkClientServerShare.TbNickHelper.GetMainPart(seller);
-            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.GetLastBasicTrade_Buyer(seller_main, buyer, 1, false);
+            var basOfBuyer = Right.Order.Data.BasicTradeDataManager.BuyerDataGet(seller_main, buyer, 1, false);
             if (basOfBuyer != null)
             {
-                if (Params.Memo.IsGroup(seller))
+                if (Params.Memo.UploadMulti(seller))
                 {
-                    res = basOfBuyer.GetBaseTrades(true);
+                    res = basOfBuyer.GetOneDayTrades(true);
                 }
                 else
                 {
-                    var tidBase = basOfBuyer.GetBaseTrade(true);
+                    var tidBase = basOfBuyer.GetLastTradeTid(true);
                     if (tidBase != null) res.Add(tidBase.Value);
                 }
             }
@@ -127,8 +128,8 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         static private string ComposeMemoWithSellerTag(string seller, string memo)
         {
             var memoNew = ErenLib.Extensions.StringEx.xToBanJiao(memo);
-            var seller_ne = Params.Memo.IsNewAndEffecient(seller) ? "*" + ErenLib.Extensions.BatTime.Now.ToString("yyyyMMdd") + "*" : "";
-            var seller_store = Params.Memo.GetSellerStore(seller);
+            var seller_ne = Params.Memo.AppendTime(seller) ? "*" + ErenLib.Extensions.BatTime.Now.ToString("yyyyMMdd") + "*" : "";
+            var seller_store = Params.Memo.SellerCode(seller);
             if (seller_store != "")
             {
                 seller_store = "〈" + seller_store + "〉";
@@ -136,7 +137,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             seller_store += seller_ne;
             if (seller_store != "")
             {
-                if (Params.Memo.IsMemoTagSetInFront(seller))
+                if (Params.Memo.AppendTag(seller))
                 {
                     memoNew = seller_store + "¦" + memoNew;
                 }
@@ -157,7 +158,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             var res = new List<TopApi.TradeNs.MemoEntity>();
 
             var seller_main = EaseTalkClientServerShare.TbNickHelper.GetMainPart(seller);
-            var advs = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTrades(seller_main, seller, new List<long>(tids), 1, false);
+            var advs = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTradeDatas(seller_main, seller, new List<long>(tids), 1, false);
             foreach (var adv in advs)
             {
                 res.Add(new TopApi.TradeNs.MemoEntity(seller_main, adv.SellerMemo, 0, adv.Tid));
@@ -172,7 +173,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         static private List<TopApi.TradeNs.MemoEntity> BuildReplaceMemoEntities(string memo, HashSet<long> tids, string seller, string sellerMain)
         {
             var res = new List<TopApi.TradeNs.MemoEntity>();
-            int flag_memoreplace = Params.Memo.GetFlagMemoreplace(seller);
+            int flag_memoreplace = Params.Memo.MemoFlag(seller);
             foreach (var tid in tids)
             {
                 res.Add(new TopApi.TradeNs.MemoEntity(sellerMain, memo, flag_memoreplace, tid));
@@ -187,7 +188,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         /// </summary>
         static private List<TopApi.TradeNs.MemoEntity> BuildAppendMemoEntities(string memo, string seller, List<TopApi.TradeNs.MemoEntity> memoEntities, Params.Memo.AppendTypeEnum appendType)
         {
-            int flag_memoreplace = Params.Memo.GetFlagMemoreplace(seller);
+            int flag_memoreplace = Params.Memo.MemoFlag(seller);
             var refund_list = new List<TopApi.TradeNs.MemoEntity>();
             foreach (var adv in memoEntities)
             {
@@ -271,7 +272,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                         // 刷新备注
                         var memo_upload = memoEntities.Find(m => m.Tid == id).Memo;
                         Right.Order.Data.AdvanceTradeDataManager.UpdateSellerMemo(id, memo_upload);
-                        Right.Order.Data.BasicTradeDataManager.UpdateMemoModifyTime(seller_main, buyerMainNick, id, Params.Memo.GetFlagMemoreplace(seller));
+                        Right.Order.Data.BasicTradeDataManager.SetFlag(seller_main, buyerMainNick, id, Params.Memo.MemoFlag(seller));
                     }
                 }
 
