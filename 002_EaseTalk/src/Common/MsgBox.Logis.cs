@@ -28,5 +28,22 @@ namespace EaseTalk.Common
             bool ok = Show(msg, null, null, null);
             callback?.Invoke(ok);
         }
+
+        public static void Msg(string msg)
+        {
+            Show(msg);
+        }
+
+        /// <summary>A box with an OK button; like the other boxes it is topmost on the screen, so owner is not used.</summary>
+        public static void Ok(string msg, Window owner = null)
+        {
+            Show(msg);
+        }
+
+        /// <summary>A question with its detail below it; true when the user answers yes. The owner is not used.</summary>
+        public static bool YesNo(string question, string title, string detail, Window owner)
+        {
+            return Show(question + Environment.NewLine + detail, title, "是", "否");
+        }
     }
 }

@@ -31,6 +31,34 @@ namespace EaseTalk.Common
             {
                 SynableOption.SetOption("Params.Logis.LogisRegions", seller, regions);
             }
+
+            // The logistics panel (LogisDataProvider) reads the two settings below as
+            // GetExcludeOutRanges and GetOutofRegions: the same settings under other names.
+
+            /// <summary>The quote lists only the seller's favourite carriers (else all, favourites starred).</summary>
+            public static bool IsOnlyShowMyPartner(string seller)
+            {
+                return SynableOption.GetF("Params.Logis.OnlyShowMyPartner", seller, false);
+            }
+
+            public static void SetOnlyShowMyPartner(string seller, bool onlyMine)
+            {
+                SynableOption.SetOption("Params.Logis.OnlyShowMyPartner", seller, onlyMine);
+            }
+
+            /// <summary>
+            /// Comma-separated words; a receive address holding one of them is flagged. The default
+            /// is the list the option page restores.
+            /// </summary>
+            public static string GetAlertKeywords(string seller)
+            {
+                return SynableOption.GetF("Params.Logis.AlertKeywords", seller, "色,女,裸,乳,尻,尿,乚,穴,臀,屁,粪,阴,阳,骚");
+            }
+
+            public static void SetAlertKeywords(string seller, string keywords)
+            {
+                SynableOption.SetOption("Params.Logis.AlertKeywords", seller, keywords);
+            }
         }
     }
 }

@@ -1,10 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using AssistWindowTool;
 using ErenLib.Wpf.Extensions;
 using EaseTalk.AssistWindow.Widget.Right.Logis.Data;
 using EaseTalk.Help;
 using EaseTalk.Options.Logis;
+using EaseTalk.Common;
 
 namespace EaseTalk.Options
 {

@@ -24,6 +24,7 @@ namespace EaseTalk.Options
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.HeDui, "核对", s => new CtlHeDuiOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Memo, "备注", s => new CtlMemoOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.GoodsKnowledge, "商品知识", s => new CtlGoodsKnowledgeOptions(s)),
+            Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Logis, "物流", s => new CtlLogisOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Coupon, "优惠券", s => new CtlCouponOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.ShopDataShare, "店铺数据共享", s => new CtlShopDataShareSetting(s)),
         };

@@ -108,6 +108,14 @@ namespace EaseTalk.Options.Logis
     }
 
     /// <summary>
+    /// The selected company is already at the end of the list it would move towards.
+    /// </summary>
+    void NotifyCannotMove()
+    {
+      MsgBox.Warning("已经不能再移动了！");
+    }
+
+    /// <summary>
     /// 降低一个优先级
     /// </summary>
     /// <param name="sender"></param>

@@ -1,13 +1,8 @@
 using EaseTalk.AssistWindow;
-using EaseTalk.AssistWindow.Widget.Left;
-using EaseTalk.AssistWindow.Widget.Right.CannedResp.Data;
 using EaseTalk.AssistWindow.Widget.Right.Logis.Data;
 using EaseTalk.Common;
-using EaseTalk.Common.Control;
 using EaseTalk.Common.Windows;
 using EaseTalk.Help;
-using EaseTalk.Options.Other;
-using EaseTalk.Send;
 using EaseTalkClientServerShare;
 using ErenLib;
 using ErenLib.Wpf;
@@ -211,7 +206,7 @@ namespace EaseTalk.Options.Logis
 
 		private void Hyperlink_Click(object sender, RoutedEventArgs e)
 		{
-			HelpManager.OpenHelpWindow(NetHelp.Help(584));
+			HelpManager.OpenHelp(NetHelp.Help(584));
 		}
 	}
 }

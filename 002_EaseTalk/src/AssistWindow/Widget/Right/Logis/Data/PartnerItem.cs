@@ -148,7 +148,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         {
             if (_partner != null && lr!=null)
             {
-                if (_partner.Carriage == null) _partner.Carriage = new CarriageDetail();
+                // A new detail: the one held may be the shared fee table's, which keeps its prices.
+                _partner.Carriage = new CarriageDetail { WayDay = _partner.Carriage?.WayDay };
                 // The casts drop fractions, so a region fee of 12.5 becomes 12.
                 _partner.Carriage.InitialFee = (long)lr.InitFee;
                 _partner.Carriage.InitialWeight = (long)lr.InitWeight;
