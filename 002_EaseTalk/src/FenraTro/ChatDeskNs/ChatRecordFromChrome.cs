@@ -61,7 +61,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
             _chrome = chrome;
             _htmlParser = GetParser(text);
             _args = new ChatRecordEventArgs();
-            _chrome.EvHTMLChanged += _chrome_EvHTMLChanged;
+            _chrome.AddHandler_EvHtmlChanged(_chrome_EvHTMLChanged);
         }
 
         private ChatRecordParserBase GetParser(string text)

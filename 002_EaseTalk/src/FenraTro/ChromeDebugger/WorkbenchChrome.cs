@@ -81,7 +81,7 @@ namespace EaseTalk.FenraTro.ChromeDebugger {
             _svc = GetQnSdkService(url, out _sdkCmd);
             if (_sdkCmd != null) {
                 _sdkCmd.EvBuyerClosed += Relay_EvBuyerClosed;
-                _sdkCmd.AddHandler_EvBuyerJoined(Relay_EvBuyerJoined);
+                _sdkCmd.EvSdkBuyerJoined += Relay_EvBuyerJoined;
                 _sdkCmd.EvTradeFocusChanged += Relay_EvTradeFocusChanged;
                 AddHandler_EvClosed((o, e) => { _sdkCmd = null; if (_svc != null) { _svc.Session.Dispose(); _svc = null; } });
             } else {

@@ -5,7 +5,7 @@ using MasterDevs.ChromeDevTools;
 using MasterDevs.ChromeDevTools.Protocol.DOMStorage;
 using ErenLib;
 using ErenLib.Extensions;
-using MibeRio.ChromeNs;
+using AiTalker.ChromeNs;
 
 namespace EaseTalk.FenraTro.ChromeDebugger.Helper
 {

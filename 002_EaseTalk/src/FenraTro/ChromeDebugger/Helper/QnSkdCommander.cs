@@ -194,8 +194,8 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
             ChromeSvc = co;
             // Both storage handlers are attached before IsJsHost runs, because every script reply,
             // including that first query, comes back as a storage item.
-            ChromeSvc.Storage.ItemAdded += storage_ItemAdded;
-            ChromeSvc.Storage.ItemUpdated += storage_ItemUpdated;
+            ChromeSvc.Storage.EvItemAdd += storage_ItemAdded;
+            ChromeSvc.Storage.EvItemUpdate += storage_ItemUpdated;
             // 如果已經登錄上了，不管什麼操作界面的，都開啟……
             if (IsJsHost())
             {
