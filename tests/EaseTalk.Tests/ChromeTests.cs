@@ -11,6 +11,10 @@ using System.Threading;
 using AiTalker.ChromeNs;
 using EaseTalk.FenraTro.ChromeDebugger;
 using EaseTalk.FenraTro.ChromeDebugger.Helper;
+using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChromeDebuggerV2;
+using EaseTalk.Common;
+using EaseTalk.HistoryChatRecord;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -218,6 +222,51 @@ namespace EaseTalk.Tests
                 Assert.Equal("Frame not found", ex.Message);
                 op.Session.Dispose();
             }
+        }
+        /// <summary>The chat-record page of a desk, changed by the test.</summary>
+        class FakeChatRecordPage : IChatRecordChrome
+        {
+            EventHandler<HtmlChangedEventArgs> _htmlChanged;
+            public string CachedHtml { get; set; } = "";
+            public void AddHandler_EvHtmlChanged(EventHandler<HtmlChangedEventArgs> h) => _htmlChanged += h;
+            public void AddHandler_EvBuyerSwitched(EventHandler<BuyerSwitchedEventArgs> h) { }
+            public void Change(string html) { CachedHtml = html; _htmlChanged?.Invoke(this, new HtmlChangedEventArgs()); }
+        }
+
+        static string Msg(string cls, string nick, DateTime t, string text) =>
+            $"<div class='list {cls}' data-nick='{nick}' data-tick='{(long)(t.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds}'><div class='cell'><span>{text}</span></div></div>";
+
+        [Fact]
+        public void ChatRecordFromChrome_KeepsThePageAsDialogAndImportsOnlyTurnsAfterACoworker()
+        {
+            var buyer = "buyer" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var t = DateTime.Now.AddHours(-1);
+            var page = new FakeChatRecordPage();
+            var record = new ChatRecordFromChrome(page, "shopz:ann");
+            var imported = new List<QuestionAnswerPair>();
+            EventHandler<ChatRecordChangedEventArgs> added = (o, e) => { lock (imported) imported.AddRange(e.QAList.Where(qa => qa.QuestionStaments.First().Speaker == buyer)); };
+            var changed = 0;
+            record.EvChatRecordChanged += (o, e) => changed++;
+            var synChatRec = Params.Robot.IsSynChatRec;
+            Params.Robot.IsSynChatRec = false;
+            ChatRecordManager.EvAddedQAPair += added;
+            try
+            {
+                page.Change("<div id='record-list'>" + Msg("list-other", buyer, t, "有货吗") + Msg("list-self", "shopz:bob", t.AddMinutes(1), "有的")
+                    + Msg("list-other", buyer, t.AddMinutes(2), "发什么快递") + Msg("list-self", "shopz:ann", t.AddMinutes(3), "中通")
+                    + Msg("list-other", buyer, t.AddMinutes(4), "好的") + Msg("list-other", buyer, t.AddMinutes(5), "谢谢") + "</div>");
+            }
+            finally
+            {
+                ChatRecordManager.EvAddedQAPair -= added;
+                Params.Robot.IsSynChatRec = synChatRec;
+            }
+
+            Assert.Equal(1, changed);
+            Assert.Equal(6, record.Dialog.Statements.Count);
+            // The coworker's turn and all before it stay out of the store.
+            Assert.Equal(new[] { "发什么快递" }, imported.Select(qa => qa.QuestionStaments.Single().Message));
+            Assert.Equal(new[] { "好的", "谢谢" }, record.GetBuyerClickSendMsgsAfterSeller().Select(s => s.Message));
         }
     }
 }
