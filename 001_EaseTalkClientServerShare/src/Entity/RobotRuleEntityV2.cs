@@ -107,6 +107,9 @@ namespace EaseTalkClientServerShare.Entity
             return RobotRuleEntity.NormalizeString(question);
         }
 
+        /// <summary>A line of a buyer question in the form rules compare.</summary>
+        public static string NormalizeString(string txt) => NormalizeQuestionString(txt);
+
         /// <summary>
         /// How the (normalized) question matches the rule, one line a step: the same text as one of
         /// its questions, or the V3 patterns whose every keyword (or one of its synonyms) is in it.

@@ -1,3 +1,5 @@
+using ErenLib.Db.Sqlite;
+
 namespace EaseTalk.Common
 {
     public static partial class Params
@@ -13,6 +15,20 @@ namespace EaseTalk.Common
             public static bool HadConvertV2RuleToV3(string account)
             {
                 return SynableOption.GetF(ConvertV2RuleToV3Key, account, false);
+            }
+
+            /// <summary>The robot learns answers from the chats (the smart answers' QAs are kept and synced).</summary>
+            public static bool IsAutoLearn
+            {
+                get { return PersistentParams.GetParam("Params.Robot.IsAutoLearn", true); }
+                set { PersistentParams.TrySaveParam("Params.Robot.IsAutoLearn", value); }
+            }
+
+            /// <summary>The chat records are read and synced for the robot.</summary>
+            public static bool IsSynChatRec
+            {
+                get { return PersistentParams.GetParam("Params.Robot.IsSynChatRec", true); }
+                set { PersistentParams.TrySaveParam("Params.Robot.IsSynChatRec", value); }
             }
 
             public static void SetHadConvertV2RuleToV3(string account)

@@ -75,6 +75,9 @@ namespace EaseTalk.HistoryChatRecord
             return hashGoodsId;
         }
 
+        /// <summary>The goods the pair's statements were about: the goods context of its answer.</summary>
+        public HashSet<long> GoodsNumIidContextOfAnswer() => GetGoodsIdSet();
+
         string _question=null;
         [JsonIgnore]
         public string Question 

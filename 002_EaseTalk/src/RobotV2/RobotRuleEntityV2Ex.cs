@@ -7,7 +7,7 @@ namespace EaseTalk.RobotV2
     /// <summary>
     /// The V2 rules in the local store.
     /// </summary>
-    static class RobotRuleEntityV2Ex
+    static partial class RobotRuleEntityV2Ex
     {
         /// <summary>Every rule of the account that is not deleted.</summary>
         public static List<RobotRuleEntityV2> LoadEntity(string dbAccount)

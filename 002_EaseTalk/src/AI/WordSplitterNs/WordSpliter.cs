@@ -56,6 +56,23 @@ namespace EaseTalk.AI.WordSplitterNs
             return ret;
         }
 
+        /// <summary>
+        /// The words of the text (unexhausted mode) with the start indexes each is found at, for
+        /// counting: blanks, punctuation and symbols are left out.
+        /// </summary>
+        public static Dictionary<string, List<int>> Split(string text, bool toSimplifiedChinese, bool splitFragmentToChars)
+        {
+            var dict = new Dictionary<string, List<int>>();
+            foreach (var w in SplitForUnexhaustedMode_zh(text, toSimplifiedChinese, splitFragmentToChars))
+            {
+                var word = w.Word.Text.ToLower();
+                if (word.All(c => char.IsWhiteSpace(c) || char.IsPunctuation(c) || char.IsSymbol(c))) continue;
+                if (!dict.TryGetValue(word, out var starts)) dict[word] = starts = new List<int>();
+                starts.Add(w.StartIndex);
+            }
+            return dict;
+        }
+
         private static void AddChineseWords(string run, int offset, bool splitFragmentToChars, List<PlainTextSymbol> ret)
         {
             var seen = new HashSet<string>();

@@ -156,6 +156,15 @@ namespace EaseTalk.Common.Db
             }
         }
 
+        /// <summary>The next sync uploads every record of every account again (the download side is kept).</summary>
+        public static void UploadAllDataNextTime()
+        {
+            foreach (var acc in AccountHelper.GetAllDbAccount())
+            {
+                SynParams.SetLastUploadTick(acc, 0L);
+            }
+        }
+
         /// <summary>Forgets what was synced, so the next sync uploads and downloads everything.</summary>
         public static bool ReSynDataFromServer()
         {

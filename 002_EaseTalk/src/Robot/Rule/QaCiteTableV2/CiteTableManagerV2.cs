@@ -6,19 +6,16 @@ using ErenLib;
 using ErenLib.Collection;
 using EaseTalk.RobotV2;
 using EaseTalk.HistoryChatRecord;
-using EaseTalk.AssistWindow.Widget.Bottom.CtlAnswer;
 
 using ErenLib.Extensions;
 using EaseTalk.Common.Account;
 using EaseTalkClientServerShare.Entity;
-using EaseTalk.ShortcutAndSendFiles;
 using System.Windows;
-using EaseTalkClientServerShare.Enums;
 using System.Windows.Threading;
 
 namespace EaseTalk.Robot.Rule.QaCiteTableV2
 {
-    class CiteTableManagerV2
+    partial class CiteTableManagerV2
     {
         static ConcurrentDictionary<string, CiteTableV2> _dict = new ConcurrentDictionary<string, CiteTableV2>();
 

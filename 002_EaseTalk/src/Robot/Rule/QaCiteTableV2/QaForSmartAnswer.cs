@@ -6,7 +6,7 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
     /// <summary>
     /// Combines the synced and local Q&amp;A sets into one source for term-frequency lookups.
     /// </summary>
-    public class QaForSmartAnswer
+    public partial class QaForSmartAnswer
     {
         public QasV2 SynableQa;
         public QasV2 LocalQa;

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkClientServerShare.ExContext;
-using EaseTalkClientServerShare.Msg;
 using ErenLib;
 using ErenLib.Extensions;
 
@@ -273,7 +271,7 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
             return sevQas;
         }
     }
-    public class AnswerV2
+    public partial class AnswerV2
     {
         public string[] Answer;
         public long[] ContextGoodsNumIid;

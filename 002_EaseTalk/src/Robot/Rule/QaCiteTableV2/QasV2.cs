@@ -6,7 +6,7 @@ using ErenLib.Extensions;
 
 namespace EaseTalk.Robot.Rule.QaCiteTableV2
 {
-    public class QasV2
+    public partial class QasV2
     {
         public string[] Questions;
         public AnswerV2[] Answers;

@@ -1,5 +1,5 @@
 using EaseTalk.Common;
-using EaseTalk.Common.Extensions;
+using ErenLib.Extensions;
 using EaseTalkClientServerShare.Entity;
 using ErenLib;
 using System;
@@ -63,6 +63,8 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         /// <summary>
         /// Always creates a new entity for dbAccount. It never reuses an existing one.
         /// </summary>
+        public static QuestionAnswersEntity Convert2Entity(QasV2 a, string dbAccount) => CreatePb(a, dbAccount);
+
         public static QuestionAnswersEntity CreatePb(this QasV2 a, string dbAccount)
         {
             string json = Util.SerializeWithTypeName(a);

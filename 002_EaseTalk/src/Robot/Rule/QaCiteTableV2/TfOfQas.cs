@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EaseTalkClientServerShare.ExContext;
 using ErenLib;
 using ErenLib.Extensions;
 
@@ -10,7 +9,7 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
     /// <summary>
     /// Term frequencies for one pair; question words weigh 3 and answer words 1.
     /// </summary>
-    public class TfOfQas
+    public partial class TfOfQas
     {
         private Dictionary<string, double> _tfDict;
         public string[] QuestionWords;
