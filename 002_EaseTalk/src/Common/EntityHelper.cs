@@ -32,5 +32,14 @@ namespace EaseTalk.Common
             Entity.ModifyTick = ClientTimestamp.RecordTimestampGmt;
             
         }
+
+        /// <summary>
+        /// Marks a rule made by an importer for its features (keywords, patterns) to be worked out
+        /// again: the cite tables do that whenever a rule is saved or added to them, so nothing is
+        /// kept on the entity.
+        /// </summary>
+        public static void SetRecomputeFeaturesFlag(EaseTalkEntityBase entity)
+        {
+        }
     }
 }

@@ -29,6 +29,12 @@ namespace EaseTalk.Common
                 MsgBox.Warn(string.Format("【{0}】{1}", mainNick, tip));
             }
 
+            /// <summary>
+            /// A paid feature (EtAuthCfgMananger) bought for the seller's shop: the licence is kept by
+            /// the sign-in service, which is not here, so no feature is authorised.
+            /// </summary>
+            public static bool HasAuth(string seller, string feature) => false;
+
             public static bool IfHasPermit(string seller) => !string.IsNullOrEmpty(seller);
 
             public static bool CheckPermission(string seller) => IfHasPermit(seller);

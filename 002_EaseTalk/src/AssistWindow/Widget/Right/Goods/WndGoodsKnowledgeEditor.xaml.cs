@@ -254,7 +254,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             try
             {
                 //选择位图
-                string file = OpenFileDialogEx.GetOpenFileName(SR("img_files|*.jpg;*.png;*.bmp|all_files|*.*"), SR("pls_select_image"));
+                string file = OpenFileDialogEx.GetOpenFileName(SR("pls_select_image"), SR("img_files|*.jpg;*.png;*.bmp|all_files|*.*"));
                 // Null means the user closed the picker. Nothing is changed.
                 if (file == null) return false;
 
