@@ -5,9 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using EaseTalk.Common;
+using EaseTalk.Common.Account;
+using EaseTalk.Common.TreeviewHelper;
 using EaseTalk.Common.Windows;
 using EaseTalk.Robot.Rule.QaCiteTableV2;
 using EaseTalkClientServerShare.Entity;
+using EaseTalkClientServerShare.Entity.Rule;
 
 namespace EaseTalk.RobotV2.RuleEditor
 {
@@ -135,6 +138,36 @@ namespace EaseTalk.RobotV2.RuleEditor
             Open(ent, seller, owner, rule =>
             {
                 if (rule != null) RobotRuleEntityV2Ex.TryUpdateToDbJson((RobotRuleEntityV2)rule);
+            });
+        }
+
+        /// <summary>
+        /// Makes a rule answering the buyer's question; on OK it is added at the end of the
+        /// account's rule tree. onClosed runs when the window closes either way.
+        /// </summary>
+        public static void MyShow(string question, string seller, Window owner, Action onClosed)
+        {
+            var dbAccount = AccountHelper.GetDbAccount(seller);
+            var ent = EntityHelper.Create<RobotRuleEntityV2>(dbAccount);
+            ent.SetQuestions(new List<string> { question });
+            Open(ent, seller, owner, rule =>
+            {
+                if (rule != null)
+                {
+                    var tdba = new TreeDbAccessor(typeof(RobotRuleCatalogEntityV2), typeof(RobotRuleEntityV2), dbAccount);
+                    tdba.HandleNodeAppendAddRm(rule, tdba.Root.EntityId);
+                }
+                onClosed?.Invoke();
+            });
+        }
+
+        /// <summary>Edits the rule and saves it on OK; onClosed runs when the window closes either way.</summary>
+        public static void MyShow(RobotRuleEntityV2 ent, string seller, Window owner, Action onClosed)
+        {
+            Open(ent, seller, owner, rule =>
+            {
+                if (rule != null) RobotRuleEntityV2Ex.TryUpdateToDbJson((RobotRuleEntityV2)rule);
+                onClosed?.Invoke();
             });
         }
     }

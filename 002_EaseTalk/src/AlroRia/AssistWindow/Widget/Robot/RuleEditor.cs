@@ -48,11 +48,11 @@ namespace EaseTalk.AssistWindow.Widget.Robot
         /// <param name="onClosed"></param>
         public void EditRuleElement(RobotRuleEntity rule, Action onClosed)
         {
-            Robot.Rule.WndRuleEditor.MyShow(rule, _seller, _owner, () =>
+            EaseTalk.Robot.Rule.WndRuleEditor.MyShow(rule, _seller, _owner, () =>
             {
                 onClosed?.Invoke();
                 // Refreshes the rule list after every close, whether or not the rule was saved.
-                Robot.Rule.WndRobotRuleManager.UpdateRules(AccountHelper.GetAccountNameOrCreator(_seller));
+                EaseTalk.Robot.Rule.WndRobotRuleManager.UpdateRules(AccountHelper.GetAccountNameOrCreator(_seller));
             });
         }
 
@@ -66,7 +66,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             WndRuleEditorV2.MyShow(rule, _seller, _owner, () =>
             {
                 onClosed?.Invoke();
-                Robot.Rule.WndRobotRuleManager.UpdateRules(AccountHelper.GetAccountNameOrCreator(_seller));
+                WndRobotRuleManagerV2.UpdateRules(AccountHelper.GetAccountNameOrCreator(_seller));
             });
         }
 
