@@ -10,7 +10,7 @@ namespace EaseTalk.Common.Windows
         /// Brings forward the open window of type T for exactly this seller nick, or makes one with
         /// create and shows it over owner (modally when isModal).
         /// </summary>
-        public static T ShowSameNickOneInstance<T>(string seller, Func<T> create, Window owner, bool isModal) where T : EtWindow
+        public static T ShowSameNickOneInstance<T>(string seller, Func<T> create, Window owner = null, bool isModal = false) where T : EtWindow
         {
             var wnd = Application.Current?.Windows.OfType<T>().FirstOrDefault(w => w.Seller == seller);
             if (wnd == null)
