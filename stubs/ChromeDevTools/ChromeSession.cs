@@ -141,7 +141,8 @@ namespace MasterDevs.ChromeDevTools
 
         public void Dispose()
         {
-            _webSocket.Close();
+            if (_webSocket.State == WebSocketState.Open || _webSocket.State == WebSocketState.Connecting)
+                _webSocket.Close();
         }
     }
 }

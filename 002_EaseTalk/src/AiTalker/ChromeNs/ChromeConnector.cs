@@ -15,8 +15,6 @@ namespace AiTalker.ChromeNs
 
         event EventHandler<ChromeAdapterEventArgs> EvClosed;
 
-        protected readonly ChatDesk _desk;
-
         readonly string _title;
 
         public ChromeOperator ChromOp { get; private set; }
@@ -25,7 +23,6 @@ namespace AiTalker.ChromeNs
 
         protected ChromeConnector(ChatDesk desk, int port, string title)
         {
-            _desk = desk;
             _title = title;
             Connect(port);
         }
