@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-using ErenLib.Erlog;
-using ErenLib.Erutil;
-using WinApi;
+using static WinApi;
 using EaseTalkClientServerShare;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators

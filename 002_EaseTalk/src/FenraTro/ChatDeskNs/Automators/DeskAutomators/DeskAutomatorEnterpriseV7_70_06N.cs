@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 
 using ErenLib;
-using ErenLib.Erlog;
-using ErenLib.Erutil;
-using WinApi;
+using static WinApi;
 using EaseTalkClientServerShare;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators

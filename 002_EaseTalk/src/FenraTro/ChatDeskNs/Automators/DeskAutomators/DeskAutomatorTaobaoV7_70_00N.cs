@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
-    using WinApi;
+    using static WinApi;
     /// <summary>
     /// 沟通窗口控件自动化操作类
     /// 淘宝   

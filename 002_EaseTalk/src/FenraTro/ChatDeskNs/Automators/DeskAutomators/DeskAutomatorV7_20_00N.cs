@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
-using ErenLib.Erutil;
-using ErenLib.Erlog;
 
-using WinApi;
+using static WinApi;
 using EaseTalkClientServerShare;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators

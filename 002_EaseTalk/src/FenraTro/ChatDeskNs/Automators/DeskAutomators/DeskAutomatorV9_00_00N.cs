@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
-using ErenLib.Erutil;
-using ErenLib.Erlog;
 
-using WinApi;
+using static WinApi;
 using EaseTalkClientServerShare;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
 using ErenLib;
-using ErenLib.Erlog;
-using ErenLib.Erutil;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.QnAccountFinderNs
 {
@@ -77,7 +75,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.QnAccountFinderNs
                             // continues; duplicate nicks are not filtered.
                             if (!string.IsNullOrEmpty(nick) && pid != 0)
                             {
-                                var seller = new LoginedSeller(nick, pid, eproot);
+                                var seller = new LoginedSeller(nick, selHwnd, eproot);
                                 sellers.Add(seller);
                             }
                         }

@@ -1,5 +1,3 @@
-using ErenLib.Erlog;
-using ErenLib.Erutil;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.Workbenchx
 {

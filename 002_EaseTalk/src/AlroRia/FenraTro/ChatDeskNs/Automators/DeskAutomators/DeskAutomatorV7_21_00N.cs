@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 using ErenLib.Extensions;
 using System.Collections.Generic;
 
@@ -16,7 +16,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 		#region 客户端找窗口
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CGINOJBKIKADHCPNFIDAPCPDDGCLABHGGBMH()
+		protected override List<WindowClue> GetChatWebClue()
 		{
 			// Both paths end in the Aef_ widget chain. V7_30_67N inserts a StackPanel before
 			// PrivateWebCtrl in each.
@@ -33,7 +33,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> OCAOAGFFBDBFNOEBGEMIMNBDLMBBJMFEGEHB()
+		protected override List<WindowClue> GetChatWebClueAlt()
 		{
 			return new List<WindowClue>
 			{
@@ -49,13 +49,13 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		protected override string OAGLDFFIIKEHJCEPKPFMGJOHLIKBIFIGDPEA(HwndInfo piWndInfo, out bool pbTextGetted)
+		protected override string GetBuyerName(HwndInfo piWndInfo, out bool pbTextGetted)
 		{
 			// Starts empty, so a failed read returns "" rather than null. Callers must check
 			// pbTextGetted to tell a failed read from an empty title.
 			string tpTitle = "";
 			string tpFromWnd;
-			pbTextGetted = WinApi.WinApi.GetText(piWndInfo, out tpFromWnd);
+			pbTextGetted = WinApi.GetText(piWndInfo, out tpFromWnd);
 			if (pbTextGetted)
 			{
 				if (_desk.IsEnterpriseDesk)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
@@ -15,7 +15,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CGINOJBKIKADHCPNFIDAPCPDDGCLABHGGBMH()
+		protected override List<WindowClue> GetChatWebClue()
 		{
 			// Same path as V7_21_00N with a StackPanel inserted before PrivateWebCtrl.
 			return new List<WindowClue>
@@ -32,7 +32,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> OCAOAGFFBDBFNOEBGEMIMNBDLMBBJMFEGEHB()
+		protected override List<WindowClue> GetChatWebClueAlt()
 		{
 			// Returns the same path as the method above. V7_35_80N replaces this one with an empty
 			// list.

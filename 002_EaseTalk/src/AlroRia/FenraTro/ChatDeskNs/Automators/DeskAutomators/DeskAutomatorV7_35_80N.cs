@@ -1,7 +1,7 @@
 using ErenLib.Extensions;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
@@ -53,7 +53,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> EDECKOOIGONCKCJABCNNGDPLCAGEHKCAJGNL()
+		protected override List<WindowClue> GetChatPanelClue()
 		{
 			// V7_36_10N replaces this path and changes only the last clue's value to 1.
 			return new List<WindowClue>
@@ -98,7 +98,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> OCAOAGFFBDBFNOEBGEMIMNBDLMBBJMFEGEHB()
+		protected override List<WindowClue> GetChatWebClueAlt()
 		{
 			// In this version this window gets no clue path. This replaces the V7_30_67N path, and
 			// all subclasses shown inherit it.
@@ -106,7 +106,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CGINOJBKIKADHCPNFIDAPCPDDGCLABHGGBMH()
+		protected override List<WindowClue> GetChatWebClue()
 		{
 			// Shares its first twelve clues with GetChatInputPanelClues and ends in the same Aef_
 			// widget chain as V7_30_67N.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
@@ -16,7 +16,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> EDECKOOIGONCKCJABCNNGDPLCAGEHKCAJGNL()
+		protected override List<WindowClue> GetChatPanelClue()
 		{
 			// Same path as in V7_35_80N, except that the last StackPanel clue has 1 instead of -1.
 			return new List<WindowClue>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
@@ -12,7 +12,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CGINOJBKIKADHCPNFIDAPCPDDGCLABHGGBMH()
+		protected override List<WindowClue> GetChatWebClue()
 		{
 			// Same as the V7_35_80N path with its eleventh clue (StandardWindow, 1) removed, so
 			// the list has 17 entries instead of 18. The Aef_ tail is unchanged.

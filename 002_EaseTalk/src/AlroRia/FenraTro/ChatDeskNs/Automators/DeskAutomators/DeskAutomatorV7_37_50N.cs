@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using WinApi;
+using static WinApi;
 
 namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 {
@@ -52,7 +52,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CGINOJBKIKADHCPNFIDAPCPDDGCLABHGGBMH()
+		protected override List<WindowClue> GetChatWebClue()
 		{
 			return GetCefChatViewClues();
 		}
