@@ -16,11 +16,11 @@ namespace EaseTalk.Tests
         [Fact]
         public void FinderFollowsTheClientVersion()
         {
-            Assert.IsType<QnAccountFinderV7_21_00N>(QnAccountFinderFactory.Create("7.30.67N"));
-            Assert.IsType<QnAccountFinderV7_35_80N>(QnAccountFinderFactory.Create("7.36.13N"));
-            Assert.IsType<QnAccountFinderV7_70_02N>(QnAccountFinderFactory.Create("7.70.02N"));
-            Assert.IsType<QnAccountFinderV7_70_06N>(QnAccountFinderFactory.Create("7.70.06.0"));
-            Assert.IsType<QnAccountFinderV9_00_00N>(QnAccountFinderFactory.Create("9.0.2.0"));
+            Assert.IsType<QnAccountFinderV7_21_00N>(QnAccountFinderFactory.Create(new System.Version(7, 30, 67)));
+            Assert.IsType<QnAccountFinderV7_35_80N>(QnAccountFinderFactory.Create(new System.Version(7, 36, 13)));
+            Assert.IsType<QnAccountFinderV7_70_02N>(QnAccountFinderFactory.Create(new System.Version(7, 70, 2)));
+            Assert.IsType<QnAccountFinderV7_70_06N>(QnAccountFinderFactory.Create(new System.Version(7, 70, 6)));
+            Assert.IsType<QnAccountFinderV9_00_00N>(QnAccountFinderFactory.Create(new System.Version(9, 0, 2)));
             // No client running: the newest layout.
             Assert.IsType<QnAccountFinderV9_00_00N>(QnAccountFinderFactory.Create(null));
         }
