@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.FenraTro.ChatDeskNs.Automators;
+using EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators;
 using EaseTalk.FenraTro.ChatDeskNs.Automators.QnAccountFinderNs;
 using Xunit;
 
@@ -23,6 +25,25 @@ namespace EaseTalk.Tests
             Assert.IsType<QnAccountFinderV9_00_00N>(QnAccountFinderFactory.Create(new System.Version(9, 0, 2)));
             // No client running: the newest layout.
             Assert.IsType<QnAccountFinderV9_00_00N>(QnAccountFinderFactory.Create(null));
+        }
+
+        [Fact]
+        public void DeskAutomatorFollowsTheClientVersionAndTheEnterpriseWindow()
+        {
+            var desk = new HwndInfo(0, "desk");
+            var enterprise = new HwndInfo(0, "enterprise window");
+            DeskAutomatorV6_07_00N Create(int major, int minor, int build, HwndInfo ent) =>
+                DeskAutomatorFactory.Create(new System.Version(major, minor, build), desk, "AliWorkbench.exe", ent, new ChatDesk("seller"));
+
+            Assert.IsType<DeskAutomatorV6_07_00N>(Create(6, 7, 0, null));
+            Assert.IsType<DeskAutomatorV7_21_00N>(Create(7, 30, 0, null));
+            Assert.IsType<DeskAutomatorV7_36_13N>(Create(7, 36, 13, null));
+            Assert.IsType<DeskAutomatorTaobaoV7_70_00N>(Create(7, 70, 6, null));
+            Assert.IsType<DeskAutomatorEnterpriseV7_70_00N>(Create(7, 70, 2, enterprise));
+            Assert.IsType<DeskAutomatorEnterpriseV7_70_06N>(Create(7, 70, 6, enterprise));
+            // From 9.00 one automator serves personal and enterprise desks.
+            Assert.IsType<DeskAutomatorV9_00_00N>(Create(9, 0, 0, enterprise));
+            Assert.IsType<DeskAutomatorV9_00_02N>(DeskAutomatorFactory.Create(null, desk, null, null, new ChatDesk("seller")));
         }
 
         [Fact]
