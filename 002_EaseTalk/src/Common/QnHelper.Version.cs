@@ -22,7 +22,7 @@ namespace EaseTalk.Common
         /// File version of the running chat client's exe (process AliWorkbench); null when none
         /// runs or its file cannot be read.
         /// </summary>
-        static System.Version GetQnVersion()
+        internal static System.Version GetQnVersion()
         {
             try
             {
