@@ -7,7 +7,7 @@ namespace EaseTalk.Common
         /// the rights are kept by the sign-in service, which is not here, so the seller the window
         /// works for may work on the data of his own shop.
         /// </summary>
-        public static class Auth
+        public static partial class Auth
         {
             public static bool IsSellerAuthed(string seller) => IfHasPermit(seller);
 
@@ -28,6 +28,12 @@ namespace EaseTalk.Common
             {
                 MsgBox.Warn(string.Format("【{0}】{1}", mainNick, tip));
             }
+
+            /// <summary>
+            /// A paid feature (EtAuthCfgMananger) bought for the seller's shop: the licence is kept by
+            /// the sign-in service, which is not here, so no feature is authorised.
+            /// </summary>
+            public static bool HasAuth(string seller, string feature) => false;
 
             public static bool IfHasPermit(string seller) => !string.IsNullOrEmpty(seller);
 
