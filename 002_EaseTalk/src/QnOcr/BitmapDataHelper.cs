@@ -12,7 +12,7 @@ namespace EaseTalk.QnOcr
 		public int SkipBytesOfRow; // skip = Stride - bmpWidth*bpp 即每行末尾跳过的字节数 
 
 		public int BytesPerPixel;
-		public abstract Color GetPixel(int x, int y);
+		public abstract Color GetColour(int row, int column);
 
 		public BitmapData Data;
 

@@ -128,6 +128,12 @@ namespace EaseTalk.QnOcr {
             public bool IsMoreConfidentThan(ColOcrResult x) {
                 return MeanConfidence > x.MeanConfidence;
             }
+            /// <summary>
+            /// True when the text read differs from the other result's.
+            /// </summary>
+            public bool IsDifferentFrom(ColOcrResult x) {
+                return Text != x.Text;
+            }
         }
         #endregion
         #region New From Win32

@@ -5,7 +5,6 @@ using System.Drawing;
 
 using ErenLib;
 using ErenLib.Extensions;
-using EaseTalk.Qn;
 using EaseTalk.QnOcr.Chat;
 
 namespace EaseTalk.QnOcr
@@ -75,7 +74,7 @@ namespace EaseTalk.QnOcr
 
             Color bgPixel = GetBackgroundColor(dataHelper);
 
-            SumArray bgPixelSumArr = SumArray.Build(dataHelper, bgPixel);
+            SumArray bgPixelSumArr = SumArray.GetSumArray(dataHelper, bgPixel);
             int bottomMargin = GetBottomMargin(bgPixelSumArr);
             int leftMargin = GetLeftMargin(bgPixelSumArr, bottomMargin);
             // Almost every column is background, so the image is treated as uniform. It is
@@ -86,7 +85,7 @@ namespace EaseTalk.QnOcr
                 {
                     BackColor = bgPixel,
                     Image = image,
-                    ImageType = bgPixel.Equals(Color.Black) ? ChatRegionAnalyzeResult.ImageTypeEnum.AllBlack : ChatRegionAnalyzeResult.ImageTypeEnum.AllWhite
+                    ImageType = bgPixel.Equals(Color.Black) ? ChatRegionAnalyzeResult.ImageTypeEnum.AllBlack : ChatRegionAnalyzeResult.ImageTypeEnum.Empty
                 };
                 return rt;
             }
@@ -147,7 +146,7 @@ namespace EaseTalk.QnOcr
                 ImageRegion region = new ImageRegion(0, rowCount, widthStart, widthStart);
 
                 int sum = 0;
-                dataHelper.Each(region, (r, g, b) => { sum += r; });
+                dataHelper.GetColor(region, (r, g, b) => { sum += r; });
 
                 // The threshold is the rounded-up mean red value of the column, so pixels darker
                 // than average are treated as bar.
@@ -157,11 +156,11 @@ namespace EaseTalk.QnOcr
                 bool[] barr = new bool[widthEnd + 1];
 
                 int i = 0;
-                dataHelper.Each(region, (r, g, b) =>
+                dataHelper.GetColor(region, (r, g, b) =>
                 {
                     barr[i++] = r < threshold;//小于阈值的地方认为是滚动条
                 });
-                List<StartAndEndIndex> ranges = RangeOfBool.GetRangesOfTrue(barr);
+                List<StartAndEndIndex> ranges = RangeOfBool.FindRange_True(barr);
 
                 int scrollIndex = MatchScrollIndex(ranges);
 
@@ -259,7 +258,7 @@ namespace EaseTalk.QnOcr
         {
             // A column counts as background when at most about five of rows 0..rowEnd are not, so
             // stray pixels do not end the margin.
-            return sumArr.HasBGPixels(col, 0, rowEnd) >= rowEnd - 5;
+            return sumArr.GetVerticalCount(col, 0, rowEnd) >= rowEnd - 5;
         }
 
         private static int GetLeftMargin(SumArray bgPixelSumArr, int bottomMargin)
@@ -292,7 +291,7 @@ namespace EaseTalk.QnOcr
             {
                 // Counts bottom rows until one whose first three pixels are all background. Those
                 // rows are left out of the margin scans.
-                if (bgPixelSumArr.HasBGPixelsInRow(row, 0, 2) != 3)
+                if (bgPixelSumArr.GetHorizontalCount(row, 0, 2) != 3)
                 {
                     rt++;
                 }
@@ -329,7 +328,7 @@ namespace EaseTalk.QnOcr
 
                 bool[] rowArr = IsBackgroundRow(bgPixelSumArr, leftMargin, rightMargin);
 
-                List<StartAndEndIndex> rows = RangeOfBool.GetRanges(rowArr);
+                List<StartAndEndIndex> rows = RangeOfBool.FindRange_False(rowArr);
 
 
                 EliminateRows(rows, rowArr.Length);
@@ -404,7 +403,7 @@ namespace EaseTalk.QnOcr
             ImageRegion region2 = new ImageRegion(region.RowStart, region.RowEnd, region.ColumnStart + 30, region.ColumnEnd);
             bool[] rowArr2 = sa.IsBackgroundRow(region2);
 
-            List<StartAndEndIndex> rows2 = RangeOfBool.GetRanges(rowArr2);
+            List<StartAndEndIndex> rows2 = RangeOfBool.FindRange_False(rowArr2);
 
             EliminateRowsHasSamllGap(rows2);
             // Integer division: the second band must be at least six times the first. For example,
@@ -477,7 +476,7 @@ namespace EaseTalk.QnOcr
                 else
                 {
                     // Icon pieces are copied, so renumbering Colums does not touch DetailColumns.
-                    ChatColRegion iconCol = cols[idx].Clone();
+                    ChatColRegion iconCol = cols[idx].MemberwiseClone2();
                     iconCol.OrderInTheLine = orderInTheLine;
                     rtlist.Add(iconCol);
 
@@ -499,7 +498,7 @@ namespace EaseTalk.QnOcr
                 // included, show in both arrays.
                 textCol = regions[0];
 
-                textCol.TightRegion.DifineRegion(sa);//这一步很重要。经发现会有两头被裁掉的情况。
+                textCol.TightRegion.InitSums(sa);//这一步很重要。经发现会有两头被裁掉的情况。
             }
             else
             {
@@ -751,7 +750,7 @@ namespace EaseTalk.QnOcr
             bool[] colArr = bgPixelSumArr.IsBackgroundColomn(region.RowRegion);
 
             //从这里面扣一下边白边
-            List<StartAndEndIndex> cols = RangeOfBool.GetRanges(colArr);
+            List<StartAndEndIndex> cols = RangeOfBool.FindRange_False(colArr);
 
             //每一列所属于的行号应该是一样的
             List<ChatColRegion> rtlist = new List<ChatColRegion>();
@@ -779,7 +778,7 @@ namespace EaseTalk.QnOcr
                 // tight vertical extent.
                 ImageRegion colRegion = new ImageRegion(rowStart, rowEnd, columnStart, colummEnd);
 
-                ChatColRegion col = ChatColRegion.ColRegionConvert(i, region, colRegion, topMargin, bottomMargin, dataHelper, bgColor,bgPixelSumArr);
+                ChatColRegion col = ChatColRegion.Create(i, region, colRegion, topMargin, bottomMargin, dataHelper, bgColor,bgPixelSumArr);
                 rtlist.Add(col);
 
             }

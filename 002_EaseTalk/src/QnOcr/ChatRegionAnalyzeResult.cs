@@ -73,7 +73,7 @@ namespace EaseTalk.QnOcr {
 			// idxEnd is exclusive. An empty range returns false, and indices outside RowRegions
 			// throw.
 			for(int i = idxBegin; i < idxEnd; i++) {
-				if(RowRegions[i].OBLNEELEKNPHAKAJKICFMKDENKJMMHNPPPMK()) {
+				if(RowRegions[i].ContainEmoji()) {
 					result = true;
 					break;
 				}
@@ -109,13 +109,13 @@ namespace EaseTalk.QnOcr {
 			// Dyeing is skipped for null or empty RowRegions, but the call after this block still
 			// runs.
 			if(!RowRegions.xIsNullOrEmpty()) {
-				ImageHelper.NFHHJGGNBPIIADKHLFBLNDJOHKNIPAIIMNJL(Image, (bitmapHelper_) => {
+				ImageHelper.DoWithDataHelper(Image, (bitmapHelper_) => {
 					foreach(var r in RowRegions) {
-						bitmapHelper_.AILELHCPNBGJNMHOFPFDEJMGADHMHGGGDCCC(r.RowRegion, Color.Red);
+						bitmapHelper_.DrawRegion(r.RowRegion, Color.Red);
 					}
 				});
 			}
-			ImageHelper.HGNPHKIENLCCEGOJPJGMOEPJJHFFLJIMLGFM(Image, null);
+			ImageHelper.SaveImage(Image, null);
 		}
 
 		private Color GetRegionColor(ColRegionTypeEnum t) {

@@ -89,7 +89,7 @@ namespace EaseTalk.QnOcr
                 Key = new Key(a); //chatColRegion到选区ocr细键
                 ColBackSums = a.TightRegion.ColBackSums.Clone();
 
-                OcrResult = a.OcrResult.Clone();
+                OcrResult = a.OcrResult.MemberwiseClone2();
                 ErenLib.Util.Assert(OcrResult != null && OcrResult.Text != null);
             }
 

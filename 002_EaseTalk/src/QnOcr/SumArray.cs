@@ -289,6 +289,22 @@ namespace EaseTalk.QnOcr
         }
 
         /// <summary>
+        /// Pixels of the row between the columns (inclusive) that are not background.
+        /// </summary>
+        public int GetRowPureSum(int row, int colStart, int colEnd)
+        {
+            return colEnd - colStart + 1 - GetHorizontalCount(row, colStart, colEnd);
+        }
+
+        /// <summary>
+        /// Pixels of the column between the rows (inclusive) that are not background.
+        /// </summary>
+        public int GetColumnPureSum(int column, int rowStart, int rowEnd)
+        {
+            return rowEnd - rowStart + 1 - GetVerticalCount(column, rowStart, rowEnd);
+        }
+
+        /// <summary>
         /// 获取背景矩阵，颜色等于背景色的部分计为1
         /// </summary>
         [VMP]
@@ -301,15 +317,15 @@ namespace EaseTalk.QnOcr
             // The first row and first column are seeded separately so the main loop never reads
             // index -1. Color.Equals also compares name and known-colour state, so a named colour
             // does not equal an ARGB colour of the same value.
-            ans[0, 0] = bitmap.GetColor(0, 0).Equals(background) ? 1 : 0;
+            ans[0, 0] = bitmap.GetColour(0, 0).Equals(background) ? 1 : 0;
             for (int i = 1; i < bitmap.Width; ++i)
             {
-                ans[0, i] = ans[0, i - 1] + (bitmap.GetColor(0, i).Equals(background) ? 1 : 0);
+                ans[0, i] = ans[0, i - 1] + (bitmap.GetColour(0, i).Equals(background) ? 1 : 0);
             }
 
             for (int i = 1; i < bitmap.Height; ++i)
             {
-                ans[i, 0] = ans[i - 1, 0] + (bitmap.GetColor(i, 0).Equals(background) ? 1 : 0);
+                ans[i, 0] = ans[i - 1, 0] + (bitmap.GetColour(i, 0).Equals(background) ? 1 : 0);
             }
 
             for (int i = 1; i < bitmap.Height; ++i)
@@ -319,7 +335,7 @@ namespace EaseTalk.QnOcr
                     // This adds the cell above and the cell to the left, removes their shared
                     // upper-left block, then adds this pixel.
                     ans[i, j] = ans[i - 1, j] + ans[i, j - 1] -
-                        ans[i - 1, j - 1] + (bitmap.GetColor(i, j).Equals(background) ? 1 : 0);
+                        ans[i - 1, j - 1] + (bitmap.GetColour(i, j).Equals(background) ? 1 : 0);
                 }
             }
 

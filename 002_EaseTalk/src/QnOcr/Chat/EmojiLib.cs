@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using EaseTalk.QnOcr.EaseTalkCs;
-using EmojiParser;
 using ErenLib.Extensions;
-using ErenLib.Picture;
 using ErenLib.FileSerializer;
 using ErenLib.Misc;
 using System.IO;
@@ -157,7 +155,7 @@ namespace EaseTalk.QnOcr.Chat
         static void SplitEmojiSquare(ChatRegionAnalyzeResult r, ref int i, string dir, int len, bool turnBgBlack)
         {
             int index = i;
-            ImageHelper.UseBitmapData(r.Image, bd =>
+            ImageHelper.DoWithDataHelper(r.Image, bd =>
             {
                 foreach (var row in r.RowRegions)
                     foreach (var dc in row.DetailColumns)
@@ -181,9 +179,9 @@ namespace EaseTalk.QnOcr.Chat
                         }
                         var fn = string.Format(@"{0}/{1}.bmp", dir, index++);
                         clip.Save(fn, System.Drawing.Imaging.ImageFormat.Bmp);
-                        bd.DrawRectangle(new ImageRegion(dc.ColRegion.RowStart + dc.TopMargin,
+                        bd.DrawRegion(new ImageRegion(dc.ColRegion.RowStart + dc.TopMargin,
                             dc.ColRegion.RowEnd - dc.BottomMargin, dc.ColRegion.ColumnStart, dc.ColRegion.ColumnEnd), Color.Blue);
-                        bd.DrawRectangle(dc.ColRegion, Color.Red);
+                        bd.DrawRegion(dc.ColRegion, Color.Red);
                     }
             });
             i = index;
@@ -193,7 +191,7 @@ namespace EaseTalk.QnOcr.Chat
         static void SaveEmojiRegions(ChatRegionAnalyzeResult r, ref int i, string dir)
         {
             int index = i;
-            ImageHelper.UseBitmapData(r.Image, bd =>
+            ImageHelper.DoWithDataHelper(r.Image, bd =>
             {
                 foreach (var row in r.RowRegions)
                     foreach (var dc in row.DetailColumns)
@@ -201,9 +199,9 @@ namespace EaseTalk.QnOcr.Chat
                         Bitmap clip = ImageHelper.ClipImage(r.Image, dc.TightRegion.Region, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                         var fn = string.Format(@"{0}/{1}.bmp", dir, index++);
                         clip.Save(fn, System.Drawing.Imaging.ImageFormat.Bmp);
-                        bd.DrawRectangle(new ImageRegion(dc.ColRegion.RowStart + dc.TopMargin,
+                        bd.DrawRegion(new ImageRegion(dc.ColRegion.RowStart + dc.TopMargin,
                             dc.ColRegion.RowEnd - dc.BottomMargin, dc.ColRegion.ColumnStart, dc.ColRegion.ColumnEnd), Color.Blue);
-                        bd.DrawRectangle(dc.ColRegion, Color.Red);
+                        bd.DrawRegion(dc.ColRegion, Color.Red);
                     }
             });
             i = index;

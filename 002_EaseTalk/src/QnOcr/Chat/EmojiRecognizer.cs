@@ -32,7 +32,7 @@ namespace EaseTalk.QnOcr.Chat
             ImageRegion region = ccr.TightRegion.Region;
             // Regions of non-emoji size are skipped before any crop is made. In that case
             // maxSimilar stays 0.
-            if (EmojiSizeArbiter.IsEmojiSize(region.Width, region.Height))
+            if (EmojiSizeArbiter.xCertainCandidate(region.Width, region.Height))
             {
                 Bitmap emojiImage = GetEmojiImage(ccr, dataHelper, bgColor);
                 if (emojiImage != null)
@@ -43,7 +43,7 @@ namespace EaseTalk.QnOcr.Chat
                         Emoji64x64Pyramid inputPyramid = Emoji64x64PyramidHelper.Create(emojiImage);
                         double maxSimilarity;
                         double secondSimilarity;
-                        var mostMatchEm = EmojiPyramidMatcher.GetMostMatchedEmoji(matchEmojis, inputPyramid,
+                        var mostMatchEm = EmojiPyramidMatcher.xMatch(matchEmojis, inputPyramid,
                             out maxSimilarity, out secondSimilarity);
                         maxSimilar = maxSimilarity;
                         // The comparison is strict, so a similarity of exactly 0.88 is rejected.
@@ -65,7 +65,7 @@ namespace EaseTalk.QnOcr.Chat
             var ar = width * 1.0 / height;
             foreach (var item in EmojiLib.AllEmoji)
             {
-                double ar2 = item.GetAspectRatio();
+                double ar2 = item.WidthDivHeight();
                 double diff = Math.Abs(ar - ar2);
                 if (diff < MaxAspectRatioDiff) ret.Add(item);
             }
@@ -110,11 +110,11 @@ namespace EaseTalk.QnOcr.Chat
                         region.ColumnStart - lrMargin,
                         region.ColumnEnd + rMargin);
 
-                    ret = dataHelper.CreateImage(targetRegion, bgColor);
+                    ret = dataHelper.Crop(targetRegion, bgColor);
                     var black = Color.FromArgb(0, 0, 0);
                     // The chat background colour is replaced with black, so crops taken from
                     // different backgrounds compare alike.
-                    ImageHelper.SetImgBgColor(ret, bgColor, black);
+                    ImageHelper.ReplaceColor(ret, bgColor, black);
                     // At scale 1 the crop is already 64x64, so resizing is skipped. Otherwise it
                     // is shrunk to the 64x64 size that the pyramid expects.
                     if (ComputerInfo.XMagnify != 1 || ComputerInfo.YMagnify != 1)
@@ -159,7 +159,7 @@ namespace EaseTalk.QnOcr.Chat
             // In the marked image, blue outlines each emoji column without its top and bottom
             // margins and red outlines the full column. The log lists emoji texts row by row,
             // separated by " / ".
-            ImageHelper.ModifyPixelData(chatRegionAnalyzeResult.Image, (DataHelper) =>
+            ImageHelper.DoWithDataHelper(chatRegionAnalyzeResult.Image, (DataHelper) =>
             {
                 string info = "";
                 foreach (var rowRegion in chatRegionAnalyzeResult.RowRegions)
@@ -169,8 +169,8 @@ namespace EaseTalk.QnOcr.Chat
                         if (colRegion.RegionType == ColRegionTypeEnum.Emoji)
                         {
                             info += $"、{colRegion.OcrResult.Text}";
-                            DataHelper.RecShape(new ImageRegion(colRegion.ColRegion.RowStart + colRegion.TopMargin, colRegion.ColRegion.RowEnd - colRegion.BottomMargin, colRegion.ColRegion.ColumnStart, colRegion.ColRegion.ColumnEnd), Color.Blue);
-                            DataHelper.RecShape(colRegion.ColRegion, Color.Red);
+                            DataHelper.DrawRegion(new ImageRegion(colRegion.ColRegion.RowStart + colRegion.TopMargin, colRegion.ColRegion.RowEnd - colRegion.BottomMargin, colRegion.ColRegion.ColumnStart, colRegion.ColRegion.ColumnEnd), Color.Blue);
+                            DataHelper.DrawRegion(colRegion.ColRegion, Color.Red);
                         }
                     }
                     info += " / ";
@@ -237,7 +237,7 @@ namespace EaseTalk.QnOcr.Chat
             // low score.
             maxSimilar = -1;
             ImageRegion region = ccr.TightRegion.Region;
-            if (EmojiSizeArbiter.IsEmojiSize(region.Width, region.Height))
+            if (EmojiSizeArbiter.xCertainCandidate(region.Width, region.Height))
             {
                 List<EmojiItem> matchEmojis = GetEmojisWithSameAspectRatio(region.Width, region.Height);
                 if (matchEmojis.Count > 0)
@@ -251,10 +251,10 @@ namespace EaseTalk.QnOcr.Chat
                         Emoji64x64Pyramid inputPyramid = Emoji64x64PyramidHelper.Create(emojiImage);
                         double maxSimilarity;
                         double secondSimilarity;
-                        var mostMatchEm = EmojiPyramidMatcher.GetMostMatchedEmoji(matchEmojis, inputPyramid,
+                        var mostMatchEm = EmojiPyramidMatcher.xMatch(matchEmojis, inputPyramid,
                             out maxSimilarity, out secondSimilarity);
                         maxSimilar = maxSimilarity;
-                        double shapeDiff = Math.Abs(region.Width * 1.0 / region.Height - mostMatchEm.GetAspectRatio());
+                        double shapeDiff = Math.Abs(region.Width * 1.0 / region.Height - mostMatchEm.WidthDivHeight());
                         ret = maxSimilarity > MinSimilarity ? mostMatchEm : null;
                         double elapseMs = startTime.xElapse().TotalMilliseconds;
                         // This assumes candidates arrive in target order starting at startIndex.

@@ -214,7 +214,7 @@ namespace EaseTalk.QnOcr.Chat
                         var cStartIndex = cIndex * N;
                         var cEndIndex = cStartIndex + N - 1;
 
-                        var rgb = imgData.GetPixelAverageRgbColor(rStartIndex, rEndIndex, cStartIndex, cEndIndex); // 求出每一个块的平均颜色
+                        var rgb = imgData.GetMeanColor(rStartIndex, rEndIndex, cStartIndex, cEndIndex); // 求出每一个块的平均颜色
                         list.Add(rgb);
                     }
                 }
@@ -298,12 +298,12 @@ namespace EaseTalk.QnOcr.Chat
     {
         public static List<StartAndEndIndex> FindRange_True(bool[] a)
         {
-            return FindRangeCore(a, false);
+            return FindRangeCore(a, true);
         }
 
         public static List<StartAndEndIndex> FindRange_False(bool[] a)
         {
-            return FindRangeCore(a, true);
+            return FindRangeCore(a, false);
         }
 
         /// <summary>
