@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using EaseTalk.QnOcr;
 using EaseTalk.QnOcr.Image2;
 using ErenLib.Extensions;
 using Xunit;
@@ -74,6 +76,50 @@ namespace EaseTalk.Tests
             }
             // No server on the port: down.
             Assert.False(Image2Helper.Test());
+        }
+
+        /// <summary>A column region of the drawn chat row, with no margins (the box is the ink).</summary>
+        private static ChatColRegion Column(int order, ChatRowRegion row, Rectangle r, RgbBitmapDataHelper data, SumArray sums)
+        {
+            var box = new ImageRegion(r.Top, r.Bottom - 1, r.Left, r.Right - 1);
+            return ChatColRegion.Create(order, row, box, 0, 0, data, Color.FromArgb(255, 255, 255), sums);
+        }
+
+        [Fact]
+        public void ColumnRegionsAreImageOrText()
+        {
+            var tall = new Rectangle(10, 5, 70, 60);
+            var line = new Rectangle(100, 20, 80, 12);
+            var outline = new Rectangle(10, 70, 30, 30);
+            var filled = new Rectangle(100, 70, 30, 30);
+            using (var bmp = new Bitmap(200, 110, PixelFormat.Format24bppRgb))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, tall);
+                    using (var grey = new SolidBrush(Color.FromArgb(50, 60, 70))) g.FillRectangle(grey, line);
+                    g.DrawRectangle(Pens.Black, outline.X, outline.Y, outline.Width - 1, outline.Height - 1);
+                    g.FillRectangle(Brushes.Black, filled);
+                }
+                ImageHelper.DoWithDataHelper(bmp, data =>
+                {
+                    var sums = SumArray.GetSumArray(data, Color.FromArgb(255, 255, 255));
+                    var row = new ChatRowRegion { RowRegion = new ImageRegion(0, 109, 0, 199) };
+                    // 50 pixels high or more: a picture; a wide line: text, with its darkest colour.
+                    var picture = Column(0, row, tall, data, sums);
+                    var text = Column(1, row, line, data, sums);
+                    Assert.Equal(ColRegionTypeEnum.Image, picture.RegionType);
+                    Assert.Equal(ColRegionTypeEnum.Text, text.RegionType);
+                    Assert.Equal(Color.FromArgb(50, 60, 70), text.DarkMostColorExcepBackColor);
+                    // A short squarish column is a picture only when under 15% of it is background.
+                    Assert.Equal(ColRegionTypeEnum.Text, Column(2, row, outline, data, sums).RegionType);
+                    Assert.Equal(ColRegionTypeEnum.Image, Column(3, row, filled, data, sums).RegionType);
+                    // A picture at the end of the row counts 1 in the row's picture/emoji count.
+                    row.Colums = new[] { picture, text };
+                    Assert.Equal(1, row.CalcImageAndEmojiColCount());
+                });
+            }
         }
     }
 }
