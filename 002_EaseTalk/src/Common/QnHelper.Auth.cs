@@ -7,7 +7,7 @@ namespace EaseTalk.Common
         /// the rights are kept by the sign-in service, which is not here, so the seller the window
         /// works for may work on the data of his own shop.
         /// </summary>
-        public static class Auth
+        public static partial class Auth
         {
             public static bool IsSellerAuthed(string seller) => IfHasPermit(seller);
 

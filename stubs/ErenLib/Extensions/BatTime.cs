@@ -19,7 +19,7 @@ namespace ErenLib.Extensions
         }
 
         /// <summary>Time elapsed since a local time.</summary>
-        public static TimeSpan Diff(DateTime t)
+        public static TimeSpan Diff(this DateTime t)
         {
             return Now - t;
         }

@@ -19,7 +19,7 @@ namespace EaseTalk.Common.Db
     /// far, and saves what the server sends back (records stored there after that tick). Rounds
     /// repeat while a side still has a full batch. Init starts a periodic sync.
     /// </summary>
-    public static class DbSyner
+    public static partial class DbSyner
     {
         private const int IntervalMs = 3 * 60 * 1000;
         private const int MaxRounds = 50;

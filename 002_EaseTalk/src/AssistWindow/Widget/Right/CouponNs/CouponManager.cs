@@ -3,14 +3,14 @@ using EaseTalkClientServerShare;
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
-using Params;
+using static EaseTalk.Common.Params;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using OrderState = Params.Coupon.OrderState;
+using OrderState = EaseTalk.Common.Params.Coupon.OrderState;
 
 namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
 {
@@ -115,7 +115,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                 foreach (var activity in alist)
                 {
                     var cpid = activity.CouponId;
-                    cache.Dict[cpid].EJIKKLIOGPECDGKDLHNNMIICGGALKBPEGHEB(activity);
+                    cache.Dict[cpid].UpdateActivity(activity);
                 }
                 cache.RemoveDiedCoupon(alist);
                 cache.ActivityUpdateTime = BatTime.Now;
@@ -136,7 +136,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                     var cpid = activity.CouponId;
                     if (cache.Dict.ContainsKey(cpid))
                     {
-                        cache.Dict[cpid].EJIKKLIOGPECDGKDLHNNMIICGGALKBPEGHEB(activity);
+                        cache.Dict[cpid].UpdateActivity(activity);
                     }
                     else
                     {

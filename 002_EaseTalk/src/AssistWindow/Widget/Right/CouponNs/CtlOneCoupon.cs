@@ -1,4 +1,4 @@
-using EaseTalk.Client.Share;
+
 using EaseTalk.Common;
 using EaseTalk.Common.Db;
 using ErenLib;
@@ -144,7 +144,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                 _coupon.Show(a);
             }
             // Each change is persisted before the panel refreshes.
-            CouponManager.SaveAllCoupon();
+            CouponManager.MarkDirty();
             
             this.xFindAncestor<CtlCouponPanel>().UpdateUI();
         }

@@ -3,7 +3,6 @@ using ErenLib.Extensions;
 using ErenLib.Misc;
 using ErenLib.Wpf;
 using ErenLib.Wpf.Extensions;
-using EaseTalk.AssistWindow.Service;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using System;
 using System.Collections.Generic;

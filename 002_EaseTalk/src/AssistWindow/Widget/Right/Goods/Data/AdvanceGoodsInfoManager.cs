@@ -1,9 +1,7 @@
 using EaseTalk.AssistWindow.Widget.Right;
-using EaseTalk.AssistWindow.Infrastructor;
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
-using EaseTalkClientServerShare.TaobaoAPI;
 using EaseTalkClientServerShare;
 using System;
 using System.Collections.Concurrent;

@@ -22,9 +22,7 @@ using ErenLib;
 using ErenLib.Misc;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
-using ErenLib.Server;
 using EaseTalk.Common;
-using EaseTalk.MsgBoxes;
 
 using EaseTalkClientServerShare;
 using EaseTalk.TopApi.Goods;
