@@ -8,7 +8,7 @@ using System.Text;
 
 namespace ErenLib
 {
-    public static class Log
+    public static partial class Log
     {
         private static readonly object _lock = new object();
         private static string _path;

@@ -8,6 +8,8 @@ namespace EaseTalkClientServerShare.Entity
     /// </summary>
     public class GoodsWeightEntity2: GoodsWeightEntity
     {
+        /// <summary>Extra item data (download and change times, SKU outer ids, sold count) as JSON.</summary>
+        public string Tag { get; set; }
 
     }
 }

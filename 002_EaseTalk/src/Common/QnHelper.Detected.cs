@@ -23,7 +23,7 @@ namespace EaseTalk.Common
         /// An account counts as logged in (online) while its seller window was seen in the last
         /// five seconds.
         /// </summary>
-        public class DetectedAccounts
+        public partial class DetectedAccounts
         {
             private static readonly TimeSpan OnlineSpan = TimeSpan.FromSeconds(5);
 

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Top.Api;
 using Top.Api.Domain;
 using Top.Api.Request;
 using Top.Api.Response;
@@ -33,7 +32,7 @@ using Newtonsoft.Json;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {
-    class BasicGoodsInfoManager
+    partial class BasicGoodsInfoManager
     {
 
         // key => 主账户, value => 开始下载的时间

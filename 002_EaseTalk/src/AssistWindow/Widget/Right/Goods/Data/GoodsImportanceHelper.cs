@@ -9,12 +9,12 @@ using System.Linq;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {
-    class GoodsImportanceHelper
+    partial class GoodsImportanceHelper
     {
         /// <summary>
         /// Persisted per item: the sold count and the tick values of its three latest uses.
         /// </summary>
-        public class Item
+        public partial class Item
         {
             public long Numiid { get; set; }
             public long SoldQuantity { get; set; }

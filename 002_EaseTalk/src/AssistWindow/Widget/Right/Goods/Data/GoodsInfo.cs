@@ -4,6 +4,7 @@ using System.Linq;
 using Top.Api.Domain;
 using ErenLib;
 using ErenLib.Extensions;
+using EaseTalk.Common;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {

@@ -17,7 +17,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>
     /// 商品重量下载管理器。
     /// </summary>
-    internal static class GoodsWeightDownMgr
+    internal static partial class GoodsWeightDownMgr
     {
         const int GoodsWeightExpireHoursBase = 120;
         static double _goodsWeightExpireHour = 0;
@@ -251,7 +251,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             {
                 var mainNick = EaseTalkClientServerShare.TbNickHelper.GetMainPart(Params.TestSeller);
                 DownWeight炒作权重(mainNick, 522835567748);
-                Util.WritaTrace("测试OK");
+                Util.WriteTrace("测试OK");
 
             }
             catch (Exception exc)

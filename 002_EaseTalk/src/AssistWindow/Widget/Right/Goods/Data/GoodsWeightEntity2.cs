@@ -21,7 +21,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         {
             string str = @"{""$type"":""EaseTalk.AssistWindow.Widget.Right.Goods.Data.GoodsAdvInfo"", ""DownTime"":""2019-01-31T12:49:26"", ""SkuOuterIds"":null, ""SoldQuantity"":0}";
             var dd = Parse(str);
-            Util.WritaTrace(dd.ToString());
+            Util.WriteTrace(dd.ToString());
         }
         /// <summary>
         /// Returns null for a null or empty tag.
@@ -36,7 +36,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             return nfo;
         }
     }
-    public static class GoodsWeightEntity2Ex
+    public static partial class GoodsWeightEntity2Ex
     {
         public static bool IsDown(this GoodsWeightEntity2 a)
         {

@@ -11,7 +11,7 @@ using Top.Api.Domain;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {
-    class GoodsWeightManager
+    partial class GoodsWeightManager
     {
         /// <summary>
         /// The duplicate cleanup runs once, on first use of this class, on a background task so

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
+{
+    /// <summary>The names other goods code calls the goods table by.</summary>
+    partial class BasicGoodsInfoManager
+    {
+        public static List<GoodsInfoBasic> FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
+
+        public static List<GoodsInfoBasic> Download(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
+    }
+}

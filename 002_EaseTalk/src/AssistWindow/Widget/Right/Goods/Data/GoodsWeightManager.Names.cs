@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using EaseTalkClientServerShare.Entity;
+using Top.Api.Domain;
+
+namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
+{
+    /// <summary>The names the weight download manager and the advanced-info downloader call the weight store by.</summary>
+    partial class GoodsWeightManager
+    {
+        public static GoodsWeightEntity2 ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(string nick, long numiid) => GetEntity(nick, numiid);
+
+        public static string IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(string nick) => IProc_Nick(nick);
+
+        public static void MEHEKMKLIGAELNLKFFKIHHCJDNOFICBNOLDG(List<Item> lst, string nick) => UpdateWeight(lst, nick);
+
+        public static void HandleItemGetResponse(List<Item> lst, string nick) => UpdateWeight(lst, nick);
+    }
+}
