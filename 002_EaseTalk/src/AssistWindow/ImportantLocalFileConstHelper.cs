@@ -4,7 +4,7 @@ namespace EaseTalk.AssistWindow
     /// Names of the local files (SeriableObject stores under the data folder) that keep data of
     /// the assist window across runs.
     /// </summary>
-    static class ImportantLocalFileConstHelper
+    static partial class ImportantLocalFileConstHelper
     {
         public const string KnowledgeItemClickCountDictStoreFolda = "KnowledgeItemClickCountDict";
     }

@@ -7,6 +7,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     {
         public static List<GoodsInfoBasic> FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
 
+        public static GoodsInfoBasic GetBasicGoodInfo(long numiid, string mainNick) => UseGoodsInfoByNumiidFromLocal(numiid, mainNick);
+
         public static List<GoodsInfoBasic> Download(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
     }
 }
