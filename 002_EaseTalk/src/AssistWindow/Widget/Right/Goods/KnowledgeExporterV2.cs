@@ -13,7 +13,7 @@ using EaseTalkClientServerShare.Entity;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods
 {
-	internal class KnowledgeExporterV2
+	internal partial class KnowledgeExporterV2
 	{
 		public const string FieldNameCsv = "宝贝id,商家编码(导入到其它店铺时，商家编码相同则认定为同一个宝贝，可留空),宝贝名字(可留空),知识标题,知识内容,知识图片文件名,程序数据(手工输入时留空)";
 

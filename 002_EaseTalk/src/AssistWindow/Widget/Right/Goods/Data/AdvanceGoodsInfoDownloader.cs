@@ -13,7 +13,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>
     /// Fetches full item data (variants, SKUs) only for goods that have no outer code.
     /// </summary>
-    class AdvanceGoodsInfoDownloader
+    partial class AdvanceGoodsInfoDownloader
     {
         /// <summary>
         /// The out dictionary is assigned before any check, so callers always get one, even when

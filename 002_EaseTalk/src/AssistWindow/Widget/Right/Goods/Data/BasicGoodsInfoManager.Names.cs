@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
@@ -6,6 +7,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     partial class BasicGoodsInfoManager
     {
         public static List<GoodsInfoBasic> FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
+
+        public static void FNBAGNGLILFIFNHGPJPFDPBOFLOJPJNKDGGC(long numIid, string mainNick, Action<GoodsInfoBasic> callback) => UseGoodsInfoByNumiid(numIid, mainNick, callback);
 
         public static GoodsInfoBasic GetBasicGoodInfo(long numiid, string mainNick) => UseGoodsInfoByNumiidFromLocal(numiid, mainNick);
 

@@ -17,7 +17,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>
     /// Weight and SKU details for one item, built from an Item. DownTime records when it was built.
     /// </summary>
-    public class GoodsInfoAdvance
+    public partial class GoodsInfoAdvance
     {
         public long NumIid;
         public List<SkuItem> Skus; // 载入成功后才用得到，需要从服务未中载入

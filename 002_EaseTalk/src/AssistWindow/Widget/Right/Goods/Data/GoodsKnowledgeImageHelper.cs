@@ -12,7 +12,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>
     /// 商品知识库图片处理
     /// </summary>
-    static class GoodsKnowledgeImageHelper
+    static partial class GoodsKnowledgeImageHelper
     {
         /// <summary>
         /// Every method here forwards to this one instance, so all paths, uploads and downloads use

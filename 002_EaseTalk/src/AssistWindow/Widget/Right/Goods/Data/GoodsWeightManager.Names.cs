@@ -13,6 +13,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 
         public static void MEHEKMKLIGAELNLKFFKIHHCJDNOFICBNOLDG(List<Item> lst, string nick) => UpdateWeight(lst, nick);
 
+        public static List<GoodsWeightEntity2> EHEPAJOHHKHJAKIPLGILFDOPNDPPNHIDJKAN(string nick) => GetEntities(nick);
+
         public static void HandleItemGetResponse(List<Item> lst, string nick) => UpdateWeight(lst, nick);
     }
 }
