@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Top.Api;
 using Top.Api.Domain;
 using Top.Api.Request;
 using Top.Api.Response;
@@ -22,9 +21,7 @@ using ErenLib;
 using ErenLib.Misc;
 using ErenLib.Extensions;
 using ErenLib.FileSerializer;
-using ErenLib.Server;
 using EaseTalk.Common;
-using EaseTalk.MsgBoxes;
 
 using EaseTalkClientServerShare;
 using EaseTalk.TopApi.Goods;
@@ -35,7 +32,7 @@ using Newtonsoft.Json;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 {
-    class BasicGoodsInfoManager
+    partial class BasicGoodsInfoManager
     {
 
         // key => 主账户, value => 开始下载的时间
