@@ -94,7 +94,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         }
     }
 
-    public class GoodsInfoBasic
+    public partial class GoodsInfoBasic
     {
         public long NumIid;
         public string Title;
