@@ -10,5 +10,11 @@ namespace ErenLib.Extensions
         {
             if (list.Count > 0) list.RemoveAt(list.Count - 1);
         }
+
+        /// <summary>A new list holding the items; null gives an empty list.</summary>
+        public static List<T> Create<T>(IEnumerable<T> items)
+        {
+            return items == null ? new List<T>() : new List<T>(items);
+        }
     }
 }

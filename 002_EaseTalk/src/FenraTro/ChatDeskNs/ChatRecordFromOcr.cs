@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using EaseTalk.Common;
 using EaseTalk.HistoryChatRecord;
-using EaseTalk.WpfSkin;
 
 using ErenLib;
 using ErenLib.Collection;
@@ -58,7 +58,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
             public Dialog Fetch(string buyer)
             {
                 Dialog r = null;
-                _cache.TryGetValue(buyer, ref r);
+                _cache.TryGetValue(buyer, out r);
                 return r;
             }
         }
@@ -167,7 +167,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                     QnOcr.StatementTimeFixer.Fix(statements, pres);
 
 
-                    var dlg2 = Dialog.Create(Dialog, statements, curWw);
+                    var dlg2 = Dialog.MergeStatements(Dialog, statements, curWw);
 
                     // Re-reading an unchanged window yields an equal dialog, so nothing is
                     // replaced or saved again.
@@ -270,7 +270,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                     sts.Add(c);
                 }
             }
-            sts = Statement.GetOrderedList(sts);
+            sts = Statement.StableSortByTime(sts);
             return Dialog.Create(sts, _seller);
         }
 
