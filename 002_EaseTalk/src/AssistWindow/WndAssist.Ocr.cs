@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Windows;
+using EaseTalk.AssistWindow.Widget;
 
 namespace EaseTalk.AssistWindow
 {
@@ -7,6 +9,14 @@ namespace EaseTalk.AssistWindow
     {
         /// <summary>The alert shown over the robot tab (e.g. the OCR service is down); null when none is shown.</summary>
         public string RobotTabAlert { get; private set; }
+
+        internal BottomPanel ctlBottomPanel = new BottomPanel();
+
+        /// <summary>The open assist window of the seller's desk; null when none is open.</summary>
+        public static WndAssist GetBySeller(string seller)
+        {
+            return Assists.FirstOrDefault(w => w.Desk?.Seller == seller);
+        }
 
         /// <summary>Shows the alert over the robot tab of every open assist window (on the UI thread; callers run on the OCR loop).</summary>
         public static void ShowAlertForAllRobotTabC(string msg)

@@ -11,7 +11,7 @@ namespace EaseTalk.QnOcr {
 	/// <summary>
 	/// 聊天内容区域分析结果
 	/// </summary>
-	class ChatRegionAnalyzeResult {
+	partial class ChatRegionAnalyzeResult {
 		/// <summary>
 		/// 滚动条信息
 		/// </summary>

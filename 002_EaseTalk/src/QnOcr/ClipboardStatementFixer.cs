@@ -38,14 +38,14 @@ namespace EaseTalk.QnOcr {
 					// Equals nextSpeakerRowOrder before its reassignment above. Unlike the emoji
 					// range, this range includes the speaker row itself.
 					var endRowOrder = i > 0 ? speakerRows[speakerRows.Count - i].RowOrder : rar.RowRegions.Count;
-					QnChatOcrManager.RowsOfOneStatement rows = QnChatOcrManager.MMOKBPOEEMIEJFKHOJMPPLMJGPGCNPONCBLH(speakerRow.RowOrder, endRowOrder, rar);
+					QnChatOcrManager.RowsOfOneStatement rows = QnChatOcrManager.CreateRowsOfOneStatement(speakerRow.RowOrder, endRowOrder, rar);
 					// The role is read from the statement before its emoji fix. Other roles mark
 					// no rows.
 					if(stat.SpeakerRole == EaseTalk.HistoryChatRecord.Statement.Role.Buyer) {
-						QnChatOcrManager.HFAEBEBGNCCEGBGHLCCLKMCMDBEKACLHLNPP(rows);
+						QnChatOcrManager.SaveBuyerFeature(rows);
 					}
 					else if(stat.SpeakerRole == EaseTalk.HistoryChatRecord.Statement.Role.Seller) {
-						QnChatOcrManager.GECCJJMKLFEKCKDCNOKAEGCPMLFAHNKJEGLA(rows);
+						QnChatOcrManager.SaveSellerFeature(rows);
 					}
 				}
 			}
@@ -73,7 +73,7 @@ namespace EaseTalk.QnOcr {
 					for(int irow = 0; irow < colCount; ++irow) {
 						var row = rar.RowRegions[startIdx + irow];
 						//
-						if(!row.OBLNEELEKNPHAKAJKICFMKDENKJMMHNPPPMK())
+						if(!row.ContainEmoji())
 							continue;
 						// nextArrIdxStart carries across rows, so text lines are matched in order
 						// and each at most once.
@@ -84,7 +84,7 @@ namespace EaseTalk.QnOcr {
 					if(atLeastFixedOneEmoji) {
 						// Rebuilt only when some row succeeded. On an exception the original
 						// statement is returned.
-						retStat = ClipboardChatRecordParser.JDFPLOLNMFGNGKMEJGAOENCGOHAHCDJGIDIL(s, strArr);
+						retStat = ClipboardChatRecordParser.FixStm(s, strArr);
 					}
 				}
 			}
@@ -181,7 +181,7 @@ namespace EaseTalk.QnOcr {
 		/// <returns></returns>
 		private static bool IsArrayElementRowMatched(string str, EaseTalk.QnOcr.ChatRowRegion r) {
 			bool result = true;
-			int min_space_out_td = (int)(r.DEKCCHMBBJIPPAOGJHJGKOMPHGBDIAJHINIB());
+			int min_space_out_td = (int)(r.CalcImageAndEmojiColCount());
 			int space_out_count = (int)(str.xCountOfChar(' ') - 1);
 			if(space_out_count < min_space_out_td) {
 				result = false;
@@ -195,7 +195,7 @@ namespace EaseTalk.QnOcr {
 
 			//检查不是区域起始是空格字符，而账号头像是有含信息的情况
 			if(result) {
-				if(str.Trim().Length > 0 && !r.DDBOHECJKMNLNIAGHNBBDNLMNKPMDJCFFOGM())
+				if(str.Trim().Length > 0 && !r.HaveTextCol())
 					result = false;
 			}
 
@@ -212,7 +212,7 @@ namespace EaseTalk.QnOcr {
 
 			//检验区域文本和OCR结果之间的像素在数量上的比例是否合乎要求
 			if(result) {
-				int textPixels = CalcTextPixels(str, r.BEBALAKBEJLFHNGPAFLHOPFBNMENCCKOKPOB(out var totalPixels));
+				int textPixels = CalcTextPixels(str, r.CalcTextColMeanArea(out var totalPixels));
 				if(totalPixels != 0) {
 					var tpRatio = (double)textPixels / totalPixels;
 					// The estimated width must be between half and twice totalPixels. A

@@ -3,6 +3,7 @@ using ErenLib.Collection;
 using ErenLib.Extensions;
 using ErenLib.Misc;
 using EaseTalk.AssistWindow;
+using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.FenraTro.ChatDeskNs.Component;
 using EaseTalk.HistoryChatRecord;
@@ -179,7 +180,7 @@ namespace EaseTalk.QnOcr
                     case OcrInitStateEnum.Initing:
                         // The tip differs when not yet installed because installation takes
                         // longer.
-                        if (OcrInstaller2.IsInstalled())
+                        if (OcrInstaller2.CheckDependency())
                         {
                             r = "Ocr服务初始化中，请稍后几十秒后再试……";
                         }
@@ -287,7 +288,7 @@ namespace EaseTalk.QnOcr
                     // Recorded here because the return below skips the bookkeeping at the end of
                     // the method.
                     _chatRecordFingerPrintDict[seller] = fp;
-                    desk.ChatRecord.Update(statements, seller, buyer);
+                    desk.ChatRecord.SetStatements(statements, seller, buyer);
                     return;
                 }
 
@@ -308,7 +309,7 @@ namespace EaseTalk.QnOcr
                         List<Statement> statementsFingerPrintSame;
                         if (TryDoCacheStatementsIfFingerPrintSame(buyer, desk, rar, out statementsFingerPrintSame))
                         {
-                            desk.ChatRecord.Update(statementsFingerPrintSame, seller, buyer);
+                            desk.ChatRecord.SetStatements(statementsFingerPrintSame, seller, buyer);
                         }
                         else
                         {
@@ -333,13 +334,13 @@ namespace EaseTalk.QnOcr
                     }
                     else
                     {
-                        desk.ChatRecord.Update(null, seller, buyer, true);
+                        desk.ChatRecord.SetStatements(null, seller, buyer, true);
                     }
                 }
                 else
                 {
                     //聊天区图像非正常
-                    desk.ChatRecord.Update(null, seller, buyer, true);
+                    desk.ChatRecord.SetStatements(null, seller, buyer, true);
                     WriteLogForChatRegionAbnormal(desk, rar);
                 }
             }
@@ -452,9 +453,9 @@ namespace EaseTalk.QnOcr
                 {
                     if (rar.IsAnalyzedTimes())
                     {
-                        ClipboardStatementFixer.Fix(rar, statements);
+                        ClipboardStatementFixer.FixStatements(rar, statements);
                     }
-                    desk.ChatRecord.Update(statements, seller, buyer);
+                    desk.ChatRecord.SetStatements(statements, seller, buyer);
                 }
             }
             return r;
@@ -478,13 +479,13 @@ namespace EaseTalk.QnOcr
                 {
                     DebugStatmentsJson(buyer, seller, statements, Statement.StmSourceEnum.Ocr);
                     UpdateOcrFeature(oneStatements, seller, buyer);
-                    desk.ChatRecord.Update(statements, seller, buyer);
+                    desk.ChatRecord.SetStatements(statements, seller, buyer);
                     r = true;
                 }
             }
             else
             {
-                desk.ChatRecord.Update(null, seller, buyer, true);
+                desk.ChatRecord.SetStatements(null, seller, buyer, true);
             }
 
             return r;
@@ -660,7 +661,7 @@ namespace EaseTalk.QnOcr
                     DateTime time = x.GetTalkingTime();
                     HashSet<long> touchedGids;
                     string content = x.GetTalkingContentByOcr(role, out touchedGids)?.Trim();
-                    r = Statement.Create(speaker, content, time, role, touchedGids);
+                    r = Statement.CreateFromOcr(speaker, content, time, role, touchedGids);
                 }
             }
             catch (Exception e)
@@ -717,7 +718,7 @@ namespace EaseTalk.QnOcr
         private static void DoOcr(List<ChatColRegion> ccrlist, Bitmap img, Color backColor)
         {
             ccrlist = ccrlist.Where(x => x.OcrResult?.Text == null).ToList();
-            ccrlist.ForEach(x => x.OcrResult = QnColRegionOcrCache.GetCachedOcrResult(x, null));
+            ccrlist.ForEach(x => x.OcrResult = QnColRegionOcrCache.TryGetValue(x, null));
             ccrlist = ccrlist.Where(x => x.OcrResult?.Text == null).ToList();
             Ocr.RecognizeColumns(ccrlist, img, backColor);
         }
@@ -799,7 +800,7 @@ namespace EaseTalk.QnOcr
                 if (QnOcrFeature.IsSpeakerRow(row))
                 {
                     Color nameColor = row.Colums[0].DarkMostColorExcepBackColor;
-                    var rowRole = QnOcrFeature.GetRoleByNameColor(nameColor);
+                    var rowRole = QnOcrFeature.ConvertColorToRole(nameColor);
                     Util.Assert(rowRole != Statement.Role.Unknown);
                     if (role == Statement.Role.Unknown)
                     {
@@ -1046,7 +1047,7 @@ namespace EaseTalk.QnOcr
             {
                 try
                 {
-                    if (OcrInstaller2.EnsureInstalled() && !Image2.Image2Helper.IsServerOk)
+                    if (OcrInstaller2.Init() && !Image2.Image2Helper.IsServerOk)
                     {
                         Image2.Image2Helper.Start();
                     }

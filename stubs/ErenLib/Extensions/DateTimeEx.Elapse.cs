@@ -15,5 +15,11 @@ namespace ErenLib.Extensions
         {
             return t.xElapse().TotalMinutes > minutes;
         }
+
+        /// <summary>True when more than the given seconds have passed since t.</summary>
+        public static bool xIsTimeElapseMoreThanSecond(this DateTime t, double seconds)
+        {
+            return t.xElapse().TotalSeconds > seconds;
+        }
     }
 }

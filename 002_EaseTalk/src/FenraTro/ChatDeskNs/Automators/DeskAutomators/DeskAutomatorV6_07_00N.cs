@@ -50,6 +50,15 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
             return text;
         }
 
+        /// <summary>The current buyer's name, read from the version's buyer name panel; null when it cannot be read.</summary>
+        public string GetCurrentBuyerName()
+        {
+            int hwnd = KBOIKOJLEOBIBGAOJKIJMNLMNFGDCFMGMJJM();
+            if (hwnd == 0) return null;
+            var name = GetBuyerName(new HwndInfo(hwnd, "buyer name of " + _deskHwnd.Description), out bool valid);
+            return valid ? name : null;
+        }
+
         /// <summary>The buyer's name panel, as the version reads it.</summary>
         protected virtual int KBOIKOJLEOBIBGAOJKIJMNLMNFGDCFMGMJJM()
         {
