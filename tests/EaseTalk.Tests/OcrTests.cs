@@ -121,5 +121,40 @@ namespace EaseTalk.Tests
                 });
             }
         }
+
+        [Fact]
+        public void CopiedLineGetsEmojiTextAtItsSpace()
+        {
+            var left = new Rectangle(10, 20, 30, 12);
+            var emoji = new Rectangle(50, 18, 16, 16);
+            var right = new Rectangle(80, 20, 30, 12);
+            using (var bmp = new Bitmap(120, 40, PixelFormat.Format24bppRgb))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, left);
+                    g.FillRectangle(Brushes.Black, right);
+                    g.FillRectangle(Brushes.Orange, emoji);
+                }
+                ImageHelper.DoWithDataHelper(bmp, data =>
+                {
+                    var sums = SumArray.GetSumArray(data, Color.FromArgb(255, 255, 255));
+                    var row = new ChatRowRegion { RowRegion = new ImageRegion(0, 39, 0, 119) };
+                    var face = Column(1, row, emoji, data, sums);
+                    face.RegionType = ColRegionTypeEnum.Emoji;
+                    face.OcrResult = new ChatColRegion.ColOcrResult(new OcrResult { Text = "微笑" });
+                    row.Colums = new[] { Column(0, row, left, data, sums), face, Column(2, row, right, data, sums) };
+                    // The copy leaves spaces where the emoji was: a line with too few of them is not
+                    // this row; on the next one the emoji's text goes in at the second space.
+                    var lines = new[] { "ab cd", "ab   cd" };
+                    var args = new object[] { lines, 0, row, 0 };
+                    var fixRow = typeof(ClipboardStatementFixer).GetMethod("FixEmojiOfOneRow", BindingFlags.NonPublic | BindingFlags.Static);
+                    Assert.True((bool)fixRow.Invoke(null, args));
+                    Assert.Equal(new[] { "ab cd", "ab 【微笑】  cd" }, lines);
+                    Assert.Equal(2, args[1]);
+                });
+            }
+        }
     }
 }
