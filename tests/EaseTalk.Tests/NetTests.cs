@@ -44,7 +44,7 @@ namespace EaseTalk.Tests
 
         internal static ServerHost Server => _server.Value;
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -29,10 +28,7 @@ namespace EaseTalk.Tests
 
             public FakeOcrServer(string reply)
             {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                Port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
+                Port = NetTests.FreePort();
                 _listener.Prefixes.Add($"http://localhost:{Port}/");
                 _listener.Start();
                 new Thread(() =>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -28,10 +27,7 @@ namespace EaseTalk.Tests
 
         public TopGatewayFixture()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = NetTests.FreePort();
             _host = Servers.ServerHost.Start(port, Path.Combine(Path.GetTempPath(), "toptests-" + Guid.NewGuid().ToString("N")));
             Params.TopServerUrl = "http://127.0.0.1:" + port + "/router/rest";
             Params.TellevanServer = "http://127.0.0.1:" + port + "/tellevan";
@@ -199,10 +195,7 @@ namespace EaseTalk.Tests
     {
         public static IDisposable Start(string reply, out string url, out Task<string> received)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = NetTests.FreePort();
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();

@@ -8,12 +8,6 @@ namespace ErenLib.Extensions
 {
     public static partial class ListEx
     {
-        /// <summary>The items joined by the separator; with skipEmpty, empty items are left out.</summary>
-        public static string xToString(this IEnumerable<string> items, string separator, bool skipEmpty)
-        {
-            return string.Join(separator, skipEmpty ? items.Where(x => !string.IsNullOrEmpty(x)) : items);
-        }
-
         /// <summary>True when both lists hold equal items in the same order (or both are null).</summary>
         public static bool xEquals<T>(this List<T> list, List<T> other)
         {
