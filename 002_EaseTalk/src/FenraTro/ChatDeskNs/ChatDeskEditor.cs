@@ -1,3 +1,4 @@
+using System;
 using ErenLib;
 
 namespace EaseTalk.FenraTro.ChatDeskNs
@@ -6,7 +7,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     /// Stand-in for the chat input box of one seller window in the chat client (Qianniu, a host
     /// that is not rebuilt here): what would be typed into it is only logged.
     /// </summary>
-    public class ChatDeskEditor
+    public partial class ChatDeskEditor
     {
         private readonly ChatDesk _desk;
 
@@ -19,6 +20,27 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         public void SetText(string text)
         {
             Log.Info("ChatDeskEditor.SetText for " + _desk.Seller + ": " + text);
+        }
+
+        /// <summary>Replaces the text in the input box; wrapInTalk marks it as a quoted talk. onDone runs after.</summary>
+        public void SetText(string text, bool wrapInTalk, Action onDone)
+        {
+            Log.Info("ChatDeskEditor.SetText for " + _desk.Seller + " (talk " + wrapInTalk + "): " + text);
+            onDone?.Invoke();
+        }
+
+        /// <summary>Puts the text into the input box as the seller's new text, to be edited before it is sent. onDone runs after.</summary>
+        public void PendingModifyWrittenTextAsNew(string text, Action onDone)
+        {
+            SetText(text);
+            onDone?.Invoke();
+        }
+
+        /// <summary>Sends the text to the current buyer; focusEditor and restoreText are for the host's input box. onDone runs after.</summary>
+        public void SendText(string text, bool focusEditor, bool restoreText, Action onDone)
+        {
+            EnterText(text, true);
+            onDone?.Invoke();
         }
 
         /// <summary>Types the text into the input box and, if sendToo, sends it.</summary>
