@@ -24,8 +24,8 @@ namespace ErenLib.Extensions
             return items ?? Enumerable.Empty<T>();
         }
 
-        /// <summary>Copy of count items from start; count -1 copies to the end.</summary>
-        public static List<T> xCopy<T>(this List<T> list, int start, int count = -1)
+        /// <summary>Copy of count items from start (0: the whole list); count -1 copies to the end.</summary>
+        public static List<T> xCopy<T>(this List<T> list, int start = 0, int count = -1)
         {
             if (count < 0) count = list.Count - start;
             return list.GetRange(start, count);

@@ -14,5 +14,15 @@ namespace EaseTalk.Common.Db
 
         /// <summary>Sends the records added here to the server in the background.</summary>
         public static void AEMDDKGJCCJAOBDMHHFLAGGPAGLNALDOKNFA() => Start(true);
+
+        /// <summary>Switches the sync off while the knowledge importer writes the shop's data (SetUserEnabled).</summary>
+        public static void SetEnable(bool enabled) => SetUserEnabled(enabled);
+
+        /// <summary>After an import: switches the sync on again and sends what was written in the background.</summary>
+        public static void PostOpEvent()
+        {
+            SetUserEnabled(true);
+            Start(true);
+        }
     }
 }

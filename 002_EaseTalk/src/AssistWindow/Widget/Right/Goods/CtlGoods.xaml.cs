@@ -3,20 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
-using EaseTalk.FenraTro.AgentWorkbenchNs;
 using EaseTalk.FenraTro.ChatDeskNs;
-using EaseTalk.FenraTro.MouseOperator.ClickProcessorNs;
-using EaseTalk.FenraTro.UiTerminatorNs.TerminatorTestNs;
-using EaseTalk.FenraTro.UiTerminatorNs.TidinessNs;
 using EaseTalk.TopApi;
 using EaseTalkClientServerShare.Entity;
-using EaseTalkMainForm;
 using ErenLib.Db.Sqlite;
-using ErenLib.Terminator;
 using System.Windows.Media;
-using ErenLib.ExtendType;
 using ErenLib.Wpf.Extensions;
-using OPENFILENAME = ErenLib.OPENFILENAME;
 using Drawing = System.Drawing;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods

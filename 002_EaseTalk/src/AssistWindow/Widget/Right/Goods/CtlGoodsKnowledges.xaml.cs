@@ -14,13 +14,8 @@ using EaseTalk.Common;
 using EaseTalk.Common.Db;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalkClientServerShare.Entity;
-using ErenLib.Wpf.Ctl;
 using ErenLib.Extensions;
 using System.Xml.Linq;
-using ErenLib.Wpf.Windows;
-using SplitButtonWpf;
-using EaseTalk.Common.Http;
-using EaseTalkClientServerShare.Common;
 using Xceed.Wpf.Toolkit;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods

@@ -3,9 +3,8 @@ using ErenLib.Extensions;
 using ErenLib.Misc;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.Common;
-using EaseTalk.Common.QnHelper;
+using static EaseTalk.Common.QnHelper;
 using EaseTalk.FenraTro.ChatDeskNs;
-using QnHelperResp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -265,8 +264,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 
         private void menuOpenWeb_Click(object sender, RoutedEventArgs e)
         {
-            string url = TaobaoUrlMaker.GetGoodsUrl(GoodsInfo.BasicInfo.NumIid);
-            _desk.NavToUrlContent(url);
+            string url = GoodsInfo.BasicInfo.GoodsUrl;
+            _desk.OpenUrl(url);
         }
 
         private void menuItemPareidolia_Click(object sender, RoutedEventArgs e)

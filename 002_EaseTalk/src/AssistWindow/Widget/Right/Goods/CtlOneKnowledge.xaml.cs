@@ -10,7 +10,7 @@ using EaseTalk.Common;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.FenraTro.ChatDeskNs;
-using EaseTalk.Common.QnHelper;
+using static EaseTalk.Common.QnHelper;
 using ErenLib.Wpf;
 using ErenLib.Wpf.Extensions;
 

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using EaseTalkClientServerShare.Entity;
 using EaseTalk.Common;
+using EaseTalkClientServerShare;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods
 {
@@ -101,7 +102,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             var li = new List<List<string>>();
             // The first three rows are version, warning and header, and AlertNotice tells users
             // not to edit them.
-            li.Add(new List<string>() { Version.CurVersionStr });
+            li.Add(new List<string>() { ShareUtil.ConvertVersionToString(Version.InstalledVersionManager.CurrentVersion) });
 
             li.Add(new List<string>() { AlertNotice });
 
@@ -130,7 +131,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 //导出数据行
                 var tmplist = new List<string>();
                 //从网络更新网络数据 保证完整
-                EaseTalk.AssistWindow.Widget.Right.Goods.Data.BasicGoodsInfoManager.GetGoodsInfoByNumIid(k.NumIid, mainNick, g => 
+                EaseTalk.AssistWindow.Widget.Right.Goods.Data.BasicGoodsInfoManager.UseGoodsInfoByNumiid(k.NumIid, mainNick, g => 
                 {
                     // The row is filled only when this callback runs, and cnt counts only filled
                     // rows, so cnt can be smaller than the number of rows added to li.
@@ -146,18 +147,18 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 
                 if (!string.IsNullOrEmpty(k.ImgFileName))
                 {
-                    GoodsKnowledgeImageHelper.DownWhenNotExist(k.ImgFileName, imgDir);
+                    GoodsKnowledgeImageHelper.MOBAFHJOJAKKNCFDGFPBOHCMOBPJOGJNIDEP(k.ImgFileName, imgDir);
                 }
             }
 
             //重量 重量类型知识
-            var ws = GoodsWeightManager.FetchGoodsWeightList(mainNick);
+            var ws = GoodsWeightManager.GetEntities(mainNick);
             foreach(var w in ws.xSafeForEach())
             {
                 //导出数据行
                 var tmplist = new List<string>();
                 //从网络更新网络数据 保证完整
-                EaseTalk.AssistWindow.Widget.Right.Goods.Data.BasicGoodsInfoManager.GetGoodsInfoByNumIid(w.NumIid, mainNick, g =>
+                EaseTalk.AssistWindow.Widget.Right.Goods.Data.BasicGoodsInfoManager.UseGoodsInfoByNumiid(w.NumIid, mainNick, g =>
                 {
                     tmplist.Add(w.NumIid.ToString());//宝贝id,         
                     tmplist.Add(g == null ? null : g.Title);//宝贝名字(可留空)

@@ -1,6 +1,7 @@
 using ErenLib;
 using ErenLib.Extensions;
 using ErenLib.Misc;
+using Misc = ErenLib.Misc;
 using ErenLib.Wpf.Extensions;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.Common;

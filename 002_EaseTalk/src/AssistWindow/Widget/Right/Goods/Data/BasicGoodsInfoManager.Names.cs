@@ -13,5 +13,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         public static GoodsInfoBasic GetBasicGoodInfo(long numiid, string mainNick) => UseGoodsInfoByNumiidFromLocal(numiid, mainNick);
 
         public static List<GoodsInfoBasic> Download(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
+
+        public static List<GoodsInfoBasic> GetDataByTitle(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
+
+        /// <summary>Whether the item is one of the shop's goods (the goods table is downloaded first when there is none).</summary>
+        public static bool CheckNumiidIsRealityForUpdateFromWebPage(string mainNick, long numIid) => UseGoodsInfoByNumiidFromLocal(numIid, mainNick) != null;
     }
 }

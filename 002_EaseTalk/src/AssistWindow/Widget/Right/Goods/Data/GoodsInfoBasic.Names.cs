@@ -7,5 +7,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         {
             return "¥" + ShowPrice(priceStr.Trim());
         }
+
+        /// <summary>The goods link the goods row inserts, copies and opens: SmartUrl for the shop.</summary>
+        public string PidStr(string seller) => SmartUrl(seller);
     }
 }

@@ -12,7 +12,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>
     /// 用来组织商品知识列表
     /// </summary>
-    class GoodsKnowledgeManager
+    partial class GoodsKnowledgeManager
     {
         #region 高层次，带过滤条件的查询
         /// <summary>
