@@ -41,6 +41,11 @@ public static class LangHelper
     public static string GetAppText(int n) => n.ToString();
 }
 
+public static class Lang
+{
+    public static string Words(int n) => n.ToString();
+}
+
 public static class NetHelp
 {
     public static string Help(int n) => n.ToString();

@@ -8,7 +8,11 @@ namespace EaseTalk.AssistWindow
     public partial class WndAssist
     {
         /// <summary>The alert shown over the robot tab (e.g. the OCR service is down); null when none is shown.</summary>
-        public string RobotTabAlert { get; private set; }
+        public string RobotTabAlert
+        {
+            get => ctlRightPanel.ctlRobot?.Alert;
+            private set => ctlRightPanel.ctlRobot.Alert = value;
+        }
 
         internal BottomPanel ctlBottomPanel = new BottomPanel();
 

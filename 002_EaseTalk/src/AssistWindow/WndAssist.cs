@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using EaseTalk.AssistWindow.Widget;
 using EaseTalk.FenraTro.ChatDeskNs;
 
@@ -21,6 +22,26 @@ namespace EaseTalk.AssistWindow
         public WndAssist(ChatDesk desk)
         {
             Desk = desk;
+            Title = "EaseTalk - " + desk.Seller;
+            Width = 380;
+            Height = 640;
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Star) });
+            Grid.SetRow(ctlBottomPanel, 1);
+            grid.Children.Add(ctlRightPanel);
+            grid.Children.Add(ctlBottomPanel);
+            Content = grid;
+            ctlRightPanel.Init(this);
+        }
+
+        /// <summary>Opens the assist window of the seller's desk, unless one is open.</summary>
+        public static void OpenForSeller(string seller)
+        {
+            if (GetBySeller(seller) == null)
+            {
+                new WndAssist(ChatDesk.Get(seller)).Show();
+            }
         }
 
         /// <summary>The active assist window, else the first open one; null when none is open.</summary>

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Windows;
+using EaseTalk.AssistWindow;
 using ErenLib;
 
 namespace EaseTalk.QnOcr
@@ -13,7 +15,8 @@ namespace EaseTalk.QnOcr
     /// <summary>
     /// Watches the chat client (Qianniu, process AliWorkbench): every second its top-level
     /// windows are listed. A seller window is one with a text (the seller's nick) and, below it, a
-    /// StandardWindow holding the "LazyLoadTab" StandardWindow, as the account finders check.
+    /// StandardWindow holding the "LazyLoadTab" StandardWindow, as the account finders check. Each
+    /// seller window seen gets its assist window (WndAssist).
     /// </summary>
     static class DeskScanner
     {
@@ -67,6 +70,11 @@ namespace EaseTalk.QnOcr
                     var nick = GetText(hwnd).Trim();
                     if (nick.Length > 0 && IsSellerWindow(hwnd))
                     {
+                        // A seller window seen for the first time gets its assist window.
+                        if (!_sellerSeenTimes.ContainsKey(nick))
+                        {
+                            Application.Current?.Dispatcher.BeginInvoke(new Action(() => WndAssist.OpenForSeller(nick)));
+                        }
                         _sellerSeenTimes[nick] = DateTime.Now;
                     }
                 }

@@ -21,6 +21,12 @@ namespace EaseTalk.RobotV2
             return DbHelper.FindFirstById<RobotRuleEntityV2>(key);
         }
 
+        /// <summary>The account's rule of the id; null when none.</summary>
+        public static RobotRuleEntityV2 GetRobotRuleById(string id, string dbAccount)
+        {
+            return DbHelper.FindFirstById<RobotRuleEntityV2>(id, dbAccount);
+        }
+
         /// <summary>Saves the rule (its JSON columns with the rest).</summary>
         public static void TryUpdateToDbJson(RobotRuleEntityV2 entity)
         {

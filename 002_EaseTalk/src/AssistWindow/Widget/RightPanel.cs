@@ -1,14 +1,29 @@
 using System.Windows.Controls;
+using EaseTalk.AssistWindow.Widget.Robot;
 
 namespace EaseTalk.AssistWindow.Widget
 {
     /// <summary>
-    /// Stand-in for the assist window's right panel (its goods, order, logistics and shortcut tabs
-    /// are not in the build yet): the member the key wizard calls. With no tab built, there is no
-    /// TOP data on it to reload.
+    /// The assist window's right panel: its tabs for the desk's buyer.
     /// </summary>
     public partial class RightPanel : UserControl
     {
+        internal TabControl tabControl = new TabControl();
+
+        internal CtlRobotQA ctlRobot;
+
+        public RightPanel()
+        {
+            Content = tabControl;
+        }
+
+        /// <summary>Fills the tabs for the desk of the assist window.</summary>
+        public void Init(WndAssist wnd)
+        {
+            ctlRobot = new CtlRobotQA(wnd.Desk, wnd);
+            tabControl.Items.Add(new TabItem { Header = "机器人", Content = ctlRobot });
+        }
+
         /// <summary>Reloads what the panel shows from TOP after the seller's session key changed.</summary>
         public void RefreshAfterUpdateSsk()
         {

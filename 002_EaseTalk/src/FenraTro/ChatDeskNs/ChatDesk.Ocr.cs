@@ -42,6 +42,12 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// <summary>When the current buyer last changed.</summary>
         public DateTime BuyerUpdateTime { get; private set; } = DateTime.MinValue;
 
+        /// <summary>The seller's desk, made on first use.</summary>
+        public static ChatDesk Get(string seller)
+        {
+            return _desks.GetOrAdd(seller, s => new ChatDesk(s));
+        }
+
         /// <summary>The desk of the logged-in seller whose window is in the foreground; null when it is none of theirs.</summary>
         public static ChatDesk GetActiveDesk()
         {
@@ -49,7 +55,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
             if (fg == 0) return null;
             var seller = QnAccountFinderFactory.Finder.GetLoginedSellers()
                 .FirstOrDefault(x => x.Value.SellerHwnd == fg || x.Value.RootHwnd == fg).Key;
-            return seller == null ? null : _desks.GetOrAdd(seller, s => new ChatDesk(s));
+            return seller == null ? null : Get(seller);
         }
 
         /// <summary>
@@ -62,7 +68,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
             {
                 var sellers = QnAccountFinderFactory.Finder.GetLoginedSellers();
                 _chatRecordWndDetectable = sellers.Count == 0 ? (bool?)null
-                    : sellers.Keys.Any(s => _desks.GetOrAdd(s, x => new ChatDesk(x)).Automator?.ChatRecordChromeHwnd.Fresh > 0);
+                    : sellers.Keys.Any(s => Get(s).Automator?.ChatRecordChromeHwnd.Fresh > 0);
                 _chatRecordWndDetectTime = DateTime.Now;
             }
             return _chatRecordWndDetectable;

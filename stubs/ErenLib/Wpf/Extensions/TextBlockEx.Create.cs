@@ -6,7 +6,7 @@ namespace ErenLib.Wpf.Extensions
     public static partial class TextBlockEx
     {
         /// <summary>A text block starting with the formatted text.</summary>
-        public static TextBlock Create(string format, params object[] args)
+        public static TextBlock Create(this string format, params object[] args)
         {
             var tb = new TextBlock();
             tb.xAppendText(args.Length == 0 ? format : string.Format(format, args));

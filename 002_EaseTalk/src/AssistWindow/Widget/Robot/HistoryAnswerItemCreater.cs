@@ -1,8 +1,6 @@
 using EaseTalk.FenraTro.ChatDeskNs;
 using ErenLib.Misc;
 using ErenLib.Wpf.Extensions;
-using EtWpf;
-using EaseTalkClientServerShare.EaseTalk.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,3 @@
-using EaseTalk.BLL;
-using EaseTalk.Common.Entity;
-using EaseTalk.DAL;
 using EaseTalk.Robot;
 using ErenLib.Wpf.Extensions;
 using System.Data;
@@ -12,18 +9,18 @@ using EaseTalk.Robot.Rule;
 using ErenLib.Wpf;
 using EaseTalk.AssistWindow.Widget;
 using EaseTalkClientServerShare.Entity;
-using EaseTalk.Setting;
 using EaseTalk.RobotV2;
 using Newtonsoft.Json;
 using EaseTalk.Common.Account;
 using EaseTalk.FenraTro.ChatDeskNs;
 using System.Windows.Controls;
 using EaseTalk.Common;
-using EaseTalk.DynamicEvent;
-using EaseTalk.SmartGreeting;
 
 namespace EaseTalk.AssistWindow.Widget.Robot
 {
+    // The rename to EaseTalk made Lang resolve to the namespace EaseTalk.Lang.
+    using Lang = global::Lang;
+
     /// <summary>
     /// Each link keeps its state in its Tag, so the static click handlers can be shared by every
     /// link. A handler casts the Tag to one tag type, so it only works on links built by the
