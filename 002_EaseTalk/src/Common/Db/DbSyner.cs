@@ -46,6 +46,8 @@ namespace EaseTalk.Common.Db
         {
             public bool IsOk;
             public int DownloadCount;
+            /// <summary>Why the sync failed; null when it was ok.</summary>
+            public string Error;
         }
 
         public static void Init()
@@ -88,7 +90,7 @@ namespace EaseTalk.Common.Db
                 ok = SyncAllAccounts(AccountHelper.GetAllDbAccount(), ref downCount);
             }
             if (downCount > 0) DbSyncInvoked?.Invoke(null, EventArgs.Empty);
-            SynFinished?.Invoke(null, new SynFinishedEventArgs { IsOk = ok, DownloadCount = downCount });
+            SynFinished?.Invoke(null, new SynFinishedEventArgs { IsOk = ok, DownloadCount = downCount, Error = ok ? null : "数据同步失败" });
             if (ok && needCheck) SynStateChecker.SynCheckService_Init();
             return ok;
         }

@@ -38,15 +38,17 @@ namespace ErenLib.Wpf.Controls
             Reset();
         }
 
-        /// <summary>The page shown, from 1; 0 when there is none.</summary>
-        public int PageNo { get; private set; }
+        int _pageNo;
+
+        /// <summary>The page shown, from 1; 0 when there is none. Setting it turns to that page (when there is one).</summary>
+        public int PageNo { get => _pageNo; set => GoTo(value); }
 
         /// <summary>Back to no pages; the listeners of the former pages are dropped.</summary>
         public void Reset()
         {
             EvPageNumberChanged = null;
             _pageCount = 0;
-            PageNo = 0;
+            _pageNo = 0;
             ShowState();
         }
 
@@ -54,7 +56,7 @@ namespace ErenLib.Wpf.Controls
         public void Init(int itemCount, int perPage, bool autoTurn, int pageNo = 1)
         {
             _pageCount = perPage <= 0 ? 0 : (itemCount + perPage - 1) / perPage;
-            PageNo = 0;
+            _pageNo = 0;
             ShowState();
             if (autoTurn) GoTo(pageNo);
         }
@@ -68,7 +70,7 @@ namespace ErenLib.Wpf.Controls
         void GoTo(int pageNo)
         {
             if (pageNo < 1 || pageNo > _pageCount) return;
-            PageNo = pageNo;
+            _pageNo = pageNo;
             ShowState();
             EvPageNumberChanged?.Invoke(this, new PageChangedEventArgs(pageNo));
         }

@@ -98,8 +98,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			_desk = d;
 			_rightPanel = rightPanel;
 
-			ctlGoodsList.SetGoodsSelectedEvent(OnCtlGoodsListGoodsSelected);
-			ctlKnowledgeSearchResult.SetKnowledgeSelectedEvent(OnKnowledgeSelected);
+			ctlGoodsList.EvGoodsSelected += OnCtlGoodsListGoodsSelected;
+			ctlKnowledgeSearchResult.EvKnowledgeSelected += OnKnowledgeSelected;
 
 			// Restores the last saved split between the goods list and the talking points.
 			rd1.Height = LocalParams.Row1Height;
@@ -149,8 +149,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				// The flag is set before the child controls are initialized, so calls from both
 				// Loaded and tab selection initialize them only once.
 				_isUiInited = true;
-				ctlGoodsList.InitUi(_desk);
-				ctlKnowledgeSearchResult.InitUi(_desk);
+				ctlGoodsList.SetDesk(_desk);
+				ctlKnowledgeSearchResult.SetDesk(_desk);
 				ctlSearch.Init(_desk, OnSearchResultsChange, OnSearchKnowledgeOver, ctlGoodsList.grdLoading);
 				ctlSearch.InitUI();
 				grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(Wnd.Desk.SellerMainNick, false));
@@ -175,7 +175,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		void OnSearchKnowledgeOver(List<GoodsKnowledgeEntity> knowledgeEntities)
 		{
 			ShowKnowledgeOrGoodsList(false);
-			ctlKnowledgeSearchResult.SearchKnowledgeOver(knowledgeEntities);
+			ctlKnowledgeSearchResult.GqsNewSearchResult(knowledgeEntities);
 		}
 
 		/// <summary>
@@ -212,7 +212,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				//显示出话术的右边选项
 				rd1.Height = LocalParams.Row1Height;
 				splitterL2R1.Visibility = Visibility.Visible;
-				ctlGoodsList.IsShowKnowledgeMenu(false);
+				ctlGoodsList.SetForOneGoods(false);
 			}
 			else
 			{
@@ -228,7 +228,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				// Empties the goods list so goods from an earlier goods search do not stay next to
 				// the knowledge results.
 				ctlGoodsList.UpdateGoodsInfo(new List<GoodsInfoBasic>());
-				ctlGoodsList.IsShowKnowledgeMenu(true);
+				ctlGoodsList.SetForOneGoods(true);
 			}
 		}
 
@@ -309,10 +309,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			// A cleared selection also clears the talking points.
 			if (e.SelectedGoods == null)
 			{
-				ctlKnowledges.ClearGoodKnowledge();
+				ctlKnowledges.NavNoGoods();
 				return;
 			}
-			ctlKnowledges.DisplayGoodsKnowledge(e.SelectedGoods.BasicInfo.NumIid, _desk);
+			ctlKnowledges.ShowKnowledge(e.SelectedGoods.BasicInfo.NumIid, _desk);
 		}
 
 		private void OnKnowledgeSelected(object sender, KnowledgeSelectedEventArgs knowledgeSelectedEventArgs)
@@ -324,7 +324,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			}
 			else
 			{
-				BasicGoodsInfoManager.GetGoodsInfoBasicWithCache(knowledgeSelectedEventArgs.SelectedEntity.NumIid, knowledgeSelectedEventArgs.SelectedEntity.DbAccount, goodsInfo =>
+				BasicGoodsInfoManager.UseGoodsInfoByNumiid(knowledgeSelectedEventArgs.SelectedEntity.NumIid, knowledgeSelectedEventArgs.SelectedEntity.DbAccount, goodsInfo =>
 				{
 					// The knowledge entry's goods is shown as a one-item list.
 					ctlGoodsList.UpdateGoodsInfo(new List<GoodsInfoBasic> { goodsInfo });

@@ -86,8 +86,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		{
 			var c = new CtlOneKnowledge(a, _desk);
 			c.Tag = a;
-			c.EditRequested+=ctl_EditRequested;
-			c.DelRequested += ctl_DelRequested;
+			c.EvTopMost+=ctl_EditRequested;
+			c.EvDelete += ctl_DelRequested;
 			if (b)
 				lstBody.Children.Insert(0, c);
 			else
@@ -118,7 +118,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 					return;
 				}	
 
-				KnowledgeItemClickCountHelper.OnOneKnowledgeClick(e.Entity.EntityId, ctlFirst.Entity.EntityId);
+				KnowledgeItemClickCountHelper.MarkGoodsClick(e.Entity.EntityId, ctlFirst.Entity.EntityId);
 
 				lstBody.Children.Remove(ctl);
 				lstBody.Children.Insert(0, ctl);
@@ -161,7 +161,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		{
 			if (EaseTalk.Common.QnHelper.Auth.Me(_desk.Seller, "商品知识-新增"))
 			{
-				WndGoodsKnowledgeEditor.Show(_desk.Seller, _numiid, new Action<GoodsKnowledgeEntity>((k) =>
+				WndGoodsKnowledgeEditor.AddNew(_desk.Seller, _numiid, new Action<GoodsKnowledgeEntity>((k) =>
 				{
 					var ctl = AppendKnowledge(k,true);
 					ctl.IsExpanded = true;

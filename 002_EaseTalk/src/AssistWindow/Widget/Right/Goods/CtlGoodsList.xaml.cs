@@ -102,14 +102,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			
 			// 当前页的商品
 			var showGoodsList = _gilist.Skip((page - 1) * GoodsPerPage).Take(GoodsPerPage).ToList();
-			GoodsWeightDownMgr.UpdateWeight(showGoodsList, _gilist.Skip(page * GoodsPerPage), _desk.SellerMainNick);
+			GoodsWeightDownMgr.DownWeightForGoodsList(showGoodsList, _gilist.Skip(page * GoodsPerPage), _desk.SellerMainNick);
 			
 			// 需要高级数据的商品列表
 			int nextNotAdvGoodsIndex = page * GoodsPerPage;
 			int nextNotAdvGoodsCount = _gilist.Count - nextNotAdvGoodsIndex;
 			var nextNotAdvGoods = nextNotAdvGoodsCount > 0 ? HashSetEx.Create(_gilist.Skip(nextNotAdvGoodsIndex).Take(nextNotAdvGoodsCount).Select(x => x.NumIid)) : null;
 			// 加载和显示
-			AdvanceGoodsInfoManager.AsynLoadAdvanceGoods(_desk.SellerMainNick, showGoodsList, ShowPage, nextNotAdvGoods, false, grdLoading);
+			AdvanceGoodsInfoManager.TryGetAdvanceGoodsInfoList(_desk.SellerMainNick, showGoodsList, ShowPage, nextNotAdvGoods, false, grdLoading);
 		}
 
 		bool _isShowingPage = false;
@@ -224,7 +224,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			
 			// A null list, or one whose first item is null, is treated as empty.
 			if(gilist == null || (gilist.Count > 0 && gilist[0] == null)) gilist = new List<GoodsInfoBasic>();
-			if(ParentCtl != null)ParentCtl.SetHasGoods(gilist.Count != 0);
+			if(ParentCtl != null)ParentCtl.ShowOrHideCtlKnowledges(gilist.Count != 0);
 
 			this._gilist = gilist;
 
@@ -234,6 +234,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 this.pager.Visibility = Visibility.Collapsed;
                 ShowPage(1);
 			}else{
+                this.pager.Visibility = Visibility.Visible;
                 this.pager.Init(pageCount);
 			}
 			tblkGoodsCount.Text = string.Format("(共{0}件)", gilist.Count);
@@ -278,7 +279,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				if (_desk != null) {
 					var wa = WndAssist.GetBySeller(_desk.Seller);
 					if (wa != null) {
-						wa.ctlBottomPanel.xbtnSearchGoods.SearchGoods(false);
+						wa.ctlBottomPanel.xbtnSearchGoods.DownloadAllGoods(false);
 					}
 				}
 			} catch (Exception ex) {

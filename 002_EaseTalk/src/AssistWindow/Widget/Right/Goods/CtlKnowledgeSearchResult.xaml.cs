@@ -84,6 +84,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             }
             else
             {
+                pager.Visibility = Visibility.Visible;
                 pager.Init(pageCount, true, 1);
             }
             tblkCount.Text = string.Format("发现知识{0}条", klist.Count);

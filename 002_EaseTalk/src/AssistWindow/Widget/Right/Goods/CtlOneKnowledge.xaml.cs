@@ -154,7 +154,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             // Editing and deleting both require the admin authority for the desk's seller.
             if (Auth.CheckAuthorityOrWarnToContact(_desk.Seller, AuthorityType.V1DotOne_AdminAccount1024))
             {
-                WndGoodsKnowledgeEditor.ShowDialog(_desk.Seller, Entity, newEntity =>
+                WndGoodsKnowledgeEditor.Edit(_desk.Seller, Entity, newEntity =>
                 {
                     // A null result leaves the shown entity unchanged.
                     if (newEntity != null) Init(newEntity);
@@ -178,14 +178,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                         DbHelper.SaveEntity(Entity, true);
 
                         // 应该清理将不再使用的图片了
-                        GoodsKnowledgeImageHelper.ClearImage(Entity.ImgFileName);
+                        GoodsKnowledgeImageHelper.DeleteImage(Entity.ImgFileName);
 
                         DispatcherEx.xInvoke(() =>
                         {
                             // Reloads the list on the UI thread. If the control is not inside a
                             // CtlGoodsKnowledges, nothing is reloaded.
                             var gk = this.xFindAncestor<CtlGoodsKnowledges>();
-                            gk?.LoadKnowledges();
+                            gk?.Refresh();
                         });
                     }
                 }, null, null);
@@ -226,7 +226,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             {
                 // PreviewMouseDown on the whole control counts presses of any button anywhere on
                 // it, including the right-click that opens the menu.
-                KnowledgeItemClickCountHelper.AddClickCount(Entity.EntityId);
+                KnowledgeItemClickCountHelper.MarkGoodsUsed(Entity.EntityId);
             }
         }
 

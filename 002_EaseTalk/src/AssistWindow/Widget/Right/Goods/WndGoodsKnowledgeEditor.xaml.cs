@@ -128,7 +128,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 
                     // The read is asynchronous. Tag is set only if a picture comes back, so on a
                     // null result Tag stays null and OK will store the entry with no file name.
-                    GoodsKnowledgeImageHelper.ReadAsync(ent.ImgFileName, p =>
+                    GoodsKnowledgeImageHelper.ShowImage(ent.ImgFileName, p =>
                     {
                         imgCtl.Source = p;
                         if (p != null)
@@ -182,7 +182,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                     Result.Title = _vdWnd.Title;
                     Result.Content = _vdWnd.Content;
                     Result.ImgFileName = imgCtl.Tag as string;
-                    EntityHelper.PastN(Result);
+                    EntityHelper.UpdateModifyTick(Result);
                 }
                 Close();
             }
@@ -212,7 +212,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 {
                     try
                     {
-                        Process.Start(GoodsKnowledgeImageHelper.FullPath(imgCtl.Tag as string));
+                        Process.Start(GoodsKnowledgeImageHelper.GetFullPath(imgCtl.Tag as string));
                     }
                     catch (Exception ex)
                     {
@@ -311,7 +311,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                     string path = imgCtl.Tag as string;
                     if (!string.IsNullOrEmpty(path))
                     {
-                        GoodsKnowledgeImageHelper.DeleteFile(path);
+                        GoodsKnowledgeImageHelper.DeleteImage(path);
                         imgCtl.Tag = null;
                     }
 

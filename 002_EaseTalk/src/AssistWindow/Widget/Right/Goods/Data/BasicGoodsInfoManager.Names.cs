@@ -18,5 +18,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 
         /// <summary>Whether the item is one of the shop's goods (the goods table is downloaded first when there is none).</summary>
         public static bool CheckNumiidIsRealityForUpdateFromWebPage(string mainNick, long numIid) => UseGoodsInfoByNumiidFromLocal(numIid, mainNick) != null;
+
+        public static GoodsInfoBasic GetBasicGoodsInfo(long numiid, string mainNick) => UseGoodsInfoByNumiidFromLocal(numiid, mainNick);
     }
 }

@@ -18,5 +18,11 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         public static void HandleItemGetResponse(List<Item> lst, string nick) => UpdateWeight(lst, nick);
 
         public static GoodsWeightEntity2 SetManualWeightKgInner(string nick, long numiid, double kg, List<EaseTalkEntityBase> lst, long notlaterthan) => SetWeightKg(nick, numiid, kg, lst, notlaterthan);
+
+        public static GoodsAdvInfo GetSkuAdvInfo(string nick, long numiid) => GetAdvInfo(nick, numiid);
+
+        public static string GetWeightKgStr(string nick, long numiid) => GetWeightKgStringD(nick, numiid);
+
+        public static string GetWeightKgStr(double kg) => GetWeightKgStringD(kg);
     }
 }

@@ -30,5 +30,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 FileEx.TryDelete(GetFullPath(partFn));
             }
         }
+
+        public static void ShowImageAsync(string partFn, System.Windows.Controls.Image img) => ShowImage(partFn, img);
+
+        public static void ShowImageAsync(string partFn, System.Action<System.Windows.Media.Imaging.BitmapImage> onLoaded) => ShowImage(partFn, onLoaded);
+
+        /// <summary>Adds the picture file as the entry's new image (the old one, when given, is dropped); the new image name.</summary>
+        public static string SaveImageFile(string fullFn, string oldPartFn) => ReplaceImage(oldPartFn, fullFn);
     }
 }
