@@ -5,7 +5,7 @@ namespace EaseTalk.Common
     public static partial class Params
     {
         /// <summary>Shortcut settings kept across runs.</summary>
-        public static class Shortcut
+        public static partial class Shortcut
         {
             /// <summary>Stores the newest change tick the seller's last shortcut backup covered.</summary>
             public static void EKMJELMCCHKNPIIOBCPIKHLAFBIFGFNPPMCJ(string seller, long tick)

@@ -2,9 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using System.Windows;
-using EaseTalk.AssistWindow.Widget.BottomPanel.Answer;
+using EaseTalk.AssistWindow.Widget.Bottom;
 using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.Common.Account;
+using EaseTalk.Common;
 using EaseTalkClientServerShare.Entity;
 using ErenLib;
 using ErenLib.Extensions;
@@ -94,7 +95,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.InputSuggestion
                 var ixCmd = Math.Max(Math.Max(comma, period), quoteIndex);
                 if (ixCmd >= 0)
                 {
-                    var len = (ixCmd == quoteIndex) ? 1 : 2;
+                    var len = 1;
                     result.Item1 = str.Substring(ixCmd, len);
                     // Only the left side is trimmed, so a trailing space reaches Excute. It also
                     // stops GetTailNumber from reading a digit: ",sd1 " gives code "sd1 " with no
@@ -394,26 +395,26 @@ namespace EaseTalk.FenraTro.ChatDeskNs.InputSuggestion
             {
                 case Params.Shortcut.ShowType.SelfOnly:
                     {
-                        var owner = AccountHelper.GetUserOwner(sellerId);
+                        var owner = AccountHelper.GetPrivateDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutsByCode(code, owner);
                     }
                     break;
 
                 case Params.Shortcut.ShowType.ShopOnly:
                     {
-                        var owner = AccountHelper.GetGroupOwner(sellerId);
+                        var owner = AccountHelper.GetPublicDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutsByCode(code, owner);
                     }
                     break;
 
                 default:
                     {
-                        var userOwner = AccountHelper.GetUserOwner(sellerId);
+                        var userOwner = AccountHelper.GetPrivateDbAccount(sellerId);
                         // Default mode merges both libraries, user entries first, without removing
                         // duplicates.
                         result = ShortcutHelper.GetShortcutsByCode(code, userOwner) ?? new List<ShortcutEntity>();
 
-                        var groupOwner = AccountHelper.GetGroupOwner(sellerId);
+                        var groupOwner = AccountHelper.GetPublicDbAccount(sellerId);
                         var pubShortcuts = ShortcutHelper.GetShortcutsByCode(code, groupOwner) ?? new List<ShortcutEntity>();
 
                         result.AddRange(pubShortcuts);
@@ -435,24 +436,24 @@ namespace EaseTalk.FenraTro.ChatDeskNs.InputSuggestion
             {
                 case Params.Shortcut.ShowType.SelfOnly:
                     {
-                        var owner = AccountHelper.GetUserOwner(sellerId);
+                        var owner = AccountHelper.GetPrivateDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutDictByCode(code, owner);
                     }
                     break;
 
                 case Params.Shortcut.ShowType.ShopOnly:
                     {
-                        var owner = AccountHelper.GetGroupOwner(sellerId);
+                        var owner = AccountHelper.GetPublicDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutDictByCode(code, owner);
                     }
                     break;
 
                 default:
                     {
-                        var userOwner = AccountHelper.GetUserOwner(sellerId);
+                        var userOwner = AccountHelper.GetPrivateDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutDictByCode(code, userOwner) ?? new Dictionary<string, ShortcutEntity>();
 
-                        var groupOwner = AccountHelper.GetGroupOwner(sellerId);
+                        var groupOwner = AccountHelper.GetPublicDbAccount(sellerId);
                         var pubShortcuts = ShortcutHelper.GetShortcutDictByCode(code, groupOwner);
 
                         foreach (var item in pubShortcuts.xSafeForEach())
@@ -481,28 +482,28 @@ namespace EaseTalk.FenraTro.ChatDeskNs.InputSuggestion
             {
                 case Params.Shortcut.ShowType.SelfOnly:
                     {
-                        var owner = AccountHelper.GetUserOwner(sellerId);
+                        var owner = AccountHelper.GetPrivateDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutByTempId(tempId, owner);
                     }
                     break;
 
                 case Params.Shortcut.ShowType.ShopOnly:
                     {
-                        var owner = AccountHelper.GetGroupOwner(sellerId);
+                        var owner = AccountHelper.GetPublicDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutByTempId(tempId, owner);
                     }
                     break;
 
                 default:
                     {
-                        var owner = AccountHelper.GetUserOwner(sellerId);
+                        var owner = AccountHelper.GetPrivateDbAccount(sellerId);
                         result = ShortcutHelper.GetShortcutByTempId(tempId, owner);
 
                         // The shop library is searched only when the user's has no entry with this
                         // tempId.
                         if (result == null)
                         {
-                            owner = AccountHelper.GetGroupOwner(sellerId);
+                            owner = AccountHelper.GetPublicDbAccount(sellerId);
                             result = ShortcutHelper.GetShortcutByTempId(tempId, owner);
                         }
                     }

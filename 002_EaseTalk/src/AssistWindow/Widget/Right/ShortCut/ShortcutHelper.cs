@@ -8,7 +8,7 @@ using ErenLib.Extensions;
 
 namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
 {
-    class ShortcutHelper
+    partial class ShortcutHelper
     {
         private const string UniformDoneKey = "ShortcutHelper.HadUniformShortcutCode";
 

@@ -1,0 +1,35 @@
+using System;
+using ErenLib;
+
+namespace EaseTalk.FenraTro.ChatDeskNs
+{
+    /// <summary>
+    /// What the reply editor's commands (EditorCommand) do in the input box. The input box is the
+    /// chat client's (a host not rebuilt here): it is only logged.
+    /// </summary>
+    public partial class ChatDeskEditor
+    {
+        /// <summary>Replaces the input box's text with content and sends it to the current buyer. onDone runs after.</summary>
+        public void SendContent(string content, Action onDone)
+        {
+            EnterText(content, true);
+            onDone?.Invoke();
+        }
+
+        /// <summary>
+        /// Replaces the input box's text (the typed command) with content, to be edited before it is
+        /// sent; focusToEditor puts the keyboard focus back into the box, removeFocuser drops the
+        /// focus mark of the suggestion list.
+        /// </summary>
+        public void ChangeContent(string content, bool focusToEditor, bool removeFocuser)
+        {
+            Log.Info("ChatDeskEditor.ChangeContent for " + _desk.Seller + " (focus " + focusToEditor + ", remove focuser " + removeFocuser + "): " + content);
+        }
+
+        /// <summary>Closes the suggestion list shown under the input box; clearCommand also clears the command typed, keepFocus leaves the focus in the list.</summary>
+        public void CloseSuggestion(bool clearCommand, bool keepFocus)
+        {
+            Log.Info("ChatDeskEditor.CloseSuggestion for " + _desk.Seller + " (clear command " + clearCommand + ", keep focus " + keepFocus + ")");
+        }
+    }
+}
