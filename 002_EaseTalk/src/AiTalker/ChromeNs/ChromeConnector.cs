@@ -57,6 +57,11 @@ namespace AiTalker.ChromeNs
             EvClosed += h;
         }
 
+        public void RemoveHandler_EvClosed(EventHandler<ChromeAdapterEventArgs> h)
+        {
+            EvClosed -= h;
+        }
+
         void Session_Closed(object sender, EventArgs e)
         {
             ChromOp = null;

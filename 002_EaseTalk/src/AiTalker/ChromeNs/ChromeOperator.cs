@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Management;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using EaseTalk.FenraTro.ChromeDebugger.Helper;
 using ErenLib;
 using MasterDevs.ChromeDevTools;
@@ -89,6 +91,45 @@ namespace AiTalker.ChromeNs
                 Log.Exception(ex, "Create " + wsUrl, TAG);
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The Chrome that shows the window hwnd (the chat client's embedded one) can be debugged:
+        /// its process has a debugger port and the port lists its pages.
+        /// </summary>
+        public static bool Connectable(int hwnd)
+        {
+            int port = GetDebuggerPort(hwnd);
+            if (port == 0) return false;
+            try
+            {
+                GetSessionInfos("http://127.0.0.1:" + port, new List<string>());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(ex, "Connectable " + port, TAG);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The debugger port of the process that owns the window hwnd, as its command line sets it
+        /// (--remote-debugging-port=N); 0 when the window is gone or the process sets none.
+        /// </summary>
+        public static int GetDebuggerPort(int hwnd)
+        {
+            if (!WinApi.IsWindow(hwnd)) return 0;
+            string commandLine = null;
+            using (var searcher = new ManagementObjectSearcher("SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + WinApi.GetPidOfWindow(hwnd)))
+            {
+                foreach (var process in searcher.Get())
+                {
+                    commandLine = process["CommandLine"] as string;
+                }
+            }
+            var m = Regex.Match(commandLine ?? "", @"--remote-debugging-port=(\d+)");
+            return m.Success ? int.Parse(m.Groups[1].Value) : 0;
         }
 
         static List<WebSocketSessionInfo> GetSessionInfos(string url, ICollection<string> blacklist)
