@@ -1,4 +1,9 @@
-// Stand-in for the maker's ErenLib (not to be had): string helpers of the reply editor's commands.
+// Stand-in for the maker's ErenLib (not to be had): string helpers of the reply editor's commands
+// and of the shortcut lock.
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
 namespace ErenLib.Extensions
 {
     public static partial class StringEx
@@ -7,6 +12,16 @@ namespace ErenLib.Extensions
         public static string xTrimLeft(this string s)
         {
             return s.TrimStart();
+        }
+
+        /// <summary>The MD5 of the content of the file named fn, as 32 lower-case hex digits.</summary>
+        public static string CalcFileMD5(this string fn)
+        {
+            using (var md5 = MD5.Create())
+            using (var stream = File.OpenRead(fn))
+            {
+                return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
+            }
         }
     }
 }

@@ -190,7 +190,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         {
             try
             {
-                var sellers = QnHelper.Detected.GetSellersDetected();
+                var sellers = QnHelper.Detected.GetLatest5SecDetectedNicksNotNull();
                 // Several sellers can share one pub main account, so each shop is synced once.
                 var sellerPubMains = sellers.Select(x => AccountHelper.GetSellerPubMain(x)).Distinct();
                 foreach (var item in sellerPubMains)
@@ -623,7 +623,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             // An empty log still opens the viewer, with a placeholder text.
             if (text.xIsNullOrEmpty()) text = "没有记录";
 
-            Util.ShowStringWithNotePad(text);
+            text.xShowStringWithNotePad();
         }
 
         private class ShowStringTmp
