@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using EaseTalk.Common.Windows;
+using EaseTalk.Options.HotKey;
 using EaseTalk.Options.ShopDataShare;
 
 namespace EaseTalk.Options
@@ -27,6 +28,7 @@ namespace EaseTalk.Options
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Logis, "物流", s => new CtlLogisOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Coupon, "优惠券", s => new CtlCouponOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.ShopDataShare, "店铺数据共享", s => new CtlShopDataShareSetting(s)),
+            Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.HotKey, "快捷键", s => new CtlHotKeyOptions(s)),
         };
 
         /// <summary>The pages opened so far, each made once.</summary>

@@ -1,6 +1,6 @@
 namespace EaseTalk.Options.HotKey
 {
-    using ErenLib.Generic;
+    using EaseTalk.Common;
     using System;
     using System.ComponentModel;
     using System.Media;
@@ -135,7 +135,7 @@ namespace EaseTalk.Options.HotKey
 
             internal static void ConflictTip(string key)
             {
-                ShowTip(_conflictTip);
+                ShowTip(string.Format(_conflictTip, key));
             }
 
 
@@ -256,7 +256,7 @@ namespace EaseTalk.Options.HotKey
                 {
                     // The WPF key event is converted to a Windows Forms Keys value for
                     // registration and saving.
-                    Keys outKey = KeyEventEx.GetHotKeys(b);
+                    Keys outKey = b.ToWinFormsKeys();
                     
                     //注册快捷键,并保存
                     valid = HotKeyHelper.Register(outKey, op);
