@@ -152,5 +152,21 @@ namespace EaseTalk.Tests
                 });
             }
         }
+
+        /// <summary>
+        /// The older Tesseract path reads a column again with the English engine only when the
+        /// Chinese engine's text is English: letters and no Chinese character anywhere.
+        /// </summary>
+        [Fact]
+        public void TesseractRetriesInEnglishOnlyForTextWithoutChinese()
+        {
+            var isEnglish = typeof(Ocr).GetMethod("FistTryIsEnglish", BindingFlags.NonPublic | BindingFlags.Static);
+            bool Retry(string text) => (bool)isEnglish.Invoke(null, new object[] { new OcrResult { Text = text } });
+
+            Assert.True(Retry("ok，yes！"));
+            Assert.False(Retry("ab中"));
+            Assert.False(Retry("中ab"));
+            Assert.False(Retry("123"));
+        }
     }
 }

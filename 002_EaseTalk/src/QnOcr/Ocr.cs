@@ -2,7 +2,6 @@ using EaseTalk.QnOcr.Chat;
 using EaseTalk.QnOcr.Image2;
 using ErenLib;
 using ErenLib.Extensions;
-using QnocrLib.ImageTools.Base;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -107,7 +106,7 @@ namespace EaseTalk.QnOcr
         private static List<Bitmap> GetImageListToOcr(List<ChatColRegion> a, Bitmap b, Color c)
         {
             List<Bitmap> imglist = new List<Bitmap>();
-            b.NewDataHelper(bd =>
+            ImageHelper.DoWithDataHelper(b, bd =>
             {
                 foreach (ChatColRegion reg in a)
                 {
@@ -145,7 +144,7 @@ namespace EaseTalk.QnOcr
             }
             // Widens the region by one pixel on every side before recoloring.
             ImageRegion newRegion = new ImageRegion(img.RowStart - 1, img.RowEnd + 1, img.ColumnStart - 1, img.ColumnEnd + 1);
-            newimg = b.ChangePixelColorTo(newRegion, System.Drawing.Color.FromArgb(255, 255, 255), width, (int rin, int cl, ref byte r, ref byte g, ref byte bl, ref byte ba) =>
+            newimg = b.Crop(newRegion, System.Drawing.Color.FromArgb(255, 255, 255), width, (int rin, int cl, ref byte r, ref byte g, ref byte bl, ref byte ba) =>
             {
                 // Only an exact match with the background colour turns white. For a background of
                 // (240,240,240), a pixel of (239,240,240) is kept.
@@ -167,7 +166,7 @@ namespace EaseTalk.QnOcr
         private static List<Bitmap> PrepareImageListToOcr(List<ChatColRegion> a, Bitmap b, Color c, bool autoResize = true)
         {
             List<Bitmap> imglist = new List<Bitmap>();
-            b.NewDataHelper(bd =>
+            ImageHelper.DoWithDataHelper(b, bd =>
             {
                 foreach (ChatColRegion reg in a)
                 {
@@ -209,7 +208,7 @@ namespace EaseTalk.QnOcr
             // min is derived from the darkest non-background colour. Every other pixel's lowest
             // channel is shifted down by it, so text darkens toward black.
             var test = a.DarkMostColorExcepBackColor;
-            byte min = test.xRGBMin();
+            byte min = MinRgb(test.R, test.G, test.B);
             byte width = 1;
             var img = a.TightRegion.Region;
             if (img.Height < 6) // “2  3”是只有极少数像素的区域，故直接用最大边。用较小的代替。
@@ -221,7 +220,7 @@ namespace EaseTalk.QnOcr
                 }
             }
             ImageRegion newRegion = new ImageRegion(img.RowStart-1, img.RowEnd+1, img.ColumnStart-1, img.ColumnEnd+1);
-            newimg = b.ChangePixelColorTo(newRegion, System.Drawing.Color.FromArgb(255, 255, 255), width, (int rin, int cl, ref byte r, ref byte g, ref byte bl, ref byte ba) =>
+            newimg = b.Crop(newRegion, System.Drawing.Color.FromArgb(255, 255, 255), width, (int rin, int cl, ref byte r, ref byte g, ref byte bl, ref byte ba) =>
             {
                 if (br == r && bg == g && bb == bl)
                 {
@@ -260,7 +259,7 @@ namespace EaseTalk.QnOcr
         /// <returns></returns>
         public static ChatRegionAnalyzeResult Analyze(Bitmap img)
         {
-            ChatRegionAnalyzeResult cr = ChatRecordImageAnalyzer.AnalyzeChatRecordImage(img);
+            ChatRegionAnalyzeResult cr = ChatRecordImageAnalyzer.Analyze(img);
             return cr;
         }
 
@@ -362,17 +361,17 @@ namespace EaseTalk.QnOcr
                 System.Threading.Thread.CurrentThread.Priority = ThreadPriority.Lowest;
                 try
                 {
-                    using (ChiSimRowOcr chiOcr = ChiSimRowOcr.GetOcr())
+                    using (ChiSimRowOcr chiOcr = ChiSimRowOcr.WaitForQueue())
                     {
                         var bmp = blist[idx];
-                        var result = chiOcr.DoOcrOneBitmap(bmp);
+                        var result = chiOcr.Process(bmp);
                         // The Chinese result decides whether the bitmap is recognized again as
                         // English. When it is, the English result replaces the Chinese one.
                         if (FistTryIsEnglish(result))
                         {
-                            using (EngRowOcr engOcr = EngRowOcr.GetOcr())
+                            using (EngRowOcr engOcr = EngRowOcr.WaitForQueue())
                             {
-                                result = engOcr.DoOcrOneBitmap(bmp);
+                                result = engOcr.Process(bmp);
                             }
                         }
 
@@ -395,9 +394,9 @@ namespace EaseTalk.QnOcr
         /// <returns></returns>
         private static bool FistTryIsEnglish(OcrResult result)
         {
-            // The result is true only when an ASCII letter appears before the first
-            // non-punctuation character above 256. For example, "ab中" gives true, while "中ab" and
-            // "123" give false.
+            // The result is true only when the text has an ASCII letter and no non-punctuation
+            // character above 256. For example, "ab" gives true, while "ab中", "中ab" and "123" give
+            // false.
             bool isen = false;
             var t = result.Text;
             bool hasen = false;
@@ -406,7 +405,7 @@ namespace EaseTalk.QnOcr
                 // Scanning stops at the first such character, so later letters are not counted.
                 if (tc > 256 && !char.IsPunctuation(tc))
                 {
-                    isen = false;
+                    hasen = false;
                     break;
                 }
                 if (!hasen)
@@ -423,7 +422,7 @@ namespace EaseTalk.QnOcr
 
         public static void CmdLineOcrTest(Bitmap img)
         {
-            ChatRegionAnalyzeResult r = ChatRecordImageAnalyzer.AnalyzeChatRecordImage(img);
+            ChatRegionAnalyzeResult r = ChatRecordImageAnalyzer.Analyze(img);
             List<ChatColRegion> ccrlist = GetTextRegions(r);
             var imglist = GetImageListToOcr(ccrlist, img, r.BackColor);
             foreach (var reg in imglist)
@@ -431,7 +430,7 @@ namespace EaseTalk.QnOcr
                 ImageHelper.SaveImage(reg, null);
             }
 
-            ChatRecordImageAnalyzeTestor.ShowAnalyzeDetail(r);
+            ImageHelper.ShowDebugImage(r.Image, null);
         }
 
 
@@ -522,7 +521,7 @@ namespace EaseTalk.QnOcr
         /// <param name="img"></param>
         public static void GetEntireResult(Bitmap img)
         {
-            ChatRegionAnalyzeResult r = ChatRecordImageAnalyzer.AnalyzeChatRecordImage(img);
+            ChatRegionAnalyzeResult r = ChatRecordImageAnalyzer.Analyze(img);
 
             List<ChatColRegion> ccrlist = GetTextRegions(r);
 

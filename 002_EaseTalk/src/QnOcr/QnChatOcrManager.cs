@@ -720,7 +720,7 @@ namespace EaseTalk.QnOcr
             ccrlist = ccrlist.Where(x => x.OcrResult?.Text == null).ToList();
             ccrlist.ForEach(x => x.OcrResult = QnColRegionOcrCache.TryGetValue(x, null));
             ccrlist = ccrlist.Where(x => x.OcrResult?.Text == null).ToList();
-            Ocr.RecognizeColumns(ccrlist, img, backColor);
+            Ocr.OcrColumnOfRowParallel2(ccrlist, img, backColor);
         }
 
         /// <summary>
