@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using EaseTalk.Common;
+using EaseTalk.Common.Account;
 using EaseTalk.FenraTro.ChatDeskNs.InputSuggestion;
 using EaseTalkClientServerShare.Entity;
 using Xunit;
@@ -56,6 +58,32 @@ namespace EaseTalk.Tests
             Assert.Equal("AB,abcd,xabc,yy,zz", string.Join(",", ranked.Select(x => x.Code)));
             (full, ranked) = ((ShortcutEntity, List<ShortcutEntity>))match.Invoke(null, new object[] { "b", list.Take(1).ToList() });
             Assert.Null(full);
+        }
+
+        /// <summary>
+        /// A command's code is looked up in the seller's own shortcuts and then the shop's, by code,
+        /// title or text in their uniform (lower-case, half-width) form.
+        /// </summary>
+        [Fact]
+        public void EditorCommand_LooksUpOwnShortcutsBeforeTheShops()
+        {
+            var seller = "desk" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            void Add(string dbAccount, string code, string title)
+            {
+                var se = EntityHelper.Create<ShortcutEntity>(dbAccount);
+                se.Code = code;
+                se.Title = title;
+                se.Text = "t";
+                DbHelper.SaveOneRecord(se);
+            }
+            Add(AccountHelper.GetPublicDbAccount(seller), "zb", "");
+            Add(AccountHelper.GetPrivateDbAccount(seller), "x", "ＺＢ包邮");
+            Add(AccountHelper.GetPrivateDbAccount(seller), "y", "退货");
+            var lookup = typeof(EditorCommand).GetMethod("GetShortcutsByCode", BindingFlags.NonPublic | BindingFlags.Static);
+
+            var found = (List<ShortcutEntity>)lookup.Invoke(null, new object[] { "zb", seller });
+
+            Assert.Equal("x,zb", string.Join(",", found.Select(x => x.Code)));
         }
     }
 }
