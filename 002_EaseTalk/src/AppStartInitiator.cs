@@ -1,5 +1,6 @@
 using ErenLib;
 using ErenLib.Extensions;
+using ErenLib.Misc;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -23,6 +24,9 @@ namespace EaseTalk
     /// </summary>
     static class AppStartInitiator
     {
+        /// <summary>Keeps the shops' shortcut lock state in step with the server.</summary>
+        private static NoReEnterTimer _shortcutLockTimer;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init()
         {
@@ -37,6 +41,7 @@ namespace EaseTalk
             RestoreQnUpdateOnce();//解除qn相同版本暂停
             UploadImagesOnce();//比如上传图片
             HttpSvr.MyHttpServer.Start();
+            _shortcutLockTimer = new NoReEnterTimer(ShortcutLockHelper.SynLockState, 30000, 5000);
             // OCR is started only when chats are not read from window text.
             if (Params.Robot.ChatRecordFetchMethod!=Params.ChatRecordFetchMethodEnum.ToWndText)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using ErenLib;
+using EaseTalk.Options.HotKey;
 
 namespace EaseTalk.AssistWindow.NotifyIcon
 {
@@ -40,6 +41,7 @@ namespace EaseTalk.AssistWindow.NotifyIcon
             _ctlNotifyIcon = new CtlNotifyIcon();
             _ctlNotifyIcon.ExitClicked += CtlNotifyIcon_ExitClicked;
             AppStartInitiator.Init();
+            HotKeyHelper.Start();
         }
 
         private void CtlNotifyIcon_ExitClicked(object sender, EventArgs e)

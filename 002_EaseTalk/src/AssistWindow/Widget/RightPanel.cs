@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.AssistWindow.Widget.Robot;
 
 namespace EaseTalk.AssistWindow.Widget
@@ -22,6 +23,10 @@ namespace EaseTalk.AssistWindow.Widget
         {
             ctlRobot = new CtlRobotQA(wnd.Desk, wnd);
             tabControl.Items.Add(new TabItem { Header = "机器人", Content = ctlRobot });
+            shortcut.cbLocked.Click += (s, e) => shortcut.cbLocked.IsChecked = shortcut.cbLocked.IsChecked == true
+                ? ShortcutLockHelper.TurnLock(wnd.Desk.Seller) : !ShortcutLockHelper.TurnUnLock(wnd.Desk.Seller);
+            shortcut.Init(wnd.Desk);
+            tabControl.Items.Add(new TabItem { Header = "快捷短语", Content = shortcut });
         }
 
         /// <summary>Reloads what the panel shows from TOP after the seller's session key changed.</summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using EaseTalk.Common.Account;
+using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Robot.Rule;
@@ -18,7 +18,8 @@ namespace EaseTalk.AssistWindow.Widget.Robot
     /// <summary>
     /// The assist window's robot tab: for the buyer's questions since the seller last spoke, the
     /// answers of the V1 rules (RobotRuleExactFinder) and of the V2 rules and learned answers
-    /// (AnswerFinderV2), each with links to put it into the input box, send it, and edit its rule;
+    /// (AnswerFinderV2), read from the desk's chat record (the chat-record page or the OCR/copy
+    /// reading, as the fetch method is set), each with links to put it into the input box, send it, and edit its rule;
     /// a question no rule answers gets links to create a rule or set a robot answer. The rule
     /// managers open from its buttons.
     /// </summary>
@@ -54,7 +55,18 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             panel.Children.Add(_tbAlert);
             panel.Children.Add(_tvAnswers);
             Content = panel;
-            _desk.ChatRecord.EvChatRecordChanged += (s, e) => DispatcherEx.xInvoke(ShowAnswers);
+            var chrome = Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText ? _desk.ChromeChatRecord : null;
+            if (chrome != null)
+            {
+                chrome.EvChatRecordChanged += (s, e) => DispatcherEx.xInvoke(() =>
+                    ShowAnswers(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore()));
+            }
+            else
+            {
+                var record = _desk.ChatRecord;
+                record.EvChatRecordChanged += (s, e) => DispatcherEx.xInvoke(() =>
+                    ShowAnswers(record.Dialog, record.GetContextNumiidsWithScore(), record.GetContextCatalogIdsWithScore()));
+            }
         }
 
         /// <summary>The alert over the tab (e.g. the chat reading is down); null or empty hides it.</summary>
@@ -77,10 +89,10 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             return qs.Where(x => stms.IndexOf(x) > i).ToList();
         }
 
-        private async void ShowAnswers()
+        private async void ShowAnswers(Dialog dialog, Dictionary<long, double> contextNumiids, Dictionary<long, double> contextCatIds)
         {
             int version = ++_version;
-            var questions = GetUnansweredQuestions(_desk.ChatRecord.Dialog);
+            var questions = GetUnansweredQuestions(dialog);
             _tvAnswers.Items.Clear();
             if (questions.Count == 0) return;
             string seller = _desk.Seller;
@@ -88,8 +100,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             try
             {
                 var v1 = await RobotRuleExactFinder.FindBestRulesAsync(q, seller);
-                var v2 = await AnswerFinderV2.GetAnswersOfSellerAsync(questions, seller, AnswerCount,
-                    _desk.ChatRecord.GetContextNumiidsWithScore(), _desk.ChatRecord.GetContextCatalogIdsWithScore());
+                var v2 = await AnswerFinderV2.GetAnswersOfSellerAsync(questions, seller, AnswerCount, contextNumiids, contextCatIds);
                 // A newer chat record came while this one was looked up: its answers are shown instead.
                 if (version != _version) return;
                 var node = new TreeViewItem { Header = q, IsExpanded = true };

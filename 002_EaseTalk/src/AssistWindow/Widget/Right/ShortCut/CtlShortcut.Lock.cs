@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using EaseTalk.Common.Account;
 
 namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
 {
@@ -11,12 +12,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         /// <summary>Checked while the shop's team shortcuts are locked on the server.</summary>
         internal CheckBox cbLocked = new CheckBox { Content = "锁定" };
 
-        /// <summary>
-        /// Reloads what the panel shows from the store, after the team set was replaced. The
-        /// panel's shortcut tree is not built in this stand-in, so there is nothing to reload.
-        /// </summary>
+        /// <summary>Reloads the phrase trees from the store, e.g. after the team set was replaced.</summary>
         internal void ReInitControlEx()
         {
+            if (_desk == null) return;
+            // The team phrases are not changed while the shop has them locked.
+            _tvTeam.Init(new ShortcutTreeviewController(AccountHelper.GetPublicDbAccount(_desk.Seller), _desk.Seller),
+                canEdit: () => !ShortcutLockHelper.IsShopLocked(_desk.Seller));
+            _tvMine.Init(new ShortcutTreeviewController(AccountHelper.GetPrivateDbAccount(_desk.Seller), _desk.Seller));
         }
     }
 }
