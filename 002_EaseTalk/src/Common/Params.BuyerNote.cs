@@ -5,7 +5,7 @@ namespace EaseTalk.Common
         /// <summary>
         /// Buyer notes, kept per seller as synced options (SynableOption).
         /// </summary>
-        public static class BuyerNote
+        public static partial class BuyerNote
         {
             /// <summary>The note this seller wrote is shown before newer notes of other accounts.</summary>
             public static bool GetIsFirstUseUserNick(string seller)

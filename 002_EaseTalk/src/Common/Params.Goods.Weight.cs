@@ -8,7 +8,11 @@ namespace EaseTalk.Common
         public static partial class Goods
         {
             /// <summary>Goods weights downloaded before this time are downloaded again (none by default).</summary>
-            public static DateTime RefreshTime => PersistentParams.GetParam("Params.Goods.RefreshTime", DateTime.MinValue);
+            public static DateTime RefreshTime
+            {
+                get { return PersistentParams.GetParam("Params.Goods.RefreshTime", DateTime.MinValue); }
+                set { PersistentParams.TrySaveParam("Params.Goods.RefreshTime", value); }
+            }
         }
     }
 }

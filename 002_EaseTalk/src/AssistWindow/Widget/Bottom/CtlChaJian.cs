@@ -1,3 +1,4 @@
+using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.Options;
 using EaseTalk.TopApi;
@@ -82,7 +83,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             // The chat may switch buyers during the fetch. The text is inserted only if the same
             // buyer is still shown; otherwise a tip names the old buyer.
             if (Desk.BuyerMainNick == buyerMain)
-                Desk.Editor.AppendText(logisTrace, Params.ChaJian.CheckSub(seller));
+                Desk.Editor.EnterText(logisTrace, Params.ChaJian.IsSendMode(seller));
             else
                 PopSimpleTip(string.Format("“{0}”不是该窗口的当前顾客。",buyerMain));
         }

@@ -1,7 +1,6 @@
+using ErenLib;
 using ErenLib.Extensions;
-using EaseTalk.AssistWindow.Widget.Left;
 using EaseTalk.AssistWindow.Widget.Right.Order.Data;
-using EaseTalk.AssistWindow.Widget.Right.Order.Data.TradeDetail;
 using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.Options;
@@ -82,7 +81,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
            // only if the same buyer is still open.
            if(Desk.BuyerMainNick==buyerMain)
             {
-                Desk.Editor.Append(s, Params.Hedui.GetHeduiEndChars(seller));
+                Desk.Editor.EnterText(s, Params.Hedui.IsSendMode(seller));
             }else
             {
                 ShowTipText("当前聊天无旺旺号"+buyerMain+",悬浮窗未自动到底部");
@@ -108,7 +107,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             try
             {
                 //买家更多订单列表
-                BuyerBasicTradeData bbtd = BasicTradeDataManager.GetBasicTradeData(sellerMain, buyerMain,1);
+                BuyerBasicTradeData bbtd = BasicTradeDataManager.BuyerDataGet(sellerMain, buyerMain,1);
                 // Thrown here so the catch below logs it and shows its message as a tip.
                 if (bbtd == null) throw new Exception("没有订阅此店铺的核对数据");
 
@@ -119,12 +118,12 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                     return resultString;
                 }
 
-                List<AdvanceTradeData> ats = AdvanceTradeDataManager.GetDataBytidList(sellerMain,seller, bas.Select(t => t.Tid).ToList());
+                List<AdvanceTradeData> ats = AdvanceTradeDataManager.GetAdvanceTradeDatas(sellerMain,seller, bas.Select(t => t.Tid).ToList());
                 string re1 = GetReciever(ats, seller);
                 string ss = GetExt(seller, bas, ats);
                 // Header line, then the receiver block, then the extra section only when it is not
                 // empty.
-                resultString = Params.Hedui.HerderText(seller) + Environment.NewLine +( string.IsNullOrEmpty(ss) ? re1 : re1 + Environment.NewLine + ss);
+                resultString = Params.Hedui.GetInitWords(seller) + Environment.NewLine +( string.IsNullOrEmpty(ss) ? re1 : re1 + Environment.NewLine + ss);
 
             }
             catch (Exception ex)
@@ -183,9 +182,9 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         string GetExt(string seller, List<BasicTradeData> tids, List<AdvanceTradeData> at)
         {
             string t = "";
-            bool isA1 = Params.Hedui.SubIsAppendUserMessageInfo(seller);
-            bool isA2 = Params.Hedui.SubIsAppendInvoiceInfo(seller);
-            bool isA3 = Params.Hedui.SubIsAppendAmount(seller);
+            bool isA1 = Params.Hedui.IsAppendBuyerMessage(seller);
+            bool isA2 = Params.Hedui.IsAppendBuyerInvoiceInfo(seller);
+            bool isA3 = Params.Hedui.IsAppendSku(seller);
             if (isA1 || isA2 || isA3)
             {
                 foreach (var a in at)
@@ -239,7 +238,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 // quantity.
                 if (!string.IsNullOrEmpty(c.SkuPropName))
                 {
-                    switch (Params.Hedui.GetGoodsAppendInfo(Desk.Seller))
+                    switch (Params.Hedui.GetSkuAdditType(Desk.Seller))
                     {
                         case Params.Hedui.SkuAppendInfoEnum.GoodsUrl:
                             r = r + c.SkuPropName + Environment.NewLine + "https://item.taobao.com/item.htm?id=" + c.NumIid;
@@ -289,7 +288,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 // Several distinct addresses always raise a warning box. They are put in the text
                 // only when that option is set.
                 EaseTalk.Common.MsgBox.ShowMsg(s, "地址异常", null, null);
-                if (Params.Hedui.SubIsAppendMoreAddress(seller)) rs = s;
+                if (Params.Hedui.IsTipAddrDiff(seller)) rs = s;
             }
             return rs;
         }

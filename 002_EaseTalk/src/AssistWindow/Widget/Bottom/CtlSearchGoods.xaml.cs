@@ -10,7 +10,6 @@ using EaseTalk.Help;
 using EaseTalk.Common;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using ErenLib.Wpf.Extensions;
-using EaseTalk.EventHandle;
 using EaseTalk.HistoryChatRecord;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom
@@ -130,7 +129,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             // The refresh time is stamped when the download starts, whatever its outcome.
             Params.Goods.RefreshTime = BatTime.Now;
 
-            BasicGoodsInfoManager.DownloadGoodsInfo(mainNick, (result) =>
+            BasicGoodsInfoManager.RefreshGoodsInfosAsync(mainNick, (result) =>
             {
                 // An empty result means success. Any other text is shown as an error.
                 if (String.IsNullOrEmpty(result))//无错误信息
@@ -303,7 +302,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         /// <returns></returns>
         private HashSet<long> GetRichGoodsIdsLinkOrNull(string keyword)
         {
-            var richGoodsIds = Statement. GetRichGoodsIdsLinkOrNull(keyword);
+            var richGoodsIds = Statement.ParseNumiids(keyword);
             return richGoodsIds;
         }
 

@@ -89,19 +89,19 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                     // The pushed memo is shown only when it belongs to the current buyer's current
                     // valid trade. It is passed with replace false, so it fills an empty box but
                     // never overwrites text being edited.
-                    AdvanceTradeDataManager.AddNewDataListener(delegate (object sender, NewDataEventArgs e2)
+                    AdvanceTradeDataManager.OnNewData += delegate (object sender, NewDataEventArgs e2)
                     {
                         if (e2 == null || e2.Data == null) return;
                         string buymain = Wnd.Desk.BuyerMainNick;
                         string seller = Wnd.Desk.SellerMainNick;
                         if (string.IsNullOrEmpty(buymain) || string.IsNullOrEmpty(seller)) return;
 
-                        BuyerBasicTradeData bb = BasicTradeDataManager.GetLastTrade(seller, buymain);
-                        if (bb != null && bb.BuyerMainNick == buymain && bb.GetCurrentValidTradeId(true) == e2.Data.Tid)
+                        BuyerBasicTradeData bb = BasicTradeDataManager.BuyerDataTryGet(seller, buymain);
+                        if (bb != null && bb.BuyerMainNick == buymain && bb.GetLastTradeTid(true) == e2.Data.Tid)
                         {
                             this.ShowMemo(e2.Data.SellerMemo, false);
                         }
-                    });
+                    };
                     LoadFavoriteNote();
                     CreateMenuMemo();
                 };
@@ -144,7 +144,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 SetupMemoEditMode();
                 ClearNoKeyTip();
                 // 加载备注
-                string memo = TradeMemoHelper.GetMemo(seller, buymain);
+                string memo = TradeMemoHelper.GetMemoByBuyerNick(seller, buymain);
                 memo = memo ?? buyermain;
                 // 展示备注
                 ShowMemo(memo, true);
@@ -237,7 +237,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         {
             btnMemoUpload.IsEnabled = false;
             TradeMemoHelper.UploadMemo(Wnd.Desk.Seller, Wnd.Desk.BuyerMainNick, tboxMemo.Text,
-                EaseTalk.Params.Memo.AppendTypeEnum.Replace, Wnd.ctlRightPanel, delegate (string FormatedMsg)
+                EaseTalk.Common.Params.Memo.AppendTypeEnum.Replace, Wnd.ctlRightPanel, delegate (string FormatedMsg)
                 {
                     Wnd.ctlBottomPanel.TheTipper.ShowTip("上传备注成功", 5);
                     InitMemoBasic(FormatedMsg);
@@ -249,7 +249,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         {
             btnMemoUpload.IsEnabled = false;
             TradeMemoHelper.UploadMemo(Wnd.Desk.Seller, Wnd.Desk.BuyerMainNick, tboxMemo.Text,
-                EaseTalk.Params.Memo.AppendTypeEnum.Before, Wnd.ctlRightPanel, delegate (string formatedMsg)
+                EaseTalk.Common.Params.Memo.AppendTypeEnum.Before, Wnd.ctlRightPanel, delegate (string formatedMsg)
                 {
                     InitMemoBasic(formatedMsg);
                     Wnd.ctlBottomPanel.TheTipper.ShowTip("上传备注成功", 5);
@@ -266,7 +266,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             try
             {
                 string seller = EaseTalk.Common.Account.AccountHelper.GetMainNick(Wnd.Desk.Seller);
-                List<string> preFavMemo = TradeMemoHelper.GetFavoriteMemos(seller);
+                List<string> preFavMemo = TradeMemoHelper.GetFavMemos(EaseTalk.Common.Account.AccountHelper.GetDbAccount(seller));
                 // The favourites menu is rebuilt only when the favourites change. The first call
                 // always builds it, because the baseline starts null, so the tag lookups below
                 // find their items. Visibility of the two upload items is refreshed on every open.
@@ -275,7 +275,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                     CtlTradeAndBuyerMemo_CreateMenuMemo(preFavMemo);
                 }
 
-                bool replace = EaseTalk.Params.Memo.GetAppendType(Wnd.Desk.Seller) == EaseTalk.Params.Memo.AppendTypeEnum.Replace;
+                bool replace = EaseTalk.Common.Params.Memo.GetAppendType(Wnd.Desk.Seller) == EaseTalk.Common.Params.Memo.AppendTypeEnum.Replace;
                 // These lookups depend on the "Replace" and "Append" tags set in
                 // CtlTradeAndBuyerMemo_CreateMenuMemo. Only one of the two items is shown,
                 // depending on the seller's configured append type.
@@ -448,11 +448,11 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 // to 1 through 5 and 0 when the menu is built.
                 int fl = (int)menuitem.Tag;
                 string seller = Wnd.Desk.Seller;
-                int oldflag = EaseTalk.Params.Memo.GetFlag(seller);
+                int oldflag = EaseTalk.Common.Params.Memo.MemoFlag(seller);
                 // The flag is stored per seller, not per buyer. Picking the current flag again
                 // skips both the save and the image refresh.
                 if (oldflag == fl) return;
-                EaseTalk.Params.Memo.SaveFlag(seller, fl);
+                EaseTalk.Common.Params.Memo.SaveFlag(seller, fl);
                 UpdateBtnMemoFlag();
             }
         }
@@ -521,7 +521,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             try
             {
                 string memo = tboxMemo.Text;
-                TradeMemoHelper.UploadMemo(Wnd.Desk.Seller, Wnd.Desk.BuyerMainNick, memo, EaseTalk.Params.Memo.GetAppendType(Wnd.Desk.Seller), Wnd.ctlRightPanel,
+                TradeMemoHelper.UploadMemo(Wnd.Desk.Seller, Wnd.Desk.BuyerMainNick, memo, EaseTalk.Common.Params.Memo.GetAppendType(Wnd.Desk.Seller), Wnd.ctlRightPanel,
                     delegate (string FormatedMemo)
                     {
                         InitMemoBasic(FormatedMemo);
@@ -619,7 +619,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 // ends does not start a second download for the same buyer.
                 _downingMemoset.Add(buyermain);
                 // LongRunning starts the download on its own thread rather than a pool thread.
-                string downMemo = await Task.Factory.StartNew(() => TradeMemoHelper.DownloadMemo(Wnd.Desk.SellerMainNick, Wnd.Desk.Seller, buyermain), TaskCreationOptions.LongRunning);
+                string downMemo = await Task.Factory.StartNew(() => TradeMemoHelper.GetMemoByBuyerNick(Wnd.Desk.SellerMainNick, buyermain, null), TaskCreationOptions.LongRunning);
                 string curMemo = tboxMemo.Text;
                 if (Wnd.Desk.BuyerMainNick == buyermain && curMemo != downMemo)
                 {
@@ -634,7 +634,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         {
             try
             {
-                int flag = EaseTalk.Params.Memo.GetFlag(Wnd.Desk.Seller);
+                int flag = EaseTalk.Common.Params.Memo.MemoFlag(Wnd.Desk.Seller);
                 imgFlag.Source = get_memoFlagImg(flag);
             }
             catch (System.Exception e)
@@ -704,13 +704,13 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                         {
                             seller = nottag.Seller;
                             buyermain = nottag.BuyerMain;
-                            nottag.NoteEntity = BuyerNoteHelper.AddNote(buyermain, seller, note);
+                            nottag.NoteEntity = BuyerNoteHelper.Add(buyermain, seller, note);
                             nottag.Note = note;
                         }
                         else
                         {
                             nottag.Note = note;
-                            BuyerNoteHelper.UpdateNote(note, nottag.NoteEntity);
+                            BuyerNoteHelper.Update(note, nottag.NoteEntity);
                         }
                     }
                 }
@@ -743,12 +743,12 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             else
             {
                 tboxBuyerNote.IsEnabled = true;
-                var buyernote = BuyerNoteHelper.GetNote(buyermain, seller);
+                var buyernote = BuyerNoteHelper.GetNoteInfo(buyermain, seller);
                 string note = buyernote?.Note ?? "";
                 note = note.Trim();
                 tboxBuyerNote.Text = note;
                 tboxBuyerNote.Tag = new BuyerNoteTag() { BuyerMain = buyermain, Note = note, Seller = seller };
-                if (EaseTalk.Params.BuyerNote.IsShowToolTip(seller))
+                if (EaseTalk.Common.Params.BuyerNote.IsShowToolTip(seller))
                 {
                     tboxBuyerNote.ToolTip = BuyerNote.WndDetail.CreateToolTip(buyermain, seller);
                 }
@@ -775,7 +775,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         /// </summary>
         private void LoadFavoriteNote()
         {
-            var favnoteEntys = EaseTalk.AssistWindow.Widget.Bottom.BuyerNote.BuyerNoteHelper.GetFavoriteNotes(Wnd.Desk.SellerMainNick);
+            var favnoteEntys = EaseTalk.AssistWindow.Widget.Bottom.BuyerNote.BuyerNoteHelper.GetFavorite(BuyerNoteHelper.GetAccount(Wnd.Desk.SellerMainNick));
             if (IsFavoriteNoteChanged(favnoteEntys))
             {
                 ContextMenu ctxmenu = this.FindResource("CtxmenuFavBuyerNote") as ContextMenu;

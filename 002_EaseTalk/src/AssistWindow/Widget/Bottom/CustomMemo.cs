@@ -69,9 +69,24 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             return memo;
         }
         
-        static public void UploadMemoAsync(string seller, string buyerMainNick, string memo, Params.Memo.AppendTypeEnum memoAppendType, RightPanel rp, Action<string> uiCallback)
+        static public void UploadMemo(string seller, string buyerMainNick, string memo, Params.Memo.AppendTypeEnum memoAppendType, RightPanel rp, Action<string> uiCallback)
         {
             UploadMemoInBackground(seller, buyerMainNick, memo, memoAppendType, rp, uiCallback);
+        }
+
+        /// <summary>
+        /// The shop's favourite memos, kept under its database account as a synced option, so the
+        /// shop's accounts share one list. The list returned is a copy: it is stored only by
+        /// SetFavMemos.
+        /// </summary>
+        static public List<string> GetFavMemos(string dbAccount)
+        {
+            return new List<string>(SynableOption.GetF("TradeMemoHelper.FavMemos", dbAccount, new List<string>()));
+        }
+
+        static public void SetFavMemos(List<string> favMemos, string dbAccount)
+        {
+            SynableOption.SetOption("TradeMemoHelper.FavMemos", dbAccount, favMemos);
         }
 
         /// <summary>

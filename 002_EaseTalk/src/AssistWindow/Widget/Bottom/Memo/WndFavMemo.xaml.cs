@@ -38,7 +38,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom.Memo
         /// </summary>
         private void RefreshDg() => dgMain.ItemsSource = GetList().Select(x => new RowData(x));
         private void btnAdd_Click(object sender, RoutedEventArgs e) {
-            string msg = MsgBox.Show("添加常用备注", "请输入备注的内容");
+            string msg = MsgBox.InputText("添加常用备注", "请输入备注的内容");
             if (!string.IsNullOrEmpty(msg)) {
                 List<string> list = GetList();
                 // Duplicate text is ignored and nothing is saved, so the list stays unique.
@@ -51,7 +51,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom.Memo
         }
         private void ModifyMemo(string originMemo) {
             if (string.IsNullOrWhiteSpace(originMemo)) return;
-            string modifyMemoValue = MsgBox.Show("添加常用备注", "修改备注内容", originMemo);
+            string modifyMemoValue = MsgBox.InputText("添加常用备注", "修改备注内容", originMemo);
             if (modifyMemoValue == null) {
                 return;
             }
@@ -93,8 +93,8 @@ namespace EaseTalk.AssistWindow.Widget.Bottom.Memo
                 else if (tag == "Delete") {
                     // The && means the confirmation dialog appears only after the permission check
                     // passes.
-                    if (QnHelper.Auth.DeleteCheckByQna(Seller, true) 
-                        && MsgBox.Confirm("删除常用备注", "确定要删除该常用备注吗？", "此操作不会影响已发送的备注信息。", this) ) {
+                    if (QnHelper.Auth.EnsureAcceptTips(Seller, true) 
+                        && MsgBox.YesNo("确定要删除该常用备注吗？", "删除常用备注", "此操作不会影响已发送的备注信息。", this) ) {
                         DeleteMemo(selectedData.FavMemo);
                     }
                 }
