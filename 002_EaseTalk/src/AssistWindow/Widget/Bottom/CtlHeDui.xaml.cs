@@ -190,7 +190,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 foreach (var a in at)
                 {
                     var tb = tids.First(b => b.Tid == a.Tid);
-                    var ss = string.Format("第{0}个订单{1}", a.Tid, tb.StatusEnum == TradeStatus.WaitBuyerPay ? "(未付款) " : "");
+                    var ss = string.Format("第{0}个订单{1}", at.IndexOf(a) + 1, tb.StatusEnum == TradeStatus.WaitBuyerPay ? "(未付款) " : "");
                     // With a single trade, the per-order heading is left out.
                     if (tids.Count == 1) ss = "";
                     string sa = "";

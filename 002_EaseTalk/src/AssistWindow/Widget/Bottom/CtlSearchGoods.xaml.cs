@@ -287,9 +287,9 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         private void SearchGoods_ByGoodsId(HashSet<long> richGoodsIds)
         {
             var goodIdsStr = richGoodsIds.xToString(",");
-            // The IDs are sent as a keyword with a prefix, e.g. IDs 1 and 2 give "goodids:1,2".
-            // The right panel later searches with this same string.
-            var kw = "goodids:" + goodIdsStr;
+            // The IDs are sent as a keyword with the prefix the goods search reads as ids, e.g. IDs 1
+            // and 2 give "__iid__1,2". The right panel later searches with this same string.
+            var kw = "__iid__" + goodIdsStr;
 
             BasicGoodsInfoManager.UseGoodsInfoByKeyword(Wnd.Desk.SellerMainNick, kw, null, (_gins) => ShowSearchedGoods(_gins, kw));
         }

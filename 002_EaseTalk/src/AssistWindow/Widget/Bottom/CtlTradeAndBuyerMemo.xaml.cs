@@ -302,7 +302,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             // 默认属性菜单项
             {
                 MenuItem replaceMenuItem = new MenuItem();
-                replaceMenuItem.Header = "追加备注";
+                replaceMenuItem.Header = "替换备注";
                 replaceMenuItem.Click += MenuItem_Replace_Click;
                 replaceMenuItem.Tag = "Replace";
                 ctxmenu.Items.Add(replaceMenuItem);
