@@ -38,7 +38,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom.Memo
         /// </summary>
         private void RefreshDg() => dgMain.ItemsSource = GetList().Select(x => new RowData(x));
         private void btnAdd_Click(object sender, RoutedEventArgs e) {
-            string msg = MsgBox.InputText("添加常用备注", "请输入备注的内容");
+            string msg = MsgBox.Confirm("请输入备注的内容", "添加常用备注", null, null, null);
             if (!string.IsNullOrEmpty(msg)) {
                 List<string> list = GetList();
                 // Duplicate text is ignored and nothing is saved, so the list stays unique.
@@ -51,7 +51,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom.Memo
         }
         private void ModifyMemo(string originMemo) {
             if (string.IsNullOrWhiteSpace(originMemo)) return;
-            string modifyMemoValue = MsgBox.InputText("添加常用备注", "修改备注内容", originMemo);
+            string modifyMemoValue = MsgBox.Confirm("修改备注内容", "添加常用备注", originMemo, null, null);
             if (modifyMemoValue == null) {
                 return;
             }
