@@ -6,13 +6,14 @@ using EaseTalk.AssistWindow.Widget.Bottom;
 using EaseTalk.AssistWindow.Widget.Bottom.BuyerNote;
 using EaseTalk.Common;
 using EaseTalk.TopApi.TradeNs;
+using EaseTalkClientServerShare.Entity.BuyerNote;
 using Xunit;
 
 namespace EaseTalk.Tests
 {
     /// <summary>
     /// What the bottom panel's controls rest on outside their WPF parts: the trade memo as
-    /// TradeMemoHelper writes it and the buyer notes.
+    /// TradeMemoHelper writes it, and the buyer notes with their favourites.
     /// </summary>
     public class BottomTests
     {
@@ -55,6 +56,18 @@ namespace EaseTalk.Tests
             BuyerNoteHelper.Update("要发顺丰，加急", mine);
             Assert.Equal("要发顺丰，加急", BuyerNoteHelper.GetNoteInfo("buyer_amy", shop + ":c").Note);
             Assert.Null(BuyerNoteHelper.GetNoteInfo("buyer_bob", shop + ":a"));
+        }
+
+        [Fact]
+        public void AFavouriteNoteLeavesTheMenuWhenTakenOut()
+        {
+            var account = BuyerNoteHelper.GetAccount("fav-" + Guid.NewGuid().ToString("N"));
+            var fav = EntityHelper.Create<FavoriteNoteEntity>(account);
+            fav.Note = "老客户，优先发货";
+            DbHelper.SaveEntity(fav);
+            Assert.Equal("老客户，优先发货", BuyerNoteHelper.GetFavorite(account).Single().Note);
+            BuyerNoteHelper.Favorite(fav);
+            Assert.Empty(BuyerNoteHelper.GetFavorite(account));
         }
     }
 }
