@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Controls;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 
@@ -7,13 +6,17 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
 {
     public partial class CtlAnswer
     {
-        /// <summary>The goods found by the bottom panel's goods search, one line each.</summary>
-        internal ListBox lbxGoods = new ListBox();
-
-        /// <summary>Shows the goods found for the input box's text (title and price), in their order.</summary>
+        /// <summary>
+        /// Lists the goods found for the input box's text in their order, one item each (title and
+        /// price), in place of the answers; each item's Tag is its goods.
+        /// </summary>
         public void ShowGoods(List<GoodsInfoBasic> goodsList)
         {
-            lbxGoods.ItemsSource = goodsList.Select(g => g.Title + "  " + g.PriceStrWithInitial).ToList();
+            lbAnswers.Items.Clear();
+            foreach (var goods in goodsList)
+            {
+                lbAnswers.Items.Add(new ListBoxItem { Content = goods.Title + "  " + goods.PriceStrWithInitial, Tag = goods });
+            }
         }
     }
 }
