@@ -11,13 +11,13 @@ namespace EaseTalk.Asset
     {
         static Cache<AssetImageEnum, BitmapImage> _wpfCache = new Cache<AssetImageEnum, BitmapImage>();
         static Cache<AssetImageEnum, Bitmap> _winformCache = new Cache<AssetImageEnum, Bitmap>();
-        public static BitmapImage GetImage(AssetImageEnum imgenum) {
+        public static BitmapImage GetWpfImage(AssetImageEnum imgenum) {
             // The resource key is the enum name. A resource of another type yields null.
             return _wpfCache.GetValue(imgenum, () => Application.Current.FindResource(imgenum.ToString()) as BitmapImage);
         }
         public static Bitmap GetWinformImage(AssetImageEnum imgenum) {
             // The WinForms bitmap is read from the same embedded resource as the WPF image.
-            return _winformCache.GetValue(imgenum, () => GetBitmap(GetImage(imgenum)));
+            return _winformCache.GetValue(imgenum, () => GetBitmap(GetWpfImage(imgenum)));
         }
         private static Bitmap GetBitmap(System.Windows.Media.ImageSource image) {
             if (image == null) {

@@ -318,7 +318,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitem.Click += MenuItem_MemoOption_Click;
                 // 给设置菜单项添加一个设置小图标
                 Image imgSet = new System.Windows.Controls.Image();
-                imgSet.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgOption);
+                imgSet.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgOption);
                 imgSet.MaxHeight = 20;
                 imgSet.MaxWidth = 20;
                 imgSet.Margin = new Thickness(3);
@@ -346,7 +346,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitemFlag1.Tag = 1;
 
                 Image imgFlag1 = new System.Windows.Controls.Image();
-                imgFlag1.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag1);
+                imgFlag1.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag1);
                 imgFlag1.MaxHeight = 20;
                 imgFlag1.MaxWidth = 20;
                 imgFlag1.Margin = new Thickness(3);
@@ -359,7 +359,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
 
 
                 Image imgFlag2 = new System.Windows.Controls.Image();
-                imgFlag2.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag2);
+                imgFlag2.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag2);
                 imgFlag2.MaxHeight = 20;
                 imgFlag2.MaxWidth = 20;
                 imgFlag2.Margin = new Thickness(3);
@@ -372,7 +372,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitemFlag3.Tag = 3;
 
                 Image imgFlag3 = new System.Windows.Controls.Image();
-                imgFlag3.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag3);
+                imgFlag3.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag3);
                 imgFlag3.MaxHeight = 20;
                 imgFlag3.MaxWidth = 20;
                 imgFlag3.Margin = new Thickness(3);
@@ -385,7 +385,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitemFlag4.Tag = 4;
 
                 Image imgFlag4 = new System.Windows.Controls.Image();
-                imgFlag4.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag4);
+                imgFlag4.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag4);
                 imgFlag4.MaxHeight = 20;
                 imgFlag4.MaxWidth = 20;
                 imgFlag4.Margin = new Thickness(3);
@@ -398,7 +398,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitemFlag5.Tag = 5;
 
                 Image imgFlag5 = new System.Windows.Controls.Image();
-                imgFlag5.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag5);
+                imgFlag5.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag5);
                 imgFlag5.MaxHeight = 20;
                 imgFlag5.MaxWidth = 20;
                 imgFlag5.Margin = new Thickness(3);
@@ -411,7 +411,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuItem_FlagNone.Tag = 0;
 
                 Image imgFlagNone = new System.Windows.Controls.Image();
-                imgFlagNone.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag0);
+                imgFlagNone.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag0);
                 imgFlagNone.MaxHeight = 20;
                 imgFlagNone.MaxWidth = 20;
                 imgFlagNone.Margin = new Thickness(3);
@@ -652,17 +652,17 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             switch (flag)
             {
                 case 1:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag1);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag1);
                 case 2:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag2);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag2);
                 case 3:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag3);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag3);
                 case 4:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag4);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag4);
                 case 5:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag5);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag5);
                 default:
-                    return EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgFlag0);
+                    return EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgFlag0);
             }
         }
         #endregion
@@ -791,7 +791,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 menuitemOption.Click += MenuItem_FavoriteNoteOption_Click;
 
                 Image imgOption = new System.Windows.Controls.Image();
-                imgOption.Source = EaseTalk.Asset.AssetImageHelper.GetImage(EaseTalk.Asset.AssetImageEnum.imgOption);
+                imgOption.Source = EaseTalk.Asset.AssetImageHelper.GetWpfImage(EaseTalk.Asset.AssetImageEnum.imgOption);
                 imgOption.MaxHeight = 20;
                 imgOption.MaxWidth = 20;
                 imgOption.Margin = new Thickness(3);
