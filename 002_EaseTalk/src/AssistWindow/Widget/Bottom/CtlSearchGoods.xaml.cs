@@ -10,7 +10,6 @@ using EaseTalk.Help;
 using EaseTalk.Common;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using ErenLib.Wpf.Extensions;
-using EaseTalk.EventHandle;
 using EaseTalk.HistoryChatRecord;
 
 namespace EaseTalk.AssistWindow.Widget.Bottom
@@ -130,7 +129,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
             // The refresh time is stamped when the download starts, whatever its outcome.
             Params.Goods.RefreshTime = BatTime.Now;
 
-            BasicGoodsInfoManager.DownloadGoodsInfo(mainNick, (result) =>
+            BasicGoodsInfoManager.RefreshGoodsInfosAsync(mainNick, (result) =>
             {
                 // An empty result means success. Any other text is shown as an error.
                 if (String.IsNullOrEmpty(result))//无错误信息
@@ -288,9 +287,9 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         private void SearchGoods_ByGoodsId(HashSet<long> richGoodsIds)
         {
             var goodIdsStr = richGoodsIds.xToString(",");
-            // The IDs are sent as a keyword with a prefix, e.g. IDs 1 and 2 give "goodids:1,2".
-            // The right panel later searches with this same string.
-            var kw = "goodids:" + goodIdsStr;
+            // The IDs are sent as a keyword with the prefix the goods search reads as ids, e.g. IDs 1
+            // and 2 give "__iid__1,2". The right panel later searches with this same string.
+            var kw = "__iid__" + goodIdsStr;
 
             BasicGoodsInfoManager.UseGoodsInfoByKeyword(Wnd.Desk.SellerMainNick, kw, null, (_gins) => ShowSearchedGoods(_gins, kw));
         }
@@ -303,7 +302,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         /// <returns></returns>
         private HashSet<long> GetRichGoodsIdsLinkOrNull(string keyword)
         {
-            var richGoodsIds = Statement. GetRichGoodsIdsLinkOrNull(keyword);
+            var richGoodsIds = Statement.ParseNumiids(keyword);
             return richGoodsIds;
         }
 
