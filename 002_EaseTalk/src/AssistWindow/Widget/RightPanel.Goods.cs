@@ -9,18 +9,13 @@ namespace EaseTalk.AssistWindow.Widget
         internal CtlGoods ctlGoods;
 
         /// <summary>
-        /// Makes the goods tab for the window's desk. CtlGoods builds its content when its tab is
-        /// shown (it asks its TabItem), so the panel's tab control builds it when the tab is selected.
+        /// Makes the goods tab for the window's desk. CtlGoods builds its content once its tab is
+        /// shown (on Loaded it asks whether its TabItem is selected).
         /// </summary>
         internal TabItem CreateGoodsTab(WndAssist wnd)
         {
             ctlGoods = new CtlGoods(wnd.Desk, this);
-            var tab = new TabItem { Header = "商品", Content = ctlGoods };
-            tabControl.SelectionChanged += (s, e) =>
-            {
-                if (e.OriginalSource == tabControl && tabControl.SelectedItem == tab) ctlGoods.InitUi();
-            };
-            return tab;
+            return new TabItem { Header = "商品", Content = ctlGoods };
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+
 namespace EaseTalk.AssistWindow.Widget.Right.Goods
 {
     public partial class CtlGoods
@@ -12,10 +14,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             }
         }
 
-        /// <summary>Searches the shop's goods for the keyword (as the bottom panel's goods search asks), building the tab first when needed.</summary>
+        /// <summary>Shows the goods tab with the shop's goods found for the keyword (as the bottom panel's goods search asks); a tab not built yet searches it once built.</summary>
         public void SearchGoods(string keyword)
         {
-            InitUi();
+            if (Parent is TabItem tab) tab.IsSelected = true;
             ctlSearch.SearchGoods(keyword);
         }
     }

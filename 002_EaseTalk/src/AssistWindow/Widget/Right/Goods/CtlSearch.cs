@@ -25,6 +25,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
         private Action<List<GoodsKnowledgeEntity>> _onKnowledge;
         private Grid _loading;
         private bool _lastWasKnowledge;
+        private string _pendingKeyword;
 
         public CtlSearch()
         {
@@ -45,7 +46,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             _loading = loading;
         }
 
-        /// <summary>Wires the box and shows all goods (an empty search).</summary>
+        /// <summary>Wires the box and shows the goods of a search asked before (all goods when none).</summary>
         public void InitUI()
         {
             _btnGoods.Click += (s, e) => SearchGoods(_tboxKeyword.Text);
@@ -54,12 +55,17 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             {
                 if (e.Key == Key.Enter) SearchGoods(_tboxKeyword.Text);
             };
-            SearchGoods("");
+            SearchGoods(_pendingKeyword ?? "");
         }
 
-        /// <summary>Shows the keyword in the box and searches the shop's goods for it.</summary>
+        /// <summary>Shows the keyword in the box and searches the shop's goods for it (before Init: kept for InitUI).</summary>
         public void SearchGoods(string keyword)
         {
+            if (_desk == null)
+            {
+                _pendingKeyword = keyword;
+                return;
+            }
             _lastWasKnowledge = false;
             _tboxKeyword.Text = keyword ?? "";
             _btnGoods.IsEnabled = false;
