@@ -51,7 +51,7 @@ namespace EaseTalk.Tests
         }
 
         [Fact]
-        public void GoodsLinkedInTheChatAreTheStatementsOnesUnderFourHoursOld()
+        public void GoodsLinkedInTheChatComeFromStatementsUnderFourHoursOld()
         {
             var desk = new ChatDesk("gl" + Guid.NewGuid().ToString("N").Substring(0, 12));
             var now = DateTime.Now;
