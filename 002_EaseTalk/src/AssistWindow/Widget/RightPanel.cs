@@ -23,6 +23,7 @@ namespace EaseTalk.AssistWindow.Widget
         {
             ctlRobot = new CtlRobotQA(wnd.Desk, wnd);
             tabControl.Items.Add(new TabItem { Header = "机器人", Content = ctlRobot });
+            tabControl.Items.Add(CreateGoodsTab(wnd));
             shortcut.cbLocked.Click += (s, e) => shortcut.cbLocked.IsChecked = shortcut.cbLocked.IsChecked == true
                 ? ShortcutLockHelper.TurnLock(wnd.Desk.Seller) : !ShortcutLockHelper.TurnUnLock(wnd.Desk.Seller);
             shortcut.Init(wnd.Desk);
