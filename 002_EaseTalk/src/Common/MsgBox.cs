@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ErenLib.Wpf.Extensions;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -28,7 +29,13 @@ namespace EaseTalk.Common
             Show(text, "提示");
         }
 
+        /// <summary>Shown on the UI thread, whichever thread asks.</summary>
         private static bool ShowDialog(string text, string title, string okText, string cancelText, int secs)
+        {
+            return DispatcherEx.xInvoke(() => ShowDialogInUiThread(text, title, okText, cancelText, secs));
+        }
+
+        private static bool ShowDialogInUiThread(string text, string title, string okText, string cancelText, int secs)
         {
             var wnd = new Window
             {

@@ -41,6 +41,7 @@ namespace EaseTalk.AssistWindow.NotifyIcon
             _ctlNotifyIcon = new CtlNotifyIcon();
             _ctlNotifyIcon.ExitClicked += CtlNotifyIcon_ExitClicked;
             AppStartInitiator.Init();
+            HotKeyHelper.EvHotKeyPressed += WndAssist.OnHotKeyPressed;
             HotKeyHelper.Start();
         }
 
