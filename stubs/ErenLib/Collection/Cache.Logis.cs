@@ -4,7 +4,7 @@ namespace ErenLib.Collection
     public partial class Cache<TKey, TValue>
     {
         /// <summary>value gets the held entry, or defaultValue when the key is not held.</summary>
-        public bool TryGetValue(TKey key, ref TValue value, TValue defaultValue)
+        public bool TryGetValue(TKey key, ref TValue value, TValue defaultValue = default)
         {
             bool found = TryGetValue(key, out var v);
             value = found ? v : defaultValue;

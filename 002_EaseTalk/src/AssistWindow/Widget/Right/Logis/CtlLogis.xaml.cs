@@ -1,5 +1,6 @@
 using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChromeDebugger.Helper;
 using EaseTalk.Options;
 using EaseTalk.TopApi;
 using ErenLib;
@@ -109,7 +110,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis
       if (!this._isWakeUp)
         return;
       this._isWakeUp = false;
-      this.Wnd.Desk.BuyerChanged -= new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
+      this.Wnd.Desk.EvBuyerChanged -= new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -120,8 +121,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis
       this._isWakeUp = true;
       // Removing before adding keeps OnBuyerChanged attached at most once, even if WakeUp and
       // Sleep are unbalanced.
-      this.Wnd.Desk.BuyerChanged -= new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
-      this.Wnd.Desk.BuyerChanged += new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
+      this.Wnd.Desk.EvBuyerChanged -= new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
+      this.Wnd.Desk.EvBuyerChanged += new EventHandler<BuyerChangedEventArgs>(this.OnBuyerChanged);
       // Waking up reloads only when the desk's buyer differs from the one last shown.
       if (!(this.CurrentBuyer != this.Wnd.Desk.Buyer))
         return;

@@ -223,23 +223,23 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             switch ( flag )
             {
                 case 1:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag1);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag1);
                     break;
                 case 2:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag2);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag2);
                     break;
                 case 3:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag3);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag3);
                     break;
                 case 4:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag4);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag4);
                     break;
                 case 5:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag5);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag5);
                     break;
 
                 default:
-                    src = AssetImageHelper.GetBitmapImage(AssetImageEnum.imgFlag0);
+                    src = AssetImageHelper.GetWpfImage(AssetImageEnum.imgFlag0);
                     break;
             }
 
@@ -345,7 +345,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             tbkAskRate.xIsVisible(isTradeFinished && !_trade.BscData.BuyerRate);
             if ( isTradeFinished )
             {
-                tbkRateDesc.Text = _trade.BscData.GetRateDesc();
+                tbkRateDesc.Text = _trade.BscData.GetEvalStr();
             }
         }
 
@@ -357,8 +357,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             // Tag stays unset and clicks on the icon do nothing.
             if ( _trade.AdvData != null && _trade.AdvData.Reciever != null )
             {
-                txt = $"地址: {_trade.AdvData.Reciever.GetAddrDetail()}";
-                this.imgAddr.Tag = _trade.AdvData.Reciever.GetAddrDetail();
+                txt = $"地址: {_trade.AdvData.Reciever.GetDetail()}";
+                this.imgAddr.Tag = _trade.AdvData.Reciever.GetDetail();
             }
             else
             {
@@ -414,7 +414,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void InitPromotion()
         {
-            string promotionDetail = _trade.AdvData?.GetPromotionDetail(_trade.BscData.Tid);
+            string promotionDetail = _trade.AdvData?.GetPromotion(_trade.BscData.Tid);
             // Orders[0] is read only when Count is exactly 1.
             if ( !string.IsNullOrEmpty(promotionDetail) && _trade.BscData.Orders.Count == 1 && _trade.BscData.Orders[0].Oid == _trade.BscData.Tid )
             {
@@ -436,12 +436,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void ChangePrice(object sender, RoutedEventArgs e)
         {
-            _trade.BscData.ModifyPrice(_desk);
+            _trade.BscData.OpenTradePage1(_desk);
         }
 
         private void ChangePost(object sender, RoutedEventArgs e)
         {
-            MsgBox.Confirm("确定要修改邮费吗？", "确认", "确定", this.ChangePost, null, null);
+            MsgBox.ShowQuestion("确定要修改邮费吗？", "确认", "确定", this.ChangePost, null, null);
         }
 
         private void ChangePost(bool cancelled, bool confirmed)
@@ -496,7 +496,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                     RemindBuyerWait(CallTip);
                     break;
                 case TradeStatus.WaitSellerSendGoods:
-                    _trade.BscData.CancelTransport(_desk);
+                    _trade.BscData.OpenTradePage3(_desk);
                     break;
                 case TradeStatus.WaitBuyerConfirmGoods:
                     ProlongTrade();
@@ -513,7 +513,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             const string T = "请输入天数";
             // The validator accepts only 3, 5, 7 or 10 after trimming; returning null means the
             // input is valid. A null rs means the dialog was cancelled.
-            string rs = MsgBox.InputText($"输入自动收货的天数", T, "10", null, t =>
+            string rs = MsgBox.Confirm($"输入自动收货的天数", T, "10", null, t =>
             {
                 t = t.Trim();
                 string rt;
@@ -551,7 +551,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                     {
                         if ( yes )
                         {
-                            MsgBox.OKAlert(string.Format("已成功延长{0}天", days));
+                            MsgBox.Info(string.Format("已成功延长{0}天", days));
                         }
                         else
                         {
@@ -583,7 +583,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void RemindBuyerWait(Action callTip)
         {
-            MsgBox.Confirm("会给买家发送催付消息", "确认", "确定", (cancelled, confirmed) =>
+            MsgBox.ShowQuestion("会给买家发送催付消息", "确认", "确定", (cancelled, confirmed) =>
             {
                 if ( !cancelled || confirmed )
                 {
@@ -623,17 +623,17 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void ChangePayment(object sender, RoutedEventArgs e)
         {
-            _trade.BscData.ModifyPrice(_desk);
+            _trade.BscData.OpenTradePage1(_desk);
         }
 
         private void OpenTradeDetail(object sender, RoutedEventArgs e)
         {
-            _trade.BscData.OpenDetail(_desk);
+            _trade.BscData.OpenTradePage4(_desk);
         }
 
         private void ModifyAddr(object sender, RoutedEventArgs e)
         {
-            _trade.BscData.ModifyAddr(_desk);
+            _trade.BscData.OpenTradePage2(_desk);
         }
 
         private void ImgAddr_MouseDown(object sender, MouseButtonEventArgs e)
@@ -677,7 +677,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
         {
             try
             {
-                string s = string.Format("order.rateAsk('{0}','请你对本次交易进行评价哟', true, ();\r\n", _trade.BscData.Tid);
+                string s = string.Format("order.rateAsk('{0}','请你对本次交易进行评价哟', true)", _trade.BscData.Tid);
                 string s2 = string.Format("require('ask/base').execute({0});", s);
                 _desk.Editor.ShowAtCursor(s2);
             }

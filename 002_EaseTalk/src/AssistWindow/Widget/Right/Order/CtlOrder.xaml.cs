@@ -6,10 +6,8 @@ using EaseTalk.AssistWindow.Widget.Right.Goods;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using EaseTalk.AssistWindow.Widget.Right.Order.Data;
 using EaseTalk.Common;
-using EaseTalk.Common.EtJsonApiModels;
 using EaseTalk.FenraTro;
 using EaseTalk.FenraTro.ChatDeskNs;
-using EaseTalk.JsonApi.Api.EyeReadNs;
 using EaseTalk.TopApi.TradeNs;
 using Newtonsoft.Json;
 using System;
@@ -19,7 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using EaseTalk.Common.QnHelper;
+using static EaseTalk.Common.QnHelper;
 using Top.Api.Domain;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Order
@@ -50,9 +48,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             _advTradeData = fullTradeData.AdvData;
             // GoodsManager may return null. Then the image and merchant code are skipped and the
             // weight text is empty.
-            _basicGoodsInfo = fullTradeData.GoodsManager(order.NumIid)?.BasicInfo;
-            _advGoodsInfo = fullTradeData.GoodsManager(order.NumIid)?.AdvanceInfo;
-            _rate = fullTradeData.TradeRateManager(order.Oid);
+            _basicGoodsInfo = fullTradeData.GetGoodsInfo(order.NumIid)?.BasicInfo;
+            _advGoodsInfo = fullTradeData.GetGoodsInfo(order.NumIid)?.AdvanceInfo;
+            _rate = fullTradeData.xGetTradeRate(order.Oid);
             _desk = desk;
             InitUi();
         }
@@ -70,7 +68,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                 }
                 if (_basicGoodsInfo != null)
                 {
-                    ctlImage.Init(_basicGoodsInfo.PicUrl, _basicGoodsInfo.RestriceDownload(_desk.Seller), _desk);
+                    ctlImage.Init(_basicGoodsInfo.PicUrl, _basicGoodsInfo.SmartUrl(_desk.Seller), _desk);
                 }
 
                 if (string.IsNullOrEmpty(_order.SkuPropName))
@@ -114,7 +112,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                     tblkRefund.xCopyToClipboardOnRightClick(_order.RefundStatus);
                 }
 
-                var prom = _advTradeData?.GetPromotionText(_order.Oid);
+                var prom = _advTradeData?.GetPromotion(_order.Oid);
                 if (string.IsNullOrEmpty(prom))
                 {
                     tblkPromotion.Visibility = Visibility.Collapsed;
@@ -184,7 +182,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                     tblkSellerReply.xCopyToClipboardOnRightClick(_rate.Reply);
                 }
 
-                runWeight.Text = _basicGoodsInfo == null ? "" : GoodsWeightManager.GetWeightText(_sellerMainNick, _basicGoodsInfo.NumIid);
+                runWeight.Text = _basicGoodsInfo == null ? "" : GoodsWeightManager.GetWeightKgStringD(_sellerMainNick, _basicGoodsInfo.NumIid);
 
                 // An applied refund takes priority: the cancel link stays visible but disabled
                 // with a message. Otherwise the link only shows while the trade waits for the
@@ -243,7 +241,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             // successful close it stays disabled, because the trade list is refreshed.
             lkCancel.IsEnabled = false;
 
-            MsgBox.Ask("取消订单", AskCancel, "是否确定取消此订单？");
+            MsgBox.Ask("是否确定取消此订单？", AskCancel);
         }
 
         private void Hyperlink_EditWeight_Click(object sender, RoutedEventArgs e)
@@ -253,7 +251,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                 if (Auth.QrIsAuthed(_desk.Seller, true))
                 {
                     var oldWeight = GoodsWeightManager.GetWeightKg(_desk.Seller, _basicGoodsInfo.NumIid).ToString();
-                    var newWeightTxt = MsgBox.GetInput("修改商品重量(kg)", "千克重",
+                    var newWeightTxt = MsgBox.Confirm("修改商品重量(kg)", "千克重",
                         oldWeight, null,
                         txt =>
                         {
@@ -281,10 +279,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                         if (d >= 0)
                         {
                             GoodsWeightManager.SetWeightKg(_desk.Seller, _basicGoodsInfo.NumIid, d);
-                            runWeight.Text = GoodsWeightManager.GetWeightText(d);
+                            runWeight.Text = GoodsWeightManager.GetWeightKgStringD(d);
                             // Lets the enclosing trade refresh its weight display; without such an
                             // ancestor nothing happens.
-                            this.xFindAncestor<CtlOneTrade>()?.RefreshWeight();
+                            this.xFindAncestor<CtlOneTrade>()?.InitWeight();
                         }
                     }
                 }
@@ -299,7 +297,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void TITLE_DOUBLE_CLICK(object sender, RoutedEventArgs e)
         {
-            _desk.Editor.xReplaceExistingEditorMsg(_order.GoodsUrl);
+            _desk.Editor.SetText(_order.GoodsUrl);
         }
 
         private void TblkSku_OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -307,7 +305,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             var p = this.xFindAncestor<CtlTrades>();
             if (p != null)
             {
-                p.ShowGoodsDetail(_order.NumIid);
+                p.ShowGoodsKnowledge(_order.NumIid);
             }
         }
 
@@ -325,8 +323,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                 if (a)
                 {
                     //更新UI
-                    AdvanceTradeDataManager.Remove(_basicTradeData.Tid);
-                    ParentCtlTrades.RefreshTrade(_basicTradeData.Tid);
+                    AdvanceTradeDataManager.RemoveWhenUpdateMemoOK(_basicTradeData.Tid);
+                    ParentCtlTrades.ForceReload(_basicTradeData.Tid);
                 }
                 else
                 {

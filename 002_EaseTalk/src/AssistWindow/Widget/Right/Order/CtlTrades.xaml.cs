@@ -11,6 +11,7 @@ using System.Windows.Media;
 using ErenLib.Misc;
 using ErenLib.Wpf.Controls;
 using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChromeDebugger.Helper;
 using ErenLib.Extensions;
 using EaseTalk.TopApi.TradeNs;
 using EaseTalk.Common;
@@ -172,7 +173,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
             // First tick after 2 s, then every 500 ms. Each tick reloads and refreshes the
             // elapsed-time text.
-            _timer = new NoReEnterTimer(TimerLoop, 2000, 500); // 2秒后开始轮询，之后每 500 ms检查一次
+            _timer = new NoReEnterTimer(TimerLoop, 500, 2000); // 2秒后开始轮询，之后每 500 ms检查一次
 
             pager.EvPageNumberChanged += Pager_PageChanged;
 
@@ -180,7 +181,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
             SetGoodsKnowledgeVisibility(false);
 
-            ctlGoodsKnowledges.InitBoard();
+            ctlGoodsKnowledges.ShowInTrade();
             ctlGoodsKnowledges.btnClose.Click += BtnGoodsKnowledgesClose_Click;
         }
 
@@ -190,7 +191,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         /// <param name="tid"></param>
         public void ShowGoodsKnowledge(long tid) {
             SetGoodsKnowledgeVisibility(true);
-            ctlGoodsKnowledges.FeedGoods(tid, _desk);
+            ctlGoodsKnowledges.ShowKnowledge(tid, _desk);
         }
 
         private void BtnGoodsKnowledgesClose_Click(object sender, RoutedEventArgs e) {
@@ -348,9 +349,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
             // This set holds the NumIid of every order on the page, which are goods ids, not trade
             // ids. The goods manager calls below receive it in that form.
             HashSet<long> tids = DictTids(blist);
-            HashSet<long> iids = AdvanceGoodsInfoManager.CBKMNFBOHJNOFJMPEADJHKCOFNNICLFMKENM(tids, sellerMain); // 构造待查询的商品ID
+            HashSet<long> iids = AdvanceGoodsInfoManager.CheckExistingOfCache(tids, sellerMain); // 构造待查询的商品ID
 
-            AdvanceGoodsInfoManager.OMHHLKACBAFBBPDCLPBHNFOGJOGHFGGCBLCI(tids, sellerMain, false); //预加载（无需等待）
+            AdvanceGoodsInfoManager.GetGoodsInfoDict(tids, sellerMain, false); //预加载（无需等待）
 
             Dictionary<long, AdvanceTradeData> adTids = new Dictionary<long, AdvanceTradeData>();
             List<long> otherTids = new List<long>();
@@ -363,7 +364,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
             // Goods details are fetched only for the ids the manager returned above. When there
             // are none, no goods task is queued.
             if (iids.Count > 0) {
-                Task tIid = Task.Factory.StartNew(() => AdvanceGoodsInfoManager.HMHDMBAFEAHGDFCCIKIPOIHCCNPHPILLBGKB(iids, sellerMain), TaskCreationOptions.LongRunning);
+                Task tIid = Task.Factory.StartNew(() => AdvanceGoodsInfoManager.UpdateGoodsAdvanceInfo(iids, sellerMain), TaskCreationOptions.LongRunning);
                 otlist = new List<Task>() { tIid };
             }
             else {
@@ -381,12 +382,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
                 // 此刻可能已经有交易拿到地址信息了
                 // 等待请求结果
-                AdvanceTradeData temp = AdvanceTradeDataManager.HMICLAJBEOHILLNNNKBIEHIKJHGGFIFHAAIA(tid);
+                AdvanceTradeData temp = AdvanceTradeDataManager.GetExist(tid);
 
                 if (null == temp) {
                     // 该交易数据还不存在
                     Task<AdvanceTradeData> task = Task.Factory.StartNew(() =>
-                                 AdvanceTradeDataManager.ILBNEOOEBBAIJDIHDFIELMEBAOPGNBIELMGO(sellerMain, _desk.Seller, tid),
+                                 AdvanceTradeDataManager.GetAdvanceTradeData(sellerMain, _desk.Seller, tid),
                                                  TaskCreationOptions.LongRunning);
 
                     adtasks.Add(task);
@@ -397,11 +398,11 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
                 // 买卖双方都已评价时，查询评价结果
                 if (not.BuyerRate && not.SellerRate) {
-                    List<Top.Api.Domain.TradeRate> list = TradeRateManager.EMGPCNPIHAJLPHKBDEIJELENMHCDPHFBLDOI(tid);
+                    List<Top.Api.Domain.TradeRate> list = TradeRateManager.GetByTid(tid);
 
                     if (null == list) {
                         Task<List<Top.Api.Domain.TradeRate>> task = Task.Factory.StartNew(() =>
-                                     TradeRateManager.LPLLJLAMNLICKHKMLEDCMNGCMHAFNGNOAHBP(sellerMain, tid),
+                                     TradeRateManager.GetByTid(sellerMain, tid),
                                                      TaskCreationOptions.LongRunning);
 
                         ratetasks.Add(task);
@@ -449,7 +450,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
 
             // 获取商品信息
-            Dictionary<long, GoodsInfo> dictIids = AdvanceGoodsInfoManager.BFBGKMEKJEPJFFFIDIJBGPBHAONPPKILNPMF(tids, sellerMain); // 已经全量到达
+            Dictionary<long, GoodsInfo> dictIids = AdvanceGoodsInfoManager.BuildGoodsInfoDict(tids, sellerMain); // 已经全量到达
 
 
             // 把交易信息和买家地址信息结合起来
@@ -573,7 +574,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
             // Skipped when minimized, when this control's tab is not selected, or when the chat
             // interface is hidden. TabControl_SelectionChanged calls Reload again once the tab is
             // selected. force bypasses the check.
-            if (!force && (_desk.IsRootMinimized || !IsTabSelected || !_desk.QueryIntefaceIsShow(true))) // 界面不可见时不获取（强制刷新除外）
+            if (!force && (_desk.IsRootMinimized || !IsTabSelected || !_desk.IsDeskValid(true))) // 界面不可见时不获取（强制刷新除外）
                 return;
 
 
@@ -618,7 +619,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         private void Fetch(string buyer, bool keepSelectCatlog = false, long tid = -1) {
             string buyerMain = EaseTalkClientServerShare.TbNickHelper.GetMainPart(buyer);
 
-            BasicTradeDataManager.OPEEGJMHNLIKHMHEIFFBEKPCGEKNANPPDEJJ(_desk.SellerMainNick, buyerMain, bbtd => {
+            BasicTradeDataManager.DataLoadAsync(_desk.SellerMainNick, buyerMain, bbtd => {
                 DispatcherEx.xInovkeLowestPriority(() => {
                     // null means the fetch failed; an empty trade list means the buyer has no
                     // orders.
@@ -816,7 +817,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
             // yet are ignored. With one or zero unsent trades the tip is hidden.
             if (_basicTradeData.UnSendTrades.Count > 1) {
                 foreach (BasicTradeData t in _basicTradeData.UnSendTrades) {
-                    AdvanceTradeData ad = AdvanceTradeDataManager.HMICLAJBEOHILLNNNKBIEHIKJHGGFIFHAAIA(t.Tid);
+                    AdvanceTradeData ad = AdvanceTradeDataManager.GetExist(t.Tid);
 
                     if (ad != null) {
                         addrs.Add(ad.Reciever.PureAddr);
@@ -951,14 +952,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         /// <param name="e"></param>
         private async void tbkWeightBatch_Click(object sender, RoutedEventArgs e) {
             if (_checkedTids.xIsNullOrEmpty()) {
-                MsgBox.xMessage("请至少添加一条订单");
+                MsgBox.Show("请至少添加一条订单");
                 return;
             }
 
             // Computed off the UI thread.
             string weight = await Task.Factory.StartNew(() => CalcMergedWeight(), TaskCreationOptions.LongRunning);
 
-            MsgBox.xMessage(weight, "合并订单总重量");
+            MsgBox.Show(weight, "合并订单总重量");
         }
 
         private async void lkFreePostBatch_Click(object sender, RoutedEventArgs e) {
@@ -966,7 +967,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
 
             try {
                 if (_checkedTids.xIsNullOrEmpty()) {
-                    MsgBox.xMessage("请至少添加一条订单");
+                    MsgBox.Show("请至少添加一条订单");
                     this.tbkFreePostBatch.IsEnabled = true;
                     return;
                 }
@@ -1009,7 +1010,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         /// </summary>
         /// <returns></returns>
         string CalcMergedWeight() {
-            return MultiTradeWeightCaculator.OJAAOAECLPKCKNOBGIIIOMAOIGOBEOAPJKCJ(this._basicTradeData, this._checkedTids, this._desk.SellerMainNick, true);
+            return MultiTradeWeightCaculator.CalcMergedWeight(this._basicTradeData, this._checkedTids, this._desk.SellerMainNick, true);
         }
 
         private void cbBatch_Checked(object sender, RoutedEventArgs e) {
@@ -1056,7 +1057,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
         /// </summary>
         private void MultiMemo_Click(object sender, RoutedEventArgs e) {
             if (_checkedTids.xIsNullOrEmpty()) {
-                MsgBox.xMessage("请至少添加一条订单");
+                MsgBox.Show("请至少添加一条订单");
             }
             else {
                 // 查询交易旗帜备注
@@ -1065,7 +1066,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
                 string sellerMainNick = _desk.SellerMainNick;
 
                 foreach (long tid in _checkedTids) {
-                    AdvanceTradeData tadata = AdvanceTradeDataManager.HMICLAJBEOHILLNNNKBIEHIKJHGGFIFHAAIA(tid);
+                    AdvanceTradeData tadata = AdvanceTradeDataManager.GetExist(tid);
 
                     MemoEntity memo = null;
 
@@ -1078,8 +1079,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
                     }
 
                     ml.Add(memo);
-                    WndTradeMemo.Edit(ml, _desk.Seller, _desk.BuyerMainNick, RightPanelInst); // 可能会导致提醒窗口中的红旗显示不同步，暂时忽略
                 }
+                WndTradeMemo.Edit(ml, _desk.Seller, _desk.BuyerMainNick, RightPanelInst); // 可能会导致提醒窗口中的红旗显示不同步，暂时忽略
             }
         }
 
@@ -1113,8 +1114,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order {
                     if (TopKeyManager.CheckKey(_desk.SellerMainNick, true)) // 确认sessionkey合法后才再清除原先的数据从而触发以后的获取。。
                     {
                         // 批量删除数据库中的数据
-                        var tids = BasicTradeDataManager.AOPHJGALJONKMBJDEDLOKKJHHDEEKHGFNDPN(_desk.SellerMainNick, buyer);
-                        AdvanceTradeDataManager.AOPHJGALJONKMBJDEDLOKKJHHDEEKHGFNDPN(tids);
+                        var tids = BasicTradeDataManager.TryRemove(_desk.SellerMainNick, buyer);
+                        AdvanceTradeDataManager.RemoveDirty(tids);
 
                         // 以下设置可以立刻触发界面重新从数据库读取交易数据并且展示（如果服务器端没有交易数据，则不会重新调用服务器）
                         this._preBuyer = null;

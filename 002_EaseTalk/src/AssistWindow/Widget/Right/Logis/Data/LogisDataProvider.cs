@@ -1,4 +1,5 @@
 using EaseTalk.AssistWindow.Widget.Right.Order.Data;
+using EaseTalk.Common;
 using EaseTalkClientServerShare;
 using ErenLib;
 using ErenLib.Extensions;
@@ -299,7 +300,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         {
             var keys = new List<string>();
 
-            var limitStr = Params.Logis.GetOutofRegions(seller);
+            var limitStr = Params.Logis.GetAlertKeywords(seller);
             var excludes = limitStr.xSplitByComma(System.StringSplitOptions.RemoveEmptyEntries).Create<string>();
             foreach (string key in excludes)
             {
@@ -368,7 +369,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             catch (System.Exception ex)
             {
                 Log.Exception(ex);
-                Common.MsgBox.MyShow(ex.Message);
+                Common.MsgBox.Show(ex.Message);
             }
         }//TbkRecievedAddr_MouseDown 
 
@@ -415,7 +416,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             catch (System.Exception ex)
             {
                 Log.Exception(ex);
-                Common.MsgBox.MyShow(ex.Message);
+                Common.MsgBox.Show(ex.Message);
             }
         }
 
@@ -441,7 +442,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             catch (System.Exception ex)
             {
                 Log.Exception(ex);
-                Common.MsgBox.MyShow(ex.Message);
+                Common.MsgBox.Show(ex.Message);
             }
         }//TbkSendRegion_MouseDown 
 
@@ -509,13 +510,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
                 var tb = sender as TextBlock;
                 var ctl = tb.xFindAncestor<CtlLogis>();
                 string msg = "当前版本暂不支持从易推-千牛一键提取发件地址，因耗费的时间过长。后续版本支持！因此请在淘宝卖家中心-物流中心-物流工具（裹裹）-设置-发货地址管理中添加此地址，然后打开裹裹提取";
-                Common.MsgBox.MyShow(msg, showtwobuttons: false);
+                Common.MsgBox.Show(msg);
                 ctl.Wnd.Desk.NavToBankuai("物流工具");
             }
             catch (System.Exception ex)
             {
                 Log.Exception(ex);
-                Common.MsgBox.MyShow(ex.Message);
+                Common.MsgBox.Show(ex.Message);
             }
         }//TbkSetAddr_MouseDown
 
@@ -548,7 +549,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         //senderMainNick
         static public List<Area3Level> GetSendAddr(string sellerMain)
         {
-            var list = SendAddrHelper.GetSendAddr(sellerMain);
+            var list = SendAddrHelper.GetSendAddr(sellerMain, false);
             if (!list.xIsNullOrEmpty())
             {
                 var defa = GetDefaultSendAddr(sellerMain);
@@ -587,7 +588,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             (Area3Level senda, Area3Level recva, double weightKg, string seller)
         {
             List<PartnerItemForDataGridRow> list = new List<PartnerItemForDataGridRow>();
-            var outofRange = Params.Logis.GetExcludeOutRanges(seller);
+            var outofRange = Params.Logis.IsOnlyShowMyPartner(seller);
             List<PartnerItem> plist = PartnerItemHelper.GetLogisList(senda, recva, seller);
             // When exclusion is on, only the seller's partners remain. Otherwise all are kept and
             // partners are marked with "★".

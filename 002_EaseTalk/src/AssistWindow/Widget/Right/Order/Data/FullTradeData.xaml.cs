@@ -1,13 +1,10 @@
 using EaseTalk.TopApi.TradeNs;
-using EaseTalk.TopApi.TradeRate;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Top.Api.Domain;
-using EaseTalk.TopApi.ItemInfoDown;
 using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
 using ErenLib;
 using ErenLib.Extensions;
-using EaseTalk.KCommon;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Order.Data
 {

@@ -67,6 +67,21 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order.Data {
             return this.Status == "WAIT_SELLER_SEND_GOODS" || this.Status == "WAIT_BUYER_CONFIRM_GOODS";
         }
 
+        /// <summary>
+        /// The refund went through (SUCCESS).
+        /// </summary>
+        public bool IsRefunded() {
+            return _refundStatus == "SUCCESS";
+        }
+
+        /// <summary>
+        /// The buyer asked for a refund that is not withdrawn: any refund code but none, NO_REFUND
+        /// and CLOSED.
+        /// </summary>
+        public bool IsRefundApplied() {
+            return !string.IsNullOrEmpty(_refundStatus) && _refundStatus != "NO_REFUND" && _refundStatus != "CLOSED";
+        }
+
         public long Oid;
         public long SkuId;
         public TopOrder(Top.Api.Domain.Order order) {
