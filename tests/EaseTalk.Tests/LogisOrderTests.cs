@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
+using EaseTalk.Common;
 using TraceHelper = EaseTalk.AssistWindow.Widget.Bottom.LogisHelper;
 using EaseTalk.AssistWindow.Widget.Right.Logis.Data;
 using EaseTalk.AssistWindow.Widget.Right.Order.Data;
@@ -70,6 +74,54 @@ namespace EaseTalk.Tests
             Assert.Contains("您购买的 [纯棉短袖T恤 等2 个宝贝] 已发出", desc);
             Assert.Contains("运单号：STO100200300", desc);
             Assert.Contains("运单号：SF900800700", desc);
+        }
+
+        [Fact]
+        public void TradeWeightCountsItsItemsButTheRefundedOnes()
+        {
+            var seller = "order-" + Guid.NewGuid().ToString("N");
+            GoodsWeightManager.SetWeightKg(seller, 7001, 0.25);
+            var trade = new BasicTradeData(new Top.Api.Domain.Trade
+            {
+                Tid = 9001,
+                Status = "WAIT_SELLER_SEND_GOODS",
+                Orders = new List<Top.Api.Domain.Order>
+                {
+                    new Top.Api.Domain.Order { Oid = 1, NumIid = 7001, Num = 3 },
+                    new Top.Api.Domain.Order { Oid = 2, NumIid = 7002, Num = 1, RefundStatus = "SUCCESS" },
+                    // goods whose info is not loaded add nothing
+                    new Top.Api.Domain.Order { Oid = 3, NumIid = 7003, Num = 1 },
+                }
+            });
+            var goods = new Dictionary<long, GoodsInfo>
+            {
+                [7001] = new GoodsInfo { BasicInfo = new GoodsInfoBasic { NumIid = 7001 } },
+                [7002] = new GoodsInfo { BasicInfo = new GoodsInfoBasic { NumIid = 7002 } },
+            };
+            var full = new FullTradeData(seller, "buyer_amy", trade, null, null, goods);
+            Assert.Equal("750克", full.WeightDesc);
+            // from a kilogram on, one decimal in kilograms
+            GoodsWeightManager.SetWeightKg(seller, 7001, 0.8);
+            Assert.Equal("2.4千克", full.WeightDesc);
+        }
+
+        [Fact]
+        public void LogisticsGridStarsTheFavouriteCarriersOrListsOnlyThem()
+        {
+            var seller = Seller + ":" + Guid.NewGuid().ToString("N");
+            var beijing = new Area3Level("北京市", "北京城区", "东城区");
+            var shanghai = new Area3Level("上海市", "上海城区", "浦东新区");
+            var row = LogisDataProvider.GetLogisList(beijing, shanghai, 2.3, seller).Single();
+            Assert.Equal("申通E物流", row.CompanyName);
+            Assert.Equal("20", row.Fee);
+
+            LogisPartner.UpdateFavoritePartners(new List<string> { "申通E物流" }, seller);
+            Assert.Equal("申通E物流★", LogisDataProvider.GetLogisList(beijing, shanghai, 2.3, seller).Single().CompanyName);
+            // only the favourites: the carrier is listed without its star, and gone once it is no favourite
+            Params.Logis.SetOnlyShowMyPartner(seller, true);
+            Assert.Equal("申通E物流", LogisDataProvider.GetLogisList(beijing, shanghai, 2.3, seller).Single().CompanyName);
+            LogisPartner.UpdateFavoritePartners(new List<string> { "顺丰速运" }, seller);
+            Assert.Empty(LogisDataProvider.GetLogisList(beijing, shanghai, 2.3, seller));
         }
 
         [Fact]
