@@ -14,13 +14,8 @@ using EaseTalk.Common;
 using EaseTalk.Common.Db;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalkClientServerShare.Entity;
-using ErenLib.Wpf.Ctl;
 using ErenLib.Extensions;
 using System.Xml.Linq;
-using ErenLib.Wpf.Windows;
-using SplitButtonWpf;
-using EaseTalk.Common.Http;
-using EaseTalkClientServerShare.Common;
 using Xceed.Wpf.Toolkit;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods
@@ -91,8 +86,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		{
 			var c = new CtlOneKnowledge(a, _desk);
 			c.Tag = a;
-			c.EditRequested+=ctl_EditRequested;
-			c.DelRequested += ctl_DelRequested;
+			c.EvTopMost+=ctl_EditRequested;
+			c.EvDelete += ctl_DelRequested;
 			if (b)
 				lstBody.Children.Insert(0, c);
 			else
@@ -123,7 +118,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 					return;
 				}	
 
-				KnowledgeItemClickCountHelper.OnOneKnowledgeClick(e.Entity.EntityId, ctlFirst.Entity.EntityId);
+				KnowledgeItemClickCountHelper.MarkGoodsClick(e.Entity.EntityId, ctlFirst.Entity.EntityId);
 
 				lstBody.Children.Remove(ctl);
 				lstBody.Children.Insert(0, ctl);
@@ -166,7 +161,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		{
 			if (EaseTalk.Common.QnHelper.Auth.Me(_desk.Seller, "商品知识-新增"))
 			{
-				WndGoodsKnowledgeEditor.Show(_desk.Seller, _numiid, new Action<GoodsKnowledgeEntity>((k) =>
+				WndGoodsKnowledgeEditor.AddNew(_desk.Seller, _numiid, new Action<GoodsKnowledgeEntity>((k) =>
 				{
 					var ctl = AppendKnowledge(k,true);
 					ctl.IsExpanded = true;
