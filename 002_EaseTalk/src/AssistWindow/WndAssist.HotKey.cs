@@ -26,6 +26,7 @@ namespace EaseTalk.AssistWindow
                 case HotKeyHelper.HotOp.Memo: bottom.ctlTradeAndBuyerMemo.tboxMemo.Focus(); break;
                 case HotKeyHelper.HotOp.QinKong: wnd.Desk.Editor.SetText(""); break;
                 case HotKeyHelper.HotOp.ZhiSi: SelectTabOf(wnd.ctlRightPanel.ctlGoods); break;
+                case HotKeyHelper.HotOp.DinDang: SelectTabOf(wnd.ctlRightPanel.ctlTrades); break;
             }
         }
 

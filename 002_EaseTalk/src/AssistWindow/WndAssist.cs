@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using EaseTalk.AssistWindow.Widget;
 using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChromeDebugger.Helper;
+using ErenLib.Wpf.Extensions;
 
 namespace EaseTalk.AssistWindow
 {
@@ -33,6 +36,17 @@ namespace EaseTalk.AssistWindow
             grid.Children.Add(ctlBottomPanel);
             Content = grid;
             ctlRightPanel.Init(this);
+            EventHandler<BuyerChangedEventArgs> onBuyerChanged = (s, e) => DispatcherEx.xInvoke(ShowBuyer);
+            desk.EvBuyerChanged += onBuyerChanged;
+            Closed += (s, e) => desk.EvBuyerChanged -= onBuyerChanged;
+        }
+
+        /// <summary>The memo box follows the desk's buyer.</summary>
+        private void ShowBuyer()
+        {
+            var memo = ctlBottomPanel.ctlTradeAndBuyerMemo;
+            memo.InitMemoBasic();
+            memo.InitBuyerNote(Desk.BuyerMainNick, Desk.Seller);
         }
 
         /// <summary>Opens the assist window of the seller's desk, unless one is open.</summary>

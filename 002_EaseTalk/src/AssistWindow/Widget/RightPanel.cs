@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using EaseTalk.AssistWindow.Widget.Right.Order;
 using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.AssistWindow.Widget.Robot;
 
@@ -24,6 +25,10 @@ namespace EaseTalk.AssistWindow.Widget
             ctlRobot = new CtlRobotQA(wnd.Desk, wnd);
             tabControl.Items.Add(new TabItem { Header = "机器人", Content = ctlRobot });
             tabControl.Items.Add(CreateGoodsTab(wnd));
+            ctlTrades = new CtlTrades(wnd);
+            tabControl.Items.Add(new TabItem { Header = "订单", Content = ctlTrades });
+            tabControl.Items.Add(new TabItem { Header = "物流", Content = ctlLogis });
+            tabControl.SelectionChanged += WakeUpSelectedTab;
             shortcut.cbLocked.Click += (s, e) => shortcut.cbLocked.IsChecked = shortcut.cbLocked.IsChecked == true
                 ? ShortcutLockHelper.TurnLock(wnd.Desk.Seller) : !ShortcutLockHelper.TurnUnLock(wnd.Desk.Seller);
             shortcut.Init(wnd.Desk);
@@ -33,6 +38,7 @@ namespace EaseTalk.AssistWindow.Widget
         /// <summary>Reloads what the panel shows from TOP after the seller's session key changed.</summary>
         public void RefreshAfterUpdateSsk()
         {
+            ctlTrades?.ForceReload();
         }
     }
 }
