@@ -19,8 +19,9 @@ namespace EaseTalk.AssistWindow
 
         internal RightPanel ctlRightPanel = new RightPanel();
 
-        /// <summary>The open assist windows.</summary>
-        public static IEnumerable<WndAssist> Assists => Application.Current?.Windows.OfType<WndAssist>() ?? Enumerable.Empty<WndAssist>();
+        /// <summary>The open assist windows (read on the UI thread, whichever thread asks).</summary>
+        public static IEnumerable<WndAssist> Assists => Application.Current == null ? Enumerable.Empty<WndAssist>()
+            : DispatcherEx.xInvoke(() => Application.Current.Windows.OfType<WndAssist>().ToList());
 
         public WndAssist(ChatDesk desk)
         {
@@ -61,8 +62,8 @@ namespace EaseTalk.AssistWindow
         /// <summary>The active assist window, else the first open one; null when none is open.</summary>
         public static WndAssist GetCurrentInstance()
         {
-            var assists = Application.Current?.Windows.OfType<WndAssist>().ToList();
-            return assists?.FirstOrDefault(w => w.IsActive) ?? assists?.FirstOrDefault();
+            var assists = Assists.ToList();
+            return DispatcherEx.xInvoke(() => assists.FirstOrDefault(w => w.IsActive) ?? assists.FirstOrDefault());
         }
     }
 }
