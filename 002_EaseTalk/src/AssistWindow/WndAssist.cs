@@ -62,8 +62,11 @@ namespace EaseTalk.AssistWindow
         /// <summary>The active assist window, else the first open one; null when none is open.</summary>
         public static WndAssist GetCurrentInstance()
         {
-            var assists = Assists.ToList();
-            return DispatcherEx.xInvoke(() => assists.FirstOrDefault(w => w.IsActive) ?? assists.FirstOrDefault());
+            return DispatcherEx.xInvoke(() =>
+            {
+                var assists = Assists.ToList();
+                return assists.FirstOrDefault(w => w.IsActive) ?? assists.FirstOrDefault();
+            });
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using EaseTalk.AssistWindow.Widget.Right.Order;
-using EaseTalk.AssistWindow.Widget.Right.ShortCut;
 using EaseTalk.AssistWindow.Widget.Robot;
 
 namespace EaseTalk.AssistWindow.Widget
@@ -29,8 +28,6 @@ namespace EaseTalk.AssistWindow.Widget
             tabControl.Items.Add(new TabItem { Header = "订单", Content = ctlTrades });
             tabControl.Items.Add(new TabItem { Header = "物流", Content = ctlLogis });
             tabControl.SelectionChanged += WakeUpSelectedTab;
-            shortcut.cbLocked.Click += (s, e) => shortcut.cbLocked.IsChecked = shortcut.cbLocked.IsChecked == true
-                ? ShortcutLockHelper.TurnLock(wnd.Desk.Seller) : !ShortcutLockHelper.TurnUnLock(wnd.Desk.Seller);
             shortcut.Init(wnd.Desk);
             tabControl.Items.Add(new TabItem { Header = "快捷短语", Content = shortcut });
         }

@@ -19,9 +19,9 @@ namespace EaseTalk.AssistWindow.Widget.Robot
     /// The assist window's robot tab: for the buyer's questions since the seller last spoke, the
     /// answers of the V1 rules (RobotRuleExactFinder) and of the V2 rules and learned answers
     /// (AnswerFinderV2), read from the desk's chat record (the chat-record page or the OCR/copy
-    /// reading, as the fetch method is set), each with links to put it into the input box, send it, and edit its rule;
-    /// a question no rule answers gets links to create a rule or set a robot answer. The rule
-    /// managers open from its buttons.
+    /// reading, as the fetch method is set), each with links to put it into the input box, send it,
+    /// and edit its rule; a question no rule answers gets links to create a rule or set a robot
+    /// answer. The rule managers open from its buttons.
     /// </summary>
     public class CtlRobotQA : UserControl
     {
@@ -55,17 +55,22 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             panel.Children.Add(_tbAlert);
             panel.Children.Add(_tvAnswers);
             Content = panel;
+            // The desk outlives the window: the handler goes when the window closes.
             var chrome = Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText ? _desk.ChromeChatRecord : null;
             if (chrome != null)
             {
-                chrome.EvChatRecordChanged += (s, e) => DispatcherEx.xInvoke(() =>
+                EventHandler<ChatRecordEventArgs> onChanged = (s, e) => DispatcherEx.xInvoke(() =>
                     ShowAnswers(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore()));
+                chrome.EvChatRecordChanged += onChanged;
+                owner.Closed += (s, e) => chrome.EvChatRecordChanged -= onChanged;
             }
             else
             {
                 var record = _desk.ChatRecord;
-                record.EvChatRecordChanged += (s, e) => DispatcherEx.xInvoke(() =>
+                EventHandler<ChatRecordEventArgs> onChanged = (s, e) => DispatcherEx.xInvoke(() =>
                     ShowAnswers(record.Dialog, record.GetContextNumiidsWithScore(), record.GetContextCatalogIdsWithScore()));
+                record.EvChatRecordChanged += onChanged;
+                owner.Closed += (s, e) => record.EvChatRecordChanged -= onChanged;
             }
         }
 
@@ -81,7 +86,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
         }
 
         /// <summary>The buyer's statements after the last one of the seller's side.</summary>
-        public static List<Statement> GetUnansweredQuestions(Dialog dialog)
+        private static List<Statement> GetUnansweredQuestions(Dialog dialog)
         {
             var stms = dialog?.Statements ?? new List<Statement>();
             int i = stms.FindLastIndex(x => x.SpeakerRole == Statement.Role.Seller);

@@ -29,6 +29,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             Content = panel;
             _tvTeam.EvDoubleClickLeafNode += (s, e) => UseShortcut(_tvTeam);
             _tvMine.EvDoubleClickLeafNode += (s, e) => UseShortcut(_tvMine);
+            cbLocked.Click += (s, e) => cbLocked.IsChecked = cbLocked.IsChecked == true
+                ? ShortcutLockHelper.TurnLock(_desk.Seller) : !ShortcutLockHelper.TurnUnLock(_desk.Seller);
         }
 
         /// <summary>Shows the phrases of the desk's seller.</summary>
