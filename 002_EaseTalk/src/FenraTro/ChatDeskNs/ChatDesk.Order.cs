@@ -24,7 +24,8 @@ namespace EaseTalk.FenraTro.ChatDeskNs
 
         /// <summary>
         /// Raised (on a pool thread) when the desk's current buyer changes. The buyer is read from
-        /// the chat window every 500 ms from the first listener on.
+        /// the chat window every 500 ms from the first listener on; so is the input box, whose
+        /// typed commands then run.
         /// </summary>
         public event EventHandler<BuyerChangedEventArgs> EvBuyerChanged
         {
@@ -36,7 +37,11 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                     if (_buyerWatcher == null)
                     {
                         _watchedBuyer = Buyer;
-                        _buyerWatcher = new NoReEnterTimer(WatchBuyer, 500, 500);
+                        _buyerWatcher = new NoReEnterTimer(() =>
+                        {
+                            WatchBuyer();
+                            Editor.WatchCommand();
+                        }, 500, 500);
                     }
                 }
             }

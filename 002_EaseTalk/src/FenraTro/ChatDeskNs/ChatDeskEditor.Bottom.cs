@@ -1,5 +1,3 @@
-using ErenLib;
-
 namespace EaseTalk.FenraTro.ChatDeskNs
 {
     public partial class ChatDeskEditor
@@ -8,13 +6,12 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         public string LastSearhLinkKeyword { get; set; }
 
         /// <summary>
-        /// The plain text in the input box (with the quoted message when withReference). Reading the
-        /// input box is the host's part, which is not rebuilt here, so it is empty.
+        /// The plain text in the input box, read from its window as the desk's automator finds it;
+        /// "" when the box is not found. That text holds no quoted message, whatever withReference.
         /// </summary>
         public string GetPureText(bool withReference)
         {
-            Log.Info("ChatDeskEditor.GetPureText for " + _desk.Seller + " (reference " + withReference + ")");
-            return "";
+            return _desk.Automator?.GetInputText() ?? "";
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using EaseTalk.FenraTro.ChatDeskNs.InputSuggestion;
 using ErenLib;
+using ErenLib.Wpf.Extensions;
 
 namespace EaseTalk.FenraTro.ChatDeskNs
 {
@@ -9,6 +12,31 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     /// </summary>
     public partial class ChatDeskEditor
     {
+        /// <summary>The input box's last line as it was last read.</summary>
+        private string _watchedLine;
+
+        /// <summary>
+        /// Reads the input box (on the desk's timer) and runs, on the UI thread, the command typed on
+        /// its last line when that line has changed.
+        /// </summary>
+        internal void WatchCommand()
+        {
+            var cmd = ReadCommand(GetPureText(false));
+            if (cmd != null) DispatcherEx.xInvoke(() => EditorCommand.Excute(_desk, cmd));
+        }
+
+        /// <summary>
+        /// The command (",code" puts in, ".code" sends) on the last line of the input box's text;
+        /// null when that line is as it was last read or holds no command.
+        /// </summary>
+        internal EditorCommand ReadCommand(string text)
+        {
+            var line = text.Split('\n').Last().TrimEnd('\r');
+            if (line == _watchedLine) return null;
+            _watchedLine = line;
+            return EditorCommand.Parse(line);
+        }
+
         /// <summary>Replaces the input box's text with content and sends it to the current buyer. onDone runs after.</summary>
         public void SendContent(string content, Action onDone)
         {

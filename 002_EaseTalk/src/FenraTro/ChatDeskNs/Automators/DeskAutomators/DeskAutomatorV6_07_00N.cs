@@ -20,6 +20,9 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
         /// <summary>The buyer's picture and name panel, by the chat panel path or else its alternative.</summary>
         protected CachedHwnd BuyerPicHwnd { get; }
 
+        /// <summary>The input rich edit of the reply box, below the input panel or else below the chat input panel.</summary>
+        public CachedHwnd InputHwnd { get; }
+
         /// <param name="startupExePath">The chat client's exe, whose version chose this automator.</param>
         public DeskAutomatorV6_07_00N(HwndInfo desk, string startupExePath, ChatDesk owner)
         {
@@ -27,6 +30,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
             _desk = owner;
             ChatRecordChromeHwnd = new CachedHwnd(() => FindInDesk(GetChatWebClue(), GetChatWebClueAlt()));
             BuyerPicHwnd = new CachedHwnd(() => FindInDesk(GetChatPanelClue(), GetChatPanelClueAlt()));
+            InputHwnd = new CachedHwnd(() => FindInDesk(EHLLIJJDKMJHNAHCKMILKNDOHKLACDAKLDNL(), MOHJHJIBKBCNKFJIOMIICJHIEFGLJILAOMFE()));
         }
 
         /// <summary>The window at the end of the path below the desk, else at the end of the alternative path; 0 when neither is there.</summary>
@@ -57,6 +61,14 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
             if (hwnd == 0) return null;
             var name = GetBuyerName(new HwndInfo(hwnd, "buyer name of " + _deskHwnd.Description), out bool valid);
             return valid ? name : null;
+        }
+
+        /// <summary>The text in the reply box, the text of its input window; null when that window is not found.</summary>
+        public string GetInputText()
+        {
+            int hwnd = InputHwnd.CachedMaybe;
+            if (hwnd == 0) return null;
+            return GetText(new HwndInfo(hwnd, "input of " + _deskHwnd.Description), out string text) ? text : null;
         }
 
         /// <summary>The buyer's name panel, as the version reads it.</summary>
