@@ -1,4 +1,8 @@
 using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.FenraTro.ChatDeskNs.InputSuggestion;
 using Xunit;
@@ -28,6 +32,45 @@ namespace EaseTalk.Tests
             Assert.Equal("put zb", Show(editor.ReadCommand("你好,a\r\n,zb")));
             Assert.Equal("none", Show(editor.ReadCommand("你好,a\r\n,zb")));
             Assert.Equal("send sd1", Show(editor.ReadCommand("你好,a\r\n.sd1")));
+        }
+
+        /// <summary>
+        /// 查单 opens its page in the chat client's workbench (a logged host action) when its lookup
+        /// mode says so, else in the browser.
+        /// </summary>
+        [Fact]
+        public void LookupModePicksWorkbenchOrBrowser()
+        {
+            var desk = NewDesk();
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+            var saved = Params.ChaDang.UseQnWorkbench;
+            Trace.Listeners.Add(listener);
+            try
+            {
+                Params.ChaDang.UseQnWorkbench = true;
+                desk.GoToChaGPCont("about:blank#qn");
+                Params.ChaDang.UseQnWorkbench = false;
+                try
+                {
+                    desk.GoToChaGPCont("about:blank#browser");
+                }
+                catch (Win32Exception)
+                {
+                    // No browser on this machine.
+                }
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                Params.ChaDang.UseQnWorkbench = saved;
+            }
+            var text = log.ToString();
+
+            Assert.Contains("GoToChaGPCont in the workbench for " + desk.Seller + ": about:blank#qn", text);
+            Assert.Contains("OpenUrl for " + desk.Seller + ": about:blank#browser", text);
+            Assert.DoesNotContain("OpenUrl for " + desk.Seller + ": about:blank#qn", text);
+            Assert.DoesNotContain("workbench for " + desk.Seller + ": about:blank#browser", text);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using EaseTalk.Common;
 using ErenLib;
 using ErenLib.Misc;
 using EaseTalk.FenraTro.ChromeDebugger.Helper;
@@ -13,7 +14,25 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// </summary>
         public void OpenUrl(string url)
         {
+            Log.Info("ChatDesk.OpenUrl for " + Seller + ": " + url);
             Util.Nav(url);
+        }
+
+        /// <summary>
+        /// Opens the order lookup page (查单) for the buyer: in the chat client's workbench when the
+        /// lookup mode (Params.ChaDang.UseQnWorkbench) says so, else in the browser. The workbench is
+        /// the host's part, which is not rebuilt here, so opening the page there is only logged.
+        /// </summary>
+        public void GoToChaGPCont(string url)
+        {
+            if (Params.ChaDang.UseQnWorkbench)
+            {
+                Log.Info("ChatDesk.GoToChaGPCont in the workbench for " + Seller + ": " + url);
+            }
+            else
+            {
+                OpenUrl(url);
+            }
         }
 
         private EventHandler<BuyerChangedEventArgs> _evBuyerChanged;

@@ -51,7 +51,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
         private void Lanlan(string url)
         {
             // The nick is passed through GetTaobaoUrlString rather than appended as is.
-            Desk.OpenUrl(url + EaseTalkClientServerShare.TbNickHelper.Escape.GetTaobaoUrlString(Desk.BuyerMainNick));
+            Desk.GoToChaGPCont(url + EaseTalkClientServerShare.TbNickHelper.Escape.GetTaobaoUrlString(Desk.BuyerMainNick));
         }
 
         ChatDesk _deskDontUse;
