@@ -2,9 +2,12 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.FenraTro.ChatDeskNs.InputSuggestion;
+using EaseTalk.QnOcr;
+using ErenLib.Db.Sqlite;
 using Xunit;
 
 namespace EaseTalk.Tests
@@ -71,6 +74,35 @@ namespace EaseTalk.Tests
             Assert.Contains("OpenUrl for " + desk.Seller + ": about:blank#browser", text);
             Assert.DoesNotContain("OpenUrl for " + desk.Seller + ": about:blank#qn", text);
             Assert.DoesNotContain("workbench for " + desk.Seller + ": about:blank#browser", text);
+        }
+
+        /// <summary>
+        /// The fetch method chosen on the AI接待 page is kept across a start, and the OCR reading
+        /// follows it: its start-up alert is for the OCR method only.
+        /// </summary>
+        [Fact]
+        public void ChosenFetchMethodIsWhatTheOcrReadingReads()
+        {
+            var saved = Params.Robot.ChatRecordFetchMethod;
+            var dict = typeof(PersistentParams).GetField("_dict", BindingFlags.NonPublic | BindingFlags.Static);
+            var state = typeof(QnChatOcrManager).GetField("_ocrInitStateNoUse", BindingFlags.NonPublic | BindingFlags.Static);
+            var savedState = state.GetValue(null);
+            state.SetValue(null, Enum.Parse(state.FieldType, "Initing"));
+            try
+            {
+                Params.Robot.ChatRecordFetchMethod = Params.ChatRecordFetchMethodEnum.Copy;
+                dict.SetValue(null, null);
+
+                Assert.Equal(Params.ChatRecordFetchMethodEnum.Copy, Params.Robot.ChatRecordFetchMethod);
+                Assert.Null(QnChatOcrManager.GetInitTip());
+                Params.Robot.ChatRecordFetchMethod = Params.ChatRecordFetchMethodEnum.Ocr;
+                Assert.NotNull(QnChatOcrManager.GetInitTip());
+            }
+            finally
+            {
+                state.SetValue(null, savedState);
+                Params.Robot.ChatRecordFetchMethod = saved;
+            }
         }
     }
 }

@@ -15,6 +15,7 @@ namespace EaseTalk.Options
         Coupon,
         ShopDataShare,
         HotKey,
-        BuyerNote
+        BuyerNote,
+        Robot
     }
 }

@@ -29,6 +29,7 @@ namespace EaseTalk.Options
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Coupon, "优惠券", s => new CtlCouponOptions(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.ShopDataShare, "店铺数据共享", s => new CtlShopDataShareSetting(s)),
             Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.HotKey, "快捷键", s => new CtlHotKeyOptions(s)),
+            Tuple.Create<OptionEnum, string, Func<string, IOptions>>(OptionEnum.Robot, "AI接待", s => new CtlRobotOptions(s)),
         };
 
         /// <summary>The pages opened so far, each made once.</summary>
