@@ -1,26 +1,26 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows;
+using System.Windows.Media;
 using EaseTalk.AssistWindow;
+using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChatDeskNs.Automators;
 using ErenLib;
 
 namespace EaseTalk.QnOcr
 {
     /// <summary>
-    /// Watches the chat client (Qianniu, process AliWorkbench): every second its top-level
-    /// windows are listed. A seller window is one with a text (the seller's nick) and, below it, a
-    /// StandardWindow holding the "LazyLoadTab" StandardWindow, as the account finders check. Each
-    /// seller window seen gets its assist window (WndAssist).
+    /// Watches the chat client (Qianniu): every second the logged-in sellers are taken from the
+    /// account finder that ChatDesk uses (personal chat windows and the sellers of the enterprise
+    /// window). Each seller found has its assist window (WndAssist) beside its chat window; the
+    /// assist window goes when the seller's chat window is gone.
     /// </summary>
     static class DeskScanner
     {
-        private const string QnProcessName = "AliWorkbench";
         private const int ScanIntervalMs = 1000;
 
         private static Timer _timer;
@@ -60,59 +60,40 @@ namespace EaseTalk.QnOcr
 
         private static void Scan()
         {
-            var pids = new HashSet<uint>(Process.GetProcessesByName(QnProcessName).Select(p => (uint)p.Id));
-            if (pids.Count == 0) return;
-            EnumWindows((hwnd, lParam) =>
+            // The sellers as ChatDesk finds them, each with the place of its desk's top window.
+            var deskRects = new Dictionary<string, Rectangle>();
+            foreach (var nick in QnAccountFinderFactory.Finder.GetLoginedSellers().Keys)
             {
-                GetWindowThreadProcessId(hwnd, out uint pid);
-                if (pids.Contains(pid) && IsWindowVisible(hwnd))
+                deskRects[nick] = ChatDesk.Get(nick).RootRect;
+                _sellerSeenTimes[nick] = DateTime.Now;
+            }
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() => ShowAssists(deskRects)));
+        }
+
+        /// <summary>
+        /// On the UI thread: each seller found has its assist window (opened again when it was
+        /// closed), at the right edge of the desk's window, kept inside the work area; the
+        /// assist window of a seller not found any more is closed.
+        /// </summary>
+        private static void ShowAssists(Dictionary<string, Rectangle> deskRects)
+        {
+            foreach (var wnd in WndAssist.Assists.Where(w => !deskRects.ContainsKey(w.Desk.Seller)))
+            {
+                wnd.Close();
+            }
+            foreach (var kv in deskRects)
+            {
+                WndAssist.OpenForSeller(kv.Key);
+                var wnd = WndAssist.GetBySeller(kv.Key);
+                if (wnd != null && !kv.Value.IsEmpty)
                 {
-                    var nick = GetText(hwnd).Trim();
-                    if (nick.Length > 0 && IsSellerWindow(hwnd))
-                    {
-                        // A seller window seen for the first time gets its assist window.
-                        if (!_sellerSeenTimes.ContainsKey(nick))
-                        {
-                            Application.Current?.Dispatcher.BeginInvoke(new Action(() => WndAssist.OpenForSeller(nick)));
-                        }
-                        _sellerSeenTimes[nick] = DateTime.Now;
-                    }
+                    // The desk's place is in screen pixels, the window's in device-independent units.
+                    var toWpf = PresentationSource.FromVisual(wnd)?.CompositionTarget.TransformFromDevice ?? Matrix.Identity;
+                    var edge = toWpf.Transform(new System.Windows.Point(kv.Value.Right, kv.Value.Top));
+                    wnd.Left = Math.Min(edge.X, SystemParameters.WorkArea.Right - wnd.Width);
+                    wnd.Top = edge.Y;
                 }
-                return true;
-            }, IntPtr.Zero);
+            }
         }
-
-        private static bool IsSellerWindow(IntPtr hwnd)
-        {
-            var sw = FindWindowEx(hwnd, IntPtr.Zero, "StandardWindow", null);
-            return sw != IntPtr.Zero && FindWindowEx(sw, IntPtr.Zero, "StandardWindow", "LazyLoadTab") != IntPtr.Zero;
-        }
-
-        private static string GetText(IntPtr hwnd)
-        {
-            var sb = new StringBuilder(GetWindowTextLength(hwnd) + 1);
-            GetWindowText(hwnd, sb, sb.Capacity);
-            return sb.ToString();
-        }
-
-        private delegate bool EnumWindowsProc(IntPtr hwnd, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(EnumWindowsProc lpEnumFunc, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
-
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
     }
 }
