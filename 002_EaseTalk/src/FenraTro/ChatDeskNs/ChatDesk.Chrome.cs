@@ -6,11 +6,28 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     {
         private ChatRecordFromChrome _chromeChatRecord;
 
+        private ChatRecordChromeWraper _chromeWraper;
+
         /// <summary>
         /// The desk's chat record read from the chat client's chat-record page (the fetch method
-        /// ToWndText), made on first use; null while the seller's window is not found.
+        /// ToWndText). While the page is not connected it is made again on each use, so a page that
+        /// appears later is read; null while the seller's window is not found.
         /// </summary>
-        public ChatRecordFromChrome ChromeChatRecord => _chromeChatRecord
-            ?? (Automator == null ? null : _chromeChatRecord = new ChatRecordFromChrome(new ChatRecordChromeWraper(this), Seller));
+        public ChatRecordFromChrome ChromeChatRecord
+        {
+            get
+            {
+                lock (this)
+                {
+                    if ((_chromeWraper == null || !_chromeWraper.IsChromeOk) && Automator != null)
+                    {
+                        _chromeWraper?.Dispose();
+                        _chromeWraper = new ChatRecordChromeWraper(this);
+                        _chromeChatRecord = new ChatRecordFromChrome(_chromeWraper, Seller);
+                    }
+                    return _chromeChatRecord;
+                }
+            }
+        }
     }
 }

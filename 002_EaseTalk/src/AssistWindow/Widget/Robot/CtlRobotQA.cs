@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
+using EaseTalk.FenraTro.ChromeDebugger.Helper;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Robot.Rule;
 using EaseTalk.Robot.Rule.Finder;
@@ -56,13 +57,28 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             panel.Children.Add(_tvAnswers);
             Content = panel;
             // The desk outlives the window: the handler goes when the window closes.
-            var chrome = Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText ? _desk.ChromeChatRecord : null;
-            if (chrome != null)
+            if (Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText)
             {
+                // The desk makes its record again while the chat-record page is not connected: on
+                // each buyer change the handler moves to the record the desk has now.
+                ChatRecordFromChrome chrome = null;
                 EventHandler<ChatRecordEventArgs> onChanged = (s, e) => DispatcherEx.xInvoke(() =>
                     ShowAnswers(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore()));
-                chrome.EvChatRecordChanged += onChanged;
-                owner.Closed += (s, e) => chrome.EvChatRecordChanged -= onChanged;
+                EventHandler<BuyerChangedEventArgs> follow = (s, e) =>
+                {
+                    var now = _desk.ChromeChatRecord;
+                    if (now == chrome) return;
+                    if (chrome != null) chrome.EvChatRecordChanged -= onChanged;
+                    chrome = now;
+                    if (chrome != null) chrome.EvChatRecordChanged += onChanged;
+                };
+                follow(null, null);
+                _desk.EvBuyerChanged += follow;
+                owner.Closed += (s, e) =>
+                {
+                    _desk.EvBuyerChanged -= follow;
+                    if (chrome != null) chrome.EvChatRecordChanged -= onChanged;
+                };
             }
             else
             {
