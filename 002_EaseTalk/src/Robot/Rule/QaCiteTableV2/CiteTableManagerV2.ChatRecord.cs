@@ -17,12 +17,14 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         }
 
         /// <summary>
-        /// One QasV2 for each question/answer pair the store holds for the account's sellers; pairs
-        /// without a question or an answer line are left out.
+        /// One QasV2 for each question the store holds pairs of for the account's sellers, the
+        /// answers of the pairs asking it merged in (as SmartAnswerHelper.AddLocalQa does: the same
+        /// answer counts one more use); pairs without a question or an answer line are left out.
         /// </summary>
         public static List<QasV2> ConvertChatRecToQasV2(string dbAccount)
         {
             var list = new List<QasV2>();
+            var byKey = new Dictionary<string, QasV2>();
             foreach (var seller in ChatRecordManager.GetSellers().Where(s => AccountHelper.GetDbAccount(s) == dbAccount))
             {
                 foreach (var dialog in ChatRecordManager.GetDialogs(seller, null))
@@ -30,7 +32,17 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
                     foreach (var pair in dialog.QuestionAnswerPairs)
                     {
                         var qa = ToQasV2(pair);
-                        if (qa != null) list.Add(qa);
+                        if (qa == null) continue;
+                        var key = qa.GetQasKey();
+                        if (byKey.TryGetValue(key, out var old))
+                        {
+                            old.MergeAnswers(qa.Answers[0], true);
+                        }
+                        else
+                        {
+                            byKey[key] = qa;
+                            list.Add(qa);
+                        }
                     }
                 }
             }
