@@ -87,6 +87,14 @@ namespace EaseTalk.RobotV2
             }
         }
 
+        private void ShareMenu_Click(object sender, RoutedEventArgs e)
+        {
+            if (AuthRuleEditMenu())
+            {
+                this.tvRule.Sharewithrules(null);
+            }
+        }
+
         private void tvRule_EvDoubleClickLeafNode(object sender, MouseButtonEventArgs e)
         {
             // A double-click opens the editor under the same permission check as the edit menu.

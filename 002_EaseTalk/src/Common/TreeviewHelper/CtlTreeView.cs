@@ -323,6 +323,14 @@ namespace EaseTalk.Common.TreeviewHelper
             return node;
         }
 
+        /// <summary>Shares the node of the item (null: the selected one) with other shops through the controller's dialog.</summary>
+        public void Sharewithrules(TreeViewItem item)
+        {
+            var node = GetBoundDataCtx(item ?? SelectedItem) as EaseTalkTreeNode;
+            if (node == null || !CanEdit()) return;
+            _controller.OnSharewithrules(node, Window.GetWindow(this), null);
+        }
+
         private EaseTalkTreeNode _clipNode;
         private bool _clipIsCut;
 
