@@ -116,7 +116,10 @@ namespace EaseTalk.AssistWindow.Widget.Robot
                         node.Items.Add(CreateAnswerItem(answer, LinkCreator.Create(m.Rule, this)));
                     }
                 }
-                foreach (var full in (v2?.FullMatchs).xSafeForEach())
+                // A line that is the whole question has its fully matched rules among the smart answers
+                // (with their edit links) already.
+                var whole = EaseTalkClientServerShare.Entity.RobotRuleEntityV2.NormalizeQuestionString(q);
+                foreach (var full in (v2?.FullMatchs).xSafeForEach().Where(f => f.Question != whole))
                 {
                     node.Items.Add(CreateAnswerItem(full.Awi.Answer, null));
                 }
