@@ -32,7 +32,7 @@ namespace ErenLib.Wpf.InteliSense
             _list.MouseDoubleClick += (s, e) => SelectCurrent();
             _list.SelectionChanged += (s, e) =>
             {
-                if (_list.SelectedItem is InteliSenseData d) RaiseEvent(new RoutedPropertyChangedEventArgs<InteliSenseData>(null, d, EvItemFocusedEvent));
+                if (Current is InteliSenseData d) RaiseEvent(new RoutedPropertyChangedEventArgs<InteliSenseData>(null, d, EvItemFocusedEvent));
             };
             _rtb.PreviewKeyDown += Rtb_PreviewKeyDown;
             _rtb.LostKeyboardFocus += (s, e) => Hide();
