@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using EaseTalk.AssistWindow;
+using EaseTalk.Common.Db;
 using EaseTalk.FenraTro.ChatDeskNs;
 using EaseTalk.FenraTro.ChatDeskNs.Automators;
 using ErenLib;
@@ -62,11 +63,16 @@ namespace EaseTalk.QnOcr
         {
             // The sellers as ChatDesk finds them, each with the place of its desk's top window.
             var deskRects = new Dictionary<string, Rectangle>();
+            var anyNew = false;
             foreach (var nick in QnAccountFinderFactory.Finder.GetLoginedSellers().Keys)
             {
                 deskRects[nick] = ChatDesk.Get(nick).RootRect;
+                anyNew |= !_sellerSeenTimes.ContainsKey(nick);
                 _sellerSeenTimes[nick] = DateTime.Now;
             }
+            // A seller seen for the first time: a sync logs the new set of sellers in and brings
+            // their data down.
+            if (anyNew) DbSyner.Start(true);
             Application.Current?.Dispatcher.BeginInvoke(new Action(() => ShowAssists(deskRects)));
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EaseTalk.Common.Account;
+using EaseTalk.ControllerNs;
 using EaseTalk.Net.Api;
 using EaseTalk.Net.Core;
 using EaseTalkClientServerShare;
@@ -26,6 +27,8 @@ namespace EaseTalk.Common.Db
 
         private static readonly object _synobj = new object();
         private static NoReEnterTimer _timer;
+        private static readonly object _loginSynobj = new object();
+        private static HashSet<string> _loggedInSellers = new HashSet<string>();
 
         /// <summary>While false no sync runs (set false while local data is being repaired).</summary>
         public static bool IsSynReady { get; set; }
@@ -83,16 +86,49 @@ namespace EaseTalk.Common.Db
         public static bool Sync(bool needCheck = true)
         {
             if (!IsSynReady) return false;
+            var sellers = QnHelper.Detected.AllDetectedAccounts();
+            LoginIfSellersChanged(sellers);
             bool ok;
             int downCount = 0;
             lock (_synobj)
             {
-                ok = SyncAllAccounts(AccountHelper.GetAllDbAccount(), ref downCount);
+                ok = SyncAllAccounts(AccountsOf(sellers), ref downCount);
             }
             if (downCount > 0) DbSyncInvoked?.Invoke(null, EventArgs.Empty);
             SynFinished?.Invoke(null, new SynFinishedEventArgs { IsOk = ok, DownloadCount = downCount, Error = ok ? null : "数据同步失败" });
             if (ok && needCheck) SynStateChecker.SynCheckService_Init();
             return ok;
+        }
+
+        /// <summary>
+        /// The accounts a sync covers: those the local store holds records for, and the public and
+        /// private accounts of the sellers detected (a new install holds none of theirs yet).
+        /// </summary>
+        private static HashSet<string> AccountsOf(string[] sellers)
+        {
+            var accounts = AccountHelper.GetAllDbAccount();
+            foreach (var seller in sellers)
+            {
+                accounts.Add(AccountHelper.GetPublicDbAccount(seller));
+                accounts.Add(AccountHelper.GetPrivateDbAccount(seller));
+            }
+            return accounts;
+        }
+
+        /// <summary>
+        /// Logs the detected sellers in when their set changed since the last good login, and hands
+        /// the download on (DoOnce). Runs outside the sync lock, as the download syncs again.
+        /// </summary>
+        private static void LoginIfSellersChanged(string[] sellers)
+        {
+            LoginDownloadEntity down;
+            lock (_loginSynobj)
+            {
+                if (sellers.Length == 0 || _loggedInSellers.SetEquals(sellers)) return;
+                if (!LoginApi.Login(sellers.ToList(), out down)) return;
+                _loggedInSellers = new HashSet<string>(sellers);
+            }
+            DoOnce.InitOnDownload(down);
         }
 
         private static bool SyncAllAccounts(HashSet<string> dbAccounts, ref int downCount)
