@@ -129,7 +129,7 @@ namespace Servers
         /// </summary>
         private ModifyPubDbAccountDownloadEntity ModifyPubDbAccount(ModifyPubDbAccountUploadEntity up)
         {
-            foreach (var nick in (up.TbMainNicks ?? new string[0]).Concat(up.OtherMainNicks ?? new string[0]))
+            foreach (var nick in up.TbMainNicks ?? new string[0])
             {
                 _state.PubDbAccountOfShop[nick] = up.PubDbAccount;
             }

@@ -1,4 +1,5 @@
 using EaseTalk.Common;
+using EaseTalk.Common.Account;
 using EaseTalk.Net.Core;
 using EaseTalkClientServerShare;
 using EaseTalkClientServerShare.Entity;
@@ -18,6 +19,11 @@ namespace EaseTalk.Net.Api
             if (st.IsOk() && st.Data.IsOk)
             {
                 DbHelper.ProcSynJsons(st.Data.SynJsons);
+                // The shops sent now use the shared account, as the server has them.
+                foreach (var nick in upent.TbMainNicks ?? new string[0])
+                {
+                    AccountHelper.SetPubDbAccount(nick, upent.PubDbAccount);
+                }
             }
             else
             {
