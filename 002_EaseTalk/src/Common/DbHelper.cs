@@ -223,6 +223,9 @@ namespace EaseTalk.Common
                 {
                     // Downloaded records keep their own ModifyTick.
                     SaveRecordsNoModify(list);
+                    // V2 rules that arrive answer at once.
+                    var rules = list.OfType<RobotRuleEntityV2>().ToList();
+                    if (rules.Count > 0) Robot.Rule.QaCiteTableV2.CiteTableManagerV2.UpdateRuleFromSyn(rules);
                 }
             }
         }

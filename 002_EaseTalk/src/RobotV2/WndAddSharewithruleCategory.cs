@@ -51,6 +51,8 @@ namespace EaseTalk.RobotV2
             var from = new TreeDbAccessor(typeof(RobotRuleCatalogEntityV2), typeof(RobotRuleEntityV2), _dbAccount);
             var to = new TreeDbAccessor(typeof(RobotRuleCatalogEntityV2), typeof(RobotRuleEntityV2), target);
             CopyUnder(from, from.ReadNodeFromDbByEntityId(_nodeId), to, to.Root.EntityId);
+            // The shop's answers read its rules again, the copies with them.
+            Robot.Rule.QaCiteTableV2.CiteTableManagerV2.ReInitRuleByDbAccount(target);
             MsgBox.Info("已共享到：" + target);
             Close();
         }

@@ -373,6 +373,8 @@ namespace EaseTalk.Common.TreeviewHelper
                 node.UpdateModifyTick();
             }
             _controller.DbAccessor.HandleNodeAppendAddRm(node, parent.EntityId);
+            // A V2 rule pasted answers at once.
+            if (node is RobotRuleEntityV2 rule) Robot.Rule.QaCiteTableV2.CiteTableManagerV2.UpdateRuleFromSyn(new List<RobotRuleEntityV2> { rule });
             LoadTree();
         }
         #endregion
