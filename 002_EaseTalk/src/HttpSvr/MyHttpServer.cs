@@ -23,8 +23,8 @@ namespace EaseTalk.HttpSvr
 
             public static int Port = 30082;
 
-            /// <summary>Folder the file requests are served from.</summary>
-            public static string RootDir = PathEx.StartUpPathOfExe;
+            /// <summary>Folder the file requests are served from: its own, under the data folder, holding nothing else.</summary>
+            public static string RootDir = PathEx.GetSubDirOfData("HttpRoot");
 
             /// <summary>Local file of a request URL, kept inside RootDir.</summary>
             public static string NKMFECIPKEHIEBKLHKPECMFHMJOCDBPNLFFL(Uri u)
