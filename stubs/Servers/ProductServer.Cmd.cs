@@ -24,6 +24,9 @@ namespace Servers
 
         private const int RsaBlockBytes = 128;
 
+        /// <summary>Whether a shop's TOP session key (ssk) is held, by main nick (the TOP gateway's sessions).</summary>
+        public Func<string, bool> HoldsSsk { get; set; }
+
         private string Cmd(HttpListenerContext ctx, string[] args)
         {
             var a = (args ?? new string[0]).ToList();
@@ -98,7 +101,7 @@ namespace Servers
                 case CmdNameEnum.XGetShortcutLockLog:
                     return Reply(string.Join(Environment.NewLine, GetLock(Arg(p, 0)).Log));
                 case CmdNameEnum.XSskExists:
-                    return Reply("false");
+                    return Reply(HoldsSsk != null && HoldsSsk(Arg(p, 0)) ? "true" : "false");
                 default:
                     return Error("unknown command " + name);
             }

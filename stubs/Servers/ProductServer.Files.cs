@@ -1,7 +1,8 @@
 // The file transfer of the product server stand-in: tf/uploadfile2.ashx (multipart upload,
 // download) and "?api=DownloadKnowledge" (delete). The TransferFileParamsEntity travels in one
 // query value, serialized with its type name and base64-encoded; files are kept under
-// files/{FileType}/ in the data dir. An empty reply body means success.
+// files/{FileType}/ in the data dir. An empty reply body means success. /download/{name} serves
+// the files put in download/ of the data dir.
 using System;
 using System.IO;
 using System.Linq;
@@ -77,6 +78,22 @@ namespace Servers
                     SaveState();
                 }
             }
+        }
+
+        /// <summary>/download/{name}: the file of that name in download/ of the data dir (the client's DownloadRoot).</summary>
+        private void HandleDownload(HttpListenerContext ctx)
+        {
+            var name = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.Substring("/download/".Length));
+            var path = Path.Combine(_dataDir, "download", Safe(Path.GetFileName(name)));
+            if (name.Length == 0 || !File.Exists(path))
+            {
+                ctx.Response.StatusCode = 404;
+                return;
+            }
+            var bytes = File.ReadAllBytes(path);
+            ctx.Response.ContentType = "application/octet-stream";
+            ctx.Response.ContentLength64 = bytes.Length;
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
         private void HandleDelete(HttpListenerContext ctx)

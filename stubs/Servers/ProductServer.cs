@@ -1,7 +1,8 @@
 // Stand-in for the product's own server, on loopback. It answers the client's envelope
 // (POST /yy~: a password zip of "api=Name&{"json":UploadEntity}", answered by a password zip of a
 // DownloadEntity or of "error=..."), the CMD sub-commands (ProductServer.Cmd.cs), the data sync
-// (ProductServer.Sync.cs) and the file transfer handler (ProductServer.Files.cs). What it is sent
+// (ProductServer.Sync.cs), the file transfer handler and the /download/ files (ProductServer.Files.cs),
+// and the signed reports posted under /tellevan/ (ProductServer.Tellevan.cs). What it is sent
 // is kept under its data dir, so a later call reads it back. Its licence answers always refuse.
 using System;
 using System.Collections.Generic;
@@ -83,6 +84,14 @@ namespace Servers
             else if (req.QueryString["api"] == "DownloadKnowledge")
             {
                 HandleDelete(ctx);
+            }
+            else if (path.StartsWith("/download/", StringComparison.OrdinalIgnoreCase))
+            {
+                HandleDownload(ctx);
+            }
+            else if (path.StartsWith("/tellevan/", StringComparison.OrdinalIgnoreCase) && req.HttpMethod == "POST")
+            {
+                HandleTellevanReport(ctx);
             }
             else
             {
@@ -170,7 +179,7 @@ namespace Servers
                     case ApiNameEnum.DownSSk:
                         return Ok((Read<string[]>(data) ?? new string[0]).Select(n => new SskDownloadEntity { MainNick = n, Ssk = null }).ToArray());
                     case ApiNameEnum.UpdateSoft:
-                        return Ok(new UpdateDownloadEntity { PatchVersion = 0, MinBaseVersion = 0, DeleteVersions = new int[0] });
+                        return Ok(UpdateInfo());
                     case ApiNameEnum.DownRoot:
                     case ApiNameEnum.DownRootId:
                         return Ok(DownRoot(Read<DownRootIdUploadEntity>(data)));
@@ -180,6 +189,15 @@ namespace Servers
                         return Error("unknown api " + api);
                 }
             }
+        }
+
+        /// <summary>The update on offer: the UpdateDownloadEntity (JSON) of update.json in the data dir; none, no update.</summary>
+        private UpdateDownloadEntity UpdateInfo()
+        {
+            var path = Path.Combine(_dataDir, "update.json");
+            return File.Exists(path)
+                ? JsonConvert.DeserializeObject<UpdateDownloadEntity>(File.ReadAllText(path, Encoding.UTF8))
+                : new UpdateDownloadEntity { PatchVersion = 0, MinBaseVersion = 0, DeleteVersions = new int[0] };
         }
 
         private string ClientStart(ClientStartUploadEntity ent)
@@ -225,7 +243,7 @@ namespace Servers
                 }).ToArray(),
                 SynJsons = new string[0],
                 ScCommands = TakeMessages(nicks.Select(MainPart).Distinct()),
-                UpdateEntity = new UpdateDownloadEntity(),
+                UpdateEntity = UpdateInfo(),
             };
         }
 

@@ -22,8 +22,8 @@ namespace Servers
             Port = port;
             DataDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(DataDir);
-            Product = new ProductServer(DataDir);
             Top = new TopGateway(DataDir);
+            Product = new ProductServer(DataDir) { HoldsSsk = Top.HasSession };
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 

@@ -117,6 +117,13 @@ namespace Servers
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())).Select(b => b.ToString("X2")));
         }
 
+        /// <summary>Whether a session key of the seller is held (the shop's ssk, as the product server tells it).</summary>
+        public bool HasSession(string seller)
+        {
+            lock (_lock)
+                return (_data["sessions"] as JObject)?.Properties().Any(x => (string)x.Value == seller) == true;
+        }
+
         private void Save()
         {
             File.WriteAllText(_file, _data.ToString(Formatting.Indented), Encoding.UTF8);
