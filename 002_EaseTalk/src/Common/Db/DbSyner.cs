@@ -80,8 +80,9 @@ namespace EaseTalk.Common.Db
         public static bool UploadInfo() => Sync();
 
         /// <summary>
-        /// One full sync of every DB account. With needCheck the sync state is checked against the
-        /// server afterwards (once per run, see SynStateChecker); the checker itself syncs without.
+        /// One full sync of every DB account, after a login of the detected sellers when their set
+        /// changed. With needCheck the sync state is checked against the server afterwards (once
+        /// per run, see SynStateChecker); the checker itself syncs without.
         /// </summary>
         public static bool Sync(bool needCheck = true)
         {

@@ -134,8 +134,8 @@ namespace EaseTalk.Options.ShopDataShare
                     OtherMainNicks = QnHelper.Detected.AllDetectedMainAccounts().Except(subordinateNicks).ToArray()
                 };
                 string errInfo = EaseTalk.Net.Api.ModifyPubDbAccountApi.Transfer(payload);
-                // A null or empty result means success (the chosen shops' shared account is then
-                // recorded). Any other text is shown as the error.
+                // A null or empty result means success (Transfer has then recorded the chosen
+                // shops on the shared account). Any other text is shown as the error.
                 if (string.IsNullOrEmpty(errInfo))
                 {
                     DbSyner.SetupWatch(false);
