@@ -47,7 +47,7 @@ namespace Servers
                     var dir = Path.Combine(_dataDir, "tellevan");
                     Directory.CreateDirectory(dir);
                     var line = JsonConvert.SerializeObject(new { Time = DateTime.Now, Path = ctx.Request.Url.AbsolutePath, Params = p });
-                    File.AppendAllText(Path.Combine(dir, "reports.txt"), line + Environment.NewLine, Encoding.UTF8);
+                    File.AppendAllText(Path.Combine(dir, "reports.txt"), line + Environment.NewLine, new UTF8Encoding(false));
                 }
             }
             WriteText(ctx, ok ? "{\"result\":\"0\"}" : "{\"result\":\"sign error\"}");
