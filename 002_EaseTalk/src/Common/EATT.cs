@@ -9,5 +9,6 @@ namespace EaseTalk.Common
         public const string GoodsInfoBasic = "GoodsInfoBasic";
         public const string GoodsPrices = "GoodsPrices";
         public const string OuterId = "OuterId";
+        public const string SoldQuantity = "SoldQuantity";
     }
 }

@@ -18,7 +18,7 @@ namespace EaseTalk.TopApi.Goods
     internal class ItemsOnsaleGet
     {
         private static int xc;
-        private static System.DateTime _tFrom2000;
+        private static System.DateTime? _tFrom2000;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Test()
@@ -200,8 +200,9 @@ namespace EaseTalk.TopApi.Goods
 
         static ItemsOnsaleGet()
         {
-            // Parsed once, before the first use of the class.
-            _tFrom2000 = DateTime.Parse(IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(113890));
+            // Parsed once, before the first use of the class. An entry that is no date leaves the
+            // start date unset, so the items of every modification time are asked for.
+            if (DateTime.TryParse(IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(113890), out var t)) _tFrom2000 = t;
         }
     }
 }

@@ -28,7 +28,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             if (ent.xIsNotNullOrEmpty())
             {
                 List<GoodsInfoBasic> basicGoodsInfoList = BasicGoodsInfoManager.Download(seller, true);
-                foreach (var one in basicGoodsInfoList)
+                // A failed download gives null: no goods are known then.
+                foreach (var one in basicGoodsInfoList.xSafeForEach())
                 {
                     tmpdict[one.NumIid] = one;
                 }
@@ -62,7 +63,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             Dictionary<long, GoodsInfoBasic> tmpdict = new Dictionary<long, GoodsInfoBasic>();
 
             List<GoodsInfoBasic> basicGoodsInfoList = BasicGoodsInfoManager.Download(seller, true);
-            foreach (var one in basicGoodsInfoList)
+            foreach (var one in basicGoodsInfoList.xSafeForEach())
             {
                 tmpdict[one.NumIid] = one;
             }

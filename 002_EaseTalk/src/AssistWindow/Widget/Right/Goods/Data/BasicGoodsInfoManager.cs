@@ -690,6 +690,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             {
                 bool isSucc;
                 var itemList = ItemsOnsaleGet.DownShopOnSailGoodsInfoLessThan10001(mainNick, out isSucc); 
+                foreach (var item in itemList.xSafeForEach())
+                {
+                    GoodsImportanceHelper.IncreSoldQuantity(item.NumIid, item.SoldQuantity);
+                }
                 rset.Infos = GoodsInfoBasic.ConvertTo(itemList);
                 if(!isSucc)
                 {
@@ -777,6 +781,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             dt.Columns.Add(EATT.GoodsInfoBasic, typeof(object));
             dt.Columns.Add(EATT.GoodsPrices, typeof(double));
             dt.Columns.Add(EATT.OuterId, typeof(string));
+            dt.Columns.Add(EATT.SoldQuantity, typeof(Int64));
 
             if (gilist != null)
             {
@@ -811,6 +816,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             dr[EATT.GoodsInfoBasic] = gi;
             dr[EATT.GoodsPrices] = gi.Price;
             dr[EATT.OuterId] = gi.OuterId.ToUpper();
+            // The sold quantity the quantity filter selects on, as the importance store keeps it.
+            dr[EATT.SoldQuantity] = GoodsImportanceHelper.GetItem(gi.NumIid)?.SoldQuantity ?? 0;
             dt.Rows.Add(dr);
         }
 
