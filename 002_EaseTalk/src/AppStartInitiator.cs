@@ -27,6 +27,9 @@ namespace EaseTalk
         /// <summary>Keeps the shops' shortcut lock state in step with the server.</summary>
         private static NoReEnterTimer _shortcutLockTimer;
 
+        /// <summary>Backs up the shortcut phrases of the sellers seen, when they changed (ShortcutBackuper).</summary>
+        private static NoReEnterTimer _shortcutBackupTimer;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init()
         {
@@ -42,6 +45,7 @@ namespace EaseTalk
             UploadImagesOnce();//比如上传图片
             HttpSvr.MyHttpServer.Start();
             _shortcutLockTimer = new NoReEnterTimer(ShortcutLockHelper.SynLockState, 30000, 5000);
+            _shortcutBackupTimer = new NoReEnterTimer(BackupShortcuts, 3600000, 60000);
             // OCR is started only when chats are not read from window text.
             if (Params.Robot.ChatRecordFetchMethod!=Params.ChatRecordFetchMethodEnum.ToWndText)
             {
@@ -66,6 +70,15 @@ namespace EaseTalk
         {
             ShortcutHelper.UploadImageIfServerHaveNot();
             GoodsKnowledgeManager.UploadImageIfServerHaveNot();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void BackupShortcuts()
+        {
+            foreach (var seller in QnHelper.Detected.GetLatest5SecDetectedNicksNotNull())
+            {
+                ShortcutBackuper.EPOJCLKLJLEHACONMFCCFGCNPIIBMCPLGMGI(seller);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using EaseTalk.AssistWindow.Widget.Right.CouponNs;
 using EaseTalk.AssistWindow.Widget.Right.Order;
 using EaseTalk.AssistWindow.Widget.Robot;
 
@@ -27,6 +28,7 @@ namespace EaseTalk.AssistWindow.Widget
             ctlTrades = new CtlTrades(wnd);
             tabControl.Items.Add(new TabItem { Header = "订单", Content = ctlTrades });
             tabControl.Items.Add(new TabItem { Header = "物流", Content = ctlLogis });
+            tabControl.Items.Add(new TabItem { Header = "优惠券", Content = new CtlCouponPanel(wnd.Desk) });
             tabControl.SelectionChanged += WakeUpSelectedTab;
             shortcut.Init(wnd.Desk);
             tabControl.Items.Add(new TabItem { Header = "快捷短语", Content = shortcut });

@@ -6,10 +6,11 @@ using System.Windows.Controls;
 namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
 {
     /// <summary>
-    /// The coupon list of one chat window: a card (CtlOneCoupon) for each coupon the seller may
-    /// offer now; UpdateUI redraws it after a coupon is hidden or banned.
+    /// The coupon list of one chat window (the right panel's 优惠券 tab): a card (CtlOneCoupon) for
+    /// each coupon the seller may offer now, drawn when the tab is shown; UpdateUI redraws it after
+    /// a coupon is hidden or banned.
     /// </summary>
-    public class CtlCouponPanel : UserControl
+    public class CtlCouponPanel : UserControl, IWakable
     {
         private readonly ChatDesk _desk;
         private readonly StackPanel _list = new StackPanel();
@@ -18,6 +19,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
         {
             _desk = desk;
             Content = new ScrollViewer { Content = _list, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        public void Sleep()
+        {
+        }
+
+        public void WakeUp()
+        {
             UpdateUI();
         }
 

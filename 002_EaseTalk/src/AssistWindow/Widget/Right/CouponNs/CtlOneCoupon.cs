@@ -43,9 +43,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                 _desk = desk;
 
                 runRemain.Text = cp.CountLeft.ToString();
-                // Any status other than running disables both links. finish reads 已发光, and every
-                // other status reads 已领完.
-                if (cp.Status != "running")
+                // Any status other than AVAILABLE (the status CouponManager keeps) disables both
+                // links. finish reads 已发光, and every other status reads 已领完.
+                if (cp.Status != "AVAILABLE")
                 {
                     runSend.Text = cp.Status == "finish" ? "已发光" : "已领完";
                     lkSend.IsEnabled = false;
@@ -103,7 +103,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             {
                 
                 var dt = Convert.ToDateTime(_coupon.EndTime);
-                str = $"「可用优惠券」满{_coupon.Denominations / 100.0}元减{GetCondition(_coupon)}，截至{dt.ToString("yyyy年M月d日")}，{_coupon.ActivityUrl}";
+                str = $"「可用优惠券」{GetCondition(_coupon)}，减{_coupon.Denominations / 100.0}元，截至{dt.ToString("yyyy年M月d日")}，{_coupon.ActivityUrl}";
             }
             catch(Exception ex)
             {

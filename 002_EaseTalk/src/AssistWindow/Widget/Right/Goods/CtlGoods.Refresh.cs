@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using EaseTalk.AssistWindow.Widget.Right.Goods.Data;
+using ErenLib.Wpf.Extensions;
 
 namespace EaseTalk.AssistWindow.Widget.Right.Goods
 {
@@ -12,6 +14,21 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 ctlSearch.SearchAgain();
                 ctlKnowledges.Refresh();
             }
+        }
+
+        /// <summary>
+        /// For the desk's chat record changes (any thread): shows the goods tab with the knowledge
+        /// of the goods the buyer just linked, when the option asks for it.
+        /// </summary>
+        internal void ShowTalkedGoodsKnowledge()
+        {
+            var numiid = ChatRecordGoodsLinkDetector.GetTalkedGoods(_desk);
+            if (numiid == null) return;
+            DispatcherEx.xInvoke(() =>
+            {
+                if (Parent is TabItem tab) tab.IsSelected = true;
+                ctlKnowledges.ShowKnowledge(numiid.Value, _desk);
+            });
         }
 
         /// <summary>Shows the goods tab with the shop's goods found for the keyword (as the bottom panel's goods search asks); a tab not built yet searches it once built.</summary>

@@ -9,23 +9,27 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
     /// <summary>
     /// The assist window's shortcut panel (快捷短语): the shop's team phrases and the seller's own, as
     /// trees that are edited in place (ShortcutTreeviewController); a double-clicked phrase goes into
-    /// the chat input box. Its lock box shows the shop's shortcut lock (ShortcutLockHelper).
+    /// the chat input box. Its lock box shows the shop's shortcut lock (ShortcutLockHelper), its menu
+    /// exports, imports and restores the phrases (CtlShortcut.Menu.cs).
     /// </summary>
     public partial class CtlShortcut : UserControl
     {
         private readonly CtlTreeView _tvTeam = new CtlTreeView();
         private readonly CtlTreeView _tvMine = new CtlTreeView();
+        private readonly TabControl _tabs = new TabControl();
         private ChatDesk _desk;
 
         public CtlShortcut()
         {
-            var tabs = new TabControl();
-            tabs.Items.Add(new TabItem { Header = "团队", Content = _tvTeam });
-            tabs.Items.Add(new TabItem { Header = "个人", Content = _tvMine });
+            _tabs.Items.Add(new TabItem { Header = "团队", Content = _tvTeam });
+            _tabs.Items.Add(new TabItem { Header = "个人", Content = _tvMine });
+            InitMenu();
             var panel = new DockPanel();
+            DockPanel.SetDock(menu, Dock.Top);
             DockPanel.SetDock(cbLocked, Dock.Top);
+            panel.Children.Add(menu);
             panel.Children.Add(cbLocked);
-            panel.Children.Add(tabs);
+            panel.Children.Add(_tabs);
             Content = panel;
             _tvTeam.EvDoubleClickLeafNode += (s, e) => UseShortcut(_tvTeam);
             _tvMine.EvDoubleClickLeafNode += (s, e) => UseShortcut(_tvMine);

@@ -49,11 +49,11 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut {
             var prvDbAccessor = new TreeDbAccessor(typeof(ShortcutCatalogEntity), typeof(ShortcutEntity), AccountHelper.GetDbConnectString(nick));
 
             if (pubDbAccessor != null) {
-                ExportDirectory(fn, imgDir, "团队", pubDbAccessor);
+                ExportDirectory(imgDir, fn, "团队", pubDbAccessor);
             }
 
             if (prvDbAccessor != null) {
-                ExportDirectory(fn, imgDir, "个人", prvDbAccessor);
+                ExportDirectory(imgDir, fn, "个人", prvDbAccessor);
             }
         }
 
@@ -134,13 +134,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut {
             var prvDbAccessor = new TreeDbAccessor(typeof(ShortcutCatalogEntity), typeof(ShortcutEntity), AccountHelper.GetDbConnectString(nick));
 
             if (pubDbAccessor != null) {
-                var dirAndFn = ExportDirectory(fn, imgDir, "团队", pubDbAccessor);
+                var dirAndFn = ExportDirectory(imgDir, fn, "团队", pubDbAccessor);
                 pubFn = dirAndFn.Fn;
                 pubDir = dirAndFn.Dir;
             }
 
             if (prvDbAccessor != null) {
-                ExportDirectory(fn, imgDir, "个人", prvDbAccessor);
+                ExportDirectory(imgDir, fn, "个人", prvDbAccessor);
             }
         }
 

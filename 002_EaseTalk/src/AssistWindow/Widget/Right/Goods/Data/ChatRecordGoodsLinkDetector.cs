@@ -51,6 +51,19 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             return rlt ?? new HashSet<long>();
         }
 
+        /// <summary>
+        /// The goods whose knowledge the goods tab shows as the chat record changes, while the
+        /// option 买家谈及商品时显示商品知识 (Params.IsShowGoodsKnowledgeWhenBuyerTalkIt) is on: the
+        /// last goods the buyer linked since the last look; null when there is none or the option
+        /// is off.
+        /// </summary>
+        internal static long? GetTalkedGoods(FenraTro.ChatDeskNs.ChatDesk desk)
+        {
+            if (!Common.Params.IsShowGoodsKnowledgeWhenBuyerTalkIt) return null;
+            var numiids = GetLinkGoods(desk, true);
+            return numiids.Count > 0 ? numiids.Last() : (long?)null;
+        }
+
         private static HashSet<long> ParseGoodsLink(FenraTro.ChatDeskNs.ChatDesk history, Item last, bool onlyBuyer)
         {
             var rlt = new HashSet<long>();
