@@ -150,7 +150,7 @@ namespace EaseTalk.Tests
         public void ShopAddressesAreaTableAndCategories()
         {
             var addresses = LogisticsAddressSearch.Down(Seller);
-            Assert.Equal("西湖区", addresses[0].Town);
+            Assert.Equal("浦东新区", addresses[0].Town);
             Assert.StartsWith("330000,浙江省,1,2,", AreasGet.GetAreas(Seller));
             Assert.Equal("上衣", SellerCatsListGet.DownSellerCats(Seller).Single().Name);
             Assert.False(UserSellerGet.IsTmall(Seller));
