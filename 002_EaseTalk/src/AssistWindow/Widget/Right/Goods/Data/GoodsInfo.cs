@@ -85,7 +85,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         private List<SkuItem> GenSkus(Item item)
         {
             var skuList = new List<SkuItem>();
-            foreach (var sku in item.Skus)
+            // An item without SKUs comes with none (null), as the weight store reads it.
+            foreach (var sku in item.Skus.xSafeForEach())
             {
                 var skuItem = new SkuItem(sku);
                 skuList.Add(skuItem);
