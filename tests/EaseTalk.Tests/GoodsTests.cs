@@ -28,8 +28,7 @@ namespace EaseTalk.Tests
         [Fact]
         public void GoodsComeFromTheShopsGoodsFileWithTheirCategoriesFromTheGateway()
         {
-            // The on-sale download itself (ItemsOnsaleGet) cannot run here: its start date is an
-            // undecoded string-table entry. A goods file younger than the cache time is used as is.
+            // A goods file younger than the cache time is used as is (the download: AssistTabsTests).
             var goods = new { DownTime = DateTime.Now, Infos = new[] { new GoodsInfoBasic { NumIid = 5001, Title = "纯棉短袖T恤", SellerCidsCsv = ",11,", OuterId = "T01", PriceStr = "59.00" } } };
             Serializer.SerializeToFile(goods, "GoodsInfoBasic_" + Seller, true);
 
