@@ -44,7 +44,7 @@ namespace EaseTalk.Tests
             var coupon = coupons.Single();
             Assert.Equal(801, coupon.ActivityId);
             Assert.Equal(97, coupon.CountLeft);
-            Assert.Equal(100, coupon.Condition);
+            Assert.Equal(10000, coupon.Condition);
             Assert.Equal(Common.Params.Coupon.OrderState.Ordered, CouponManager.GetOrderState(Seller));
             Assert.True(CouponManager.HasCachedCoupon(Seller));
         }

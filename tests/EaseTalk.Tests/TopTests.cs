@@ -173,7 +173,7 @@ namespace EaseTalk.Tests
             var activities = PromotionActivityGet.DownPromotionActivity(Seller, out bool? unauthorized);
             Assert.False(unauthorized);
             Assert.Equal(901, activities.Single().CouponId);
-            Assert.Equal(10, PromotionCouponsGet.DownAllPromotionCoupon(Seller).Single().Denominations);
+            Assert.Equal(1000, PromotionCouponsGet.DownAllPromotionCoupon(Seller).Single().Denominations);
         }
 
         [Fact]
