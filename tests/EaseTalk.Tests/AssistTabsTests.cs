@@ -122,11 +122,11 @@ namespace EaseTalk.Tests
             try
             {
                 Params.IsShowGoodsKnowledgeWhenBuyerTalkIt = false;
-                Assert.Null(ChatRecordGoodsLinkDetector.GetTalkedGoods(desk));
+                Assert.Null(ChatRecordGoodsLinkDetector.GetTalkedGoods(desk, desk.ChatRecord.Dialog));
                 Params.IsShowGoodsKnowledgeWhenBuyerTalkIt = true;
-                Assert.Equal(7002, ChatRecordGoodsLinkDetector.GetTalkedGoods(desk));
+                Assert.Equal(7002, ChatRecordGoodsLinkDetector.GetTalkedGoods(desk, desk.ChatRecord.Dialog));
                 // the same chat record again: nothing new to show
-                Assert.Null(ChatRecordGoodsLinkDetector.GetTalkedGoods(desk));
+                Assert.Null(ChatRecordGoodsLinkDetector.GetTalkedGoods(desk, desk.ChatRecord.Dialog));
             }
             finally
             {

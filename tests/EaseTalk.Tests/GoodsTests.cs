@@ -64,8 +64,8 @@ namespace EaseTalk.Tests
 
             // The scan itself (GetLinkGoods keys it by the desk's buyer, read from the chat window).
             var parse = typeof(ChatRecordGoodsLinkDetector).GetMethod("ParseGoodsLink", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.Equal(new HashSet<long> { 7002 }, parse.Invoke(null, new object[] { desk, null, true }));
-            Assert.Equal(new HashSet<long> { 7002, 7003 }, parse.Invoke(null, new object[] { desk, null, false }));
+            Assert.Equal(new HashSet<long> { 7002 }, parse.Invoke(null, new object[] { desk.ChatRecord.Dialog, null, true }));
+            Assert.Equal(new HashSet<long> { 7002, 7003 }, parse.Invoke(null, new object[] { desk.ChatRecord.Dialog, null, false }));
         }
 
         [Fact]

@@ -70,6 +70,14 @@ namespace EaseTalk.Tests
             var stm = Statement.Create("buyer1", "什么时候发货", DateTime.Now, Statement.Role.Buyer);
             var answers = await AnswerFinderV2.GetAnswersOfSellerAsync(new List<Statement> { stm }, seller, 5, null, null);
             Assert.Equal("付款后48小时内发货，节假日顺延。", answers.FullMatchs.Single().Awi.Answer);
+
+            // Over two messages a keyword rule matches one line fully and the whole question
+            // smartly: the robot tab lists it once, among the smart answers.
+            var two = await AnswerFinderV2.GetAnswersOfSellerAsync(new[] { "你好", "退货运费谁出" }
+                .Select(x => Statement.Create("buyer1", x, DateTime.Now, Statement.Role.Buyer)).ToList(), seller, 5, null, null);
+            Assert.Equal("非质量问题的退货运费由买家承担，质量问题我们承担。", two.FullMatchs.Single().Awi.Answer);
+            Assert.Contains(two.Smarts, x => x.AnswerWithImg.Answer == two.FullMatchs.Single().Awi.Answer);
+            Assert.Empty(two.FullMatchsNotInSmarts);
         }
     }
 }

@@ -66,10 +66,16 @@ public static partial class WinApi
         return IsWindow(hwnd.Handle);
     }
 
+    /// <summary>
+    /// The window's text, asked with WM_GETTEXTLENGTH and WM_GETTEXT (an edit control of another
+    /// program answers these, not GetWindowText); "" when the window does not answer within a second.
+    /// </summary>
     public static string GetText(int hwnd)
     {
-        var sb = new StringBuilder(GetWindowTextLength((IntPtr)hwnd) + 1);
-        GetWindowText((IntPtr)hwnd, sb, sb.Capacity);
+        IntPtr length;
+        if (SendMessageTimeout((IntPtr)hwnd, WM_GETTEXTLENGTH, IntPtr.Zero, IntPtr.Zero, SMTO_ABORTIFHUNG, 1000, out length) == IntPtr.Zero) return "";
+        var sb = new StringBuilder(length.ToInt32() + 1);
+        SendMessageTimeout((IntPtr)hwnd, WM_GETTEXT, (IntPtr)sb.Capacity, sb, SMTO_ABORTIFHUNG, 1000, out length);
         return sb.ToString();
     }
 
@@ -214,11 +220,13 @@ public static partial class WinApi
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
     private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
 
-    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-    private static extern int GetWindowTextLength(IntPtr hWnd);
+    private const uint WM_GETTEXT = 0x000D, WM_GETTEXTLENGTH = 0x000E, SMTO_ABORTIFHUNG = 0x0002;
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-    private static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
+    private static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam, uint flags, uint timeout, out IntPtr result);
+
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+    private static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint msg, IntPtr wParam, StringBuilder lParam, uint flags, uint timeout, out IntPtr result);
 
     [DllImport("user32.dll", EntryPoint = "IsWindow")]
     private static extern bool IsWindow(IntPtr hWnd);

@@ -1,7 +1,5 @@
-using System;
 using System.Windows.Controls;
 using EaseTalk.AssistWindow.Widget.Right.Goods;
-using EaseTalk.FenraTro.ChatDeskNs;
 
 namespace EaseTalk.AssistWindow.Widget
 {
@@ -12,17 +10,13 @@ namespace EaseTalk.AssistWindow.Widget
 
         /// <summary>
         /// Makes the goods tab for the window's desk. CtlGoods builds its content once its tab is
-        /// shown (on Loaded it asks whether its TabItem is selected). As the chat record changes it
-        /// shows the knowledge of the goods the buyer linked.
+        /// shown (on Loaded it asks whether its TabItem is selected). As the chat record (read as the
+        /// robot tab reads it) changes it shows the knowledge of the goods the buyer linked.
         /// </summary>
         internal TabItem CreateGoodsTab(WndAssist wnd)
         {
             ctlGoods = new CtlGoods(wnd.Desk, this);
-            // The desk outlives the window: the handler goes when the window closes.
-            var record = wnd.Desk.ChatRecord;
-            EventHandler<ChatRecordEventArgs> onChanged = (s, e) => ctlGoods.ShowTalkedGoodsKnowledge();
-            record.EvChatRecordChanged += onChanged;
-            wnd.Closed += (s, e) => record.EvChatRecordChanged -= onChanged;
+            wnd.Desk.WatchChatRecord(wnd, (dialog, numiids, catIds) => ctlGoods.ShowTalkedGoodsKnowledge(dialog));
             return new TabItem { Header = "商品", Content = ctlGoods };
         }
     }

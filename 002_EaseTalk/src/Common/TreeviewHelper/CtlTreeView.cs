@@ -323,11 +323,11 @@ namespace EaseTalk.Common.TreeviewHelper
             return node;
         }
 
-        /// <summary>Shares the node of the item (null: the selected one) with other shops through the controller's dialog.</summary>
+        /// <summary>Shares the node of the item (null: the selected one; not the root) with other shops through the controller's dialog.</summary>
         public void Sharewithrules(TreeViewItem item)
         {
             var node = GetBoundDataCtx(item ?? SelectedItem) as EaseTalkTreeNode;
-            if (node == null || !CanEdit()) return;
+            if (node == null || !CanEdit() || _controller.DbAccessor.NodeIsRoot(node)) return;
             _controller.OnSharewithrules(node, Window.GetWindow(this), null);
         }
 

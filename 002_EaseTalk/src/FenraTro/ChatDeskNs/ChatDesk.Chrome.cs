@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
+using EaseTalk.Common;
 using EaseTalk.FenraTro.ChromeDebugger;
+using EaseTalk.FenraTro.ChromeDebugger.Helper;
+using EaseTalk.HistoryChatRecord;
 
 namespace EaseTalk.FenraTro.ChatDeskNs
 {
@@ -27,6 +32,46 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                     }
                     return _chromeChatRecord;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Calls onChanged with the buyer's dialog and its goods and catalog context each time the
+        /// chat record read as 群聊记录读取方式 asks changes, until the window closes (the desk outlives
+        /// it). With ToWndText that is the chat-record page's record, which the desk makes again while
+        /// the page is not connected: on each buyer change the handler moves to the record the desk
+        /// has now.
+        /// </summary>
+        public void WatchChatRecord(System.Windows.Window owner, Action<Dialog, Dictionary<long, double>, Dictionary<long, double>> onChanged)
+        {
+            if (Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText)
+            {
+                ChatRecordFromChrome chrome = null;
+                EventHandler<ChatRecordEventArgs> changed = (s, e) =>
+                    onChanged(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore());
+                EventHandler<BuyerChangedEventArgs> follow = (s, e) =>
+                {
+                    var now = ChromeChatRecord;
+                    if (now == chrome) return;
+                    if (chrome != null) chrome.EvChatRecordChanged -= changed;
+                    chrome = now;
+                    if (chrome != null) chrome.EvChatRecordChanged += changed;
+                };
+                follow(null, null);
+                EvBuyerChanged += follow;
+                owner.Closed += (s, e) =>
+                {
+                    EvBuyerChanged -= follow;
+                    if (chrome != null) chrome.EvChatRecordChanged -= changed;
+                };
+            }
+            else
+            {
+                var record = ChatRecord;
+                EventHandler<ChatRecordEventArgs> changed = (s, e) =>
+                    onChanged(record.Dialog, record.GetContextNumiidsWithScore(), record.GetContextCatalogIdsWithScore());
+                record.EvChatRecordChanged += changed;
+                owner.Closed += (s, e) => record.EvChatRecordChanged -= changed;
             }
         }
     }

@@ -12,8 +12,10 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     /// </summary>
     public partial class ChatDeskEditor
     {
-        /// <summary>The input box's last line as it was last read.</summary>
+        /// <summary>The input box's last line as it was last read, or as the program last wrote it (not a typed command).</summary>
         private string _watchedLine;
+
+        private static string LastLine(string text) => (text ?? "").Split('\n').Last().TrimEnd('\r');
 
         /// <summary>
         /// Reads the input box (on the desk's timer) and runs, on the UI thread, the command typed on
@@ -31,7 +33,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// </summary>
         internal EditorCommand ReadCommand(string text)
         {
-            var line = text.Split('\n').Last().TrimEnd('\r');
+            var line = LastLine(text);
             if (line == _watchedLine) return null;
             _watchedLine = line;
             return EditorCommand.Parse(line);
@@ -51,6 +53,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// </summary>
         public void ChangeContent(string content, bool focusToEditor, bool removeFocuser)
         {
+            _watchedLine = LastLine(content);
             Log.Info("ChatDeskEditor.ChangeContent for " + _desk.Seller + " (focus " + focusToEditor + ", remove focuser " + removeFocuser + "): " + content);
         }
 

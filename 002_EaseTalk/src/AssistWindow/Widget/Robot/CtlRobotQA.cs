@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using EaseTalk.Common;
 using EaseTalk.FenraTro.ChatDeskNs;
-using EaseTalk.FenraTro.ChromeDebugger.Helper;
 using EaseTalk.HistoryChatRecord;
 using EaseTalk.Robot.Rule;
 using EaseTalk.Robot.Rule.Finder;
@@ -56,38 +54,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             panel.Children.Add(_tbAlert);
             panel.Children.Add(_tvAnswers);
             Content = panel;
-            // The desk outlives the window: the handler goes when the window closes.
-            if (Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText)
-            {
-                // The desk makes its record again while the chat-record page is not connected: on
-                // each buyer change the handler moves to the record the desk has now.
-                ChatRecordFromChrome chrome = null;
-                EventHandler<ChatRecordEventArgs> onChanged = (s, e) => DispatcherEx.xInvoke(() =>
-                    ShowAnswers(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore()));
-                EventHandler<BuyerChangedEventArgs> follow = (s, e) =>
-                {
-                    var now = _desk.ChromeChatRecord;
-                    if (now == chrome) return;
-                    if (chrome != null) chrome.EvChatRecordChanged -= onChanged;
-                    chrome = now;
-                    if (chrome != null) chrome.EvChatRecordChanged += onChanged;
-                };
-                follow(null, null);
-                _desk.EvBuyerChanged += follow;
-                owner.Closed += (s, e) =>
-                {
-                    _desk.EvBuyerChanged -= follow;
-                    if (chrome != null) chrome.EvChatRecordChanged -= onChanged;
-                };
-            }
-            else
-            {
-                var record = _desk.ChatRecord;
-                EventHandler<ChatRecordEventArgs> onChanged = (s, e) => DispatcherEx.xInvoke(() =>
-                    ShowAnswers(record.Dialog, record.GetContextNumiidsWithScore(), record.GetContextCatalogIdsWithScore()));
-                record.EvChatRecordChanged += onChanged;
-                owner.Closed += (s, e) => record.EvChatRecordChanged -= onChanged;
-            }
+            desk.WatchChatRecord(owner, (dialog, numiids, catIds) => DispatcherEx.xInvoke(() => ShowAnswers(dialog, numiids, catIds)));
         }
 
         /// <summary>The alert over the tab (e.g. the chat reading is down); null or empty hides it.</summary>
@@ -132,10 +99,8 @@ namespace EaseTalk.AssistWindow.Widget.Robot
                         node.Items.Add(CreateAnswerItem(answer, LinkCreator.Create(m.Rule, this)));
                     }
                 }
-                // A line that is the whole question has its fully matched rules among the smart answers
-                // (with their edit links) already.
-                var whole = EaseTalkClientServerShare.Entity.RobotRuleEntityV2.NormalizeQuestionString(q);
-                foreach (var full in (v2?.FullMatchs).xSafeForEach().Where(f => f.Question != whole))
+                // A fully matched rule whose answer is among the smart answers (with their edit links) is listed there.
+                foreach (var full in (v2?.FullMatchsNotInSmarts).xSafeForEach())
                 {
                     node.Items.Add(CreateAnswerItem(full.Awi.Answer, null));
                 }

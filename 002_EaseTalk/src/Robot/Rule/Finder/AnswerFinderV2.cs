@@ -26,6 +26,10 @@ namespace EaseTalk.Robot.Rule.Finder
                 FullMatchs = new List<QuestionAndAnswerWithImage>();
                 IsAllSingleLineQuestionHasAnswer = false;
             }
+
+            /// <summary>The full matches the robot tab lists beside the smart answers: those whose answer is not among them already.</summary>
+            public IEnumerable<QuestionAndAnswerWithImage> FullMatchsNotInSmarts =>
+                FullMatchs.xSafeForEach().Where(f => Smarts.xSafeForEach().All(s => s.AnswerWithImg.Answer != f.Awi.Answer));
         }
         public class QuestionAndAnswerWithImage
         {

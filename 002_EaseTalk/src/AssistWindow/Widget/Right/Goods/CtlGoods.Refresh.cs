@@ -17,18 +17,15 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
         }
 
         /// <summary>
-        /// For the desk's chat record changes (any thread): shows the goods tab with the knowledge
-        /// of the goods the buyer just linked, when the option asks for it.
+        /// For the desk's chat record changes (any thread), with the record's dialog: shows the goods
+        /// tab with the goods the buyer just linked and their knowledge, when the option asks for it,
+        /// through the goods search by id (which waits for the tab's build).
         /// </summary>
-        internal void ShowTalkedGoodsKnowledge()
+        internal void ShowTalkedGoodsKnowledge(HistoryChatRecord.Dialog dialog)
         {
-            var numiid = ChatRecordGoodsLinkDetector.GetTalkedGoods(_desk);
+            var numiid = ChatRecordGoodsLinkDetector.GetTalkedGoods(_desk, dialog);
             if (numiid == null) return;
-            DispatcherEx.xInvoke(() =>
-            {
-                if (Parent is TabItem tab) tab.IsSelected = true;
-                ctlKnowledges.ShowKnowledge(numiid.Value, _desk);
-            });
+            DispatcherEx.xInvoke(() => SearchGoods("__iid__" + numiid.Value));
         }
 
         /// <summary>Shows the goods tab with the shop's goods found for the keyword (as the bottom panel's goods search asks); a tab not built yet searches it once built.</summary>

@@ -52,9 +52,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             return item;
         }
 
-        /// <summary>Imports the file the user picks into the tree shown, then shows the trees again.</summary>
+        /// <summary>
+        /// Imports the file the user picks into the tree shown, then shows the trees again. The team
+        /// page is not written while the shop has it locked (as its tree refuses edits).
+        /// </summary>
         private void Import(Func<string, Importer> createImporter)
         {
+            if (_tabs.SelectedIndex != 1 && ShortcutLockHelper.IsShopLocked(_desk.Seller)) return;
             var fn = OpenFileDialogEx.GetOpenFileName("选择要导入的文件", "CSV文件|*.csv");
             if (string.IsNullOrEmpty(fn)) return;
             createImporter(fn).Import(ShownTree());

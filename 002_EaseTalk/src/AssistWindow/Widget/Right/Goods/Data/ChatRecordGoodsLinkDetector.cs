@@ -25,11 +25,11 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         /// Never returns null. Returns an empty set when there is no dialog or nothing new
         /// qualifies.
         /// </summary>
-        internal static HashSet<long> GetLinkGoods(FenraTro.ChatDeskNs.ChatDesk history, bool onlyBuyerLinks = false)
+        internal static HashSet<long> GetLinkGoods(FenraTro.ChatDeskNs.ChatDesk history, Dialog dialog, bool onlyBuyerLinks = false)
         {
             HashSet<long> rlt = null;
 
-            if (history != null && history.ChatRecord != null && history.ChatRecord.Dialog != null && history.ChatRecord.Dialog.Statements != null && history.ChatRecord.Dialog.Statements.Count > 0)
+            if (history != null && dialog != null && dialog.Statements != null && dialog.Statements.Count > 0)
             {
                 var key = GoodsLinkKey(history.Buyer, history.Seller);
                 Item lastGoodsLink = null;
@@ -37,10 +37,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 {
                     lastGoodsLink = _cache[key];
                 }
-                rlt = ParseGoodsLink(history, lastGoodsLink, onlyBuyerLinks);
+                rlt = ParseGoodsLink(dialog, lastGoodsLink, onlyBuyerLinks);
 
                 // 赋值，为了下次识别新数据用
-                Statement last = history.ChatRecord.Dialog.Statements.Last();
+                Statement last = dialog.Statements.Last();
                 // Stored after parsing, so the next call starts after this statement.
                 _cache[key] = new Item()
                 {
@@ -57,26 +57,26 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
         /// last goods the buyer linked since the last look; null when there is none or the option
         /// is off.
         /// </summary>
-        internal static long? GetTalkedGoods(FenraTro.ChatDeskNs.ChatDesk desk)
+        internal static long? GetTalkedGoods(FenraTro.ChatDeskNs.ChatDesk desk, Dialog dialog)
         {
             if (!Common.Params.IsShowGoodsKnowledgeWhenBuyerTalkIt) return null;
-            var numiids = GetLinkGoods(desk, true);
+            var numiids = GetLinkGoods(desk, dialog, true);
             return numiids.Count > 0 ? numiids.Last() : (long?)null;
         }
 
-        private static HashSet<long> ParseGoodsLink(FenraTro.ChatDeskNs.ChatDesk history, Item last, bool onlyBuyer)
+        private static HashSet<long> ParseGoodsLink(Dialog dialog, Item last, bool onlyBuyer)
         {
             var rlt = new HashSet<long>();
 
             // 找到上次记录的位置
             // 使用时间进行判断，而没有使用文本，是为了方便在任意地方加上GoodsLink
-            int start = last == null ? 0 : history.ChatRecord.Dialog.Statements.FindIndex(x => x.Time == last.Time);
+            int start = last == null ? 0 : dialog.Statements.FindIndex(x => x.Time == last.Time);
             // No stored position, a time no longer found, or a match at index 0 all rescan from
             // the first statement.
             if (start <= 0) start = -1;
-            for (int i = start + 1; i < history.ChatRecord.Dialog.Statements.Count; i++)
+            for (int i = start + 1; i < dialog.Statements.Count; i++)
             {
-                Statement state = history.ChatRecord.Dialog.Statements[i];
+                Statement state = dialog.Statements[i];
                 // Statements older than four hours never contribute, even if they have not been
                 // scanned yet.
                 if ((onlyBuyer == false || state.SpeakerRole == Statement.Role.Buyer) && (BatTime.Now - state.Time).TotalHours < 4 && state.ContextNumiids.xIsNullOrEmpty() == false)
