@@ -16,7 +16,7 @@ namespace EaseTalk.AssistWindow.Widget
         internal TabItem CreateGoodsTab(WndAssist wnd)
         {
             ctlGoods = new CtlGoods(wnd.Desk, this);
-            wnd.Desk.WatchChatRecord(wnd, (dialog, numiids, catIds) => ctlGoods.ShowTalkedGoodsKnowledge(dialog));
+            wnd.Desk.WatchChatRecord(wnd, ctlGoods.ShowTalkedGoodsKnowledge);
             return new TabItem { Header = "商品", Content = ctlGoods };
         }
     }

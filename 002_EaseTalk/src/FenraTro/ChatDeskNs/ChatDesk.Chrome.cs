@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using EaseTalk.Common;
 using EaseTalk.FenraTro.ChromeDebugger;
 using EaseTalk.FenraTro.ChromeDebugger.Helper;
@@ -36,19 +35,17 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         }
 
         /// <summary>
-        /// Calls onChanged with the buyer's dialog and its goods and catalog context each time the
-        /// chat record read as 群聊记录读取方式 asks changes, until the window closes (the desk outlives
-        /// it). With ToWndText that is the chat-record page's record, which the desk makes again while
-        /// the page is not connected: on each buyer change the handler moves to the record the desk
-        /// has now.
+        /// Calls onChanged with the buyer's dialog each time the chat record read as 群聊记录读取方式 asks
+        /// changes, until the window closes (the desk outlives it). With ToWndText that is the
+        /// chat-record page's record, which the desk makes again while the page is not connected: on
+        /// each buyer change the handler moves to the record the desk has now.
         /// </summary>
-        public void WatchChatRecord(System.Windows.Window owner, Action<Dialog, Dictionary<long, double>, Dictionary<long, double>> onChanged)
+        public void WatchChatRecord(System.Windows.Window owner, Action<Dialog> onChanged)
         {
             if (Params.Robot.ChatRecordFetchMethod == Params.ChatRecordFetchMethodEnum.ToWndText)
             {
                 ChatRecordFromChrome chrome = null;
-                EventHandler<ChatRecordEventArgs> changed = (s, e) =>
-                    onChanged(chrome.Dialog, chrome.GetContextNumiidsWithScore(), chrome.GetContextCatalogIdsWithScore());
+                EventHandler<ChatRecordEventArgs> changed = (s, e) => onChanged(chrome.Dialog);
                 EventHandler<BuyerChangedEventArgs> follow = (s, e) =>
                 {
                     var now = ChromeChatRecord;
@@ -68,8 +65,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
             else
             {
                 var record = ChatRecord;
-                EventHandler<ChatRecordEventArgs> changed = (s, e) =>
-                    onChanged(record.Dialog, record.GetContextNumiidsWithScore(), record.GetContextCatalogIdsWithScore());
+                EventHandler<ChatRecordEventArgs> changed = (s, e) => onChanged(record.Dialog);
                 record.EvChatRecordChanged += changed;
                 owner.Closed += (s, e) => record.EvChatRecordChanged -= changed;
             }

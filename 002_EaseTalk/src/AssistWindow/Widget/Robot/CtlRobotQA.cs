@@ -54,7 +54,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             panel.Children.Add(_tbAlert);
             panel.Children.Add(_tvAnswers);
             Content = panel;
-            desk.WatchChatRecord(owner, (dialog, numiids, catIds) => DispatcherEx.xInvoke(() => ShowAnswers(dialog, numiids, catIds)));
+            desk.WatchChatRecord(owner, dialog => DispatcherEx.xInvoke(() => ShowAnswers(dialog)));
         }
 
         /// <summary>The alert over the tab (e.g. the chat reading is down); null or empty hides it.</summary>
@@ -77,7 +77,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             return qs.Where(x => stms.IndexOf(x) > i).ToList();
         }
 
-        private async void ShowAnswers(Dialog dialog, Dictionary<long, double> contextNumiids, Dictionary<long, double> contextCatIds)
+        private async void ShowAnswers(Dialog dialog)
         {
             int version = ++_version;
             var questions = GetUnansweredQuestions(dialog);
@@ -88,7 +88,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
             try
             {
                 var v1 = await RobotRuleExactFinder.FindBestRulesAsync(q, seller);
-                var v2 = await AnswerFinderV2.GetAnswersOfSellerAsync(questions, seller, AnswerCount, contextNumiids, contextCatIds);
+                var v2 = await AnswerFinderV2.GetAnswersOfSellerAsync(questions, seller, AnswerCount, dialog.GetContextNumiidsWithScore(), dialog.GetContextCatalogIdsWithScore());
                 // A newer chat record came while this one was looked up: its answers are shown instead.
                 if (version != _version) return;
                 var node = new TreeViewItem { Header = q, IsExpanded = true };
