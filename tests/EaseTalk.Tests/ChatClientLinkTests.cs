@@ -23,7 +23,8 @@ namespace EaseTalk.Tests
 
         /// <summary>
         /// The reply box is read on the desk's timer: a changed last line gives its command to run,
-        /// the same line read again gives none.
+        /// the same line read again gives none, also after the program has written into the box
+        /// (the box still shows the command); the program's own line, read back late, gives none.
         /// </summary>
         [Fact]
         public void ChangedReplyBoxLineGivesItsCommand()
@@ -35,6 +36,10 @@ namespace EaseTalk.Tests
             Assert.Equal("put zb", Show(editor.ReadCommand("你好,a\r\n,zb")));
             Assert.Equal("none", Show(editor.ReadCommand("你好,a\r\n,zb")));
             Assert.Equal("send sd1", Show(editor.ReadCommand("你好,a\r\n.sd1")));
+            editor.ChangeContent("请稍等.fh", true, true);
+            Assert.Equal("none", Show(editor.ReadCommand("你好,a\r\n.sd1")));
+            Assert.Equal("none", Show(editor.ReadCommand("")));
+            Assert.Equal("none", Show(editor.ReadCommand("请稍等.fh")));
         }
 
         /// <summary>

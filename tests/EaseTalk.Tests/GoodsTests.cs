@@ -66,6 +66,10 @@ namespace EaseTalk.Tests
             var parse = typeof(ChatRecordGoodsLinkDetector).GetMethod("ParseGoodsLink", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.Equal(new HashSet<long> { 7002 }, parse.Invoke(null, new object[] { desk.ChatRecord.Dialog, null, true }));
             Assert.Equal(new HashSet<long> { 7002, 7003 }, parse.Invoke(null, new object[] { desk.ChatRecord.Dialog, null, false }));
+
+            // A link's goods is its id parameter, not its skuId.
+            Assert.Equal(new HashSet<long> { 600000000006, 600000000007 }, Statement.Create("buyer1", "https://detail.tmall.com/item.htm?id=600000000006&skuId=4000000000001 "
+                + "https://item.taobao.com/item.htm?spm=a1&skuId=4000000000002&id=600000000007", now, Statement.Role.Buyer).ContextNumiids);
         }
 
         [Fact]

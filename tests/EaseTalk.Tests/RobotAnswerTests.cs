@@ -78,6 +78,12 @@ namespace EaseTalk.Tests
             Assert.Equal("非质量问题的退货运费由买家承担，质量问题我们承担。", two.FullMatchs.Single().Awi.Answer);
             Assert.Contains(two.Smarts, x => x.AnswerWithImg.Answer == two.FullMatchs.Single().Awi.Answer);
             Assert.Empty(two.FullMatchsNotInSmarts);
+
+            // Two lines that each fully match one rule: its answer is listed once.
+            var same = await AnswerFinderV2.GetAnswersOfSellerAsync(new[] { "什么时候发货", "几天能发货" }
+                .Select(x => Statement.Create("buyer1", x, DateTime.Now, Statement.Role.Buyer)).ToList(), seller, 5, null, null);
+            Assert.Equal(2, same.FullMatchs.Count);
+            Assert.Equal(1, same.FullMatchsNotInSmarts.Count() + same.Smarts.Count(x => x.AnswerWithImg.Answer == "付款后48小时内发货，节假日顺延。"));
         }
     }
 }

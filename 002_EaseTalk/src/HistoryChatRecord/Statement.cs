@@ -336,10 +336,10 @@ namespace EaseTalk.HistoryChatRecord
         {
             var numiids = new HashSet<long>();
             // Text is lowercased first so that upper-case hosts still match. The lookbehind takes
-            // the digit run after the first "id=" following the item page path.
+            // the digit run of the item page link's id parameter (after "?" or "&", so not skuId).
             text = text.ToLower();
             //匹配商城链接
-            var mc = System.Text.RegularExpressions.Regex.Matches(text, "(?<=://detail.tmall.com/item.htm\\?.*?id=)\\d+");
+            var mc = System.Text.RegularExpressions.Regex.Matches(text, "(?<=://detail.tmall.com/item.htm\\?(.*?&)?id=)\\d+");
             if (mc != null)
             {
                 foreach (System.Text.RegularExpressions.Match item in mc)
@@ -360,7 +360,7 @@ namespace EaseTalk.HistoryChatRecord
                 }
             }
             //匹配淘宝链接
-            mc = System.Text.RegularExpressions.Regex.Matches(text, "(?<=://item.taobao.com/item.htm\\?.*?id=)\\d+");
+            mc = System.Text.RegularExpressions.Regex.Matches(text, "(?<=://item.taobao.com/item.htm\\?(.*?&)?id=)\\d+");
             if (mc != null)
             {
                 foreach (System.Text.RegularExpressions.Match item in mc)

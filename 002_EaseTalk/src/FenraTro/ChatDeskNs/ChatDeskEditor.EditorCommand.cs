@@ -12,8 +12,11 @@ namespace EaseTalk.FenraTro.ChatDeskNs
     /// </summary>
     public partial class ChatDeskEditor
     {
-        /// <summary>The input box's last line as it was last read, or as the program last wrote it (not a typed command).</summary>
+        /// <summary>The input box's last line as it was last read.</summary>
         private string _watchedLine;
+
+        /// <summary>The last line of the text the program last wrote into the input box (not a typed command).</summary>
+        private string _writtenLine;
 
         private static string LastLine(string text) => (text ?? "").Split('\n').Last().TrimEnd('\r');
 
@@ -29,14 +32,14 @@ namespace EaseTalk.FenraTro.ChatDeskNs
 
         /// <summary>
         /// The command (",code" puts in, ".code" sends) on the last line of the input box's text;
-        /// null when that line is as it was last read or holds no command.
+        /// null when that line is as it was last read, is the line the program last wrote, or holds no command.
         /// </summary>
         internal EditorCommand ReadCommand(string text)
         {
             var line = LastLine(text);
             if (line == _watchedLine) return null;
             _watchedLine = line;
-            return EditorCommand.Parse(line);
+            return line == _writtenLine ? null : EditorCommand.Parse(line);
         }
 
         /// <summary>Replaces the input box's text with content and sends it to the current buyer. onDone runs after.</summary>
@@ -53,7 +56,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// </summary>
         public void ChangeContent(string content, bool focusToEditor, bool removeFocuser)
         {
-            _watchedLine = LastLine(content);
+            _writtenLine = LastLine(content);
             Log.Info("ChatDeskEditor.ChangeContent for " + _desk.Seller + " (focus " + focusToEditor + ", remove focuser " + removeFocuser + "): " + content);
         }
 

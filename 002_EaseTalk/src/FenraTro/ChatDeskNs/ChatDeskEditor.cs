@@ -19,14 +19,14 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// <summary>Replaces the text in the input box.</summary>
         public void SetText(string text)
         {
-            _watchedLine = LastLine(text);
+            _writtenLine = LastLine(text);
             Log.Info("ChatDeskEditor.SetText for " + _desk.Seller + ": " + text);
         }
 
         /// <summary>Replaces the text in the input box; wrapInTalk marks it as a quoted talk. onDone runs after.</summary>
         public void SetText(string text, bool wrapInTalk, Action onDone)
         {
-            _watchedLine = LastLine(text);
+            _writtenLine = LastLine(text);
             Log.Info("ChatDeskEditor.SetText for " + _desk.Seller + " (talk " + wrapInTalk + "): " + text);
             onDone?.Invoke();
         }
@@ -48,7 +48,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
         /// <summary>Types the text into the input box and, if sendToo, sends it.</summary>
         public void EnterText(string text, bool sendToo = false)
         {
-            _watchedLine = LastLine(text);
+            _writtenLine = LastLine(text);
             Log.Info("ChatDeskEditor.EnterText for " + _desk.Seller + " (send " + sendToo + "): " + text);
         }
     }

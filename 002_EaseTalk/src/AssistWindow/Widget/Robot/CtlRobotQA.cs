@@ -99,7 +99,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot
                         node.Items.Add(CreateAnswerItem(answer, LinkCreator.Create(m.Rule, this)));
                     }
                 }
-                // A fully matched rule whose answer is among the smart answers (with their edit links) is listed there.
+                // A fully matched rule that is among the smart answers (with their edit links) is listed there; each answer once.
                 foreach (var full in (v2?.FullMatchsNotInSmarts).xSafeForEach())
                 {
                     node.Items.Add(CreateAnswerItem(full.Awi.Answer, null));

@@ -27,9 +27,14 @@ namespace EaseTalk.Robot.Rule.Finder
                 IsAllSingleLineQuestionHasAnswer = false;
             }
 
-            /// <summary>The full matches the robot tab lists beside the smart answers: those whose answer is not among them already.</summary>
+            /// <summary>
+            /// The full matches the robot tab lists beside the smart answers: each answer once, and
+            /// only when no smart answer gives it and no rule among them holds it.
+            /// </summary>
             public IEnumerable<QuestionAndAnswerWithImage> FullMatchsNotInSmarts =>
-                FullMatchs.xSafeForEach().Where(f => Smarts.xSafeForEach().All(s => s.AnswerWithImg.Answer != f.Awi.Answer));
+                FullMatchs.xSafeForEach().Where(f => Smarts.xSafeForEach().All(s => s.AnswerWithImg.Answer != f.Awi.Answer
+                    && (s.Rule?.GetAnswersV3()).xSafeForEach().All(a => CiteTableManagerV2.FixAnswerContentForStoreSeries(a.Answer) != f.Awi.Answer)))
+                    .GroupBy(f => f.Awi.Answer).Select(g => g.First());
         }
         public class QuestionAndAnswerWithImage
         {

@@ -429,7 +429,7 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
             return a.Select(i => FixAnswerContentForStoreSeries(i)).ToList();
         }
 
-        private static string FixAnswerContentForStoreSeries(string a)
+        internal static string FixAnswerContentForStoreSeries(string a)
         {
             // A null answer stays null. Every occurrence of the prefix is removed, not only a
             // leading one.
