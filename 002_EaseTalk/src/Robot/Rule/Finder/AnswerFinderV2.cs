@@ -31,10 +31,16 @@ namespace EaseTalk.Robot.Rule.Finder
             /// The full matches the robot tab lists beside the smart answers: each answer once, and
             /// only when no smart answer gives it and no rule among them holds it.
             /// </summary>
-            public IEnumerable<QuestionAndAnswerWithImage> FullMatchsNotInSmarts =>
-                FullMatchs.xSafeForEach().Where(f => Smarts.xSafeForEach().All(s => s.AnswerWithImg.Answer != f.Awi.Answer
-                    && (s.Rule?.GetAnswersV3()).xSafeForEach().All(a => CiteTableManagerV2.FixAnswerContentForStoreSeries(a.Answer) != f.Awi.Answer)))
-                    .GroupBy(f => f.Awi.Answer).Select(g => g.First());
+            public IEnumerable<QuestionAndAnswerWithImage> FullMatchsNotInSmarts
+            {
+                get
+                {
+                    // The answers already listed: those the smart answers give or their rules hold, then each full match's own.
+                    var listed = new HashSet<string>(Smarts.xSafeForEach().SelectMany(s => (s.Rule?.GetAnswersV3()).xSafeForEach()
+                        .Select(a => CiteTableManagerV2.FixAnswerContentForStoreSeries(a.Answer)).Append(s.AnswerWithImg.Answer)));
+                    return FullMatchs.xSafeForEach().Where(f => listed.Add(f.Awi.Answer)).ToList();
+                }
+            }
         }
         public class QuestionAndAnswerWithImage
         {
