@@ -57,6 +57,7 @@ namespace EaseTalk.AI.WordSplitterNs {
         /// 所有导入的词组
         /// </summary>
         static HashSet<string> _allWordSet;
+        private static readonly object _wordSetLock = new object();
 
         private static ErenLib.FileSerializer.SeriableObject<HashSet<string>> _s;
         static ChineseWordSplitter() {
@@ -76,7 +77,10 @@ namespace EaseTalk.AI.WordSplitterNs {
         /// <returns></returns>
         public static bool IsDictWord(string word) {
             // Null and empty are rejected before the lookup, so neither ever counts as a word.
-            return !string.IsNullOrEmpty(word) && _allWordSet.Contains(word);
+            if (string.IsNullOrEmpty(word)) return false;
+            lock (_wordSetLock) {
+                return _allWordSet.Contains(word);
+            }
         }
 
         /// <summary>
@@ -316,7 +320,7 @@ namespace EaseTalk.AI.WordSplitterNs {
             // Each one becomes its own range.
             List<SplitInfo> list = new List<SplitInfo>();
             for (int i = item.StartIndex; i < item.NextIndex; i++) {
-                int maxLength = Math.Min(MaxWordLength, item.NextIndex - i - 1);
+                int maxLength = Math.Min(MaxWordLength, item.NextIndex - i);
                 for (int j = MinWordLength; j <= maxLength; j++) {
                     string ss = item.Context.Substring(i, j);
                     if (IsDictWord(ss)) {
@@ -624,6 +628,7 @@ namespace EaseTalk.AI.WordSplitterNs {
             /// </summary>
             private static ConcurrentDictionary<string, int[]> _unSplitDict;
             private static DateTime _unSplitDictCreateTime;
+            private static readonly object _loginLock = new object();
 
 
             static NewWordLoginer() {
@@ -640,14 +645,16 @@ namespace EaseTalk.AI.WordSplitterNs {
                 // Only non-word fragments of 1 to 4 characters are considered, one per start
                 // position. A fragment is skipped when two items overlapping it meet inside it, or
                 // when any other item's text contains it.
-                List<SplitInfo> notGroupWordsList = GetNotWordItems(x);
-                List<SplitInfo> allWordsList = GetAllItems(x);
-                // GetLeftOverlaps and GetRightOverlaps stop at the first item that starts too far
-                // right, so this list must be sorted by StartIndex.
-                allWordsList.Sort((l, r) => l.StartIndex.CompareTo(r.StartIndex));
-                foreach (SplitInfo notGroupWord in notGroupWordsList) {
-                    if (!HasJoinedNeighbours(notGroupWord, allWordsList) && !IsContainedByOther(notGroupWord, allWordsList)) {
-                        TryLoginNewWord(notGroupWord);
+                lock (_loginLock) {
+                    List<SplitInfo> notGroupWordsList = GetNotWordItems(x);
+                    List<SplitInfo> allWordsList = GetAllItems(x);
+                    // GetLeftOverlaps and GetRightOverlaps stop at the first item that starts too far
+                    // right, so this list must be sorted by StartIndex.
+                    allWordsList.Sort((l, r) => l.StartIndex.CompareTo(r.StartIndex));
+                    foreach (SplitInfo notGroupWord in notGroupWordsList) {
+                        if (!HasJoinedNeighbours(notGroupWord, allWordsList) && !IsContainedByOther(notGroupWord, allWordsList)) {
+                            TryLoginNewWord(notGroupWord);
+                        }
                     }
                 }
             }
@@ -703,7 +710,9 @@ namespace EaseTalk.AI.WordSplitterNs {
                         // A learned word goes into both the lookup set and the persisted set.
                         // These are separate objects because InitSplitEnv fills a new set. IsDirty
                         // marks the persisted set for saving.
-                        ChineseWordSplitter._allWordSet.Add(ab);
+                        lock (ChineseWordSplitter._wordSetLock) {
+                            ChineseWordSplitter._allWordSet.Add(ab);
+                        }
                         _s.Data.Add(ab);
                         _s.IsDirty = true;
                         LoginNewWordEventArgs arg = new LoginNewWordEventArgs(ab);
@@ -926,7 +935,7 @@ namespace EaseTalk.AI.WordSplitterNs {
                 for (int i = 0; i < right.Length; i++) {
                     for (int j = right.Length - i; j >= 1; j--) {
                         string ss = right.Substring(i, j);
-                        if (ChineseWordSplitter._allWordSet.Contains(ss)) {
+                        if (ChineseWordSplitter.IsDictWord(ss)) {
                             //查ss的右侧是否存在词
                             if (HasAnyWord(right.Substring(i + j))) return true;
                         }
@@ -959,7 +968,7 @@ namespace EaseTalk.AI.WordSplitterNs {
                 for (int i = 0; i < left.Length; i++) {
                     for (int j = left.Length - i; j >= 1; j--) {
                         string ss = left.Substring(i, j);
-                        if (ChineseWordSplitter._allWordSet.Contains(ss)) return true;
+                        if (ChineseWordSplitter.IsDictWord(ss)) return true;
                     }
                 }
                 return false;
