@@ -378,14 +378,11 @@ namespace EaseTalk.HistoryChatRecord
                     // If the trimmed dialog has no pairs, nothing is reported as removed.
                     if (nd.QuestionAnswerPairs.Count() > 0)
                     {
-                        // Old pairs are matched only against the first question of the trimmed
-                        // dialog's first pair. Every old pair with a different first question is
-                        // reported as removed.
-                        var ni = nd.QuestionAnswerPairs.First().QuestionStaments.First();
-
+                        // Old pairs are matched against the first question of every pair in the
+                        // trimmed dialog. Every old pair with no match is reported as removed.
                         foreach (var p in hd.QuestionAnswerPairs.xSafeForEach())
                         {
-                            if (!p.QuestionStaments.First().Equals(ni))
+                            if (!QAContains(nd.QuestionAnswerPairs, p))
                             {
                                 removedCount.Add(p);
                             }
@@ -501,6 +498,7 @@ namespace EaseTalk.HistoryChatRecord
             {
                 _s.ClearAll();
                 _s.Data = _s.Data;
+                _qaCount = 0;
             }
 
             static DialogCache()
