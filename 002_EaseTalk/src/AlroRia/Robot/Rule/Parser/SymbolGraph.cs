@@ -38,6 +38,7 @@ namespace EaseTalk.Robot.Rule.Parser
             static SymbolGraphCache()
             {
                 _dict = new ConcurrentDictionary<string, ConcurrentDictionary<string, SymbolGraph>>();
+                new SymbolGraphCache();
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private SymbolGraphCache()
