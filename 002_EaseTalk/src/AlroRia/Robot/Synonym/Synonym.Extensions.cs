@@ -458,7 +458,7 @@ namespace EaseTalk.Robot.Synonym
                     var alls = DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<SynonymEntity>(a);
                     foreach (var all in alls)
                     {
-                        var strs = all.GetWords();
+                        var strs = new List<string>(all.GetWords());
                         strs.Add(all.Meaning);
                         foreach (var str in strs)
                         {
@@ -545,7 +545,7 @@ namespace EaseTalk.Robot.Synonym
                 {
                     var sets = _dict[ent.DbAccount];
                     sets = sets.xRemoveAll(a => a.EntityId == ent.EntityId);
-                    if (!ent.IsDeleted) sets.Add(ent);
+                    if (!ent.IsDeleted && ent.CanAddToRule()) sets.Add(ent);
                 }
             }
         }
@@ -603,9 +603,12 @@ namespace EaseTalk.Robot.Synonym
             {
                 var x = e.Entity;
                 // 内容有变化时，移除相关同义词的缓存
-                if (!_dict.ContainsKey(x) || _dict[x].Content != x.Content)
+                lock (_dict)
                 {
-                    RemoveRelated(x);
+                    if (!_dict.ContainsKey(x) || _dict[x].Content != x.Content)
+                    {
+                        RemoveRelated(x);
+                    }
                 }
             }
 
@@ -629,12 +632,15 @@ namespace EaseTalk.Robot.Synonym
             private static Data GetData(SynonymEntity a)
             {
                 if (a.IsMetaSynonym()) return null;
-                if (!_dict.ContainsKey(a) || _dict[a].Content != a.Content)
+                lock (_dict)
                 {
-                    var sets = ParseWords(a, out var exceptStrs);
-                    _dict[a] = new Data(a.Content, sets, exceptStrs);
+                    if (!_dict.ContainsKey(a) || _dict[a].Content != a.Content)
+                    {
+                        var sets = ParseWords(a, out var exceptStrs);
+                        _dict[a] = new Data(a.Content, sets, exceptStrs);
+                    }
+                    return _dict[a];
                 }
-                return _dict[a];
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
