@@ -19,9 +19,18 @@ namespace EaseTalk.TopApi.TradeNs
         /// <param name="uiCallback"></param>
         public static async void ExecAsync(List<MemoEntity> melist, Action<HashSet<long>> uiCallback)
         {
-            // Runs the whole batch off the calling thread. If Exec throws, the exception escapes
-            // this async void method and uiCallback is never invoked.
-            HashSet<long> failList = await Task.Factory.StartNew(() => Exec(melist));
+            // Runs the whole batch off the calling thread. If Exec throws, the exception is logged
+            // and every tid in the batch is reported as failed.
+            HashSet<long> failList;
+            try
+            {
+                failList = await Task.Factory.StartNew(() => Exec(melist));
+            }
+            catch (Exception ex)
+            {
+                ErenLib.Log.Exception(ex);
+                failList = HashSetEx.Create(melist.Select(x => x.Tid));
+            }
             if (uiCallback != null)
             {
                 uiCallback(failList);
