@@ -408,11 +408,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             try
             {
                 ret = DownloadCoupons(sellerMain);
-                _refreshDict.xTryRemove(sellerMain);
             }
             catch (Exception ex)
             {
                 Log.Exception(ex);
+            }
+            finally
+            {
+                _refreshDict.xTryRemove(sellerMain);
             }
             return ret;
         }
