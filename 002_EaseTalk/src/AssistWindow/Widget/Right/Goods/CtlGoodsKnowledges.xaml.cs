@@ -201,7 +201,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 		{
 			if (EaseTalk.Common.QnHelper.Auth.Me(_desk.Seller, "商品知识-新增"))
 			{
-				MsgBox.ShowAsk("导出后，您可以复制你的知识库数据，发送给其他人口令或者把导出的口令内容粘贴到别的店铺进行知识库初始化，即实现知识库的互相复制，是否导出？", "询问", "知识库库导入导出说明", new Action<bool,bool>(ClearAllKnowledge), null, null);
+				MsgBox.ShowAsk("确定要清空该商品的全部知识吗？清空后知识及其图片将被删除，且不可恢复。", "询问", "清空商品知识", new Action<bool,bool>(ClearAllKnowledge), null, null);
 			}
 		}
 
