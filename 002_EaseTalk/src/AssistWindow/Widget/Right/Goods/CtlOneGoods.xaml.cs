@@ -306,7 +306,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             StringBuilder sb = new StringBuilder();
             foreach (var item in goodsIdTitleDic.xSafeForEach())
             {
-                sb.Append(string.Format("{0},{1}", item.Key, SafeCsv(item.Value)));
+                sb.AppendLine(string.Format("{0},{1}", item.Key, SafeCsv(item.Value)));
             }
             string re = sb.ToString();
             // When the dictionary is null or empty, this hint text is copied instead.
