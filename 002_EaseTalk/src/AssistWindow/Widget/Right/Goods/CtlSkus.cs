@@ -110,13 +110,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             foreach (var item in gridMain.Children)
             {
                 var uie = item as UIElement;
-                if (Grid.GetRow(uie) > 0)
+                if (Grid.GetRow(uie) > 0 && uie != recSelectBack)
                     items.Add(uie);
             }
             foreach (var uie in items)
             {
                 gridMain.Children.Remove(uie);
             }
+            Grid.SetRow(recSelectBack, 0);
         }
     }
 }
