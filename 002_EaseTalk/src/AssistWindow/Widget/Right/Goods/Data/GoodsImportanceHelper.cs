@@ -148,6 +148,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 Cache.Add(item);
             }
             item.Record();
+            Cache.MarkDirty();
         }
         static public void RecordSoldQuantity(long numiid, long latest)
         {
