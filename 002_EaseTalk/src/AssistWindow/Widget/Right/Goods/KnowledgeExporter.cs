@@ -63,13 +63,24 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             // "D:/a/x.csv" writes "D:/a/x/x.csv" and images go under "D:/a/x/" plus ImgBaseSubDir.
             fn = dirBase + "/" + Path.GetFileName(fn);
             // The export runs off the UI thread, and endExport runs only after it finishes.
-            var cnt = await Task.Factory.StartNew(() =>
+            int cnt;
+            try
             {
-                return ExportInner(fn, mainNick, imgDir);
-            }, TaskCreationOptions.LongRunning);
-
-            if (endExport != null) 
-                endExport();
+                cnt = await Task.Factory.StartNew(() =>
+                {
+                    return ExportInner(fn, mainNick, imgDir);
+                }, TaskCreationOptions.LongRunning);
+            }
+            catch (Exception ex)
+            {
+                MsgBox.Info(ex.Message);
+                return;
+            }
+            finally
+            {
+                if (endExport != null) 
+                    endExport();
+            }
 
             MsgBox.Info(string.Format("导出知识{0}条", cnt));
         }
