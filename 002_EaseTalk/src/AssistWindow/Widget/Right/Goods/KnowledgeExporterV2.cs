@@ -32,9 +32,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			// Strips the four-character ".csv" the assert requires, e.g. "D:\Goods_a.csv" gives
 			// the folder "D:\Goods_a".
 			string foldername = fn.Substring(0, fn.Length - 4);
-			// Any earlier export of the same name is removed first, so no stale CSV or images stay
-			// beside the new ones.
-			DirectoryEx.DeleteC(foldername, recursive: true);
+			// An earlier export of the same name (its CSV is inside) is removed first, so no stale
+			// CSV or images stay beside the new ones; any other folder of that name is kept.
+			if (File.Exists(foldername + "\\" + Path.GetFileName(fn)))
+			{
+				DirectoryEx.DeleteC(foldername, recursive: true);
+			}
 			Directory.CreateDirectory(foldername);
 			string imgDir = foldername + "\\img";
 			Directory.CreateDirectory(imgDir);
