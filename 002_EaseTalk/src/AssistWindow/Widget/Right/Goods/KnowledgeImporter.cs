@@ -79,6 +79,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                             {
                                 try
                                 {
+                                    DbSyner.SetEnable(true);
                                     // The summary is shown only for results without ErrDesc.
                                     // Format checks report their own errors through MsgBox.
                                     if (result.IsOk)
@@ -473,7 +474,17 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                         {
                             BasicGoodsInfoManager.UseAllGoodsInfo(mainNick, (gilist, b) =>
                             {
-                                ImportResult result = ImportSameShopKn(csvlist, mainNick, imgDir, errfn);
+                                ImportResult result;
+                                try
+                                {
+                                    result = ImportSameShopKn(csvlist, mainNick, imgDir, errfn);
+                                }
+                                catch (Exception ex)
+                                {
+                                    ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
+                                    MsgBox.Error(ex.Message);
+                                    result = new ImportResult() { ErrDesc = ex.Message };
+                                }
                                 callback?.Invoke(result);
                             }, true);
                         }
@@ -488,6 +499,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 catch (Exception ex)
                 {
                     ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
+                    MsgBox.Error(ex.Message);
+                    callback?.Invoke(new ImportResult() { ErrDesc = ex.Message });
                 }
             }
 
@@ -550,6 +563,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                         foreach (var sku in gia.Skus.xSafeForEach())
                         {
                             string outid = sku.OuterId;
+                            if (outid == null) continue;
                             if (!outIdDict.ContainsKey(outid))
                             {
                                 outIdDict[outid] = new HashSet<NumiidAndOuterIds>();
@@ -1134,7 +1148,17 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                     {
                         BasicGoodsInfoManager.UseAllGoodsInfo(mainNick, (gilist, b) =>
                         {
-                            ImportResult result = ImportInner(csvlist, mainNick, imgDir, errfn);
+                            ImportResult result;
+                            try
+                            {
+                                result = ImportInner(csvlist, mainNick, imgDir, errfn);
+                            }
+                            catch (Exception ex)
+                            {
+                                ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
+                                MsgBox.Error(ex.Message);
+                                result = new ImportResult() { ErrDesc = ex.Message };
+                            }
                             callback?.Invoke(result);
                         }, false);
                     }
@@ -1142,6 +1166,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 catch (Exception ex)
                 {
                     ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
+                    MsgBox.Error(ex.Message);
+                    callback?.Invoke(new ImportResult() { ErrDesc = ex.Message });
                 }
             }
 
