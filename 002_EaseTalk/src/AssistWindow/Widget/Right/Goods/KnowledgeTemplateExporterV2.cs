@@ -38,8 +38,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 return AdvanceGoodsInfoDownloader.GetFromFile(mainNick);
             });
 
-            void finallyExportInner(List<GoodsInfoBasic> giblist, bool isError)
+            void finallyExportInner(List<GoodsInfoBasic> giblist, bool isSucc)
             {
+                if (!isSucc)
+                {
+                    endExport?.Invoke();
+                    MsgBox.ShowTip("导出知识库失败");
+                    return;
+                }
                 ExportInner(fn, mainNick, giblist, outidCsv);
                 endExport?.Invoke();
                 MsgBox.ShowTip("导出知识库成功");
