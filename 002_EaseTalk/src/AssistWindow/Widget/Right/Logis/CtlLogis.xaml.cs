@@ -69,8 +69,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnWeightChangedDelayed()
     {
-      // Text that won't parse, and any weight of zero or below, ends in the catch block, which
-      // clears the box.
+      // Empty text is ignored; other text that won't parse, and any weight of zero or below, ends
+      // in the catch block, which clears the box.
+      if (string.IsNullOrEmpty(this.tboxWeight.Text.Trim()))
+        return;
       double weight = 1.0;
       try
       {
