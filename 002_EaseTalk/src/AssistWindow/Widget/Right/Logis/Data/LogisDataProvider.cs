@@ -20,20 +20,30 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
             string seller = ctl.Wnd.Desk.Seller;
             string buyer = ctl.Wnd.Desk.Buyer;
             ctl.grdProbar.Visibility = System.Windows.Visibility.Visible;
-            ctl.CurrentBuyer = ctl.Wnd.Desk.Buyer;
-            ctl.tbDesc.Text = "";
-            if (forceRefresh)
-                LogisUserOperationCache.ClearItem(seller, buyer);
-            // The seller and buyer are read before the await so the whole load stays tied to the
-            // chat that was open when it started. GetData runs off the UI thread and touches no
-            // control. The await resumes on the WPF UI thread, which is why ShowData can touch
-            // controls next.
-            Data d = await Task.Factory.StartNew(() => GetData(seller, buyer, forceRefresh), TaskCreationOptions.LongRunning);
-            ShowData(ctl, d);
-            // This must run after ShowData, because ShowData sets ItemsSource and selects row 0;
-            // this then moves the selection to the partner remembered for this seller and buyer.
-            AdjustSelectedPartnerByOprationCache(ctl, seller, buyer);
-            ctl.grdProbar.Visibility = System.Windows.Visibility.Collapsed;
+            try
+            {
+                ctl.CurrentBuyer = ctl.Wnd.Desk.Buyer;
+                ctl.tbDesc.Text = "";
+                if (forceRefresh)
+                    LogisUserOperationCache.ClearItem(seller, buyer);
+                // The seller and buyer are read before the await so the whole load stays tied to the
+                // chat that was open when it started. GetData runs off the UI thread and touches no
+                // control. The await resumes on the WPF UI thread, which is why ShowData can touch
+                // controls next.
+                Data d = await Task.Factory.StartNew(() => GetData(seller, buyer, forceRefresh), TaskCreationOptions.LongRunning);
+                ShowData(ctl, d);
+                // This must run after ShowData, because ShowData sets ItemsSource and selects row 0;
+                // this then moves the selection to the partner remembered for this seller and buyer.
+                AdjustSelectedPartnerByOprationCache(ctl, seller, buyer);
+            }
+            catch (System.Exception ex)
+            {
+                Log.Exception(ex);
+            }
+            finally
+            {
+                ctl.grdProbar.Visibility = System.Windows.Visibility.Collapsed;
+            }
         }
 
         static private void AdjustSelectedPartnerByOprationCache(CtlLogis ctl, string seller, string buyer)
@@ -236,7 +246,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
 
         static private void UpdatePartners(CtlLogis ctl, Area3Level recva = null)
         {
-            if (recva == null)
+            if (recva == null && ctl.cboRecieveProvince.SelectedItem != null
+                && ctl.cboRecieveCity.SelectedItem != null && ctl.cboRecieveTown.SelectedItem != null)
             {
                 var p = ctl.cboRecieveProvince.SelectedItem.ToString().Trim();
                 var c = ctl.cboRecieveCity.SelectedItem.ToString().Trim();
