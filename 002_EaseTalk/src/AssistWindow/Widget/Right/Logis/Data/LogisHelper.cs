@@ -265,19 +265,21 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
 
         public static List<LogisPartner> GetAllCompany(string sellerMain)
         {
-            // Built only on the first call, so later sellerMain values have no effect. The list is
-            // assigned before the download, so a failed download leaves it empty.
+            // Built only on the first successful call, so later sellerMain values have no effect.
+            // A failed or empty download is not kept, so the next call downloads again.
             if (_allcom == null)
             {
-                _allcom = new List<LogisPartner>();
+                var list = new List<LogisPartner>();
                 var d3 = DownAllLogisCompany(sellerMain);
                 if (d3 != null && d3.Count > 0)
                 {
                     foreach (var lgc in d3)
                     {
-                        _allcom.Add(new LogisPartner(lgc.Id.ToString(), lgc.Name));
+                        list.Add(new LogisPartner(lgc.Id.ToString(), lgc.Name));
                     }
+                    _allcom = list;
                 }
+                else return list;
             }
 
             return _allcom;
