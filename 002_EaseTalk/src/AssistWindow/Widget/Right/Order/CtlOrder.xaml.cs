@@ -89,7 +89,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                         tblkSku.ToolTip = "点击会在商品详情中自动跳转到此规格，方便发货查看。";
                         tblkSku.Click += (a, b) =>
                         {
-                            var msg = $"规格颜色分类：{_order.Oid}";
+                            var msg = $"规格颜色分类：{_order.SkuPropName}";
                             _desk.xClickInPage(msg);
                         };
                     }
@@ -246,7 +246,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
 
         private void Hyperlink_EditWeight_Click(object sender, RoutedEventArgs e)
         {
-            if (sender is Hyperlink link)
+            if (sender is Hyperlink link && _basicGoodsInfo != null)
             {
                 if (Auth.QrIsAuthed(_desk.Seller, true))
                 {
