@@ -564,7 +564,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             {
                 List<string> dlast = t1 == null ? new List<string>() : isNotBlank(t1).ToList();
                 int start = FromBeginEqualCount(darr, dlast);
-                foreach (var daaa0 in darr)
+                foreach (var daaa0 in darr.Skip(start))
                 {
                     string daaa = daaa0.Trim();
                     start++;
@@ -594,7 +594,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             // Counts the leading segments that are equal in both lists and stops at the first
             // mismatch. For example, ["A","B","C"] against ["A","X"] gives 1.
             int same = 0;
-            for (int i = 0; i < lastdar.Count; i++)
+            for (int i = 0; i < lastdar.Count && i < dar.Count; i++)
             {
                 var d = lastdar[i];
                 if (dar[i] == d)
