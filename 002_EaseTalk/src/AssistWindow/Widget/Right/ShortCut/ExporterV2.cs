@@ -31,7 +31,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
 
         public static void Export(string mainNick, TreeDbAccessor pubDbAccessor, TreeDbAccessor prvDbAccessor)
         {
-            string filename = SaveFileDialogEx.GetSaveFilename("请选择要导出的位置及文件名", "EaseTalk词条文件|*.csv.ashortcuts;", string.Format("{0}词条-{1}(昵称{2})", "EaseTalk", DateTimeEx.xToDateString(DateTime.Now), mainNick));
+            string filename = SaveFileDialogEx.GetSaveFilename("请选择要导出的位置及文件名", "EaseTalk词条文件|*.csv", string.Format("{0}词条-{1}(昵称{2})", "EaseTalk", DateTimeEx.xToDateString(DateTime.Now), mainNick));
             if (!string.IsNullOrEmpty(filename))
             {
                 Util.Assert(Path.GetExtension(filename).ToLower() == ".csv", "", "必须为csv格式", "只支持csv格式", 31);
