@@ -21,8 +21,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut {
         public const string CatalogConnectStr = "=>";
 
         public static void Export(string mainNick, TreeDbAccessor pubDbAccessor, TreeDbAccessor prvDbAccessor) {
-            var fn = ErenLib.Wpf.Extensions.SaveFileDialogEx.GetSaveFilename("xlsx",
-                "EaseTalk快捷短语",
+            var fn = ErenLib.Wpf.Extensions.SaveFileDialogEx.GetSaveFilename("EaseTalk快捷短语",
+                "csv文件|*.csv",
                 string.Format("EaseTalk快捷短语-{0}-{1}-{2}", Account.EaseTalkApp.BuildInfo.XtAccount, DateTimeEx.xToDateString(DateTime.Now), mainNick));
 
             if (!string.IsNullOrEmpty(fn)) {
