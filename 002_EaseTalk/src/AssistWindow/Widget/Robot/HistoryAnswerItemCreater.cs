@@ -25,8 +25,9 @@ namespace EaseTalk.AssistWindow.Widget.Robot {
         }
 
         /// <summary>
-        /// A single click waits 80 ms so that a double click can cancel it. The double click sets
-        /// the flag, and the pending callback then skips the plain insert and clears the flag.
+        /// A single click waits the system double-click time so that a double click can cancel it.
+        /// The double click sets the flag, and the pending callback then skips the plain insert and
+        /// clears the flag.
         /// </summary>
         void IndicateQuestionClick(object sender, MouseButtonEventArgs e)
         {
@@ -37,7 +38,7 @@ namespace EaseTalk.AssistWindow.Widget.Robot {
                             IndicateAnswerClick(sender, false);
                         }
                         _isAnswerDoubleClick = false;
-                    }, 80);
+                    }, System.Windows.Forms.SystemInformation.DoubleClickTime);
                 } else if (e.ClickCount == 2) {
                     _isAnswerDoubleClick = true;
                     e.Handled = true;
