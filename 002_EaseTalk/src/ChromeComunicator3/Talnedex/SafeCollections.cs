@@ -93,7 +93,7 @@ namespace ChromeComunicator3.Talnedex {
             {
                 lock (_synobj)
                 {
-                    return _dict.Values;
+                    return new Dictionary<TK, TV>(_dict).Values;
                 }
             }
         }
@@ -104,7 +104,7 @@ namespace ChromeComunicator3.Talnedex {
             {
                 lock (_synobj)
                 {
-                    return _dict.Keys;
+                    return new Dictionary<TK, TV>(_dict).Keys;
                 }
             }
         }
