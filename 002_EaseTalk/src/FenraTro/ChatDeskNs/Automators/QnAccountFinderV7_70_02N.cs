@@ -123,7 +123,11 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators
             }
             else if (IsPersonalChatWindow(root))
             {
-                result.Add(CreateSellerByChatWindowHwnd(root));
+                var seller = CreateSellerByChatWindowHwnd(root);
+                if (seller != null)
+                {
+                    result.Add(seller);
+                }
             }
 
             RemoveDuplicateSeller(result);
@@ -194,7 +198,6 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators
                 int chatWnd = WinApi.FindWindowInSpiderWeb(wnd, _swClue);
                 while (chatWnd != 0)
                 {
-                    chatWnd = WinApi.FindWindowInSpiderWeb(wnd, chatWnd, _swClue);
                     if (TryGetSeller(chatWnd, out var wbt, out var text))
                     {
                         if (!string.IsNullOrEmpty(wbt) && text != 0)
@@ -203,6 +206,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators
                             slist.Add(o);
                         }
                     }
+                    chatWnd = WinApi.FindWindowInSpiderWeb(wnd, chatWnd, _swClue);
                 }
             }
 
