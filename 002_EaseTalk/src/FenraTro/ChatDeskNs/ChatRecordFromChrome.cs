@@ -122,7 +122,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                 // are imported. Example: with 6 statements and the last coworker turn at index 2,
                 // indices 3 to 5 are kept. If that turn is the newest statement, the whole dialog
                 // is kept.
-                if (index > 0)
+                if (index >= 0)
                 {
                     index++;
                     if (index < cr.Statements.Count)
