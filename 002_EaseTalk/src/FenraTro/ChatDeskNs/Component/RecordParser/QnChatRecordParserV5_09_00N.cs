@@ -248,7 +248,8 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                                     // Each level returns its own card list, and the parent merges
                                     // it here. That way cards nested at any depth reach the
                                     // caller.
-                                    sbtext.Append(GetTextInner(csub.ChildNodes, out var innerglist, nestingDepth + 1));
+                                    var innerText = GetTextInner(csub.ChildNodes, out var innerglist, nestingDepth + 1);
+                                    if (csub.Name != "span") { sbtext.Append(innerText); }
 
                                     if (!innerglist.xIsNullOrEmpty())
                                     {
