@@ -24,6 +24,10 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
         /// </summary>
         readonly Dictionary<string, Dictionary<string, string>> _dict = new Dictionary<string, Dictionary<string, string>>();
 
+        readonly HashSet<string> _loadedOrigins = new HashSet<string>();
+
+        readonly object _lock = new object();
+
         bool _isEnabledDOMStorageListening = false;
 
         ChromeOperator _chromeOperator;
@@ -53,7 +57,17 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
                 StorageId = this.CreateStorageId(securityOrigin)
             };
 
-            return _chromeOperator.SendCommandSafe<RemoveDOMStorageItemCommand>(command);
+            var ok = _chromeOperator.SendCommandSafe<RemoveDOMStorageItemCommand>(command);
+            if (ok)
+            {
+                lock (_lock)
+                {
+                    Dictionary<string, string> items;
+                    if (_dict.TryGetValue(securityOrigin, out items))
+                        items.Remove(key);
+                }
+            }
+            return ok;
         }
 
 
@@ -106,20 +120,23 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
         {
             value = "";
             // Only the first read of an origin fetches a full snapshot. Later reads use the cache,
-            // which only add and update events change, so RemoveItem leaves the cached entry in
-            // place.
-            var mustWaitFlag = !_dict.ContainsKey(securityOrigin);
+            // which add and update events and RemoveItem change.
+            bool mustWaitFlag;
+            lock (_lock) mustWaitFlag = !_loadedOrigins.Contains(securityOrigin);
             if (mustWaitFlag)
             {
                 this.EnsureLoaded(securityOrigin);
             }
 
             // EnsureLoaded either stored this origin or threw, so the indexer cannot miss.
-            var values = _dict[securityOrigin];
-            if (values.TryGetValue(key, out value))
-                return true;
-            else
-                return false;
+            lock (_lock)
+            {
+                var values = _dict[securityOrigin];
+                if (values.TryGetValue(key, out value))
+                    return true;
+                else
+                    return false;
+            }
         }
 
 
@@ -153,13 +170,16 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
             {
                 // All origins are scanned because the caller does not name the origin that the
                 // script writes to.
-                foreach (var kvItem in _dict)
+                lock (_lock)
                 {
-                    var items = kvItem.Value;
-                    string retValue;
-                    if (items.TryGetValue(key, out retValue))
+                    foreach (var kvItem in _dict)
                     {
-                        if (retValue == value) return "";
+                        var items = kvItem.Value;
+                        string retValue;
+                        if (items.TryGetValue(key, out retValue))
+                        {
+                            if (retValue == value) return "";
+                        }
                     }
                 }
 
@@ -182,20 +202,31 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
 
         private void CacheItem(string securityOrigin, string key, string value)
         {
-            // An origin first seen through an event gets a partial map here, and TryGetValue will
-            // then skip the snapshot load for it.
-            if (!_dict.ContainsKey(securityOrigin))
-                _dict[securityOrigin] = new Dictionary<string, string>();
+            // An origin first seen through an event gets a partial map here, and TryGetValue still
+            // loads the snapshot for it once.
+            lock (_lock)
+            {
+                if (!_dict.ContainsKey(securityOrigin))
+                    _dict[securityOrigin] = new Dictionary<string, string>();
 
-            _dict[securityOrigin][key] = value;
+                _dict[securityOrigin][key] = value;
+            }
         }
 
         private void EnsureLoaded(string securityOrigin)
         {
-            if (_dict.ContainsKey(securityOrigin)) return;
+            lock (_lock) { if (_loadedOrigins.Contains(securityOrigin)) return; }
 
             var dic = this.GetItems(securityOrigin);
-            _dict[securityOrigin] = dic;
+            lock (_lock)
+            {
+                if (_loadedOrigins.Contains(securityOrigin)) return;
+                Dictionary<string, string> partial;
+                if (_dict.TryGetValue(securityOrigin, out partial))
+                    foreach (var kv in partial) dic[kv.Key] = kv.Value;
+                _dict[securityOrigin] = dic;
+                _loadedOrigins.Add(securityOrigin);
+            }
         }
 
         private StorageId CreateStorageId(string securityOrigin)
