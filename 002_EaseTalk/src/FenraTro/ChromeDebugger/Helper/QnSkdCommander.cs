@@ -119,8 +119,8 @@ namespace EaseTalk.FenraTro.ChromeDebugger.Helper
             {
                 // Only the first gid is used; null is returned when there is no reply or the reply
                 // lists no gids.
-                if (jtf != null && jtf.gids.Length>0)
-                    return new TradeFocusEventArgs { Buyer = jtf.user, Gid = jtf.gids[0] };
+                if (jtf != null && jtf.gids != null && jtf.gids.Length>0)
+                    return new TradeFocusEventArgs { Buyer = RemoveAliPreFexs(jtf.user), Gid = jtf.gids[0] };
             }
             return null;
         }
