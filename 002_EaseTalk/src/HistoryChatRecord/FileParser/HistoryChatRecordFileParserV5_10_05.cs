@@ -187,11 +187,11 @@ namespace EaseTalk.HistoryChatRecord.FileParser
         {
             for(int i = startidx; i < lines.Count; ++i)
             {
-                // A paragraph ends at a buyer header, or at a statement line with another
-                // statement line two below it. If neither is found, the last paragraph runs to the
-                // end of the file.
+                // A paragraph ends at a buyer header, or at a statement line with the marker line
+                // below it and another statement line two below it. If neither is found, the last
+                // paragraph runs to the end of the file.
                 if (IsNameLine(lines[i]) || (IsStatementLine(lines[i])
-                    && i<lines.Count-2 && IsStatementLine(lines[i+2])))
+                    && i<lines.Count-2 && lines[i+1].Trim() == "党考实体店" && IsStatementLine(lines[i+2])))
                 {
                     return i;
                 }
