@@ -271,7 +271,7 @@ namespace EaseTalk.HistoryChatRecord
 
         public override int GetHashCode()
         {
-            return Message.GetHashCode() ^ Speaker.GetHashCode() ^ Time.GetHashCode();
+            return Message.Trim().GetHashCode() ^ Speaker.GetHashCode() ^ Time.GetHashCode();
         }
 
 
