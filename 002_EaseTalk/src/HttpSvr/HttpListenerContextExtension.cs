@@ -29,7 +29,7 @@ namespace EaseTalk.HttpSvr
                 {
                     byte[] fileData = null;
                     int length;
-                    using (var stream = new FileStream(path, FileMode.Open))
+                    using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         length = (int)stream.Length;
                         fileData = new byte[length];
