@@ -141,7 +141,7 @@ namespace EaseTalk.HttpSvr
 
             public byte[] GetBoundaryBytes()
             {
-                byte[] finalDilimeter = ReadInputSegment("\r\n");
+                byte[] finalDilimeter = ReadInputSegment("\r\n", false);
                 byte[] realDilimeter = MyHttpServer.Settings.DefaultEncoding.GetBytes("\r\n");
                 List<byte> dilimeter = new List<byte>(realDilimeter.Length * 2 + finalDilimeter.Length);
                 dilimeter.AddRange(realDilimeter);
@@ -165,7 +165,7 @@ namespace EaseTalk.HttpSvr
                 string tmpFileName = PathEx.GetTmpFileName(tmpFilePath);
                 using (FileStream writer = new FileStream(tmpFileName, FileMode.CreateNew))
                 {
-                    stream.WriteUntil(dilimeterArr, writer, true);
+                    stream.WriteUntil(dilimeterArr, writer, false);
                 }
 
                 //skip "\r\n".
@@ -176,7 +176,7 @@ namespace EaseTalk.HttpSvr
             }
             internal string ReadConetnt()
             {
-                byte[] lineBytes = stream.ReadUntil(dilimeterArr, true);
+                byte[] lineBytes = stream.ReadUntil(dilimeterArr, false);
                 //skip "\r\n".
                 stream.SkipBytes(2);
                 return MyHttpServer.Settings.DefaultEncoding.GetString(lineBytes);
@@ -507,28 +507,32 @@ namespace EaseTalk.HttpSvr
                     {
                         string keyName = matchInputName.Value.Trim().ToLower();
 
-                        Match matchFilename = new Regex("(?<=name=\").+?(?=\")").Match(curLine);
+                        Match matchFilename = new Regex("(?<=filename=\").+?(?=\")").Match(curLine);
                         string contentCatchInFileName = null;
                         if (matchFilename.Success)
                             contentCatchInFileName = matchFilename.Value.Trim();
 
-                        Match matchFileContentType = new Regex("(?<=Content-Type: ).+").Match(curLine);
+                        string nextLine = multiPartReader.GetLine();
+                        Match matchFileContentType = new Regex("(?<=Content-Type: ).+").Match(nextLine);
                         if (matchFileContentType.Success)
                         {
 
                             string fileContentType = matchFileContentType.Value.Trim();
+
+                            //skip the blank line that ends the part headers.
+                            multiPartReader.GetLine();
 
                             //input was a file
 
                             //read and save to tmp file
                             string tmpFileName = multiPartReader.WriteFileToTmp();
 
-                            Files.Add(keyName,
+                            Files[keyName] =
                                 new File
                                  (keyName,
                                 contentCatchInFileName,
                                 fileContentType,
-                                tmpFileName));
+                                tmpFileName);
 
                         }
                         else
