@@ -143,7 +143,8 @@ namespace EaseTalk.HttpSvr
                 {
                     string propertyName = reader.Value.ToString();
                     reader.Read();
-                    string propertyValueString = reader.Value.ToString();
+                    if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray) continue;
+                    string propertyValueString = reader.Value?.ToString();
                     nv.Add(propertyName, propertyValueString);
                 }
             }
@@ -187,7 +188,16 @@ namespace EaseTalk.HttpSvr
                     if (pi != null)
                     {
                         string pname = pi.Name;
-                        if (pi.PropertyType.IsEnum)
+                        Type targetType = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
+                        if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+                        {
+                            propertyValue = JToken.ReadFrom(reader).ToObject(pi.PropertyType);
+                        }
+                        else if (propertyValue == null)
+                        {
+                            // A JSON null is stored as null.
+                        }
+                        else if (targetType.IsEnum)
                         {
                             // Enum values must arrive as numbers and are stored as int, not as the
                             // enum type.
@@ -196,7 +206,10 @@ namespace EaseTalk.HttpSvr
                         else
                         {
                             // Conversion goes through the text form, using the current culture.
-                            propertyValue = Convert.ChangeType(propertyValue.ToString(), pi.PropertyType);
+                            if (targetType == typeof(Guid))
+                                propertyValue = Guid.Parse(propertyValue.ToString());
+                            else
+                                propertyValue = Convert.ChangeType(propertyValue.ToString(), targetType);
                         }
                         dict.Add(pname, propertyValue);
                     }
