@@ -110,9 +110,11 @@ namespace EaseTalk.Options.Logis
 
     private void tboxSouFei_TextChanged(object sender, TextChangedEventArgs e)
     {
-      // On unparsable or negative text the user sees an error, and the box is overwritten with the
+      // On non-empty unparsable or negative text the user sees an error, and the box is overwritten with the
       // default of 10.
       double fee = _feeDefault;
+      if (string.IsNullOrWhiteSpace(tboxSouFei.Text))
+        return;
       try
       {
         fee = Convert.ToDouble(tboxSouFei.Text.Trim());
@@ -122,14 +124,16 @@ namespace EaseTalk.Options.Logis
       catch
       {
         MsgBox.Error("请输入合理的费用数值（数值类型,必须大于0的数值！）。", this);
+        this.InitialFee = _feeDefault;
       }
-      this.InitialFee = fee;
     }
 
     private void tboxSouZhong_TextChanged(object sender, TextChangedEventArgs e)
     {
       // Same rule as the fee boxes, with 1 as the fallback weight.
       double weight = _weightDefault;
+      if (string.IsNullOrWhiteSpace(tboxSouZhong.Text))
+        return;
       try
       {
         weight = Convert.ToDouble(tboxSouZhong.Text.Trim());
@@ -139,13 +143,15 @@ namespace EaseTalk.Options.Logis
       catch
       {
         MsgBox.Error("请输入合理的费用数值（数值类型,必须大于0的数值！）。", this);
+        InitialWeight = _weightDefault;
       }
-      InitialWeight = weight;
     }
 
     private void tboxXuZhong_TextChanged(object sender, TextChangedEventArgs e)
     {
       double weight = _weightDefault;
+      if (string.IsNullOrWhiteSpace(tboxXuZhong.Text))
+        return;
       try
       {
         weight = Convert.ToDouble(tboxXuZhong.Text.Trim());
@@ -155,13 +161,15 @@ namespace EaseTalk.Options.Logis
       catch
       {
         MsgBox.Error("请输入合理的费用数值（数值类型,必须大于0的数值！）。", this);
+        RemainWeight = _weightDefault;
       }
-      RemainWeight = weight;
     }
 
     private void tboxXuFei_TextChanged(object sender, TextChangedEventArgs e)
     {
       double fee = _feeDefault;
+      if (string.IsNullOrWhiteSpace(tboxXuFei.Text))
+        return;
       try
       {
         fee = Convert.ToDouble(tboxXuFei.Text.Trim());
@@ -171,8 +179,8 @@ namespace EaseTalk.Options.Logis
       catch
       {
         MsgBox.Error("请输入合理的费用数值（数值类型,必须大于0的数值！）。", this);
+        RemainFee = _feeDefault;
       }
-      RemainFee = fee;
     }
 
     /// <summary>
