@@ -295,6 +295,7 @@ namespace EaseTalk.Options.Logis
             }
             catch
             {
+                val = _feeDefault;
                 tboxSouFei.Focus();
                 MsgBox.Ok("您输入的不是有效的数字，已重置为默认值", this);
             }
@@ -313,6 +314,7 @@ namespace EaseTalk.Options.Logis
             }
             catch
             {
+                val = _weightDefault;
                 tboxSouZhong.Focus();
                 MsgBox.Ok("您输入的不是有效的数字，已重置为默认值", this);
             }
@@ -331,6 +333,7 @@ namespace EaseTalk.Options.Logis
             }
             catch
             {
+                val = _feeDefault;
                 tboxXuFei.Focus();
                 MsgBox.Ok("您输入的不是有效的数字，已重置为默认值", this);
             }
@@ -349,6 +352,7 @@ namespace EaseTalk.Options.Logis
             }
             catch
             {
+                val = _weightDefault;
                 tboxXuZhong.Focus();
                 MsgBox.Ok("您输入的不是有效的数字，已重置为默认值", this);
             }
