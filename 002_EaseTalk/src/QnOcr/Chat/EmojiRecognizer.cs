@@ -190,11 +190,11 @@ namespace EaseTalk.QnOcr.Chat
             // At least one recorded result is required, because Max on an empty sequence throws
             // InvalidOperationException.
             double maxElapse2 = _recogResults.Max(x => x.RecogTimeMs);
-            // Every result tied for the slowest time is excluded. If all times are equal, this
-            // sequence is empty and Max throws.
-            double maxElapse = _recogResults.Where(x => x.RecogTimeMs < maxElapse2).Max(x => x.RecogTimeMs);
+            // Every result tied for the slowest time is excluded. If all times are equal, the
+            // slowest time itself is used.
+            double maxElapse = _recogResults.Where(x => x.RecogTimeMs < maxElapse2).Select(x => x.RecogTimeMs).DefaultIfEmpty(maxElapse2).Max();
             double minElapse = _recogResults.Min(x => x.RecogTimeMs);
-            double avgElapse = _recogResults.Where(x => x.RecogTimeMs < maxElapse2).Average(x => x.RecogTimeMs);
+            double avgElapse = _recogResults.Where(x => x.RecogTimeMs < maxElapse2).Select(x => x.RecogTimeMs).DefaultIfEmpty(maxElapse2).Average();
             double maxSimi = _recogResults.Max(x => x.Similarity);
             double minSimi = _recogResults.Min(x => x.Similarity);
             double avgSimi = _recogResults.Average(x => x.Similarity);
