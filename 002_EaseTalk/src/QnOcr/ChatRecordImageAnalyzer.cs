@@ -173,7 +173,7 @@ namespace EaseTalk.QnOcr
                     rt.ScrollBarBottomSpace = ranges[scrollIndex + 1].StartIndex - ranges[scrollIndex].EndIndex - 1;
                     rt.ScrollBarHeight = dataHelper.Height;
                     rt.ScrollBarNetHeight = widthEnd + 1;
-                    rt.ScrollBarTopSpace = ranges[scrollIndex].StartIndex - scrollIndex > 0 ? ranges[scrollIndex - 1].EndIndex : -2;
+                    rt.ScrollBarTopSpace = scrollIndex > 0 ? ranges[scrollIndex].StartIndex - ranges[scrollIndex - 1].EndIndex - 1 : -2;
                     rt.ScrollBlockHeight = ranges[scrollIndex].EndIndex - ranges[scrollIndex].StartIndex + 1;
                 }
 
@@ -246,8 +246,8 @@ namespace EaseTalk.QnOcr
             }
 
 
-            // Reaching the left margin means no content column was found. The exception is caught
-            // and logged by the row analysis caller.
+            // Reaching the left margin means no content column was found. The exception leaves
+            // Analyze; QnChatOcrManager.Loop catches and logs it.
             if (colIndex <= leftMargin)
                 throw new Exception("");
 
@@ -494,9 +494,10 @@ namespace EaseTalk.QnOcr
             ChatColRegion textCol;
             if (regions.Count == 1)
             {
-                // This is the same object held in DetailColumns, so its changes, OrderInTheLine
-                // included, show in both arrays.
-                textCol = regions[0];
+                // This is a copy of the object held in DetailColumns, so its OrderInTheLine is
+                // kept apart from the one in DetailColumns.
+                textCol = regions[0].MemberwiseClone2();
+                textCol.OrderInTheLine = indexinTheLine;
 
                 textCol.TightRegion.InitSums(sa);//这一步很重要。经发现会有两头被裁掉的情况。
             }
