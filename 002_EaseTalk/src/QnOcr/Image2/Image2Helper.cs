@@ -258,6 +258,7 @@ namespace EaseTalk.QnOcr.Image2
                 p.StartInfo.StandardOutputEncoding = Encoding.UTF8;
                 p.StartInfo.StandardErrorEncoding = Encoding.UTF8;
                 p.OutputDataReceived += P_OutputDataReceived;
+                p.ErrorDataReceived += P_OutputDataReceived;
             }
 
             #endregion
@@ -267,6 +268,7 @@ namespace EaseTalk.QnOcr.Image2
             // BeginOutputReadLine can only be called after Start and only with output redirected,
             // hence the same condition.
             if (log_console) p.BeginOutputReadLine();
+            if (log_console) p.BeginErrorReadLine();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
