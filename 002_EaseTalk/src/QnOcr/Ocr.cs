@@ -70,6 +70,10 @@ namespace EaseTalk.QnOcr
                     Log.Exception(ex);
                 }
             });
+            foreach (var ocr in ocrArr)
+            {
+                ocr._engine.Dispose();
+            }
             Util.WriteTimeElapsed(startTime, "DoOcrPwrRow");
             // Timing starts after engine creation, so timeMs covers binarization and recognition
             // only.
@@ -548,7 +552,7 @@ namespace EaseTalk.QnOcr
         private TesseractEngine _engine;
 
         /// <summary>
-        /// The finalizer is the only place this class releases its engine.
+        /// The finalizer releases the engine if it has not been disposed already.
         /// </summary>
         ~Ocr()
         {
