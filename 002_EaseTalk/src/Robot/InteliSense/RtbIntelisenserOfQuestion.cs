@@ -273,7 +273,7 @@ public static SolidColorBrush EditorBackground = Brushes.AliceBlue;
                 index = right.IndexOf(' ');
                 if (index < 0)
                 {
-                    index = right.Length - 1;
+                    index = right.Length;
                 }
             }
 
@@ -679,8 +679,8 @@ public static SolidColorBrush EditorBackground = Brushes.AliceBlue;
                 List<InteliSenseData> l = new List<InteliSenseData>();
                 // A null text gives no command item, and reverse mode always passes null.
                 if (leftText == null) return l;
-                if (leftText.StartsWith("proxy:")) leftText = leftText.Substring(4);
-                else if (leftText.StartsWith("p:")) leftText = leftText.Substring(3);
+                if (leftText.StartsWith("proxy:")) leftText = leftText.Substring(6);
+                else if (leftText.StartsWith("p:")) leftText = leftText.Substring(2);
 
 
                 SynonymEntity entity = leftText.xGetSynonymEntity(DbAccount);
