@@ -23,9 +23,12 @@ namespace EaseTalk.Robot.InteliSense
         /// </summary>
         public static List<SynonymEntity> FindEntityByMeaningString(string input, string accountId)
         {
-            AssureMeaningFinder(accountId);
+            lock (_initSynobj)
+            {
+                AssureMeaningFinder(accountId);
 
-            return _meaningFinderDict[accountId].GetEntityWithKeyContains(input);
+                return _meaningFinderDict[accountId].GetEntityWithKeyContains(input);
+            }
         }
 
         /// <summary>
@@ -66,8 +69,11 @@ namespace EaseTalk.Robot.InteliSense
 
         private static void SynonymEntityEx_SynonymChanged(object sender, SynonymChangedEventArgs e)
         {
-            UpdateMeaningFinder(e.Entity);
-            UpdateContentFinder(e.Entity);
+            lock (_initSynobj)
+            {
+                UpdateMeaningFinder(e.Entity);
+                UpdateContentFinder(e.Entity);
+            }
         }
 
         /// <summary>
@@ -75,9 +81,12 @@ namespace EaseTalk.Robot.InteliSense
         /// </summary>
         private static List<SynonymEntity> FindEntityByContentString(string input, string accountId)
         {
-            AssureContentFinder(accountId);
+            lock (_initSynobj)
+            {
+                AssureContentFinder(accountId);
 
-            return _contentFinderDict[accountId].GetEntityWithKeyContains(input);
+                return _contentFinderDict[accountId].GetEntityWithKeyContains(input);
+            }
         }
 
         private static void AssureMeaningFinder(string accountId)
