@@ -189,7 +189,7 @@ namespace EaseTalk.Robot.Rule.Importer
                 }
                 string joined = sb.ToString();
 
-                joined = joined.Substring(0, joined.Length - 3);
+                joined = joined.Substring(0, joined.Length - 1);
 
                 keys.Add(joined);
             }
