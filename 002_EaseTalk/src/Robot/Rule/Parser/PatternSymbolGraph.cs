@@ -52,6 +52,7 @@ namespace EaseTalk.Robot.Rule.Parser {
         private class PatternGraphCache {
             static PatternGraphCache() {
                 _dict = new ConcurrentDictionary<string, ConcurrentDictionary<string, PatternSymbolGraph>>();
+                new PatternGraphCache();
             }
 
             public static PatternSymbolGraph Get(string patternText, string dbAccount, bool forceRefresh = false) {
@@ -202,7 +203,8 @@ namespace EaseTalk.Robot.Rule.Parser {
                         }
                     }
                     else {
-                        if (pn.Symbol.IsMatch(tn.Symbol.Semantics)) {
+                        int wStartIdx;
+                        if (pn.Symbol.IsMatch(tn.Symbol.Semantics) && (lengthWildcard == null || (lengthWildcard.Symbol as LengthWildcardSymbol).IsLengthMatch(GetTextLength(tnfrom, txtContext, out wStartIdx, tn, false)))) {
                             List<PatternSymbolGraph.PatternMatchTextResult> rs = GetMatchResult(pn.Children, tn.Children, null, null, txtContext, ptText, mc);
                             if (rs != null) {
                                 AddSolidMatch(pn, tn, lengthWildcard, tnfrom, rs, txtContext, ptText);
@@ -370,10 +372,10 @@ namespace EaseTalk.Robot.Rule.Parser {
                         if (lengthWildcard != null) {
                             // The text has ended while a wildcard is pending and pattern nodes
                             // remain. This is logged, then the pending wildcard alone is tried
-                            // against the remaining text.
+                            // against the remaining text, if some remaining branch can be empty.
                             Log.Error("suspicious!", "pn:{pChildren.xToString()}");
                             PatternMatchTextResult rs = GetLengthWildcardMatchResult(lengthWildcard, tnfrom, txtContext, ptText);
-                            if (rs != null) {
+                            if (rs != null && pChildren.Any(pan => AllNodeHasLengthWildcardSymbolAndMustBeEmpty(pan))) {
                                 r = new List<PatternSymbolGraph.PatternMatchTextResult>() { rs };
                             }
                         }
@@ -625,6 +627,8 @@ namespace EaseTalk.Robot.Rule.Parser {
                 }
                 catch (Exception ex) {
                     Log.Exception(ex);
+                    this._score = 0;
+                    this._iscore = 0;
                 }
             }
 
