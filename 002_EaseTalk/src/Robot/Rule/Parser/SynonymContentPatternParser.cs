@@ -233,7 +233,7 @@ namespace EaseTalk.Robot.Rule.Parser
     /// </summary>
     private static string RemoveDuplicated(string txt)
     {
-      // Needed because the last character is read unconditionally after the loop.
+      // An empty phrase is returned as it is.
       if (txt.Length == 0)
         return txt;
 
@@ -257,7 +257,8 @@ namespace EaseTalk.Robot.Rule.Parser
         sb.Append(c);
         i++;
       }
-      sb.Append(txt[txt.Length - 1]);
+      if (i < txt.Length)
+        sb.Append(txt[txt.Length - 1]);
 
       return sb.ToString();
     }
