@@ -162,7 +162,7 @@ namespace EaseTalk.Robot.Rule.Parser
       int lastEnd = -1;
       foreach(IndexRange ir in unionCombinedIndexes)
       {
-        if(ir.Start > lastEnd)
+        if(ir.Start >= lastEnd)
         {
           ret.Add(ir);
           lastEnd = ir.NextStart;
@@ -202,7 +202,7 @@ namespace EaseTalk.Robot.Rule.Parser
       int end = start + length;
       foreach (WildcardSymbol ns in numsymbols)
       {
-        if (ns.StartIndex >= start && ns.NextIndex < end)
+        if (ns.StartIndex >= start && ns.NextIndex <= end)
           return ns;
       }
       return null;
