@@ -146,6 +146,7 @@ namespace EaseTalk.Robot.Rule.PatternCiteTable
                 // E.g. shared 3.0 and unmatched 1.5 give 6.0 - 1.5 = 4.5.
                 s.Score = s.Score * 2 - LowInfoScore(s.Item,graph);
             }
+            scores.Sort((l,r)=>r.Score.CompareTo(l.Score));
             scores.xRemoveFromIndex(count);
             return scores.Select(x=>x.Item).ToList();
         }
