@@ -2,6 +2,9 @@ using EaseTalk.Robot.Rule.Parser;
 using ErenLib.Extensions;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EaseTalk.Robot.Rule.PatternCiteTable
 {
@@ -24,7 +27,7 @@ namespace EaseTalk.Robot.Rule.PatternCiteTable
                 // Only accounts whose table already exists are updated; calling GetCiteTable for
                 // others would build a table from the database. The update runs on the thread pool
                 // after the handler returns.
-                TaskEx.Run(() =>
+                RunInOrder(e.Entity.DbAccount, () =>
                 {
                     PatternCiteTable table = GetCiteTable(e.Entity.DbAccount);
                     switch (e.ChangedType)
@@ -58,7 +61,7 @@ namespace EaseTalk.Robot.Rule.PatternCiteTable
             {
                 // Same guard and background run as the synonym handler. Change types other than
                 // these three are ignored.
-                TaskEx.Run(() =>
+                RunInOrder(e.Entity.DbAccount, () =>
                 {
                     PatternCiteTable table = GetCiteTable(e.Entity.DbAccount);
                     switch (e.ChangedType)
@@ -79,6 +82,20 @@ namespace EaseTalk.Robot.Rule.PatternCiteTable
 
         private static ConcurrentDictionary<string, PatternCiteTable> _dict = new ConcurrentDictionary<string, PatternCiteTable>();
         static private object _getCiteTableSynObj = new object();
+        static private readonly object _runInOrderSynObj = new object();
+        static private readonly Dictionary<string, Task> _lastTasks = new Dictionary<string, Task>();
+
+        private static void RunInOrder(string dbAccount, Action action)
+        {
+            lock (_runInOrderSynObj)
+            {
+                Task last;
+                _lastTasks.TryGetValue(dbAccount, out last);
+                _lastTasks[dbAccount] = last == null
+                    ? Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default)
+                    : last.ContinueWith(t => action(), TaskScheduler.Default);
+            }
+        }
         /// <summary>
         /// 由于该方法很耗性能（构成一个字典）,为了提高速度，在系统启动时，就被构建出相应的缓存。所以该方法不能在任何时候使用(会造成影子对象在销毁后重新生成)
         /// </summary>
