@@ -18,7 +18,7 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
                 var time = DateTime.MinValue;
                 if (Answers != null && Answers.Length > 0)
                 {
-                    time = Answers[Answers.Length - 1].SpeakTime;
+                    time = Answers.Max(x => x.SpeakTime);
                 }
                 return time;
             }
