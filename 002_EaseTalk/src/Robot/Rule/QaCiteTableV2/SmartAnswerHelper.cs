@@ -438,12 +438,12 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
 			ItemScore<AnswerV2> info = null;
 			var qa = input.Item;
 			var answers = qa.GetUnsortedAnswers();
-			// A single-answer QA keeps its retrieval score unadjusted. An empty array throws at
+			// A single-answer QA keeps its raw match score unadjusted. An empty array throws at
 			// answers[0], which the retry loop in GetSmartAnswers logs.
 			if (answers.Length < 2)
 			{
 				Util.Assert(answers.Length == 1);
-				info = new ItemScore<AnswerV2>(answers[0], input.Score);
+				info = CalcMatchScore(qa, answers[0], 0, wdict);
 				return info;
 			}
 			List<ItemScore<AnswerV2>> tmplist = new List<ItemScore<AnswerV2>>();
