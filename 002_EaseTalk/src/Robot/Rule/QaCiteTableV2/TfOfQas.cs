@@ -28,7 +28,10 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         }
         public double GetTf(string word,int idx)
         {
-            return _tfDict.xTryGetValue(MidName(idx,word), 0);
+            double tf;
+            if (_tfDict.TryGetValue(MidName(idx, word), out tf))
+                return tf;
+            return idx == 0 ? GetTf(word) : 0;
         }
 
         /// <summary>
@@ -88,9 +91,8 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         }
         private string MidName(int idx,string word)
         {
-            // Index 0 uses the bare word, so with two or more answers, answer 0's values overwrite
-            // the overall ones.
-            return idx == 0 ? word : (idx + "@" + word);
+            // Every index gets its own prefix, so per-answer values never replace the overall ones.
+            return idx + "@" + word;
         }
 
         public static TfOfQas Create(QasV2 tmp,out HashSet<string> rtwords)
