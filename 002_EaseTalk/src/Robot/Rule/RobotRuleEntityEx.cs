@@ -16,7 +16,7 @@ namespace EaseTalk.Robot.Rule
 {
     /// <summary>
     /// Rule lookups for each account, with three caches (rule list, pattern lookups,
-    /// length-wildcard patterns) that are dropped or patched whenever a rule record changes.
+    /// length-wildcard patterns) that are dropped whenever a rule record changes.
     /// </summary>
     internal static partial class RobotRuleEntityEx
     {
@@ -258,9 +258,9 @@ namespace EaseTalk.Robot.Rule
                 // Accounts that are not cached are skipped; calling GetRuleList here would load
                 // them from the database.
                 if (!_cache.ContainsKey(rre.DbAccount)) return;
-                List<RobotRuleEntity> list = GetRuleList(rre.DbAccount);
-                // The list is patched in place, by EntityId, rather than reloaded.
-                list.xReplaceFirstMatch(rre, (e2) => e2.EntityId == rre.EntityId);
+                // The cached list is dropped so that added, changed and deleted rules are all
+                // picked up when it is next read.
+                _cache.Remove(rre.DbAccount);
             }
 
             private static Dictionary<string, List<RobotRuleEntity>> _cache = new Dictionary<string, List<RobotRuleEntity>>();
@@ -269,8 +269,7 @@ namespace EaseTalk.Robot.Rule
             {
                 if (!_cache.ContainsKey(dbAccount))
                 {
-                    // ConvertAll stores a separate list, so replacements made in onRuleChanged
-                    // change only the cached copy.
+                    // ConvertAll stores a separate list from the one the database returns.
                     _cache[dbAccount] = DbHelper.Read<RobotRuleEntity>(dbAccount)?.ConvertAll((x) => x);
                 }
                 return _cache[dbAccount];
