@@ -144,6 +144,7 @@ namespace EaseTalk.Robot.Rule
 			// may move the rule.
 			this.grdRuleCat.Visibility = Visibility.Visible;
 			var lastCatId = RuleEditorParams.GetLastCatalogId(seller);
+			_ent.ParentId = lastCatId;
 			this.tboxRuleCatalog.Text = RobotRuleCatalogEntityEx.AssemblyCatalogFullNameByTalker(lastCatId, seller , 100);
 			var cat = RobotRuleCatalogEntityEx.ReadRuleCatalog(lastCatId, null);
 			// The rule belongs to the catalog's database, so the rule and both question groups
