@@ -38,7 +38,7 @@ namespace EaseTalk.Tellevan
             // Seconds are truncated before scaling, so the value is in milliseconds with
             // whole-second precision: 1.5 s past the epoch gives 1000.
             long timestamp = (long)(now - time1970).TotalSeconds * 1000;
-            defaultParam.Add("app_id", "YOUR_APP_ID");
+            defaultParam.Add("app_id", TellevanAppId());
             defaultParam.Add("timestamp", timestamp.ToString());
             defaultParam.Add("date", now.ToString("yyyy-MM-dd HH:mm:ss"));
             defaultParam.Add("session_id", TellevanSessionId.Id);
