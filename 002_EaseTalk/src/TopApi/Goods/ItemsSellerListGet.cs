@@ -75,7 +75,7 @@ namespace EaseTalk.TopApi.Goods
             var response = TopApiHelper.CallIfHasSsk<ItemsSellerListGetResponse>(mainNick, request);
 
             // A null response or an error both return null.
-            if (response?.IsError == false)
+            if (response?.IsError == false && response.Items != null)
             {
                 foreach (Item item in response.Items)
                 {
