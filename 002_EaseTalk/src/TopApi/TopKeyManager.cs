@@ -160,12 +160,11 @@ namespace EaseTalk.TopApi
             try
             {
                 ssk = ssk ?? "";
-                if (!_sskSellerMainDict.ContainsKey(ssk))
+                // An unknown or null key maps to an empty seller name, and no entry is stored.
+                if (!_sskSellerMainDict.TryGetValue(ssk, out a))
                 {
-                    // An unknown or null key maps to an empty seller name, and that entry is kept.
-                    _sskSellerMainDict[ssk] = "";
+                    a = "";
                 }
-                a = _sskSellerMainDict[ssk];
             }
             catch (Exception a2)
             {
