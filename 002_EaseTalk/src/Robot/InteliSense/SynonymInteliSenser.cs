@@ -60,13 +60,16 @@ namespace EaseTalk.Robot.InteliSense
         private static void OnSynonymChanged(object sender, EaseTalk.Robot.Synonym.SynonymChangedEventArgs e)
         {
             string dbAccount = e.Entity.DbAccount;
-            if (_synonymInteliSenseProviderDict.ContainsKey(dbAccount))
+            lock (synobj)
             {
-                _synonymInteliSenseProviderDict.Remove(dbAccount);
-            }
-            if (_reverseSynonymInteliSenseProviderDict.ContainsKey(dbAccount))
-            {
-                _reverseSynonymInteliSenseProviderDict.Remove(dbAccount);
+                if (_synonymInteliSenseProviderDict.ContainsKey(dbAccount))
+                {
+                    _synonymInteliSenseProviderDict.Remove(dbAccount);
+                }
+                if (_reverseSynonymInteliSenseProviderDict.ContainsKey(dbAccount))
+                {
+                    _reverseSynonymInteliSenseProviderDict.Remove(dbAccount);
+                }
             }
         }
 
@@ -76,21 +79,29 @@ namespace EaseTalk.Robot.InteliSense
             // The timestamp is recorded before the caches are pruned, so lists rebuilt afterwards
             // already see the new time.
             SynonymUseRecorder.MarkUse(entity);
-            if (_synonymInteliSenseProviderDict.ContainsKey(dbAccount))
+            lock (synobj)
             {
-                _synonymInteliSenseProviderDict[dbAccount].RemoveCachedSynonym(entity);
-            }
-            if (_reverseSynonymInteliSenseProviderDict.ContainsKey(dbAccount))
-            {
-                _reverseSynonymInteliSenseProviderDict[dbAccount].RemoveCachedSynonym(entity);
+                if (_synonymInteliSenseProviderDict.ContainsKey(dbAccount))
+                {
+                    _synonymInteliSenseProviderDict[dbAccount].RemoveCachedSynonym(entity);
+                }
+                if (_reverseSynonymInteliSenseProviderDict.ContainsKey(dbAccount))
+                {
+                    _reverseSynonymInteliSenseProviderDict[dbAccount].RemoveCachedSynonym(entity);
+                }
             }
         }
         //反向同义词智能感知
         //参数extraText是要查找同义词词条的原始文字
         public static System.Collections.Generic.List<ErenLib.Wpf.InteliSense.InteliSenseData> GetReverseInteliSense(string input, string extraText, string dbAccount)
         {
-            EnsureProviders(dbAccount);
-            return _reverseSynonymInteliSenseProviderDict[dbAccount].GetInteliSenseDatas(input, extraText);
+            ReverseSynonymInteliSenseProvider provider;
+            lock (synobj)
+            {
+                EnsureProviders(dbAccount);
+                provider = _reverseSynonymInteliSenseProviderDict[dbAccount];
+            }
+            return provider.GetInteliSenseDatas(input, extraText);
         }
         public static void EnsureProviders(string dbAccount)
         {
@@ -116,8 +127,13 @@ namespace EaseTalk.Robot.InteliSense
             // The transformed text is what reaches the provider, so the cache key is built from
             // it, not from the raw input.
             text = EaseTalk.Robot.Synonym.SynonymEntityEx.AMLFMKCDJFEKAMDPIBPHPNAOOLMMIOAHGPNK(text);
-            EnsureProviders(dbAccount);
-            return _synonymInteliSenseProviderDict[dbAccount].GetInteliSenseDatas(text, "");
+            SynonymInteliSenseProvider provider;
+            lock (synobj)
+            {
+                EnsureProviders(dbAccount);
+                provider = _synonymInteliSenseProviderDict[dbAccount];
+            }
+            return provider.GetInteliSenseDatas(text, "");
         }
 
         #region 同义词感知器
