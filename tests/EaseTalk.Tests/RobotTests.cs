@@ -103,6 +103,7 @@ namespace EaseTalk.Tests
             Assert.NotEmpty(Match("买" + NumberSymbol.DisplayText + "件", "买12件", acc));
             Assert.NotEmpty(Match("我要{*:1}件", "我要3件", acc));
             Assert.Empty(Match("我要{*:1}件", "我要33件", acc));
+            Assert.Empty(Match("我要{*:1}件", "我要件", acc));
             Assert.Empty(Match("什么时候{发货}", "什么时候退款", acc));
 
             double literal = Match("{*}发货{*}", "请问什么时候发货呢", acc)[0].Score;
@@ -174,7 +175,7 @@ namespace EaseTalk.Tests
         public void SynonymContentExpandsNestedSynonymsAndKeepsExceptWordsOut()
         {
             var acc = NewAccount("syn");
-            AddSynonym(acc, "发货", "发货,寄出");
+            var delivery = AddSynonym(acc, "发货", "发货,寄出");
             var hurry = AddSynonym(acc, "催发货", "快点{发货},{one:尽快,马上}{发货},!快点寄出去");
 
             var expected = new[] { "快点发货", "快点寄出", "尽快发货", "尽快寄出", "马上发货", "马上寄出", "发货", "寄出" };
@@ -184,6 +185,18 @@ namespace EaseTalk.Tests
             var semantic = hurry.GetSemantic();
             Assert.Contains(semantic, SymbolGraph.GetAndCache("能快点寄出吗", acc).Semantics);
             Assert.DoesNotContain(semantic, SymbolGraph.GetAndCache("能快点寄出去吗", acc).Semantics);
+            // The synonym found by one of its words still holds its own words only.
+            var found = SynonymEntityEx.GetMatchedSynonyms("快点寄出", "快点寄出", 0, 4, acc).Single();
+            Assert.Equal(expected.OrderBy(x => x, StringComparer.Ordinal), found.GetWords().OrderBy(x => x, StringComparer.Ordinal));
+
+            Assert.Equal(new[] { "好的!" }, AddSynonym(acc, "好的", "好的\\!").GetWords());
+
+            // A text graph cached before a synonym is edited is built again with the new words.
+            Assert.DoesNotContain(delivery.GetSemantic(), SymbolGraph.GetAndCache("什么时候发出", acc).Semantics);
+            var edited = DbHelper.FindFirstById<SynonymEntity>(delivery.EntityId, acc);
+            edited.Content = "发货,寄出,发出";
+            DbHelper.SaveRecords(edited);
+            Assert.Contains(delivery.GetSemantic(), SymbolGraph.GetAndCache("什么时候发出", acc).Semantics);
         }
 
         [Fact]
