@@ -646,9 +646,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
             {
                 if ( e.ChangedButton == MouseButton.Left )
                 {
-                    // The single-click action is delayed 80 ms. If a double click arrives first,
-                    // it sets _isDoubleClick and the delayed action skips the focus. The delayed
-                    // action always clears the flag afterwards.
+                    // The single-click action waits the system double-click time. If a double
+                    // click arrives first, it sets _isDoubleClick and the delayed action skips the
+                    // focus. The delayed action always clears the flag afterwards.
                     if ( e.ClickCount == 1 )
                     {
                         DelayCaller.CallAfterDelayInUIThread( () =>
@@ -659,7 +659,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Order
                              }
 
                              _isDoubleClick = false;
-                         }  , 80);
+                         }  , System.Windows.Forms.SystemInformation.DoubleClickTime);
                     }
                     else if (e.ClickCount == 2)
                     {
