@@ -239,9 +239,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 // text never appends by itself.
                 if (_selectTextAtMouseUp == _selectTextAtMouseDown)
                 {
-                    // The 80 ms delay lets a second press arrive first. A double-click sets
-                    // _isDoubleClick before this runs, so the single-click append is skipped and
-                    // only the insert happens.
+                    // Waiting the system double-click time lets a second press arrive first. A
+                    // double-click sets _isDoubleClick before this runs, so the single-click
+                    // append is skipped and only the insert happens.
                     DelayCaller.CallAfterDelayInUIThread(() =>
                     {
                         if (!_isDoubleClick)
@@ -252,7 +252,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                             _selectTextAtMouseDown = null;
                             _selectTextAtMouseUp = null;
                         }
-                    }, 80);
+                    }, System.Windows.Forms.SystemInformation.DoubleClickTime);
                 }
             }
         }
