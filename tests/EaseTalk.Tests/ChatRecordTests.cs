@@ -48,6 +48,9 @@ namespace EaseTalk.Tests
             ChatRecordManager.Save();
             var file = new ErenLib.FileSerializer.SeriableObject<System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentDictionary<string, Dialog>>>(EaseTalk.Common.Constant.ChatRecordFile, null, false);
             Assert.Equal(2, file.Data["shop:ann"].Count);
+            // messages written on their header lines stay in their buyer's dialog
+            var oneLine = ImportAndReadBack(WriteGb2312(Backup5_10_05.Replace("):\n  有货吗\n", "):有货吗\n").Replace("):\n有的\n", "):有的\n")), "shop:ann", "buyer1");
+            Assert.Equal(new[] { "有货吗", "有的" }, oneLine.Statements.Select(x => x.Message.Trim()));
         }
 
         [Fact]
@@ -70,6 +73,9 @@ namespace EaseTalk.Tests
             Assert.Equal("buyer2", ChatRecordManager.GetDialogs(null, "buyer2").Single().BuyerName);
             Assert.Null(ChatRecordManager.GetDialogs("shop:bob", null));
             Assert.Equal(0, ChatRecordManager.ImportDialogs(HistoryChatRecordFileParser.Parse(fn), out int removed));
+            // clearing the store starts its pair count again
+            ImportAndReadBack(fn, "shop:ann", "buyer1");
+            Assert.Equal(2, ChatRecordManager.QACount);
             // the buyers' question lines are what the store hands to its searches
             var questions = new List<string>();
             ChatRecordManager.TraverseTalkStatements((line, stm, dialog) => questions.Add(line.Trim()));
