@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using EaseTalk.AssistWindow.Widget.Right.Logis.Data;
 using EaseTalk.Common;
+using ErenLib.Extensions;
 using Xunit;
 
 namespace EaseTalk.Tests
@@ -74,6 +77,21 @@ namespace EaseTalk.Tests
             Assert.Equal("新疆,西藏", Params.Logis.GetAlertKeywords(seller));
             Assert.Equal("", LogisPartner.GetMyPartnerCsv(other));
             Assert.False(Params.Logis.IsOnlyShowMyPartner(other));
+        }
+
+        [Fact]
+        public void FavouriteCarriersAreSavedOnceTheCompanyListCanBeHad()
+        {
+            // no company list yet, and a shop without a session key cannot download it
+            typeof(LogisPartner).GetField("_allcom", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            File.Delete(PathEx.GetFilenameUnderAppDataDir("LogisticsCompanies.dat"));
+            var noKey = NewShop();
+            LogisPartner.UpdateFavoritePartners(new List<string> { Company }, noKey);
+            Assert.Equal("", LogisPartner.GetMyPartnerCsv(noKey));
+
+            var seller = TopGatewayFixture.Seller + ":" + Guid.NewGuid().ToString("N");
+            LogisPartner.UpdateFavoritePartners(new List<string> { Company }, seller);
+            Assert.Equal(Company, LogisPartner.GetMyPartnerCsv(seller));
         }
     }
 }
