@@ -100,6 +100,23 @@ namespace EaseTalk.Tests
             Assert.Single(CouponManager.GetUsableCoupons(Seller + ":other", out _, out _, out _));
         }
 
+        [Fact]
+        public void CouponsOfAShopAreDownloadedOnceItsKeyIsSet()
+        {
+            var shop = "cp" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            // without a session key the download fails
+            Assert.Empty(CouponManager.GetUsableCoupons(shop, out _, out _, out _));
+            TopApi.TopKeyManager.SetKey(shop, TopGatewayFixture.SessionKey);
+            try
+            {
+                Assert.Equal(801, CouponManager.GetUsableCoupons(shop, out _, out _, out _).Single().ActivityId);
+            }
+            finally
+            {
+                TopApi.TopKeyManager.RemoveKey(shop, true);
+            }
+        }
+
         /// <summary>The account finder when no chat client runs (it looks through Win32 windows): no seller is logged in.</summary>
         private class NoClientFinder : QnAccountFinder
         {
