@@ -330,5 +330,106 @@ namespace EaseTalk.Tests
                 MyHttpServer.Stop();
             }
         }
+
+        [Fact]
+        public void LocalHttpServerServesAFileThatAnotherReaderHoldsOpen()
+        {
+            var path = Path.Combine(MyHttpServer.Settings.RootDir, "held-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, "held");
+            MyHttpServer.Settings.Port = FreePort();
+            MyHttpServer.Start();
+            try
+            {
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var wc = new WebClient())
+                {
+                    Assert.Equal("held", wc.DownloadString("http://localhost:" + MyHttpServer.Settings.Port + "/" + Path.GetFileName(path)));
+                }
+            }
+            finally
+            {
+                MyHttpServer.Stop();
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>Sends one request (a POST when body is given) to a loopback listener and hands back what read made of it.</summary>
+        private static T ReadRequest<T>(string pathAndQuery, string contentType, string body, Func<HttpListenerContext, T> read)
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            try
+            {
+                var result = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var ctx = listener.GetContext();
+                    try
+                    {
+                        return read(ctx);
+                    }
+                    finally
+                    {
+                        ctx.Response.Close();
+                    }
+                });
+                using (var wc = new WebClient())
+                {
+                    if (body == null)
+                    {
+                        wc.DownloadString(url + pathAndQuery);
+                    }
+                    else
+                    {
+                        wc.Headers[HttpRequestHeader.ContentType] = contentType;
+                        wc.UploadString(url + pathAndQuery, body);
+                    }
+                }
+                return result.Result;
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void MultipartFormFieldsAndFilesAreRead()
+        {
+            var body = "--XyZ\r\n" +
+                "Content-Disposition: form-data; name=\"RequestAction\"\r\n\r\n" +
+                "Get\r\n" +
+                "--XyZ\r\n" +
+                "Content-Disposition: form-data; name=\"pic\"; filename=\"a.txt\"\r\n" +
+                "Content-Type: text/plain\r\n\r\n" +
+                "first\r\n" +
+                "--XyZ\r\n" +
+                "Content-Disposition: form-data; name=\"pic\"; filename=\"b.txt\"\r\n" +
+                "Content-Type: text/plain\r\n\r\n" +
+                "second\r\n" +
+                "--XyZ--\r\n";
+            var read = ReadRequest("upload", "multipart/form-data; boundary=XyZ", body, ctx =>
+            {
+                using (var data = new HttpNameValueCollection(ref ctx))
+                {
+                    var file = data.Files["pic"];
+                    return new[] { data.Query["RequestAction"], file.ClientFileName, file.ContentType, File.ReadAllText(file.CachedFileName) };
+                }
+            });
+            // A second file under the same input name takes the place of the first.
+            Assert.Equal(new[] { "Get", "b.txt", "text/plain", "second" }, read);
+        }
+
+        [Fact]
+        public void UploadDataWithNestedObjectsAndNullsIsCollected()
+        {
+            var json = "{\"Nick\":\"shop\",\"Memo\":null,\"Order\":{\"Tid\":3001},\"Tags\":[\"a\"]}";
+            var query = "upload?UploadData=" + Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json)));
+            var coll = ReadRequest(query, null, null, ctx => new RequestData(ctx).UploadDataCollection);
+            Assert.Equal("shop", coll["Nick"]);
+            Assert.Null(coll["Memo"]);
+            Assert.Equal("3001", coll["Tid"]);
+        }
     }
 }
