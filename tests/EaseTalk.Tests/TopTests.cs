@@ -188,6 +188,16 @@ namespace EaseTalk.Tests
             Assert.Null(TopKeyManager.GetTopKey(seller));
             Assert.False(TopKeyManager.CheckKey(seller));
         }
+
+        [Fact]
+        public void SellerOfAKeyIsFoundAlsoWhenLookedUpBeforeTheKeyWasSet()
+        {
+            const string seller = "late_key_seller";
+            const string ssk = "fedcba9876543210fedcba9876543210";
+            Assert.Equal("", TopKeyManager.GetSellerMainFromSsk(ssk));
+            TopKeyManager.SetKey(seller, ssk);
+            Assert.Equal(seller, TopKeyManager.GetSellerMainFromSsk(ssk));
+        }
     }
 
     /// <summary>A one-request loopback server: hands back the request (query and body) and answers reply.</summary>
