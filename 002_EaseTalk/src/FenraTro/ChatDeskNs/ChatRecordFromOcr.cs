@@ -312,9 +312,9 @@ namespace EaseTalk.FenraTro.ChatDeskNs
                 // shop account.
                 int i = cr.Statements.FindLastIndex(a => a.Speaker != cr.SellerName && a.Speaker != cr.BuyerName && TbNickHelper.IsSameShopAccount(a.Speaker, cr.SellerName));
 
-                // Keeps only statements after the last coworker line; if that line is first or
-                // last, the dialog stays whole.
-                if(i > 0)
+                // Keeps only statements after the last coworker line; if that line is last, the
+                // dialog stays whole.
+                if(i >= 0)
                 {
                     i++;
                     if (i < cr.Statements.Count)
