@@ -149,6 +149,7 @@ namespace EaseTalk.Tests
             }
             if (fn == "EtGetJsHostOrWkHost") return new[] { (key, "{\"uid\":\"cntaobaobuyer1\"}") };
             if (fn == "EtGetContacts") return new[] { (key, "{\"contacts\":[\"cntaobaoa\",\"b\"]}") };
+            if (fn == "EtGetContactTrade") return new[] { (key, "{\"user\":\"cntaobaobuyer1\",\"gids\":[\"7\"]}") };
             return new (string, string)[0];
         }
 
@@ -166,6 +167,8 @@ namespace EaseTalk.Tests
                 Assert.Equal("sdk", sdk.ChromOp.Session.Title);
                 Assert.Equal("buyer1", sdk.GetCurrentBuyer());
                 Assert.Equal(new List<string> { "a", "b" }, sdk.GetContactList());
+                var focus = sdk.GetTradeFocusOfCurrentBuyer();
+                Assert.Equal(("buyer1", "7"), (focus.Buyer, focus.Gid));
                 // A reply that starts with the error prefix is a failed call.
                 Assert.False(sdk.Chat("nobody"));
 
@@ -220,7 +223,20 @@ namespace EaseTalk.Tests
                 Assert.False(op.Storage.TryGetValue("https://qn.example", "bad", out _));
                 var ex = Assert.Throws<Exception>(() => op.Storage.TryGetValue("https://other.example", "k", out _));
                 Assert.Equal("Frame not found", ex.Message);
+                // A removed key is gone from the cache.
+                Assert.True(op.Storage.RemoveItem("https://qn.example", "k"));
+                Assert.False(op.Storage.TryGetValue("https://qn.example", "k", out _));
                 op.Session.Dispose();
+
+                // An event before the first read leaves the snapshot to be read.
+                var op2 = ChromeOperator.Create($"http://127.0.0.1:{devTools.Port}", new List<string>(), out _);
+                var updated = new ManualResetEventSlim();
+                op2.Storage.EvItemUpdate += (o, e) => updated.Set();
+                devTools.Update("u", "1");
+                Assert.True(updated.Wait(5000));
+                Assert.True(op2.Storage.TryGetValue("https://qn.example", "k", out v));
+                Assert.Equal("v", v);
+                op2.Session.Dispose();
             }
         }
         /// <summary>The chat-record page of a desk, changed by the test.</summary>
@@ -267,6 +283,28 @@ namespace EaseTalk.Tests
             // The coworker's turn and all before it stay out of the store.
             Assert.Equal(new[] { "发什么快递" }, imported.Select(qa => qa.QuestionStaments.Single().Message));
             Assert.Equal(new[] { "好的", "谢谢" }, record.GetBuyerClickSendMsgsAfterSeller().Select(s => s.Message));
+        }
+
+        [Fact]
+        public void ChatRecordFromChrome_CutsACoworkerTurnThatOpensThePageAndReadsNestedTextOnce()
+        {
+            var buyer = "buyer" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var t = DateTime.Now.AddHours(-1);
+            var page = new FakeChatRecordPage();
+            new ChatRecordFromChrome(page, "shopz:ann");
+            var synChatRec = Params.Robot.IsSynChatRec;
+            Params.Robot.IsSynChatRec = false;
+            try
+            {
+                page.Change("<div id='record-list'>" + Msg("list-self", "shopz:bob", t, "在的") + Msg("list-other", buyer, t.AddMinutes(1), "有<span>红色</span>吗")
+                    + Msg("list-self", "shopz:ann", t.AddMinutes(2), "有的") + "</div>");
+            }
+            finally
+            {
+                Params.Robot.IsSynChatRec = synChatRec;
+            }
+
+            Assert.Equal(new[] { "有红色吗", "有的" }, ChatRecordManager.GetDialogs("shopz:ann", buyer).Single().Statements.Select(s => s.Message));
         }
     }
 }
