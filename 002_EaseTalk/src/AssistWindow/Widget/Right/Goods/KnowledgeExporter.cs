@@ -48,9 +48,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 
             //删除，建立图片目录
             var dirBase = fn.Substring(0, fn.Length - ".csv".Length);
-            // Any earlier export folder with the same name is deleted, images included, before it
-            // is created again.
-            DirectoryEx.DeleteC(dirBase, wait:true);
+            // An earlier export folder with the same name (its CSV is inside) is deleted, images
+            // included, before it is created again; any other folder of that name is kept.
+            if (File.Exists(dirBase + "/" + Path.GetFileName(fn)))
+                DirectoryEx.DeleteC(dirBase, wait:true);
             Directory.CreateDirectory(dirBase);
             var imgDir = dirBase + "/" + EaseTalk.AssistWindow.Service.AssistBase.ImgBaseSubDir;
             Directory.CreateDirectory(imgDir);
