@@ -31,8 +31,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                 // The extension is checked above, so dropping the last 4 characters turns
                 // "x\b.csv" into the folder "x\b".
                 var dir1 = fileName.Remove(fileName.Length - 4);
-                // Any folder left under the same name is removed before it is recreated.
-                DirectoryEx.DeleteC(dir1, true);
+                // An earlier export left under the same name (its CSV is inside) is removed before
+                // it is recreated; any other folder of that name is kept.
+                if (File.Exists(dir1 + "\\" + Path.GetFileName(fileName)))
+                    DirectoryEx.DeleteC(dir1, true);
                 Directory.CreateDirectory(dir1);
 
                 var picDir = dir1 + "\\数据包中的图片(如有)";
