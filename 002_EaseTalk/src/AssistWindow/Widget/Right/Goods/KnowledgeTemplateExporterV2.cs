@@ -46,8 +46,19 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                     MsgBox.ShowTip("导出知识库失败");
                     return;
                 }
-                ExportInner(fn, mainNick, giblist, outidCsv);
-                endExport?.Invoke();
+                try
+                {
+                    ExportInner(fn, mainNick, giblist, outidCsv);
+                }
+                catch (Exception ex)
+                {
+                    MsgBox.Info(ex.Message);
+                    return;
+                }
+                finally
+                {
+                    endExport?.Invoke();
+                }
                 MsgBox.ShowTip("导出知识库成功");
             }
 
