@@ -63,16 +63,17 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
 
         /// <summary>
         /// 记录商品点击
+        /// The clicked entry takes the count of the entry on top plus 20, so it sorts above it.
         /// </summary>
-        public static void MarkGoodsClick(string goodsGender, string goodsName)
+        public static void MarkGoodsClick(string clickedItemId, string topItemId)
         {
-            int score = _dict.xTryGetValue(goodsName, 0);
+            int score = _dict.xTryGetValue(topItemId, 0);
             if (score >= int.MaxValue)
                 score = 10000;
-            _dict[goodsGender] = score + 20;
+            _dict[clickedItemId] = score + 20;
             // This stamp shares its key space with MarkGoodsUsed, so a use mark on the same key
             // within the next minute is skipped.
-            _latestMarkTimeDict[goodsGender] = DateTime.Now;
+            _latestMarkTimeDict[clickedItemId] = DateTime.Now;
             _so.IsDirty = true;
         }
 
