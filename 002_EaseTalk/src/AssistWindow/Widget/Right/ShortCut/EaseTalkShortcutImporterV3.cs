@@ -94,28 +94,28 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
                     // title do not update lastTitle, so they do not break the run.
                     if (strEaseTalk != lastTitle)
                     {
-                        var lastdarr0 = isNotBlank(lastTitle);
-                        var darr0 = isNotBlank(strEaseTalk);
+                        var lastSegments = isNotBlank(lastTitle);
+                        var segments = isNotBlank(strEaseTalk);
                         // A phrase sits one level below its deepest category. For example, "A\B"
                         // gives level 3, and an empty title gives level 1.
-                        level = darr0.Length + 1;
+                        level = segments.Length + 1;
                         if (string.IsNullOrEmpty(lastTitle))
                         {
-                            ExportFullPath(darr0);
+                            ExportFullPath(segments);
                         }
-                        else if (!IsChild(darr0, lastdarr0))
+                        else if (!IsChild(segments, lastSegments))
                         {
-                            if (IsChild(lastdarr0, darr0))
+                            if (IsChild(lastSegments, segments))
                             {
                                 // When the new title extends the previous one, only the added
                                 // segments go to ExportFullPath. For example, "A\B" followed by
                                 // "A\B\C" passes just ["C"].
-                                string[] dx = darr0.Skip(lastdarr0.Length).Take(darr0.Length - lastdarr0.Length).ToArray();
-                                ExportFullPath(dx);
+                                string[] addedSegments = segments.Skip(lastSegments.Length).Take(segments.Length - lastSegments.Length).ToArray();
+                                ExportFullPath(addedSegments);
                             }
                             else
                             {
-                                ExportFullPath(darr0);
+                                ExportFullPath(segments);
                             }
                         }
                         // Category nodes are added unless the new title is an ancestor of the
@@ -336,19 +336,19 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         }
 
         /// <summary>
-        /// This is true when v is a non-empty strict prefix of lastdarr0. An equal or empty path is
+        /// This is true when v is a non-empty strict prefix of path. An equal or empty path is
         /// not a child.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsChild(string[] v, string[] lastdarr0)
+        private bool IsChild(string[] v, string[] path)
         {
             bool result = false;
-            if (v.Length != 0 && v.Length < lastdarr0.Length)
+            if (v.Length != 0 && v.Length < path.Length)
             {
                 result = true;
                 for (int i = 0; i < v.Length; i++)
                 {
-                    if (v[i] != lastdarr0[i])
+                    if (v[i] != path[i])
                     {
                         result = false;
                         break;
@@ -364,8 +364,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             int level = 1;
             if (!string.IsNullOrEmpty(strgj))
             {
-                var darr0 = isNotBlank(strgj);
-                level = darr0.Length + 1;
+                var segments = isNotBlank(strgj);
+                level = segments.Length + 1;
             }
             return level;
         }
@@ -382,14 +382,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             // "A\B" against "A\BC" passes StartsWith, but fails on "B" versus "BC".
             if (lastTitle.StartsWith(v))
             {
-                var darr0 = isNotBlank(lastTitle);
-                var darr1 = isNotBlank(v);
-                if (darr1.Length != 0 && darr1.Length < darr0.Length)
+                var lastSegments = isNotBlank(lastTitle);
+                var segments = isNotBlank(v);
+                if (segments.Length != 0 && segments.Length < lastSegments.Length)
                 {
                     result = true;
-                    for (int i = 0; i < darr1.Length; i++)
+                    for (int i = 0; i < segments.Length; i++)
                     {
-                        if (darr1[i] != darr0[i])
+                        if (segments[i] != lastSegments[i])
                         {
                             result = false;
                             break;
@@ -476,26 +476,26 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void cacheEaseTalk(string t1, List<Node> lnode, Dictionary<string, int> cacheEaseTalk, string id)
         {
-            var daaarr = t1.Split(new string[] { "\\\\", "\\" }, StringSplitOptions.RemoveEmptyEntries);
-            if (daaarr.Length != 0)
+            var segments = t1.Split(new string[] { "\\\\", "\\" }, StringSplitOptions.RemoveEmptyEntries);
+            if (segments.Length != 0)
             {
                 int index = 0;
-                foreach (var daaa in daaarr)
+                foreach (var segment in segments)
                 {
                     index++;
-                    if (!cacheEaseTalk.ContainsKey(daaa))
+                    if (!cacheEaseTalk.ContainsKey(segment))
                     {
                         Node ny = new Node()
                         {
                             Level = index,
                             IsCatalog = true,
                             Code = "",
-                            Answer = daaa,
+                            Answer = segment,
                             ImageName = null,
-                            Id = index == daaarr.Length ? id : ""
+                            Id = index == segments.Length ? id : ""
                         };
                         lnode.Add(ny);
-                        cacheEaseTalk[t1] = daaarr.Length + 1;
+                        cacheEaseTalk[t1] = segments.Length + 1;
                     }
                 }
             }
@@ -520,33 +520,33 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void cacheEaseTalk2(string t1, List<Node> lnode, Dictionary<string, int> cacheEaseTalk, string id, HashSet<string> cacheCatalog)
         {
-            string[] daaarr = isNotBlank(t1);
+            string[] segments = isNotBlank(t1);
 
-            if (daaarr.Length != 0)
+            if (segments.Length != 0)
             {
-                cacheEaseTalk[t1] = daaarr.Length + 1;
+                cacheEaseTalk[t1] = segments.Length + 1;
                 int index = 0;
-                foreach (var daaa0 in daaarr ?? new string[] { })
+                foreach (var rawSegment in segments ?? new string[] { })
                 {
                     // A whitespace-only segment creates no node but still advances the level.
-                    string daaa = daaa0.Trim();
+                    string segment = rawSegment.Trim();
                     index++;
                     // The cache is keyed by the joined prefix path, so a shared ancestor such as
                     // "A" in "A\B" and "A\C" is emitted only once.
-                    string daaaall = daaarr.Take(index).xToString("", true);
-                    if (daaa != "" && !cacheCatalog.Contains(daaaall))
+                    string pathSoFar = segments.Take(index).xToString("", true);
+                    if (segment != "" && !cacheCatalog.Contains(pathSoFar))
                     {
                         Node ny = new Node()
                         {
                             Level = index,
                             IsCatalog = true,
                             Code = "",
-                            Answer = daaa,
+                            Answer = segment,
                             ImageName = null,
-                            Id = index == daaarr.Length ? id : ""
+                            Id = index == segments.Length ? id : ""
                         };
                         lnode.Add(ny);
-                        cacheCatalog.Add(daaaall);
+                        cacheCatalog.Add(pathSoFar);
                     }
                 }
             }
@@ -558,26 +558,26 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private int cacheEaseTalk(string strgj, List<Node> lnode, string id, string t1)
         {
-            string[] daArr = isNotBlank(strgj);
-            List<string> darr = daArr == null ? new List<string>() : daArr.ToList();
-            if (darr.Count > 0)
+            string[] segmentArray = isNotBlank(strgj);
+            List<string> segments = segmentArray == null ? new List<string>() : segmentArray.ToList();
+            if (segments.Count > 0)
             {
-                List<string> dlast = t1 == null ? new List<string>() : isNotBlank(t1).ToList();
-                int start = FromBeginEqualCount(darr, dlast);
-                foreach (var daaa0 in darr.Skip(start))
+                List<string> lastSegments = t1 == null ? new List<string>() : isNotBlank(t1).ToList();
+                int start = FromBeginEqualCount(segments, lastSegments);
+                foreach (var rawSegment in segments.Skip(start))
                 {
-                    string daaa = daaa0.Trim();
+                    string segment = rawSegment.Trim();
                     start++;
-                    if (daaa != "")
+                    if (segment != "")
                     {
                         Node ny = new Node()
                         {
                             Level = start,
                             IsCatalog = true,
                             Code = "",
-                            Answer = daaa,
+                            Answer = segment,
                             ImageName = null,
-                            Id = start == darr.Count ? id : ""
+                            Id = start == segments.Count ? id : ""
                         };
                         lnode.Add(ny);
                     }
@@ -585,19 +585,19 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             }
             // The returned value is the level for phrases under this path, which is the segment
             // count plus one.
-            return darr.Count + 1;
+            return segments.Count + 1;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private int FromBeginEqualCount(List<string> dar, List<string> lastdar)
+        private int FromBeginEqualCount(List<string> segments, List<string> lastSegments)
         {
             // Counts the leading segments that are equal in both lists and stops at the first
             // mismatch. For example, ["A","B","C"] against ["A","X"] gives 1.
             int same = 0;
-            for (int i = 0; i < lastdar.Count && i < dar.Count; i++)
+            for (int i = 0; i < lastSegments.Count && i < segments.Count; i++)
             {
-                var d = lastdar[i];
-                if (dar[i] == d)
+                var d = lastSegments[i];
+                if (segments[i] == d)
                 {
                     same++;
                 }
@@ -608,7 +608,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             }
             if (same > 0)
             {
-                dar = dar.Skip(same).Take(dar.Count - same).ToList();
+                segments = segments.Skip(same).Take(segments.Count - same).ToList();
             }
 
             return same;
