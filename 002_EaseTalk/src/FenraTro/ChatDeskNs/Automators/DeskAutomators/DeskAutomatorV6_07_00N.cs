@@ -30,7 +30,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
             _desk = owner;
             ChatRecordChromeHwnd = new CachedHwnd(() => FindInDesk(GetChatWebClue(), GetChatWebClueAlt()));
             BuyerPicHwnd = new CachedHwnd(() => FindInDesk(GetChatPanelClue(), GetChatPanelClueAlt()));
-            InputHwnd = new CachedHwnd(() => FindInDesk(EHLLIJJDKMJHNAHCKMILKNDOHKLACDAKLDNL(), MOHJHJIBKBCNKFJIOMIICJHIEFGLJILAOMFE()));
+            InputHwnd = new CachedHwnd(() => FindInDesk(GetInputClue(), GetInputClueAlt()));
         }
 
         /// <summary>The window at the end of the path below the desk, else at the end of the alternative path; 0 when neither is there.</summary>
@@ -57,7 +57,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
         /// <summary>The current buyer's name, read from the version's buyer name panel; null when it cannot be read.</summary>
         public string GetCurrentBuyerName()
         {
-            int hwnd = KBOIKOJLEOBIBGAOJKIJMNLMNFGDCFMGMJJM();
+            int hwnd = GetBuyerNameHwnd();
             if (hwnd == 0) return null;
             var name = GetBuyerName(new HwndInfo(hwnd, "buyer name of " + _deskHwnd.Description), out bool valid);
             return valid ? name : null;
@@ -72,7 +72,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
         }
 
         /// <summary>The buyer's name panel, as the version reads it.</summary>
-        protected virtual int KBOIKOJLEOBIBGAOJKIJMNLMNFGDCFMGMJJM()
+        protected virtual int GetBuyerNameHwnd()
         {
             return BuyerPicHwnd.CachedMaybe;
         }
@@ -95,20 +95,20 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
         protected virtual List<WindowClue> GetChatPanelClueAlt() => new List<WindowClue>();
 
         /// <summary>Path of the edit component.</summary>
-        protected virtual List<WindowClue> LLKHKIAGMPFGAFNKMJHJEMLCFHDDCJDFLKEA() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetEditComponentClue() => new List<WindowClue>();
 
         /// <summary>Paths of the send button: two captions, each below the input panel and below the chat input panel.</summary>
-        protected virtual List<WindowClue> BOMPHJODLNHJBBHPEJFCFJEKHMNEOGPOHHHP() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetSendButtonClue() => new List<WindowClue>();
 
-        protected virtual List<WindowClue> EKHNBFHPNJEMCALMOINBDMDIKKCDJBLCGLMJ() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetSendButtonClue2() => new List<WindowClue>();
 
-        protected virtual List<WindowClue> CKEMDOGLPOAEBGNNLCANJNAKKCOLJGBODAHB() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetSendButtonClueAlt() => new List<WindowClue>();
 
-        protected virtual List<WindowClue> ANKHPCBDEAAAKDIBHCJAPCAAACEEICHJDBEJ() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetSendButtonClue2Alt() => new List<WindowClue>();
 
         /// <summary>Paths of the input rich edit: below the input panel and below the chat input panel.</summary>
-        protected virtual List<WindowClue> EHLLIJJDKMJHNAHCKMILKNDOHKLACDAKLDNL() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetInputClue() => new List<WindowClue>();
 
-        protected virtual List<WindowClue> MOHJHJIBKBCNKFJIOMIICJHIEFGLJILAOMFE() => new List<WindowClue>();
+        protected virtual List<WindowClue> GetInputClueAlt() => new List<WindowClue>();
     }
 }

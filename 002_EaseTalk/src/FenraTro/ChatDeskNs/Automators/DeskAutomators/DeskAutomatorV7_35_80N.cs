@@ -47,7 +47,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		#region 客户端找窗口
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override int KBOIKOJLEOBIBGAOJKIJMNLMNFGDCFMGMJJM()
+		protected override int GetBuyerNameHwnd()
 		{
 			return BuyerPicHwnd.Fresh;
 		}
@@ -76,7 +76,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> LLKHKIAGMPFGAFNKMJHJEMLCFHDDCJDFLKEA()
+		protected override List<WindowClue> GetEditComponentClue()
 		{
 			// Unlike the other paths here, the fifth clue carries -1 rather than 1, and the path
 			// ends in an EditComponent.
@@ -154,7 +154,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> BOMPHJODLNHJBBHPEJFCFJEKHMNEOGPOHHHP()
+		protected override List<WindowClue> GetSendButtonClue()
 		{
 			List<WindowClue> tpLst = GetInputPanelClues();
 			// There are two send-button captions, which differ only in the spaces and line breaks
@@ -165,7 +165,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> EKHNBFHPNJEMCALMOINBDMDIKKCDJBLCGLMJ()
+		protected override List<WindowClue> GetSendButtonClue2()
 		{
 			List<WindowClue> tpLst = GetInputPanelClues();
 			tpLst.Add(new WindowClue(ClsNameEnum.StandardButton, "     \r\n 发送   ", -1));
@@ -173,7 +173,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> EHLLIJJDKMJHNAHCKMILKNDOHKLACDAKLDNL()
+		protected override List<WindowClue> GetInputClue()
 		{
 			List<WindowClue> tpLst = GetInputPanelClues();
 			// Here the rich edit sits directly under the input panel. The chat-input variant below
@@ -183,7 +183,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> CKEMDOGLPOAEBGNNLCANJNAKKCOLJGBODAHB()
+		protected override List<WindowClue> GetSendButtonClueAlt()
 		{
 			// Same caption as the input-panel send button, but reached through the chat-input
 			// path, which subclasses override.
@@ -193,7 +193,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> ANKHPCBDEAAAKDIBHCJAPCAAACEEICHJDBEJ()
+		protected override List<WindowClue> GetSendButtonClue2Alt()
 		{
 			List<WindowClue> tpLst = GetChatInputPanelClues();
 			tpLst.Add(new WindowClue(ClsNameEnum.StandardButton, "     \r\n 发送   ", -1));
@@ -225,7 +225,7 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Automators.DeskAutomators
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override List<WindowClue> MOHJHJIBKBCNKFJIOMIICJHIEFGLJILAOMFE()
+		protected override List<WindowClue> GetInputClueAlt()
 		{
 			List<WindowClue> tpLst = GetChatInputPanelClues();
 			tpLst.Add(new WindowClue(ClsNameEnum.StackPanel, null, -1));
