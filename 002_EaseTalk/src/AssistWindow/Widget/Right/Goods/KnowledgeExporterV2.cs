@@ -112,7 +112,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 						GoodsKnowledgeImageHelper.MOBAFHJOJAKKNCFDGFPBOHCMOBPJOGJNIDEP(k.ImgFileName, imgDir);
 					}
 				}
-				List<GoodsWeightEntity2> wlist = GoodsWeightManager.EHEPAJOHHKHJAKIPLGILFDOPNDPPNHIDJKAN(mainNick);
+				List<GoodsWeightEntity2> wlist = GoodsWeightManager.GetEntities(mainNick);
 				foreach (GoodsWeightEntity2 w in wlist.xSafeForEach())
 				{
 					if (!onlyOnSail || basicDict.ContainsKey(w.NumIid))

@@ -133,7 +133,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             foreach (var g in goods)
             {
                 var weight = GoodsWeightManager.ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(mainNick, g.NumIid);
-                if (GoodsWeightEntity2Ex.MIOJGMDIEMHLBAHHABDFKKFACBKLICNJNJBK(weight))
+                if (GoodsWeightEntity2Ex.IsDown(weight))
                 {
                     r.Add(g.NumIid);
                     if (maxCount > 0 && r.Count >= maxCount)
@@ -207,7 +207,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 {
                     // If any weight row already exists for the shop, no full download runs and the
                     // shop is marked done.
-                    var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(mainNick), weight => weight != null, true);
+                    var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                     if (dbWeight == null)
                     {
                         isok = true;
@@ -227,13 +227,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             bool isok = false;
             if (!_isDowningAll && !LocalParams.IsDownAllDone(mainNick))
             {
-                var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(mainNick), weight => weight != null, true);
+                var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                 if (dbWeight == null)
                 {
                     // The table is queried again after this call, and the full download goes ahead
                     // only if it is still empty. Every other outcome marks the shop done.
                     Common.Db.DbSyner.EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(false);
-                    dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(mainNick), weight => weight != null, true);
+                    dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                     isok = dbWeight == null;
                 }
                 if (!isok)
@@ -312,10 +312,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 r = itemList?.Count ?? 0;
                 if (r > 0)
                 {
-                    GoodsWeightManager.MEHEKMKLIGAELNLKFFKIHHCJDNOFICBNOLDG(itemList, mainNick);
+                    GoodsWeightManager.UpdateWeight(itemList, mainNick);
                     // This runs after the fetched weights are saved, so the manual values are
                     // written last.
-                    RestoreManualWeights(GoodsWeightManager.IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(mainNick));
+                    RestoreManualWeights(GoodsWeightManager.IProc_Nick(mainNick));
                     // Fetches of 30 items or fewer skip the upload.
                     if (r > 30)
                         EaseTalk.Common.Db.DbSyner.AEMDDKGJCCJAOBDMHHFLAGGPAGLNALDOKNFA();//把本地增加的重量数据上传到服务器。异步操作
@@ -418,7 +418,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 var wei = GoodsWeightManager.ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(mainNick, iid);
                 if (wei != null)
                 {
-                    var adv = wei.JHEDEHHOFPEMPDOCHJOHKMCBHDMPBBJCHHMK();
+                    var adv = wei.GetAdvInfo();
                     if (adv?.DownTime == null)
                         r = _date4null;
                     else

@@ -9,12 +9,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     {
         public static GoodsWeightEntity2 ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(string nick, long numiid) => GetEntity(nick, numiid);
 
-        public static string IPFICOCOFNAALKLEOKKAALMMMLHJINDHDCCI(string nick) => IProc_Nick(nick);
-
-        public static void MEHEKMKLIGAELNLKFFKIHHCJDNOFICBNOLDG(List<Item> lst, string nick) => UpdateWeight(lst, nick);
-
-        public static List<GoodsWeightEntity2> EHEPAJOHHKHJAKIPLGILFDOPNDPPNHIDJKAN(string nick) => GetEntities(nick);
-
         public static void HandleItemGetResponse(List<Item> lst, string nick) => UpdateWeight(lst, nick);
 
         public static GoodsWeightEntity2 SetManualWeightKgInner(string nick, long numiid, double kg, List<EaseTalkEntityBase> lst, long notlaterthan) => SetWeightKg(nick, numiid, kg, lst, notlaterthan);
