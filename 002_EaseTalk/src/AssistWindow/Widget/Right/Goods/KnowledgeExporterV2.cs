@@ -84,7 +84,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				List<List<string>> rslt = CreateHeaderRows(mainNick);
 				List<GoodsKnowledgeEntity> kList = DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<GoodsKnowledgeEntity>(mainNick, null, true)?.OrderByDescending((GoodsKnowledgeEntity x) => x.NumIid).ToList();
 				Dictionary<long, GoodsInfoBasic> basicDict;
-				Dictionary<long, GoodsInfoAdvance> advDict = AdvanceGoodsInfoDownloader.BIPBBMFOOEFCJFHLJDMOPKEENIKLGCCOAMPJ(kList, mainNick, out basicDict);
+				Dictionary<long, GoodsInfoAdvance> advDict = AdvanceGoodsInfoDownloader.DownloadGoodsVariation(kList, mainNick, out basicDict);
 				foreach (GoodsKnowledgeEntity k in kList.xSafeForEach())
 				{
 					// With onlyOnSail, only products found in basicDict are exported.
@@ -93,7 +93,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 						continue;
 					}
 					List<string> tmplist = new List<string>();
-					BasicGoodsInfoManager.FNBAGNGLILFIFNHGPJPFDPBOFLOJPJNKDGGC(k.NumIid, mainNick, delegate(GoodsInfoBasic a)
+					BasicGoodsInfoManager.UseGoodsInfoByNumiid(k.NumIid, mainNick, delegate(GoodsInfoBasic a)
 					{
 						tmplist.Add(k.NumIid.ToString());
 						tmplist.Add(GetOuterId(a, advDict));
@@ -118,7 +118,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 					if (!onlyOnSail || basicDict.ContainsKey(w.NumIid))
 					{
 						List<string> tmplist2 = new List<string>();
-						BasicGoodsInfoManager.FNBAGNGLILFIFNHGPJPFDPBOFLOJPJNKDGGC(w.NumIid, mainNick, delegate(GoodsInfoBasic a)
+						BasicGoodsInfoManager.UseGoodsInfoByNumiid(w.NumIid, mainNick, delegate(GoodsInfoBasic a)
 						{
 							// Without basic info the weight row stays empty but is still appended.
 							if (a != null)
@@ -166,7 +166,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 					if (advDict.ContainsKey(bgi.NumIid))
 					{
 						GoodsInfoAdvance adv = advDict[bgi.NumIid];
-						outerId = adv.LIPKBCIMCCBAPJGBHFEDCGPCGBPJHLDLPOLC();
+						outerId = adv.AllSkuId();
 					}
 				}
 				else

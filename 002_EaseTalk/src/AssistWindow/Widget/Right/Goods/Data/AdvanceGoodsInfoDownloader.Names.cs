@@ -7,8 +7,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>The names the knowledge exporters and importer call the advanced goods info by.</summary>
     partial class AdvanceGoodsInfoDownloader
     {
-        public static Dictionary<long, GoodsInfoAdvance> BIPBBMFOOEFCJFHLJDMOPKEENIKLGCCOAMPJ(List<GoodsKnowledgeEntity> ent, string seller, out Dictionary<long, GoodsInfoBasic> basicGoodsInfoDict) => DownloadGoodsVariation(ent, seller, out basicGoodsInfoDict);
-
         /// <summary>The shop's advanced goods info as AdvanceGoodsInfoManager keeps it in its file (empty when there is none).</summary>
         public static Dictionary<long, GoodsInfoAdvance> GetFromFile(string mainNick)
         {

@@ -6,10 +6,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>The names other goods code calls the goods table by.</summary>
     partial class BasicGoodsInfoManager
     {
-        public static List<GoodsInfoBasic> FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);
-
-        public static void FNBAGNGLILFIFNHGPJPFDPBOFLOJPJNKDGGC(long numIid, string mainNick, Action<GoodsInfoBasic> callback) => UseGoodsInfoByNumiid(numIid, mainNick, callback);
-
         public static GoodsInfoBasic GetBasicGoodInfo(long numiid, string mainNick) => UseGoodsInfoByNumiidFromLocal(numiid, mainNick);
 
         public static List<GoodsInfoBasic> Download(string mainNick, bool forcedown) => UseAllGoodsInfoSync(mainNick, forcedown);

@@ -4,7 +4,5 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     public partial class GoodsInfoAdvance
     {
         public string getTaobaoCode() => AllSkuId();
-
-        public string LIPKBCIMCCBAPJGBHFEDCGPCGBPJHLDLPOLC() => AllSkuId();
     }
 }

@@ -270,7 +270,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             try
             {
                 Log.Info("开始获取全部商品的Iid");
-                var toDownInfoList = BasicGoodsInfoManager.FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(mainNick, false);
+                var toDownInfoList = BasicGoodsInfoManager.UseAllGoodsInfoSync(mainNick, false);
                 // The done flag is saved only when at least one item came back. A null list or
                 // zero items leaves it unset, so a later start of the program tries again.
                 if (toDownInfoList != null)
@@ -389,7 +389,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             int rc = 20 - r.Count;
             if (rc > 0)
             {
-                var goodsList = BasicGoodsInfoManager.FLELJLHGMIEFDJILEPACMENKOFOFHBBDOBCH(mainNick, false);
+                var goodsList = BasicGoodsInfoManager.UseAllGoodsInfoSync(mainNick, false);
                 var goodsList2t = new List<Tuple<long, DateTime>>();
                 foreach (var v in goodsList)
                 {
