@@ -159,7 +159,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 
                 if (!string.IsNullOrEmpty(k.ImgFileName))
                 {
-                    GoodsKnowledgeImageHelper.MOBAFHJOJAKKNCFDGFPBOHCMOBPJOGJNIDEP(k.ImgFileName, imgDir);
+                    GoodsKnowledgeImageHelper.CopyImageToDir(k.ImgFileName, imgDir);
                 }
             }
 

@@ -109,7 +109,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 					rslt.Add(tmplist);
 					if (!string.IsNullOrEmpty(k.ImgFileName))
 					{
-						GoodsKnowledgeImageHelper.MOBAFHJOJAKKNCFDGFPBOHCMOBPJOGJNIDEP(k.ImgFileName, imgDir);
+						GoodsKnowledgeImageHelper.CopyImageToDir(k.ImgFileName, imgDir);
 					}
 				}
 				List<GoodsWeightEntity2> wlist = GoodsWeightManager.GetEntities(mainNick);

@@ -6,7 +6,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     static partial class GoodsKnowledgeImageHelper
     {
         /// <summary>Copies the image (downloaded first when it is not here) into dir under its own name; an image that cannot be had is left out.</summary>
-        public static void MOBAFHJOJAKKNCFDGFPBOHCMOBPJOGJNIDEP(string partFn, string dir)
+        public static void CopyImageToDir(string partFn, string dir)
         {
             var full = DownloadToCache(partFn);
             if (full != null)
