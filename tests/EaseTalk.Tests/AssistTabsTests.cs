@@ -173,7 +173,7 @@ namespace EaseTalk.Tests
             var fn = Path.Combine(Path.GetTempPath(), "bk" + Guid.NewGuid().ToString("N"));
 
             // As the backup writes the shop's phrases.
-            ExporterV3.MDPPDAEOGIMCFAFGIMMPDGIECGIGKLLGPNBG(fn, from, out string pubFn, out string pubDir);
+            ExporterV3.Export(fn, from, out string pubFn, out string pubDir);
 
             // The team sheet goes by the export's name (not by its image folder's).
             Assert.EndsWith(Path.GetFileName(fn), pubFn);

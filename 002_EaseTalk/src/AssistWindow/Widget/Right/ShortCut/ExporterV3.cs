@@ -61,10 +61,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut {
         /// Rows 0-2 are the notice, the account and the header, which the notice itself asks users
         /// not to edit; shortcut rows start at row 3.
         /// </summary>
-        internal static void MDPPDAEOGIMCFAFGIMMPDGIECGIGKLLGPNBG(string fn, string nick) => Export(fn, nick);
-
-        internal static void MDPPDAEOGIMCFAFGIMMPDGIECGIGKLLGPNBG(string fn, string nick, out string pubFn, out string pubDir) => Export(fn, nick, out pubFn, out pubDir);
-
         private static void ExportInner(string fn, string imgDir, TreeDbAccessor dbAccessor) {
             var dataTable = new List<List<string>>();
             dataTable.Add(new List<string>() { AlertNotice });

@@ -93,7 +93,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             try
             {
                 var fn = string.Format(AString.JGNINCJLKMICIGNJCFAJCJMGLCFEHELDHLL(443002), ToBkDir(seller), DateTimeEx.xToString2(DateTime.Now), GetPostCount(seller), GetShortcutCount(seller));
-                ExporterV3.MDPPDAEOGIMCFAFGIMMPDGIECGIGKLLGPNBG(fn, seller);
+                ExporterV3.Export(fn, seller);
             }
             catch (Exception ex)
             {
@@ -111,7 +111,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             {
                 pubCount = GetPostCount(sellerMain);
                 var fn = string.Format(AString.JGNINCJLKMICIGNJCFAJCJMGLCFEHELDHLL(443002), ToBkDir(sellerMain), DateTimeEx.xToString2(DateTime.Now), pubCount, GetShortcutCount(sellerMain));
-                ExporterV3.MDPPDAEOGIMCFAFGIMMPDGIECGIGKLLGPNBG(fn, sellerMain, out pubfn, out pubdir);
+                ExporterV3.Export(fn, sellerMain, out pubfn, out pubdir);
             }
             catch (Exception ex)
             {
