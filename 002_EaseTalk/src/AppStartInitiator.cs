@@ -77,7 +77,7 @@ namespace EaseTalk
         {
             foreach (var seller in QnHelper.Detected.GetLatest5SecDetectedNicksNotNull())
             {
-                ShortcutBackuper.EPOJCLKLJLEHACONMFCCFGCNPIIBMCPLGMGI(seller);
+                ShortcutBackuper.BackupAfterDelay(seller);
             }
         }
 

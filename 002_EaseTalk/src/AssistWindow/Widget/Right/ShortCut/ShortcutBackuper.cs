@@ -16,7 +16,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
     internal class ShortcutBackuper
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void EPOJCLKLJLEHACONMFCCFGCNPIIBMCPLGMGI(string seller, int delaySeconds = 60)
+        public static void BackupAfterDelay(string seller, int delaySeconds = 60)
         {
             // Adds 0–29 seconds of jitter, so the default 60 gives 60–89 seconds. DelayCaller
             // takes the delay in milliseconds.
