@@ -423,7 +423,6 @@ namespace EaseTalk.Common
 
         #region The names callers use for the operations above
         public static event EventHandler<DbRecordChangedEventArgs> DbRecordChanged { add { EvSaveRecord += value; } remove { EvSaveRecord -= value; } }
-        public static void LGGKCBECGIKHCJHJOGILKMKJHDKAIBHMFHAD(EventHandler<DbRecordChangedEventArgs> handler) => EvSaveRecord += handler;
         public static void Save(EaseTalkEntityBase ent, bool modifyTick = true) => SaveOneRecord(ent, modifyTick);
         public static void SaveEntity(EaseTalkEntityBase ent, bool modifyTick = true) => SaveOneRecord(ent, modifyTick);
         public static void SaveEntityToSql(EaseTalkEntityBase ent) => SaveOneRecord(ent);
@@ -438,8 +437,6 @@ namespace EaseTalk.Common
         public static void UpdateAllEntityContext(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void ModifyEntityLst(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void ExQueryEntitiesNoTransaction(params EaseTalkEntityBase[] arr) => SaveRecordsNoModify(arr);
-        public static void FFAAJGFNIGKCCMOJEOHLHLPONOIHJHBIJLBH(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
-        public static void MDGPJHCLEEKNMIAFPGGBGAIBKAIIPJKGKDEM(params EaseTalkEntityBase[] arr) => SaveRecords(arr);
         public static void ProcSynJsons(IEnumerable<string> recs) => SaveRecords(recs);
         public static void DeleteEntities(IEnumerable<EaseTalkEntityBase> recs) => DeleteRecords(recs);
         public static void CallUnificationOperation<T>(List<T> list, string dbAccount) where T : EaseTalkEntityBase => DeletePermanentlyAll(list, dbAccount);
@@ -451,7 +448,6 @@ namespace EaseTalk.Common
         public static List<T> GetEntityLst<T>(string dbAccount, Predicate<T> pred = null, bool notDelete = true) where T : EaseTalkEntityBase => GetAllRecord(dbAccount, pred, notDelete);
         public static List<T> Read<T>(string dbAccount, Predicate<T> pred = null, bool notDelete = true) where T : EaseTalkEntityBase => GetAllRecord(dbAccount, pred, notDelete);
         public static List<T> Load<T>(string dbAccount, Predicate<T> pred = null, bool notDelete = true) where T : EaseTalkEntityBase => GetAllRecord(dbAccount, pred, notDelete);
-        public static List<T> EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<T>(string dbAccount, Predicate<T> pred = null, bool notDelete = true) where T : EaseTalkEntityBase => GetAllRecord(dbAccount, pred, notDelete);
         public static List<T> GetDateList<T>(Type t, string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => GetAllRecord(t, dbAccount, pred, notDelete);
         public static List<EaseTalkEntityBase> GetEntityList(string dbAccount, Type t, Predicate<EaseTalkEntityBase> pred = null, bool notDelete = true) => GetAllRecord(dbAccount, t, pred, notDelete);
         public static List<EaseTalkEntityBase> Select<T>(bool notDelete) => GetAllRecord<T>(notDelete);
@@ -460,16 +456,13 @@ namespace EaseTalk.Common
         public static T Single<T>(string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => FindFirst(dbAccount, pred, notDelete);
         public static T GetEntity<T>(string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => FindFirst(dbAccount, pred, notDelete);
         public static T GetFirstWhere<T>(string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => FindFirst(dbAccount, pred, notDelete);
-        public static T ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<T>(string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => FindFirst(dbAccount, pred, notDelete);
         public static EaseTalkEntityBase GetDBEntityWhere(Type t, string dbAccount, Predicate<EaseTalkEntityBase> pred, bool notDelete = true) => FindFirst(t, dbAccount, pred, notDelete);
         public static T GetDBEntityWhere<T>(Type t, string dbAccount, Predicate<T> pred, bool notDelete = true) where T : EaseTalkEntityBase => FindFirst(t, dbAccount, pred, notDelete);
         public static EaseTalkEntityBase GetDBEntityByEntityId(Type t, string dbAccount, string id, bool notDelete = true) => FindFirstById(t, dbAccount, id, notDelete);
         public static T ReadEntity<T>(string id, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => FindFirstById<T>(id, dbAccount, notDelete);
         public static T FirstMatch<T>(string id, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => FindFirstById<T>(id, dbAccount, notDelete);
-        public static bool DEJDPFFPEBOBFKIOPMJJAAMMJBJKFPIBICIH<T>(Predicate<T> pred, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => Exists(pred, dbAccount, notDelete);
         public static void Select<T>(Action<T> action, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => DoForAllRecordSp(action, dbAccount, notDelete);
         public static void ForEach<T>(Action<T> action, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => DoForAllRecordSp(action, dbAccount, notDelete);
-        public static void HMGODODPGOCENLPEHFFILNEHLFIBCENDKKBJ<T>(Action<T> action, string dbAccount = null, bool notDelete = true) where T : EaseTalkEntityBase => DoForAllRecordSp(action, dbAccount, notDelete);
         /// <summary>The account's records that are not deleted, over every table.</summary>
         public static int GetCurrentMaxRowId(string dbAccount) => GetUpdatedRecord(dbAccount, long.MinValue, long.MaxValue).Count(r => !r.IsDeleted);
         public static HashSet<string> GetAllDbAccount() => DbTable.GetAllDbAccount();

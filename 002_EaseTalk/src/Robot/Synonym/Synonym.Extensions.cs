@@ -27,7 +27,7 @@ namespace EaseTalk.Robot.Synonym
         static SynonymEntityEx()
         {
             // OnDbRecordChanged is handed over once, on first use of this class.
-            DbHelper.LGGKCBECGIKHCJHJOGILKMKJHDKAIBHMFHAD(OnDbRecordChanged);
+            DbHelper.EvSaveRecord += OnDbRecordChanged;
         }
 
         #region SynonymEntity 部分
@@ -114,7 +114,7 @@ namespace EaseTalk.Robot.Synonym
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ForEachSynonym(Action<SynonymEntity> act)
         {
-            DbHelper.HMGODODPGOCENLPEHFFILNEHLFIBCENDKKBJ(act);
+            DbHelper.DoForAllRecordSp(act);
         }
 
         /// <summary>
@@ -292,14 +292,14 @@ namespace EaseTalk.Robot.Synonym
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void NormalizeSynonyms(string dbAccount)
         {
-            var sets = DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<SynonymEntity>(dbAccount);
+            var sets = DbHelper.GetAllRecord<SynonymEntity>(dbAccount);
             foreach (var s in sets)
             {
                 s.Content = s.Content.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
                 s.Meaning = s.Meaning.xToBanJiaoAndRemoveCharThatAsciiValueLessThan33AndToLower();
             }
             EaseTalkEntityBase[] es = sets.ToArray();
-            DbHelper.FFAAJGFNIGKCCMOJEOHLHLPONOIHJHBIJLBH(es);
+            DbHelper.SaveRecords(es);
         }
         #endregion
 
@@ -316,7 +316,7 @@ namespace EaseTalk.Robot.Synonym
         {
             meaning = NormalizeMeaning(meaning);
             // Matching is exact against the stored Meaning, after the rewrite above.
-            return DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<SynonymEntity>(dbAccount, x => x.Meaning == meaning);
+            return DbHelper.FindFirst<SynonymEntity>(dbAccount, x => x.Meaning == meaning);
         }
 
 
@@ -455,7 +455,7 @@ namespace EaseTalk.Robot.Synonym
                 if (!_dict.ContainsKey(a))
                 {
                     var ndict = new ConcurrentDictionary<string, List<SynonymEntity>>();
-                    var alls = DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<SynonymEntity>(a);
+                    var alls = DbHelper.GetAllRecord<SynonymEntity>(a);
                     foreach (var all in alls)
                     {
                         var strs = new List<string>(all.GetWords());
@@ -523,7 +523,7 @@ namespace EaseTalk.Robot.Synonym
                 if (!_dict.ContainsKey(a))
                 {
                     // Only synonyms for which CanAddToRule is true are loaded.
-                    _dict[a] = new ConcurrentBag<SynonymEntity>(DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<SynonymEntity>(a, x => x.CanAddToRule()));
+                    _dict[a] = new ConcurrentBag<SynonymEntity>(DbHelper.GetAllRecord<SynonymEntity>(a, x => x.CanAddToRule()));
                 }
             }
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -82,7 +82,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			{
 				DbSyner.EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(false);
 				List<List<string>> rslt = CreateHeaderRows(mainNick);
-				List<GoodsKnowledgeEntity> kList = DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<GoodsKnowledgeEntity>(mainNick, null, true)?.OrderByDescending((GoodsKnowledgeEntity x) => x.NumIid).ToList();
+				List<GoodsKnowledgeEntity> kList = DbHelper.GetAllRecord<GoodsKnowledgeEntity>(mainNick, null, true)?.OrderByDescending((GoodsKnowledgeEntity x) => x.NumIid).ToList();
 				Dictionary<long, GoodsInfoBasic> basicDict;
 				Dictionary<long, GoodsInfoAdvance> advDict = AdvanceGoodsInfoDownloader.DownloadGoodsVariation(kList, mainNick, out basicDict);
 				foreach (GoodsKnowledgeEntity k in kList.xSafeForEach())

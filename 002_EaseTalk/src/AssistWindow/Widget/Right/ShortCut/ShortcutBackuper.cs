@@ -70,14 +70,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         {
             // Starts at 0, so empty tables give a tick of 0.
             long t = 0;
-            DbHelper.HMGODODPGOCENLPEHFFILNEHLFIBCENDKKBJ<ShortcutEntity>(
+            DbHelper.DoForAllRecordSp<ShortcutEntity>(
                 a => {
                     if (a.ModifyTick > t)
                     {
                         t = a.ModifyTick;
                     }
                 }, dbPath, false);
-            DbHelper.HMGODODPGOCENLPEHFFILNEHLFIBCENDKKBJ<ShortcutCatalogEntity>(
+            DbHelper.DoForAllRecordSp<ShortcutCatalogEntity>(
                 a => {
                     if (a.ModifyTick > t)
                     {
@@ -228,7 +228,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         {
             // The comparison is strict, so rows whose tick equals the stored maximum do not
             // trigger another backup.
-            return DbHelper.DEJDPFFPEBOBFKIOPMJJAAMMJBJKFPIBICIH<ShortcutEntity>(a => a.ModifyTick > tick, dbPath, false) || DbHelper.DEJDPFFPEBOBFKIOPMJJAAMMJBJKFPIBICIH<ShortcutCatalogEntity>(a => a.ModifyTick > tick, dbPath, false);
+            return DbHelper.Exists<ShortcutEntity>(a => a.ModifyTick > tick, dbPath, false) || DbHelper.Exists<ShortcutCatalogEntity>(a => a.ModifyTick > tick, dbPath, false);
         }
     }
 }

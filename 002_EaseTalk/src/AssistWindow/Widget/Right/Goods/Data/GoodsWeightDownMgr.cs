@@ -207,7 +207,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 {
                     // If any weight row already exists for the shop, no full download runs and the
                     // shop is marked done.
-                    var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
+                    var dbWeight = DbHelper.FindFirst<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                     if (dbWeight == null)
                     {
                         isok = true;
@@ -227,13 +227,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             bool isok = false;
             if (!_isDowningAll && !LocalParams.IsDownAllDone(mainNick))
             {
-                var dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
+                var dbWeight = DbHelper.FindFirst<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                 if (dbWeight == null)
                 {
                     // The table is queried again after this call, and the full download goes ahead
                     // only if it is still empty. Every other outcome marks the shop done.
                     Common.Db.DbSyner.EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(false);
-                    dbWeight = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
+                    dbWeight = DbHelper.FindFirst<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                     isok = dbWeight == null;
                 }
                 if (!isok)
@@ -346,7 +346,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             {
                 // Manual entries without a matching GoodsWeightEntity2 row are skipped. All
                 // matched rows are written in one call.
-                var gt = DbHelper.ECLBCPJBBBCAJGLDPEGCKPDKFGEDEHJCHJIE<GoodsWeightEntity2>(dbKey, t => t.NumIid == o.NumIid, true);
+                var gt = DbHelper.FindFirst<GoodsWeightEntity2>(dbKey, t => t.NumIid == o.NumIid, true);
                 if (gt != null)
                 {
                     gt.ManualWeightKg = o.ManualWeightKg;
@@ -354,20 +354,20 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                     list.Add(gt);
                 }
             }
-            DbHelper.MDGPJHCLEEKNMIAFPGGBGAIBKAIIPJKGKDEM(list.ToArray());
+            DbHelper.SaveRecords(list.ToArray());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static List<GoodsWeightEntity> GetManualWeightList(string dbKey)
         {
-            return DbHelper.EGIAJNKMGBOICCODBGHJOMAIEIOBBKPPKPBI<GoodsWeightEntity>(dbKey, t => t.ManualWeightSetTime > 0, true);
+            return DbHelper.GetAllRecord<GoodsWeightEntity>(dbKey, t => t.ManualWeightSetTime > 0, true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool HasManualWeight(string dbKey)
         {
             bool isok = false;
-            DbHelper.HMGODODPGOCENLPEHFFILNEHLFIBCENDKKBJ<GoodsWeightEntity2>(t =>
+            DbHelper.DoForAllRecordSp<GoodsWeightEntity2>(t =>
             {
                 // The flag stays true once any row has ManualWeightSetTime above 0.
                 if (!isok && t.ManualWeightSetTime > 0)
