@@ -9,8 +9,6 @@ namespace EaseTalk.Common
             {
                 return GetLatest5SecDetectedNicksNotNull().Count > 0;
             }
-
-            public bool BHPEPOLCHKLOONAJECJNBEJJBAFNMAGGIMGA() => IsRunning();
         }
     }
 }

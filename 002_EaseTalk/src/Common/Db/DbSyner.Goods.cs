@@ -10,11 +10,6 @@ namespace EaseTalk.Common.Db
             Util.Assert(Sync(needCheck), "数据同步失败");
         }
 
-        public static void EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(bool needCheck) => VerifyIsOkAssertWhenNot(needCheck);
-
-        /// <summary>Sends the records added here to the server in the background.</summary>
-        public static void AEMDDKGJCCJAOBDMHHFLAGGPAGLNALDOKNFA() => Start(true);
-
         /// <summary>Switches the sync off while the knowledge importer writes the shop's data (SetUserEnabled).</summary>
         public static void SetEnable(bool enabled) => SetUserEnabled(enabled);
 

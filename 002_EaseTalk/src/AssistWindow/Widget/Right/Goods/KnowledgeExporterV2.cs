@@ -80,7 +80,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			int count = 0;
 			try
 			{
-				DbSyner.EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(false);
+				DbSyner.VerifyIsOkAssertWhenNot(false);
 				List<List<string>> rslt = CreateHeaderRows(mainNick);
 				List<GoodsKnowledgeEntity> kList = DbHelper.GetAllRecord<GoodsKnowledgeEntity>(mainNick, null, true)?.OrderByDescending((GoodsKnowledgeEntity x) => x.NumIid).ToList();
 				Dictionary<long, GoodsInfoBasic> basicDict;

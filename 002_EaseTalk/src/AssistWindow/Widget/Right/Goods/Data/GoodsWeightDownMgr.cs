@@ -34,7 +34,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             int h = GoodsWeightExpireHoursBase;
             try
             {
-                if (EaseTalk.Common.QnHelper.Detected.BHPEPOLCHKLOONAJECJNBEJJBAFNMAGGIMGA())
+                if (EaseTalk.Common.QnHelper.Detected.IsRunning())
                     h = 3;
                 // The cast truncates. For example, with a base of 120 and a Next of 0.5, the
                 // result is 180.
@@ -232,7 +232,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                 {
                     // The table is queried again after this call, and the full download goes ahead
                     // only if it is still empty. Every other outcome marks the shop done.
-                    Common.Db.DbSyner.EMMDKBIIOMPDGJBIIBKHAGCOFPHACDMMJJPG(false);
+                    Common.Db.DbSyner.VerifyIsOkAssertWhenNot(false);
                     dbWeight = DbHelper.FindFirst<GoodsWeightEntity2>(GoodsWeightManager.IProc_Nick(mainNick), weight => weight != null, true);
                     isok = dbWeight == null;
                 }
@@ -318,7 +318,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
                     RestoreManualWeights(GoodsWeightManager.IProc_Nick(mainNick));
                     // Fetches of 30 items or fewer skip the upload.
                     if (r > 30)
-                        EaseTalk.Common.Db.DbSyner.AEMDDKGJCCJAOBDMHHFLAGGPAGLNALDOKNFA();//把本地增加的重量数据上传到服务器。异步操作
+                        EaseTalk.Common.Db.DbSyner.Start(true);//把本地增加的重量数据上传到服务器。异步操作
                 }
             }
             finally
