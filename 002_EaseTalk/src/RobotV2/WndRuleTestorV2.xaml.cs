@@ -26,7 +26,7 @@ namespace EaseTalk.RobotV2
         {
             InitializeComponent();
 
-            _dbAccount = seller.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK();
+            _dbAccount = seller.ToPubDbAccountThatReferTo();
         }
 
         internal static void MyShowDialog(string seller, WndRobotRuleManagerV2 wndRobotRuleManagerV2)

@@ -12,8 +12,6 @@ namespace EaseTalk.Common.Account
 
         public static string GetAccountOfSeller(string seller) => GetDbAccount(seller);
 
-        public static string BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(this string seller) => seller.ToPubDbAccountThatReferTo();
-
         public static string GetAccountFromWangwangId(string seller) => seller.ToPubDbAccountThatReferTo();
 
         /// <summary>The shop (main) account of the seller.</summary>

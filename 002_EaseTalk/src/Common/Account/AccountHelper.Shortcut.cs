@@ -12,7 +12,5 @@ namespace EaseTalk.Common.Account
         public static string GetPublicShortcutDbPath(string seller) => GetPublicDbAccount(seller);
 
         public static string GetPrivateShortcutDbPath(string seller) => GetPrivateDbAccount(seller);
-
-        public static string PMMCGNPLEMJAKAGFBFCGNKCPNIFFAFGLNLGN(string seller) => GetPrivateDbAccount(seller);
     }
 }

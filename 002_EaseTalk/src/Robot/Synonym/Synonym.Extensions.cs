@@ -67,7 +67,7 @@ namespace EaseTalk.Robot.Synonym
                 return;
             }
 
-            var dbAccount = AccountHelper.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(account);
+            var dbAccount = AccountHelper.ToPubDbAccountThatReferTo(account);
             var acc = new SynonymDbAccessor(dbAccount);
             WndSynonymEditor.CreateNew(acc.Root.EntityId, dbAccount, account, null, content, x =>
             {
@@ -95,7 +95,7 @@ namespace EaseTalk.Robot.Synonym
                 return;
             }
 
-            var dba = AccountHelper.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(account);
+            var dba = AccountHelper.ToPubDbAccountThatReferTo(account);
             WndSynonymEditor.Edit(synonym, null, dba, account, a =>
             {
                 if (a != null)

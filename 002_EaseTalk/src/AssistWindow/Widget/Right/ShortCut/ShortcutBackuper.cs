@@ -57,8 +57,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SaveLastModifyTick(string seller)
         {
-            var time_shortcut = GetMaxModifyTick(AccountHelper.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(seller));
-            var time_shortcutCatalog = GetMaxModifyTick(AccountHelper.PMMCGNPLEMJAKAGFBFCGNKCPNIFFAFGLNLGN(seller));
+            var time_shortcut = GetMaxModifyTick(AccountHelper.ToPubDbAccountThatReferTo(seller));
+            var time_shortcutCatalog = GetMaxModifyTick(AccountHelper.GetPrivateDbAccount(seller));
             // The stored tick is the newest change across both databases and both tables, which is
             // what NeedBackup compares against.
             var tick = Math.Max(time_shortcut, time_shortcutCatalog);
@@ -122,13 +122,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetShortcutCount(string seller)
         {
-            var path = AccountHelper.PMMCGNPLEMJAKAGFBFCGNKCPNIFFAFGLNLGN(seller);
+            var path = AccountHelper.GetPrivateDbAccount(seller);
             return DbHelper.Count<ShortcutEntity>(null, path, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetPostCount(string seller)
         {
-            var path = AccountHelper.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(seller);
+            var path = AccountHelper.ToPubDbAccountThatReferTo(seller);
             return DbHelper.Count<ShortcutEntity>(null, path, true);
         }
 
@@ -220,8 +220,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         private static bool NeedBackup(string seller)
         {
             var t_db = Shortcut.HENEFOHPELOGNHAGFOBONDGKMNBDCBLGAAJI(seller);
-            return (HasModifiedSince(AccountHelper.BHPJEDKEEOBNPKMHJENIMMIIDLPFBMCOBBHK(seller), t_db)
-                || HasModifiedSince(AccountHelper.PMMCGNPLEMJAKAGFBFCGNKCPNIFFAFGLNLGN(seller), t_db));
+            return (HasModifiedSince(AccountHelper.ToPubDbAccountThatReferTo(seller), t_db)
+                || HasModifiedSince(AccountHelper.GetPrivateDbAccount(seller), t_db));
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool HasModifiedSince(string dbPath, long tick)
