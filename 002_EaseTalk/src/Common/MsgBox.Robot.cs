@@ -27,8 +27,6 @@ namespace EaseTalk.Common
 
         public static void ShowInfo(string msg) => Info(msg);
 
-        public static void HNPNIBJHCHPDNKDFMCOPHGGLIDMPKEMGJALK(string msg, string title = null, System.Windows.Window owner = null) => ShowError(msg, title, owner);
-
         /// <summary>An error message over the window that holds owner.</summary>
         public static void Error(string msg, System.Windows.DependencyObject owner)
         {

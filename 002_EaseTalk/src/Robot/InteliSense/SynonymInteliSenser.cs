@@ -254,7 +254,7 @@ namespace EaseTalk.Robot.InteliSense
                     }
                     catch (System.Exception ex)
                     {
-                        EaseTalk.Common.MsgBox.HNPNIBJHCHPDNKDFMCOPHGGLIDMPKEMGJALK(ex.Message, null, null);
+                        EaseTalk.Common.MsgBox.ShowError(ex.Message, null, null);
                     }
                 }
                 return inteliSenseDatas;

@@ -43,13 +43,13 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 			Directory.CreateDirectory(imgDir);
 			startExport?.Invoke();
 			string msg = "同时导出店铺商品的商家编码、商品标题！\r\n-----> 第一次操作请勾选，这会非常耗时！！！\r\n\r\n-----> 建议只清单商品知识、价格信息，或仅疏通编码商家内挂商品的价格信息时勾选！";
-			bool onSailOnly = MsgBox.CFLBJJIIAJJEJOBDOHKMFECGHALFFFLILGKE(msg, null, null, "勾选", "不用勾选");
+			bool onSailOnly = MsgBox.Show(msg, null, "勾选", "不用勾选");
 			// The CSV goes inside that folder, next to the img subfolder.
 			fn = foldername + "\\" + Path.GetFileName(fn);
 			int num = await Task.Factory.StartNew<int>(() => KnowledgeExporterV2.ExportInner(fn, mainNick, imgDir, false, onSailOnly), TaskCreationOptions.LongRunning);
 			int count = num;
 			endExport?.Invoke();
-			MsgBox.EAMKPNKEHELLBAFCCCKDBDLIBIBAHHAKLCNP($"导出结束，共{count}条记录。", null, null);
+			MsgBox.Show($"导出结束，共{count}条记录。");
 		}
 
 		public static async void ExportSilently(string mainNick)
@@ -146,7 +146,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				Log.Exception(ex);
 				if (!silence)
 				{
-					MsgBox.PKBCDEGBBDALIKJHFIFEAOFPACMNGOBKPNJE("导出出错：" + ex.Message);
+					MsgBox.ShowError("导出出错：" + ex.Message);
 				}
 			}
 			// On an exception the CSV is not written and the count so far is returned.
