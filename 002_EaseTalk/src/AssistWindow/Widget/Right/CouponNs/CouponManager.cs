@@ -282,7 +282,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             var retList = new List<MyCoupon2>();
 
             CalcFullHash(cGoods, list, out fullHash, out AmountLimitHash, out gradeHash);
-            var hide = Coupon.CCHINMCKJOLDGFLMALBCHDJJHAGCDMJDJIFI(cGoods);
+            var hide = Coupon.IsHide(cGoods);
             foreach (var item in list.xSafeForEach())
             {
                 var den = item.Denominations / 100;
@@ -290,7 +290,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                     && item.CountLeft > 0
                     && item.DayLeft > 0
                     && (!hide || (item.HideForSeller?.Contains(cGoods) != true
-                    && !Coupon.KFPEOKOLMAFEEMBALNIDNDGCDJOLCNEFPCML(buyerMain, item.ActivityId))))
+                    && !Coupon.IsActivityBanned(buyerMain, item.ActivityId))))
                 {
                     retList.Add(item);
                 }
@@ -321,7 +321,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
                     {
                         gradeHash.Add(amount); //机型限制
                     }
-                    else if (Coupon.FIIEANKPKACDBKPGLJFLNFDHIDEOLIOPJJDL(cGoods, amount))
+                    else if (Coupon.IsAmountUsable(cGoods, amount))
                     {
                         fullHash.Add(amount); //已满足条件
                     }
@@ -338,7 +338,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             var momeyLimit = 1000L;
             if (!QnHelper.Auth.MPFFKJOBKLJJMDBCGGAFCFNGIBDDDLALPAKF(cGoods, null))
             {
-                momeyLimit = Coupon.MFMOHJOBABNFCPNDIAAONBELHNLKLPDJGDDI(EaseTalkClientServerShare.TbNickHelper.GetMainPart(cGoods));
+                momeyLimit = Coupon.GetSellerMaxCountProhibit(EaseTalkClientServerShare.TbNickHelper.GetMainPart(cGoods));
             }
 
             return momeyLimit;
