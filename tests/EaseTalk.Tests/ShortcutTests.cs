@@ -168,7 +168,7 @@ namespace EaseTalk.Tests
 
             Assert.Equal(new[] { names[0], names[2], names[4], "no time" }.OrderBy(x => x),
                 Directory.GetDirectories(bkDir).Select(d => Path.GetFileName(d)).OrderBy(x => x));
-            Assert.True(Params.Shortcut.HENEFOHPELOGNHAGFOBONDGKMNBDCBLGAAJI(seller) > 0);
+            Assert.True(Params.Shortcut.GetBackupTick(seller) > 0);
         }
     }
 }

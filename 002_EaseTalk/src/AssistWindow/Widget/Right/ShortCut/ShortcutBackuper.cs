@@ -62,7 +62,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
             // The stored tick is the newest change across both databases and both tables, which is
             // what NeedBackup compares against.
             var tick = Math.Max(time_shortcut, time_shortcutCatalog);
-            Shortcut.EKMJELMCCHKNPIIOBCPIKHLAFBIFGFNPPMCJ(seller, tick);
+            Shortcut.SetBackupTick(seller, tick);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -219,7 +219,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.ShortCut
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool NeedBackup(string seller)
         {
-            var t_db = Shortcut.HENEFOHPELOGNHAGFOBONDGKMNBDCBLGAAJI(seller);
+            var t_db = Shortcut.GetBackupTick(seller);
             return (HasModifiedSince(AccountHelper.ToPubDbAccountThatReferTo(seller), t_db)
                 || HasModifiedSince(AccountHelper.GetPrivateDbAccount(seller), t_db));
         }
