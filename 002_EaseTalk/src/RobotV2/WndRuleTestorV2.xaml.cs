@@ -50,7 +50,7 @@ namespace EaseTalk.RobotV2
                 // a rerun from the checkbox returns silently.
                 if (!isFromEnter)
                 {
-                    DMKOPADCHBEGKFCLCEJIGPBNDGGLODIPJPLJ();
+                    WarnEmptyTestQuestion();
 
                     tboxQuestion.Focus();
                 }

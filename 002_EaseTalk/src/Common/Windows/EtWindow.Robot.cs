@@ -8,7 +8,7 @@ namespace EaseTalk.Common.Windows
     public partial class EtWindow
     {
         /// <summary>The open window of type T working for the seller's shop, or null.</summary>
-        public static T JMGFKELKDHBHBIGJLONNHKOAOIDGIAJNNCOF<T>(string seller) where T : EtWindow
+        public static T FindSameShopWindow<T>(string seller) where T : EtWindow
         {
             return Application.Current?.Windows.OfType<T>().FirstOrDefault(w => TbNickHelper.IsSameShopAccount(w.Seller, seller));
         }

@@ -25,7 +25,7 @@ namespace EaseTalk.Common.Windows
         }
 
         /// <summary>Tells the user to type the question to test first.</summary>
-        protected void DMKOPADCHBEGKFCLCEJIGPBNDGGLODIPJPLJ()
+        protected void WarnEmptyTestQuestion()
         {
             MsgBox.Warn("请输入要测试的问题。");
         }

@@ -60,7 +60,7 @@ namespace EaseTalk.Robot.Synonym
 
             // When a WndRobotRuleManager comes back for the account, the content goes to it and no
             // separate editor opens.
-            WndRobotRuleManager rule = EtWindow.JMGFKELKDHBHBIGJLONNHKOAOIDGIAJNNCOF<WndRobotRuleManager>(account);
+            WndRobotRuleManager rule = EtWindow.FindSameShopWindow<WndRobotRuleManager>(account);
             if (rule != null)
             {
                 rule.PEOALHADALAFFOJOIPBDIFPGKLNPHEPMMLAN(content);
@@ -88,7 +88,7 @@ namespace EaseTalk.Robot.Synonym
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void EditSynonym(string account, SynonymEntity synonym)
         {
-            WndRobotRuleManager rule = EtWindow.JMGFKELKDHBHBIGJLONNHKOAOIDGIAJNNCOF<WndRobotRuleManager>(account);
+            WndRobotRuleManager rule = EtWindow.FindSameShopWindow<WndRobotRuleManager>(account);
             if (rule != null)
             {
                 rule.GMLPKHGDIFADNLMECBEIFKAEAHNJIIECFKJC(synonym);
