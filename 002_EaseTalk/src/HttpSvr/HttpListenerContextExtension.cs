@@ -24,7 +24,7 @@ namespace EaseTalk.HttpSvr
         {
             try
             {
-                var path = MyHttpServer.Settings.NKMFECIPKEHIEBKLHKPECMFHMJOCDBPNLFFL(ctx.Request.Url);
+                var path = MyHttpServer.Settings.GetLocalFilePath(ctx.Request.Url);
                 if (File.Exists(path))
                 {
                     byte[] fileData = null;

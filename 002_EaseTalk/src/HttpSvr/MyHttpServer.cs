@@ -27,7 +27,7 @@ namespace EaseTalk.HttpSvr
             public static string RootDir = PathEx.GetSubDirOfData("HttpRoot");
 
             /// <summary>Local file of a request URL, kept inside RootDir.</summary>
-            public static string NKMFECIPKEHIEBKLHKPECMFHMJOCDBPNLFFL(Uri u)
+            public static string GetLocalFilePath(Uri u)
             {
                 var root = Path.GetFullPath(RootDir);
                 var path = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(u.AbsolutePath).TrimStart('/')));
@@ -87,7 +87,7 @@ namespace EaseTalk.HttpSvr
                 {
                     Handler.OptionsCORSHandle(ctx.Request.Url, ctx);
                 }
-                else if (File.Exists(Settings.NKMFECIPKEHIEBKLHKPECMFHMJOCDBPNLFFL(ctx.Request.Url)))
+                else if (File.Exists(Settings.GetLocalFilePath(ctx.Request.Url)))
                 {
                     ctx.RspFile();
                 }
