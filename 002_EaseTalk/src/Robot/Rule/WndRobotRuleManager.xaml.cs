@@ -123,7 +123,7 @@ namespace EaseTalk.Robot.Rule
             {
                 if (x != null)
                 {
-                    acc.HDKCHJALBBNPGPGPFGFBCABHPACNGCLBEFPJ(x, acc.Root.EntityId);
+                    acc.HandleNodeAppendAddRm(x, acc.Root.EntityId);
                     ctlSynonym.Init(Seller, DbAccount);
                 }
             });
@@ -141,7 +141,7 @@ namespace EaseTalk.Robot.Rule
             {
                 if (a != null)
                 {
-                    new SynonymDbAccessor(DbAccount).HDDINJLLDPMCHHMLBODEJOIONDKHGOHNBFFG(a);
+                    new SynonymDbAccessor(DbAccount).SaveEntitiesToSql(a);
                     ctlSynonym.Init(Seller, DbAccount);
                 }
             });

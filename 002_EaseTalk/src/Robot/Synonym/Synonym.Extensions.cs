@@ -75,7 +75,7 @@ namespace EaseTalk.Robot.Synonym
                 // entity.
                 if (x != null)
                 {
-                    acc.HDKCHJALBBNPGPGPFGFBCABHPACNGCLBEFPJ(x, acc.Root.EntityId);
+                    acc.HandleNodeAppendAddRm(x, acc.Root.EntityId);
                 }
             });
         }
@@ -102,7 +102,7 @@ namespace EaseTalk.Robot.Synonym
                 {
                     // The accessor is created only when there is a result to save.
                     var acc = new SynonymDbAccessor(dba);
-                    acc.HDDINJLLDPMCHHMLBODEJOIONDKHGOHNBFFG(a);
+                    acc.SaveEntitiesToSql(a);
                 }
             });
         }

@@ -14,11 +14,5 @@ namespace EaseTalk.Robot.Synonym
             // constructor's work that CreateInBackground runs).
             SystemSynonymCreater.CreateIfNeed(dbAccount, this);
         }
-
-        /// <summary>Adds the new synonym as the last child of the parent and saves it.</summary>
-        public void HDKCHJALBBNPGPGPFGFBCABHPACNGCLBEFPJ(SynonymEntity synonym, string parentId) => HandleNodeAppendAddRm(synonym, parentId);
-
-        /// <summary>Saves the edited synonym.</summary>
-        public void HDDINJLLDPMCHHMLBODEJOIONDKHGOHNBFFG(SynonymEntity synonym) => SaveEntitiesToSql(synonym);
     }
 }

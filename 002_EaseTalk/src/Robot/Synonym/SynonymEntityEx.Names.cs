@@ -79,7 +79,7 @@ namespace EaseTalk.Robot.Synonym
             synonym.Meaning = meaning;
             synonym.Content = content;
             var accessor = new SynonymDbAccessor(dbAccount);
-            accessor.HDKCHJALBBNPGPGPFGFBCABHPACNGCLBEFPJ(synonym, accessor.Root.EntityId);
+            accessor.HandleNodeAppendAddRm(synonym, accessor.Root.EntityId);
         }
     }
 }
