@@ -50,7 +50,7 @@ namespace EaseTalk.Robot.InteliSense
 
         static SynonymInteliSenser()
         {
-            EaseTalk.Robot.Synonym.SynonymEntityEx.ODODIELBJJJPOEOFALNJGLPNHOIIINIFELDD(OnSynonymChanged);
+            EaseTalk.Robot.Synonym.SynonymEntityEx.SubscribeSynonymChanged(OnSynonymChanged);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace EaseTalk.Robot.InteliSense
         {
             // The transformed text is what reaches the provider, so the cache key is built from
             // it, not from the raw input.
-            text = EaseTalk.Robot.Synonym.SynonymEntityEx.AMLFMKCDJFEKAMDPIBPHPNAOOLMMIOAHGPNK(text);
+            text = EaseTalk.Robot.Synonym.SynonymEntityEx.NormalizeMeaning(text);
             SynonymInteliSenseProvider provider;
             lock (synobj)
             {
@@ -147,7 +147,7 @@ namespace EaseTalk.Robot.InteliSense
 
             public InteliSenseProvider()
             {
-                EaseTalk.Robot.Synonym.SynonymEntityEx.ODODIELBJJJPOEOFALNJGLPNHOIIINIFELDD(OnSynonymChanged);
+                EaseTalk.Robot.Synonym.SynonymEntityEx.SubscribeSynonymChanged(OnSynonymChanged);
             }
             private void OnSynonymChanged(object sender, EaseTalk.Robot.Synonym.SynonymChangedEventArgs e)
             {
@@ -249,7 +249,7 @@ namespace EaseTalk.Robot.InteliSense
                         {
                             Tag = v,
                             Text = v.Meaning,
-                            ToolTip = EaseTalk.Robot.Synonym.SynonymEntityEx.NCHGNIHDMHKJLLLBJFKMEFIGDJPMCHOOLIIO(v),
+                            ToolTip = EaseTalk.Robot.Synonym.SynonymEntityEx.GetDisplayContent(v),
                         });
                     }
                     catch (System.Exception ex)
@@ -268,9 +268,9 @@ namespace EaseTalk.Robot.InteliSense
                 // returned by SynonymFinder.
                 synonymEntities = ErenLib.Extensions.ListEx.xClone(synonymEntities);
 
-                // Only entities for which PFIPKOFHBLMBFDFALELBNKHAJIALEEBHOJCF returns true are
+                // Only entities for which CanAddToRule returns true are
                 // offered.
-                synonymEntities.RemoveAll(x => !EaseTalk.Robot.Synonym.SynonymEntityEx.PFIPKOFHBLMBFDFALELBNKHAJIALEEBHOJCF(x));
+                synonymEntities.RemoveAll(x => !EaseTalk.Robot.Synonym.SynonymEntityEx.CanAddToRule(x));
                 return synonymEntities;
             }
         }
@@ -320,7 +320,7 @@ namespace EaseTalk.Robot.InteliSense
                     {
                         Tag = entity,
                         Text = entity.Meaning,
-                        ToolTip = EaseTalk.Robot.Synonym.SynonymEntityEx.NCHGNIHDMHKJLLLBJFKMEFIGDJPMCHOOLIIO(entity),
+                        ToolTip = EaseTalk.Robot.Synonym.SynonymEntityEx.GetDisplayContent(entity),
                         InteliSenseFor = x.InteliSenseFor,
                     };
                 });
@@ -415,12 +415,12 @@ namespace EaseTalk.Robot.InteliSense
 
                 /// <summary>
                 /// Returns the smallest index of text across all strings from
-                /// PKMCPPJELLHLBJAFOOPMILBNHHCMFEODINGE, or -1 when none contains it.
+                /// GetWords, or -1 when none contains it.
                 /// </summary>
                 private static bool IsContentContained(EaseTalkClientServerShare.Entity.SynonymEntity pse, string text, out int sidx)
                 {
                     var minIdx = -1;
-                    EaseTalk.Robot.Synonym.SynonymEntityEx.PKMCPPJELLHLBJAFOOPMILBNHHCMFEODINGE(pse).ForEach(x =>
+                    EaseTalk.Robot.Synonym.SynonymEntityEx.GetWords(pse).ForEach(x =>
                     {
                         var idx = x.IndexOf(text);
                         if (idx >= 0 && (minIdx < 0 || minIdx > idx))
@@ -434,7 +434,7 @@ namespace EaseTalk.Robot.InteliSense
 
                 private static bool IsContentEqual(EaseTalkClientServerShare.Entity.SynonymEntity pse, string text)
                 {
-                    return EaseTalk.Robot.Synonym.SynonymEntityEx.PKMCPPJELLHLBJAFOOPMILBNHHCMFEODINGE(pse).Contains(text);
+                    return EaseTalk.Robot.Synonym.SynonymEntityEx.GetWords(pse).Contains(text);
                 }
                 public string InteliSenseFor;
                 public static System.Collections.Generic.List<Data> Create(System.Collections.Generic.List<EaseTalkClientServerShare.Entity.SynonymEntity> synonymEntities, string text)

@@ -25,8 +25,6 @@ namespace EaseTalk.Robot.Synonym
 
         public static void SubscribeSynonymChanged(EventHandler<SynonymChangedEventArgs> handler) => EvSynonymChanged += handler;
 
-        public static void ODODIELBJJJPOEOFALNJGLPNHOIIINIFELDD(EventHandler<SynonymChangedEventArgs> handler) => EvSynonymChanged += handler;
-
         /// <summary>
         /// The synonyms indexed under a window of a text (with the synonyms whose except words
         /// cover the window left out).
@@ -40,14 +38,6 @@ namespace EaseTalk.Robot.Synonym
 
         /// <summary>The phrasings of the synonym's content.</summary>
         public static List<string> GetContents(this SynonymEntity a) => GetWords(a);
-
-        public static List<string> PKMCPPJELLHLBJAFOOPMILBNHHCMFEODINGE(SynonymEntity a) => GetWords(a);
-
-        public static bool PFIPKOFHBLMBFDFALELBNKHAJIALEEBHOJCF(SynonymEntity a) => CanAddToRule(a);
-
-        public static string NCHGNIHDMHKJLLLBJFKMEFIGDJPMCHOOLIIO(SynonymEntity a) => GetDisplayContent(a);
-
-        public static string AMLFMKCDJFEKAMDPIBPHPNAOOLMMIOAHGPNK(string meaning) => NormalizeMeaning(meaning);
 
         /// <summary>Pattern → rule, for the patterns that use the synonym.</summary>
         public static Dictionary<string, RobotRuleEntity> GetCitingPatternRules(this SynonymEntity a) => EaseTalk.Robot.Rule.RobotRuleEntityEx.GetRuleMatchSynonymCatalog(a);
