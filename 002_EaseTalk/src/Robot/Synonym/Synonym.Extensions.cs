@@ -617,7 +617,7 @@ namespace EaseTalk.Robot.Synonym
             {
                 // The cached entry of every synonym the parser returns here is removed, not only
                 // that of the changed one.
-                var sets = SynonymContentPatternParser.BJOBAODKDKBAGMLFIHEIIGHNGAIDPOOMANKG(a, true);
+                var sets = SynonymContentPatternParser.LoadRelatedSynonyms(a, true);
                 foreach (var set in sets)
                 {
                     _dict.Remove(set);
@@ -653,7 +653,7 @@ namespace EaseTalk.Robot.Synonym
                 }
                 else
                 {
-                    var rt = SynonymContentPatternParser.LBDOIFCHFAKOBGKMKECCNDGLLBBNABIBDEJJ(a.Content, a.DbAccount, out exceptStrs);
+                    var rt = SynonymContentPatternParser.ReplaceWithSynonyms(a.Content, a.DbAccount, out exceptStrs);
                     return rt;
                 }
             }

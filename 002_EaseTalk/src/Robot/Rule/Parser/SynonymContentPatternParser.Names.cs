@@ -22,10 +22,6 @@ namespace EaseTalk.Robot.Rule.Parser
 
         public static HashSet<WildcardSymbol> Parse(string content, string dbAccount) => ReslovePlainText(content, dbAccount);
 
-        public static List<string> LBDOIFCHFAKOBGKMKECCNDGLLBBNABIBDEJJ(string content, string dbAccount, out List<string> fobiddens) => ReplaceWithSynonyms(content, dbAccount, out fobiddens);
-
-        public static List<SynonymEntity> BJOBAODKDKBAGMLFIHEIIGHNGAIDPOOMANKG(SynonymEntity synonym, bool includeSelf) => LoadRelatedSynonyms(synonym, includeSelf);
-
         /// <summary>The phrasings of the synonym's content (the except words are left out).</summary>
         public static List<string> ParseContent(SynonymEntity synonym, bool unused) => ReplaceWithSynonyms(synonym.Content, synonym.DbAccount, out List<string> fobiddens);
     }
