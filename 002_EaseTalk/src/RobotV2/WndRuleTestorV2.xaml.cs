@@ -121,7 +121,7 @@ namespace EaseTalk.RobotV2
         private void AddOtherMatchesToPanel(SmartAnswerMatchInfo answer, TreeViewItem item, int num)
         {
             var answerItem = item.xAppend($"{num}. 相似度：{(int)(answer.QuestionMatchScore * 100)}%，答案：{answer.AnswerWithImg.Answer} ");
-            answerItem.xAppend($"关键词命中：{(answer.Qa.LocalQa.AGJFEBMIMHBINMDHLCINNEHOLAODNIBEGFKJ())}");
+            answerItem.xAppend($"关键词命中：{(answer.Qa.LocalQa.GetQuestionString())}");
         }
         // 增加一个答案行。
         private void AddMatchedAnswerToPanel(SmartAnswerMatchInfo a, TreeViewItem b, string c, int d)

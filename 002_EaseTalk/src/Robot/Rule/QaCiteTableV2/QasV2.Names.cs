@@ -37,8 +37,5 @@ namespace EaseTalk.Robot.Rule.QaCiteTableV2
         {
             return Questions?.Any() == true && Answers?.Any() == true && (local == null || local.GetQasKey() == GetQasKey());
         }
-
-        /// <summary>The question text (shown as what the buyer's words hit).</summary>
-        public string AGJFEBMIMHBINMDHLCINNEHOLAODNIBEGFKJ() => GetQuestionString();
     }
 }
