@@ -180,7 +180,7 @@ namespace EaseTalk.Robot.Synonym
             }
             foreach (var c1 in c)
             {
-                if (c1.AKKJAFPEJDMJEJCGIEAGJJBACNDCADDAODEC(b))
+                if (c1.IsFoundIn(b))
                 {
                     return true;
                 }
@@ -331,7 +331,7 @@ namespace EaseTalk.Robot.Synonym
             // 相关路由格式替换
             if (meaning != null && meaning.StartsWith("~:"))
             {
-                if (!WildcardSymbol.HHOLKNAAKMFEEHGNPOCAEDLNDIHBGBCGECNE(meaning))
+                if (!WildcardSymbol.IsWildcardMeaning(meaning))
                 {
                     if (Regex.Match(meaning, "~:\\s*(高级)查询").Success)
                     {

@@ -20,7 +20,7 @@ namespace EaseTalk.Robot.Rule.Parser
             return DisplayText;
         }
 
-        public override bool AKKJAFPEJDMJEJCGIEAGJJBACNDCADDAODEC(string text)
+        public override bool IsFoundIn(string text)
         {
             return Regex.IsMatch(text, @"\d");
         }

@@ -28,7 +28,7 @@ namespace EaseTalk.Robot.Rule.Parser
         /// Whether the text holds something this wildcard stands for (used when a synonym's
         /// content has a wildcard).
         /// </summary>
-        public virtual bool AKKJAFPEJDMJEJCGIEAGJJBACNDCADDAODEC(string text)
+        public virtual bool IsFoundIn(string text)
         {
             return text.Contains(GetDisplayText());
         }
@@ -37,7 +37,7 @@ namespace EaseTalk.Robot.Rule.Parser
         /// Whether a meaning is written as a wildcard: "*" or "*:n", "*:n,", "*:,n", "*:n,m",
         /// with or without the braces.
         /// </summary>
-        public static bool HHOLKNAAKMFEEHGNPOCAEDLNDIHBGBCGECNE(string meaning)
+        public static bool IsWildcardMeaning(string meaning)
         {
             return meaning != null && Regex.IsMatch(meaning, @"^\{?\*(:(\d+|\d+,|,\d+|\d+,\d+|[^{}]+))?\}?$");
         }
