@@ -38,7 +38,7 @@ namespace EaseTalk.RobotV2
         }
 
         /// <summary>The rule editor's test of a question: whether the rule answers it, and the steps of the match.</summary>
-        public static RuleQuestionTestResult HNKNBNJFKDIAFHAIGDIIFGKECJMEGDJANKPL(this RobotRuleEntityV2 rule, string question)
+        public static RuleQuestionTestResult TestQuestion(this RobotRuleEntityV2 rule, string question)
         {
             question = RobotRuleEntityV2.NormalizeQuestionString(question);
             return new RuleQuestionTestResult

@@ -130,7 +130,7 @@ namespace EaseTalk.RobotV2
             b.xAppend($"答案{d}：{a.AnswerWithImg?.Answer ?? "没有答案"}");
             e.IsExpanded = true;
 
-            var test = a.Rule.HNKNBNJFKDIAFHAIGDIIFGKECJMEGDJANKPL(c);
+            var test = a.Rule.TestQuestion(c);
 
             e.xAppend("规则：" + a.Rule.Intention);
             e.xAppend("匹配结论：" + (test.IsMatchRuleQuestion ? "成功" : "失败"));

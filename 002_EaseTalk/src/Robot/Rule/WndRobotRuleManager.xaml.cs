@@ -114,7 +114,7 @@ namespace EaseTalk.Robot.Rule
         /// <summary>
         /// Makes a new synonym with the given content, in the synonym tab of this manager.
         /// </summary>
-        public void PEOALHADALAFFOJOIPBDIFPGKLNPHEPMMLAN(string content)
+        public void CreateSynonym(string content)
         {
             tabSynonym.IsSelected = true;
             Activate();
@@ -132,7 +132,7 @@ namespace EaseTalk.Robot.Rule
         /// <summary>
         /// Edits the synonym, in the synonym tab of this manager.
         /// </summary>
-        public void GMLPKHGDIFADNLMECBEIFKAEAHNJIIECFKJC(SynonymEntity synonym)
+        public void EditSynonym(SynonymEntity synonym)
         {
             tabSynonym.IsSelected = true;
             ctlSynonym.SetSearchText(synonym.Meaning);

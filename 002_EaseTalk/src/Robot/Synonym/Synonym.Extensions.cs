@@ -63,7 +63,7 @@ namespace EaseTalk.Robot.Synonym
             WndRobotRuleManager rule = EtWindow.FindSameShopWindow<WndRobotRuleManager>(account);
             if (rule != null)
             {
-                rule.PEOALHADALAFFOJOIPBDIFPGKLNPHEPMMLAN(content);
+                rule.CreateSynonym(content);
                 return;
             }
 
@@ -91,7 +91,7 @@ namespace EaseTalk.Robot.Synonym
             WndRobotRuleManager rule = EtWindow.FindSameShopWindow<WndRobotRuleManager>(account);
             if (rule != null)
             {
-                rule.GMLPKHGDIFADNLMECBEIFKAEAHNJIIECFKJC(synonym);
+                rule.EditSynonym(synonym);
                 return;
             }
 
