@@ -132,7 +132,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             HashSet<long> r = new HashSet<long>();
             foreach (var g in goods)
             {
-                var weight = GoodsWeightManager.ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(mainNick, g.NumIid);
+                var weight = GoodsWeightManager.GetEntity(mainNick, g.NumIid);
                 if (GoodsWeightEntity2Ex.IsDown(weight))
                 {
                     r.Add(g.NumIid);
@@ -415,7 +415,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
             DateTime r = DateTime.MinValue;
             try
             {
-                var wei = GoodsWeightManager.ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(mainNick, iid);
+                var wei = GoodsWeightManager.GetEntity(mainNick, iid);
                 if (wei != null)
                 {
                     var adv = wei.GetAdvInfo();

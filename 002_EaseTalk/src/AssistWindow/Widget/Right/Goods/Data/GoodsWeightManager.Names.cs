@@ -7,8 +7,6 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods.Data
     /// <summary>The names the weight download manager and the advanced-info downloader call the weight store by.</summary>
     partial class GoodsWeightManager
     {
-        public static GoodsWeightEntity2 ANOKCEABIPBNBCEHHLFPAHODBBACLEMOABKE(string nick, long numiid) => GetEntity(nick, numiid);
-
         public static void HandleItemGetResponse(List<Item> lst, string nick) => UpdateWeight(lst, nick);
 
         public static GoodsWeightEntity2 SetManualWeightKgInner(string nick, long numiid, double kg, List<EaseTalkEntityBase> lst, long notlaterthan) => SetWeightKg(nick, numiid, kg, lst, notlaterthan);
