@@ -220,6 +220,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             return ft;
         }
 
+        /// <summary>A failed V2 or older-format import: logged, shown, and handed on as a result with ErrDesc.</summary>
+        private static ImportResult ReportImportError(Exception ex)
+        {
+            ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
+            MsgBox.Error(ex.Message);
+            return new ImportResult() { ErrDesc = ex.Message };
+        }
+
         class ZskfImporter
         {
             internal static void ImportZskfKnowledge(List<List<string>> csvlist, string mainNick, string errfn, Action<KnowledgeImporter.ImportResult> callback)
@@ -481,9 +489,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                                 }
                                 catch (Exception ex)
                                 {
-                                    ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
-                                    MsgBox.Error(ex.Message);
-                                    result = new ImportResult() { ErrDesc = ex.Message };
+                                    result = ReportImportError(ex);
                                 }
                                 callback?.Invoke(result);
                             }, true);
@@ -498,9 +504,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 }
                 catch (Exception ex)
                 {
-                    ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
-                    MsgBox.Error(ex.Message);
-                    callback?.Invoke(new ImportResult() { ErrDesc = ex.Message });
+                    callback?.Invoke(ReportImportError(ex));
                 }
             }
 
@@ -1155,9 +1159,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                             }
                             catch (Exception ex)
                             {
-                                ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
-                                MsgBox.Error(ex.Message);
-                                result = new ImportResult() { ErrDesc = ex.Message };
+                                result = ReportImportError(ex);
                             }
                             callback?.Invoke(result);
                         }, false);
@@ -1165,9 +1167,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
                 }
                 catch (Exception ex)
                 {
-                    ErenLib.Log.Exception(ex, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(500564), vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.IPKPDNAAIIMNGNAIJCBMICEIOHNCJBCNFEJN(470622));
-                    MsgBox.Error(ex.Message);
-                    callback?.Invoke(new ImportResult() { ErrDesc = ex.Message });
+                    callback?.Invoke(ReportImportError(ex));
                 }
             }
 
