@@ -23,10 +23,11 @@ namespace EaseTalk.QnOcr
 			{
 				while (conn == null)
 				{
+					// Reset before the look, so an engine returned after it still wakes the wait.
+					_waiter.Reset();
 					conn = GetFromQueue();
 					if (conn == null)
 					{
-						_waiter.Reset();
 						_waiter.Wait();
 					}
 				}
@@ -101,10 +102,11 @@ namespace EaseTalk.QnOcr
 			{
 				while (conn == null)
 				{
+					// Reset before the look, so an engine returned after it still wakes the wait.
+					_waiter.Reset();
 					conn = GetFromQueue();
 					if (conn == null)
 					{
-						_waiter.Reset();
 						_waiter.Wait();
 					}
 				}
