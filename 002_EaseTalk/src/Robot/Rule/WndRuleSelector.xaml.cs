@@ -50,13 +50,13 @@ namespace EaseTalk.Robot.Rule {
         Header = "编辑知识",
       };
       // Both menu items share the add-button handlers, so each adds _question to the rule before
-      // closing.
-      mi.Click += Mi_Click;
+      // closing; editing also opens the rule editor.
+      mi.Click += Mi_Click1;
       cm.Items.Add(mi);
       mi = new MenuItem() {
         Header = "测试知识",
       };
-      mi.Click += Mi_Click1;
+      mi.Click += Mi_Click;
       cm.Items.Add(mi);
       this.ctlPub.ContextMenu = cm;
     }
