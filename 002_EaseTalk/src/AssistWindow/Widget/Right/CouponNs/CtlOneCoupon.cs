@@ -117,14 +117,14 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             if(e.ChangedButton == MouseButton.Left)
             {
                 // A double click arrives as two MouseDown events, with ClickCount 1 and then 2, so
-                // LkSendClick runs before LkQuoteClick.
+                // LkQuoteClick runs before LkSendClick.
                 if(e.ClickCount == 1)
                 {
-                    LkSendClick();
+                    LkQuoteClick();
                 }
                 else if(e.ClickCount == 2)
                 {
-                    LkQuoteClick();
+                    LkSendClick();
                 }
             }
             
