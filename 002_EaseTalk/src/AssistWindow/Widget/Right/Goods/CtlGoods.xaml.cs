@@ -299,7 +299,7 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
 				// The callback re-checks the same seller nick after binding and updates the tip.
 				TopKeyManager.ShowSskInputWizard(sellerMain, b =>
 				{
-					grdTipNoSsk.xIsVisible(TopKeyManager.CheckKey(sellerMain, false));
+					grdTipNoSsk.xIsVisible(!TopKeyManager.CheckKey(sellerMain, false));
 				});
 			}
 		}
