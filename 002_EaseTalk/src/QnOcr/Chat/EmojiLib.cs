@@ -57,7 +57,7 @@ namespace EaseTalk.QnOcr.Chat
             try
             {
                 var localDownFn = PathEx.GetFilenameUnderAppDataDir(sname + ".zip");
-                string url = "http://download.example/Game86Engine/bin/EmojiLib2.zip";
+                string url = "https://download.example/Game86Engine/bin/EmojiLib2.zip";
                 int zipLenth = 115474;
 
                 DownZipDataFile(localDownFn, PathEx.DataDir, url, zipLenth);
