@@ -40,7 +40,7 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 long? tidBase = basOfBuyer.GetLastTradeTid(true);
                 if (tidBase != null)
                 {
-                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTradeData(seller, buyerId, tidBase.Value, -1);
+                    var advBase = Right.Order.Data.AdvanceTradeDataManager.GetAdvanceTradeData(seller, seller, tidBase.Value, -1);
                     if (advBase != null)
                     {
                         memo = advBase.SellerMemo;
@@ -275,14 +275,15 @@ namespace EaseTalk.AssistWindow.Widget.Bottom
                 EaseTalk.Common.MsgBox.Show("订单备注更新成功", "备注上传完成", "备注上传完成");
             }
 
-            // Local copies are updated only for orders not in the fail set. Each order takes its
-            // own uploaded text, since appending gives each order a different memo.
+            // Local copies are updated only for orders uploaded and not in the fail set (an append
+            // sends only the orders whose trade could be read). Each order takes its own uploaded
+            // text, since appending gives each order a different memo.
             if (fails.Count < tids.Count)
             {
                 // 部分上传成功
                 foreach (var id in tids)
                 {
-                    if (fails.Contains(id) == false)
+                    if (fails.Contains(id) == false && memoEntities.Exists(m => m.Tid == id))
                     {
                         // 刷新备注
                         var memo_upload = memoEntities.Find(m => m.Tid == id).Memo;
