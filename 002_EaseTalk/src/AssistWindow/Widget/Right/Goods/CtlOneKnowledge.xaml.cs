@@ -94,8 +94,10 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             else
             {
                 // With a picture, the insert waits until the bitmap is loaded. The text is read
-                // when the callback runs, not when the click happens.
-                GoodsKnowledgeImageHelper.ShowImageAsync(Entity.ImgFileName, bm => OnGetBitmapImageForAction(bm));
+                // when the click happens, as the click handlers clear the selections before the
+                // callback runs.
+                var txt = GetTranferingContent(!Params.Goods.IsStackContentInQnEditor);
+                GoodsKnowledgeImageHelper.ShowImageAsync(Entity.ImgFileName, bm => OnGetBitmapImageForAction(bm, txt));
             }
         }
 
@@ -145,7 +147,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             }
             else
             {
-                GoodsKnowledgeImageHelper.ShowImageAsync(Entity.ImgFileName, bm => OnGetBitmapImageForAppend(bm));
+                var txt = GetTranferingContent(false);
+                GoodsKnowledgeImageHelper.ShowImageAsync(Entity.ImgFileName, bm => OnGetBitmapImageForAppend(bm, txt));
             }
         }
 
@@ -287,28 +290,28 @@ namespace EaseTalk.AssistWindow.Widget.Right.Goods
             }
         }
 
-        private void OnGetBitmapImageForAppend(BitmapImage img)
+        private void OnGetBitmapImageForAppend(BitmapImage img, string txt)
         {
             if (Params.Goods.IsStackContentInQnEditor)
             {
-                PushContentIntoEditor(GetTranferingContent(false), img);
+                PushContentIntoEditor(txt, img);
             }
             else
             {
                 // 追加到输入内容后面
-                _desk.Editor.InsertContentInEditorInUIThread(GetTranferingContent(false), img, true);
+                _desk.Editor.InsertContentInEditorInUIThread(txt, img, true);
             }
         }
 
-        private void OnGetBitmapImageForAction(BitmapImage img)
+        private void OnGetBitmapImageForAction(BitmapImage img, string txt)
         {
             if (Params.Goods.IsStackContentInQnEditor)
             {
-                PushContentIntoEditor(GetTranferingContent(false), img);
+                PushContentIntoEditor(txt, img);
             }
             else
             {
-                _desk.Editor.InsertContentInEditor(GetTranferingContent(true), img, null);
+                _desk.Editor.InsertContentInEditor(txt, img, null);
             }
         }
         #endregion
