@@ -103,6 +103,8 @@ namespace EaseTalk.Tests
             // from a kilogram on, one decimal in kilograms
             GoodsWeightManager.SetWeightKg(seller, 7001, 0.8);
             Assert.Equal("2.4千克", full.WeightDesc);
+            // an address whose order weights are all unknown weighs unknown, not 0
+            Assert.Equal(-1, new ShowData.ShowAddr().GetWeightFromOrders());
         }
 
         [Fact]

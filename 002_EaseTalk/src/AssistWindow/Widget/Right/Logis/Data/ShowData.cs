@@ -125,8 +125,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
                         }
                     }
                 }
-                // If no state has a positive weight, the result is 0, not -1.
-                double weight = 0;
+                // If no state has a positive weight, the result is 0, or -1 when every weight is
+                // unknown.
+                double weight = UnpayWeight < 0 && UnsendWeight < 0 && UnrecieveWeight < 0 && OtherWeight < 0 ? -1 : 0;
                 if (hadUnpay && UnpayWeight < 0 ||
                     hadUnsend && UnsendWeight < 0 ||
                     hadUnrecieve && UnrecieveWeight < 0 ||
