@@ -50,6 +50,12 @@ namespace EaseTalk.Tests
             // no rule for Beijing, and other sellers keep the table's price
             Assert.Equal("20", PartnerItemHelper.GetLogisList(Shanghai, Beijing, seller).Single().GetFeeStr(2.3));
             Assert.Equal("20", PartnerItemHelper.GetLogisList(Beijing, Shanghai, NewShop()).Single().GetFeeStr(2.3));
+            // a copy priced for the region leaves the quote it was copied from
+            var quote = PartnerItemHelper.GetLogisList(Beijing, Shanghai, NewShop()).Single();
+            var copy = quote.Clone();
+            copy.AdjustCarriage(new LogisRegion(Company, 8, 3, 1, 1, new List<string> { "上海市" }));
+            Assert.Equal("14", copy.GetFeeStr(2.3));
+            Assert.Equal("20", quote.GetFeeStr(2.3));
         }
 
         [Fact]

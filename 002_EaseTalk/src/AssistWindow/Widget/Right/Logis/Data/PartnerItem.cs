@@ -137,8 +137,8 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         /// <returns></returns>
         internal PartnerItem Clone()
         {
-            // The clone shares the same LogisticsPartner, so AdjustCarriage on either item changes
-            // the fee of both.
+            // The clone shares the same LogisticsPartner until AdjustCarriage gives either item a
+            // copy of its own.
             return new PartnerItem(_partner);
         }
         /// <summary>
@@ -148,8 +148,9 @@ namespace EaseTalk.AssistWindow.Widget.Right.Logis.Data
         {
             if (_partner != null && lr!=null)
             {
-                // A new detail: the one held may be the shared fee table's, which keeps its prices.
-                _partner.Carriage = new CarriageDetail { WayDay = _partner.Carriage?.WayDay };
+                // A copy with a new detail: the partner may be a clone's or the area table's, the detail
+                // the shared fee table's, and each keeps its prices.
+                _partner = new LogisticsPartner { Partner = _partner.Partner, CoverRemark = _partner.CoverRemark, UncoverRemark = _partner.UncoverRemark, Carriage = new CarriageDetail { WayDay = _partner.Carriage?.WayDay } };
                 // The casts drop fractions, so a region fee of 12.5 becomes 12.
                 _partner.Carriage.InitialFee = (long)lr.InitFee;
                 _partner.Carriage.InitialWeight = (long)lr.InitWeight;
