@@ -57,7 +57,9 @@ namespace EaseTalk.Tests
         public void Backup5_0_0ImportsIntoTheStore()
         {
             var fn = WriteGb2312("shop:ann\n导出\n客户\n2024/1/2 0:00:00\n\n2024/1/3 0:00:00\n2024/1/2 10:00:00\n"
-                + "10:00:01 buyer1 有货吗\n10:00:09 shop:ann 有的\n\n2024/1/2 11:00:00\n11:00:00 buyer2 在吗\n11:00:05 shop:ann 在的\n");
+                + "10:00:01 buyer1 有货吗\n10:00:09 shop:ann 有的\n\n2024/1/2 11:00:00\n11:00:00 buyer2 在吗\n11:00:05 shop:ann 在的\n"
+                // a later time, blank, time header ends the dialogs: its last line is no dialog
+                + "2024/1/4 0:00:00\n\n2024/1/5 0:00:00\n12:00:00 buyer3 你好\n");
             var d = ImportAndReadBack(fn, "shop:ann", "buyer2");
             Assert.Equal(new[] { "buyer2", "shop:ann" }, d.Statements.Select(x => x.Speaker));
             Assert.Equal(new[] { "在吗", "在的" }, d.Statements.Select(x => x.Message));
@@ -128,6 +130,8 @@ namespace EaseTalk.Tests
                 + "<li class='msg-container-wrapper' data-msg-id='msg_kefu_s1'><div class='sender-time'>[10:01:10]:</div><div class='msg-content'>有的</div></li></ul>");
             AssertBuyerThenSeller(d, "有货吗", "有的");
             Assert.Equal(DateTime.Today.Add(new TimeSpan(10, 1, 10)), d.Statements[1].Time);
+            // the speaker is the message id without its msg_user_ or msg_kefu_ prefix
+            Assert.Equal(new[] { "b1", "s1" }, d.Statements.Select(x => x.Speaker));
         }
 
         [Fact]

@@ -219,7 +219,7 @@ namespace EaseTalk.HistoryChatRecord.FileParser
                 }
                 else if(IsTime(msg[i]) && i < msg.Count - 2 && IsTime(msg[i + 2]))
                 {
-                    index = msg.Count - 1;
+                    index = msg.Count;
                     int j = i - 1;
                     while (j >= 0 && msg[j] == " ") j--;
                     return j;

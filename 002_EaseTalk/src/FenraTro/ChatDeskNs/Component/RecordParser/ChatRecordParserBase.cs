@@ -84,10 +84,10 @@ namespace EaseTalk.FenraTro.ChatDeskNs.Component.RecordParser
                         string sdn = node.GetAttributeValue("data-msg-id", "");
                         // Only ids with the user or kefu prefix give a uid. Any other id leaves it
                         // empty.
-                        string uid = sdn.StartsWith("msg_user_") ? sdn.Substring(8) : "";
+                        string uid = sdn.StartsWith("msg_user_") ? sdn.Substring(9) : "";
                         if (uid == "")
                         {
-                            uid = sdn.StartsWith("msg_kefu_") ? sdn.Substring(8) : "";
+                            uid = sdn.StartsWith("msg_kefu_") ? sdn.Substring(9) : "";
                         }
                         HtmlNode timeNode = node.SelectSingleNode(".//div[contains(@class,'msg-time')]");
                         // The role follows which time element is found: msg-time means buyer,
