@@ -117,12 +117,12 @@ namespace EaseTalk.AssistWindow.Widget.Right.CouponNs
             if(e.ChangedButton == MouseButton.Left)
             {
                 // A double click arrives as two MouseDown events, with ClickCount 1 and then 2, so
-                // LkQuoteClick runs before LkSendClick.
-                if(e.ClickCount == 1)
+                // LkQuoteClick runs before LkSendClick. Each runs only while its link is enabled.
+                if(e.ClickCount == 1 && lkQuote.IsEnabled)
                 {
                     LkQuoteClick();
                 }
-                else if(e.ClickCount == 2)
+                else if(e.ClickCount == 2 && lkSend.IsEnabled)
                 {
                     LkSendClick();
                 }
